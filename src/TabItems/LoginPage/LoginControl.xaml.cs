@@ -1,0 +1,106 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.ComponentModel;
+
+
+namespace VMS.TabItems.LoginPage
+{
+    /// <summary>
+    /// LoginControl.xaml 的互動邏輯
+    /// </summary>
+    public partial class LoginControl : UserControl, INotifyPropertyChanged
+    {
+        private string _loginedAccount = "Guest";
+        public string LoginedAccount
+        {
+            get
+            {
+                return _loginedAccount;
+            }
+            set
+            {
+                _loginedAccount = value;
+                OnPropertyChanged("LoginedAccount");
+            }
+        }
+        public event PropertyChangedEventHandler PropertyChanged;
+        private void OnPropertyChanged(string propertyName)
+        {
+            // Copying the handler first means a subscriber removed between the check and the call
+            // cannot cause a null invocation.
+            PropertyChangedEventHandler handler = this.PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+        public LoginControl()
+        {
+            InitializeComponent();
+        }
+
+        private void Login_Click(object sender, RoutedEventArgs e)
+        {
+            ToggleButton toggle = sender as ToggleButton;
+            // IsChecked is nullable, and only an explicit true opens the popup, so both false and
+            // null close it.
+            if (toggle.IsChecked == true)
+            {
+                LoginPopup.IsOpen = true;
+            }
+            else
+            {
+                LoginPopup.IsOpen = false;
+            }
+        }
+
+        #region UI events
+        private void PopUpBorder_MouseEnter(object sender, MouseEventArgs e)
+        {
+            var parent = sender as Border;
+            parent.Background = new SolidColorBrush(Colors.Black);
+            // This depends on the popup layout, where Children[1] is the TextBlock after the
+            // Image. Reordering the XAML breaks the hover colouring.
+            var imgaccess = ((parent.Child as StackPanel).Children[1]) as TextBlock;
+            imgaccess.Foreground = new SolidColorBrush(Colors.White);
+        }
+
+        private void PopUpBorder_MouseLeave(object sender, MouseEventArgs e)
+        {
+            var parent = sender as Border;
+            parent.Background = new SolidColorBrush(Colors.White);
+            var imgaccess = ((parent.Child as StackPanel).Children[1]) as TextBlock;
+            imgaccess.Foreground = new SolidColorBrush(Colors.Black);
+        }
+
+        private void PopUp_Click(object sender, MouseButtonEventArgs e)
+        {
+            var p = sender as System.Windows.Controls.Primitives.Popup;
+            p.IsOpen = false;
+            // A non-administrator session is switched to userList[0] before the login window
+            // opens, so this expects userList to hold at least one entry.
+            if (UserManagement.Instance.CurrentAccount._Type != eAccountType.Administrator)
+            {
+                UserManagement.Instance.Login_ThisAccount(UserManagement.Instance.userList[0]);
+            }
+
+            LoginWindow win = new LoginWindow();
+            win.Show();
+            // Unchecking keeps the toggle in step with the popup that was just closed.
+            LoginToggle.IsChecked = false;
+        }
+
+        private void LoginToggle_MouseEnter(object sender, MouseEventArgs e)
+        {
+            // The tooltip is rebuilt on each hover so it shows the account current at that moment,
+            // which changes after a login.
+            ToolTip tooltip = new ToolTip();
+            tooltip.Content = UserManagement.Instance.CurrentAccount.Account;
+            LoginToggle.ToolTip = tooltip;
+        }
+        #endregion
+    }
+}

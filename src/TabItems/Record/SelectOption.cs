@@ -1,0 +1,14 @@
+namespace VMS.TabItems.Record
+{
+    public enum SelectOption
+    {
+        /// <summary>
+        /// Drag is 0.
+        /// </summary>
+        Drag,
+        All,
+        Day,
+        Night,
+        Clear
+    }
+}

@@ -1,0 +1,59 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace VMS.TabItems.VMSConfig
+{
+    /// <summary> 
+    /// Interaction logic for ChangeAccountWindow.xaml 
+    /// </summary>
+    public partial class ChangeAccountWindow : Window
+    {
+        private User _user;
+
+        public ChangeAccountWindow()
+        {
+            InitializeComponent();
+            ChangeAccountUserNameTB.Text = (TabItemVMSConfig.Instance.AccountGridView.SelectedItem as User).Account;
+            ChangeAccountPWDTB.Password = (TabItemVMSConfig.Instance.AccountGridView.SelectedItem as User).GetPassword();
+            ChangeAccountPWDTB.IsHitTestVisible = false;
+            _user = (TabItemVMSConfig.Instance.AccountGridView.SelectedItem as User);
+            if (_user._Type == UserType.Admin || _user._Type == UserType.SuperAdmin)
+            {
+                ChangeAccountUserNameTB.IsHitTestVisible = false;
+            }
+        }
+        private void ChangeAccountWin_CancelClick(object sender, RoutedEventArgs e)            //----------------ChangeAccountWin Cancel Button
+        {
+            foreach(Window w in Application.Current.Windows)
+            {
+                if(w is NewPwdWindow)
+                {
+                    w.Close();
+                }
+            }
+            this.Close();
+        }
+        private void Change_Click(object sender, RoutedEventArgs e)                     //-----------------Change Password button for Change Account Window
+        {
+            if (_user._Type != UserType.SuperAdmin)
+            {
+                NewPwdWindow newPwdWindow = new NewPwdWindow();
+                newPwdWindow.Show();
+            }
+        }
+        private void OK_Click(object sender, RoutedEventArgs e)
+        {
+            if (_user._Type == UserType.Admin)
+            {
+                ChangeAccountUserNameTB.Text = "Admin";
+            }
+            _user.Account = ChangeAccountUserNameTB.Text;
+            _user.SetPassword(ChangeAccountPWDTB.Password);
+            UserManagement.Instance.CMSSDK_EditAcount(UserManagement.Instance.TransferData(_user));
+            UserManagement.Instance.SaveUserAccounts();
+            UserManagement.Instance.UpdateRemoteConfig();
+            MainWindow.ReloadRemoteWeb();
+            this.Close();
+        }
+    }
+}
