@@ -13,7 +13,6 @@ namespace VMS
     using CMSSDK;
     using VMS.ChromeTab;
     using VMS.CustomizeUtility;
-    using VMS.SystemLogPage;
     using VMS.TabItems.LiveView;
     using VMS.TabItems.Record;
 

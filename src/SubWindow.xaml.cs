@@ -1,5 +1,4 @@
 using System.Windows;
-using Device.Model;
 
 namespace VMS
 {

@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Xml.Serialization;
 using System.ComponentModel;
 using System.Windows.Forms;
-using System.Web.Script.Serialization;
 namespace CMSSDK
 {
     /// <summary>

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Xceed.Wpf.Toolkit;
 using System.Runtime.InteropServices;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;

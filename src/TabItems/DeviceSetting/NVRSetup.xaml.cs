@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
-using Xceed.Wpf.Toolkit;
 namespace VMS.TabItems.DeviceSetting
 {
     /// <summary>

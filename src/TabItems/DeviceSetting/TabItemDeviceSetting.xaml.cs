@@ -28,11 +28,8 @@ namespace VMS.TabItems.DeviceSetting
 
     using fastJSON;
 
-    using VMS.Ipc.Cms;
 
-    using NetSDK;
     using CMSSDK;
-    using EZLocalize;
 
 
 

@@ -7,8 +7,6 @@ using System.Windows.Threading;
 using VMS.CustomizeUtility.DisplayGrid;
 using VMS.CustomizeUtility;
 using System.Windows.Controls.Primitives;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
-using Xceed.Wpf.Toolkit;
 
 namespace VMS.TabItems.LiveView
 {

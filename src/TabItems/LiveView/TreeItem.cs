@@ -6,14 +6,9 @@ using System.Windows;
 using System.Windows.Controls;
 using VMS.CustomizeUtility;
 using CMSSDK;
-using VMS.DBManager;
 using System.ComponentModel;
 using System.Windows.Data;
-using VMS.Events;
 using VMS.TextItems;
-using VMS.Utility;
-using VMS.ViewControl;
-using VMS.Utility.PopupWindow;
 
 namespace VMS.TabItems.LiveView
 {

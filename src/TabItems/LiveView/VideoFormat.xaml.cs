@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using EZLocalize;
 using fastJSON;
 
 namespace VMS.TabItems.LiveView

@@ -14,15 +14,9 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Input;
 using fastJSON;
-using EZLocalize;
-using Xceed.Wpf.Toolkit;
-using VMS.AlarmManagement;
-using VMS.SystemSettingSVR;
 using System.Windows.Controls;
 using VMS.CustomizeUtility;
 using VMS.CustomizeUtility.DisplayGrid;
-using VMS.CustomControl;
-using VMS.EmapManagement;
 using VMS.TextItems;
 using static VMS.CustomizeUtility.UIFunctions;
 

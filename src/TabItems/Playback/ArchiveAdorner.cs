@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Xceed.Wpf.Toolkit;
 using System.Windows.Threading;
 using System.Windows.Media;
 using System.Windows.Documents;

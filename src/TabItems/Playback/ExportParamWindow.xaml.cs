@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using EZLocalize;
 using System.IO;
 using CMSSDK;
 using System.Windows.Documents;

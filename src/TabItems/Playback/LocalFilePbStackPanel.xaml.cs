@@ -13,11 +13,8 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.IO;
 using System.Windows.Threading;
-using BookmarkConfig.BookmarkConfigJson;
-using EZLocalize;
 using VMS.ChromeTab;
 using VMS.CustomizeUtility.DisplayGrid;
-using VMS.Localize;
 
 namespace VMS.TabItems.Playback
 {

@@ -16,7 +16,6 @@ using System.Windows.Media.Animation;
 using VMS.Buttons;
 using System.Windows.Threading;
 using VMS.CustomizeUtility;
-using VMS.Properties;
 using Ionic.Zip;
 using VMS.CustomizeUtility.DisplayGrid;
 using System.Windows.Media.Effects;

@@ -6,7 +6,6 @@ using System.Text;
 using System.ComponentModel;
 using System.IO;
 using VMS.TabItems.DeviceSetting;
-using VMS.TabItems.Account;
 using VMS.CustomizeUtility;
 using System.Numerics;
 using System.Management;

@@ -6,9 +6,7 @@ using System.Windows.Controls;
 using System.Threading;
 using System.ComponentModel;
 using System.Net.Sockets;
-using EZLocalize;
 using System.Windows.Media.Animation;
-using Xceed.Wpf.Toolkit;
 using VMS;
 using Microsoft.Win32;
 

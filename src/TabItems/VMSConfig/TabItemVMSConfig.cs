@@ -10,7 +10,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Collections.ObjectModel;
 using VMS.TabItems.Playback;
-using VMS.TabItems.VMSLog;
 using Ionic.Zip;
 using Ionic.Crc;
 using System.Diagnostics;
@@ -18,9 +17,7 @@ using VMS.CustomizeUtility;
 using VMS.TabItems.LiveView;
 using fastJSON;
 using Ionic.Zlib;
-using VMS.CustomizeObject;
 using System.Threading;
-using VMS.TabItems.Notification;
 
 using System.Management;
 using System.Security.AccessControl;
@@ -28,7 +25,6 @@ using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using VMS.TabItems.Setting;
 
 namespace VMS.TabItems.VMSConfig
 {

@@ -12,7 +12,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Collections.ObjectModel;
 using VMS.TabItems.Playback;
-using VMS.TabItems.VMSLog;
 using Ionic.Zip;
 using Ionic.Crc;
 using System.Diagnostics;
@@ -20,8 +19,6 @@ using VMS.CustomizeUtility;
 using VMS.TabItems.LiveView;
 using fastJSON;
 using Ionic.Zlib;
-using VMS.CustomizeObject;
-using VMS.TabItems.Notification;
 
 using System.Drawing;
 using System.Management;
@@ -32,7 +29,6 @@ using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Windows.Threading;
 
-using VMS.TabItems.Setting;
 
 namespace VMS.TabItems.VMSConfig
 {
