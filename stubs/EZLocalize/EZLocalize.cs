@@ -1,7 +1,9 @@
 // Stand-in for the EZLocalize library, which is not served: the one call VMS makes,
 // ChangeLanguage(code), which swaps the language strings dictionary merged into the given
-// resources for the one found at uriFormat filled with the language code.
+// resources (the one whose Source starts like uriFormat) for the one at uriFormat filled with the
+// language code.
 using System;
+using System.Linq;
 using System.Windows;
 
 namespace EZLocalizeNS
@@ -10,7 +12,6 @@ namespace EZLocalizeNS
     {
         private readonly ResourceDictionary owner;
         private readonly string uriFormat;
-        private ResourceDictionary current;
 
         public EZLocalize(ResourceDictionary owner, string uriFormat)
         {
@@ -20,11 +21,10 @@ namespace EZLocalizeNS
 
         public void ChangeLanguage(string code)
         {
-            var next = new ResourceDictionary { Source = new Uri(string.Format(uriFormat, code), UriKind.RelativeOrAbsolute) };
-            if (current != null)
-                owner.MergedDictionaries.Remove(current);
-            owner.MergedDictionaries.Add(next);
-            current = next;
+            string prefix = uriFormat.Substring(0, uriFormat.IndexOf("{0}"));
+            foreach (ResourceDictionary old in owner.MergedDictionaries.Where(d => d.Source != null && d.Source.OriginalString.StartsWith(prefix)).ToList())
+                owner.MergedDictionaries.Remove(old);
+            owner.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri(string.Format(uriFormat, code), UriKind.RelativeOrAbsolute) });
         }
     }
 }
