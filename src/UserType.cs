@@ -9,6 +9,7 @@ namespace VMS
         Admin,
         SuperAdmin,
         NewCreated,
-        Error
+        Error,
+        Lvl0
     }
 }

@@ -232,6 +232,8 @@ namespace CMSSDK
         P_T_Z_cam,
         P_T_cam,
         Z_F_cam,
+        OnLineCamera,
+        MaxCamera,
     }
     /// <summary>
     /// These values equal the matching CAMERA_TYPE members, P_T_Z_cam = 7 through Z_F_cam = 9. That
@@ -520,6 +522,21 @@ namespace CMSSDK
         CMS_ERR_CONNECTIONFAILED = 1454, // not connected
         CMS_ERR_NO_ERR = 1455,
     }
+    /// <summary>
+    /// Command errors named by their login-result numbers; the last two have no text.
+    /// </summary>
+    public enum ERROR_CODE
+    {
+        ERROR_DEVICE_URL_FORMAT_INVALID = (int)CONNECT_RESULT_ERR.CMS_ERR_INVALIDURL,
+        ERROR_CHANNEL_FORMAT_INVALID = (int)CONNECT_RESULT_ERR.CMS_ERR_TOOMANYCHS,
+        ERROR_NOT_INITIALIZED = (int)CONNECT_RESULT_ERR.CMS_ERR_CONNECTIONFAILED,
+        ERROR_ADMIN_CONNECTED = (int)CONNECT_RESULT_ERR.CMS_ERR_TOOMANYADMIN,
+        ERROR_SITE_NO_EXIST = (int)CONNECT_RESULT_ERR.CMS_ERR_INVALIDID,
+        ERROR_SITE_INITIALIZED = (int)CONNECT_RESULT_ERR.CMS_ERR_ALREADY_LOGIN,
+        ERROR_OUT_OF_CONNECTION = (int)CONNECT_RESULT_ERR.CMS_ERR_CONNECTFULL,
+        ERROR_BAD_PARAMETER = 1456,
+        ERROR_NOT_ENOUGH_MEMORY,
+    }
 
 
 
@@ -566,7 +583,8 @@ namespace CMSSDK
         VSS = 2,
         NVR = 3,
         IPcam = 4,
-        ONVIF = 5
+        ONVIF = 5,
+        UNKNOWN = 0
     }
     public enum NVRType
     {
