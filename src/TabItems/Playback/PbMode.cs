@@ -1,5 +1,8 @@
 namespace VMS.TabItems.Playback
 {
+    /// <summary>
+    /// Default means no side expander is open (set by CheckAllExpander_Expanded).
+    /// </summary>
     public enum PbMode
     {
         /// <summary>
@@ -9,6 +12,7 @@ namespace VMS.TabItems.Playback
         LocalPbMode,
         LocalFilePbMode,
         RemoteIPCamMode,
+        SmartSearchMode,
         Default
     }
 }

@@ -25,21 +25,6 @@ using VMS.TabItems.LiveView;
 
 namespace VMS.TabItems.Playback
 {
-  #region Enum
-
-  /// <summary>
-  /// Default means no side expander is open (set by CheckAllExpander_Expanded).
-  /// </summary>
-  public enum PbMode
-  {
-    RemotePbMode,
-    LocalPbMode,
-    LocalFilePbMode,
-    RemoteIPCamMode,
-    SmartSearchMode,
-    Default
-  }
-  #endregion
           
   public partial class TabItemPlayback : ChromeTabItem
   {
@@ -407,7 +392,7 @@ namespace VMS.TabItems.Playback
         SiteList.Clear();
         IPCamSiteList.Clear();
         RemotePbExpanderContent.RemoteSiteCombo.SelectedIndex = -1;
-        RemotePbExpanderContent.RemoteSiteCombo.SelectedIndex = -1;
+        RemoteIPCamExpanderContent.RemoteSiteCombo.SelectedIndex = -1;
 
         DisableRemotePb();
       }
@@ -2099,7 +2084,7 @@ namespace VMS.TabItems.Playback
       myAdornerLayer = AdornerLayer.GetAdornerLayer(PbSlider_remote);
       if (myAdornerLayer != null)
       {
-        PbSliderTickTimeAdorner pstt = new PbSliderTickTimeAdorner(PbSlider_remote, drawingRange, alignmentType, zoomRatio);		// Add zoom ratio argument 
+        PbSliderTickTimeAdorner pstt = new PbSliderTickTimeAdorner(PbSlider_remote, drawingRange, alignmentType, zoomRatio, null);		// Add zoom ratio argument 
         // The "TimeTick" prefix is what ClearAdorners matches when bClearAll is false.
         pstt.Uid = "TimeTick_" + zoomRatio.ToString();						// Mark drawing ratio
         myAdornerLayer.Add(pstt);
@@ -3765,48 +3750,4 @@ namespace VMS.TabItems.Playback
     }
     #endregion
   }
-
-  #region Other Class
-
-  /// <summary>
-  /// Holds the hour, minute and second strings shown by the timeline. Every set raises
-  /// PropertyChanged, even when the value is unchanged.
-  /// </summary>
-  public class SelectPbTime : INotifyPropertyChanged
-  {
-    string pbTimeHr;
-    string pbTimeMin;
-    string pbTimeSec;
-
-    public string PbTimeHr
-    {
-      set { pbTimeHr = value; Notify("PbTimeHr"); }
-      get { return pbTimeHr; }
-    }
-
-    public string PbTimeMin
-    {
-      set { pbTimeMin = value; Notify("PbTimeMin"); }
-      get { return pbTimeMin; }
-    }
-
-    public string PbTimeSec
-    {
-      set { pbTimeSec = value; Notify("PbTimeSec"); }
-      get { return pbTimeSec; }
-    }
-
-    #region INotifyPropertyChanged
-    public event PropertyChangedEventHandler PropertyChanged;
-    #endregion
-
-    #region Helper
-    private void Notify(string propName)
-    {
-      if (this.PropertyChanged != null)
-        this.PropertyChanged(this, new PropertyChangedEventArgs(propName));
-    }
-    #endregion
-  }
-  #endregion
 }
