@@ -7,6 +7,8 @@ using System.Collections.ObjectModel;
 using VMS.TextItems;
 using VMS.TabItems.LiveView;
 using VMS.TabItems.Playback;
+using VMS.CustomizeUtility;
+using VMS.CustomizeUtility.DisplayGrid;
 
 namespace VMS
 {
@@ -268,7 +270,7 @@ namespace VMS
             if (e.Source is DisplayContent)
             {
                 DisplayContent dc = e.Source as DisplayContent;
-                if (dc.GetCurrentType() != VmsContentType.LiveView)
+                if (dc.GetCurrentType() != CMSSDK.VIEW_PLAY_TYPE.VIEW_LIVE)
                     return;
             }
             _draggedSource = e.Source;
@@ -332,7 +334,7 @@ namespace VMS
                     // reads as channel blocks.
                     data = new DataObject(draggedSiteFormat.Name, UIFunctions.FindVisualParent<TreeViewItem>(depObj));
                 }
-                else if (channel != null && channel.CamType != VmsDeviceType.NONE)
+                else if (channel != null && channel.CamType != CMSSDK.CAMERA_TYPE.NULL)
                 {
                     // Channels with CamType NONE cannot be dragged.
                     data = new DataObject(draggedChannelFormat.Name, channel);
@@ -496,7 +498,7 @@ namespace VMS
                         for (int i = 0; i < previousSite.Items.Count; i++)
                         {
                             var temp = previousSite.Items[i] as ImageTextBlock;
-                            if (index < displayContent.Count && temp.CamType != VmsDeviceType.NONE)
+                            if (index < displayContent.Count && temp.CamType != CMSSDK.CAMERA_TYPE.NULL)
                             {
                                 ViewConfig.Instance.AddCameraToView(temp, displayContent[index] as DisplayContent);
                             }
@@ -505,7 +507,7 @@ namespace VMS
                             index++;
                         }
                     }
-                    else if (previousChannel != null && previousChannel.CamType != VmsDeviceType.NONE)
+                    else if (previousChannel != null && previousChannel.CamType != CMSSDK.CAMERA_TYPE.NULL)
                     {
                         ViewConfig.Instance.AddCameraToView(previousChannel, item);
                     }
@@ -543,7 +545,7 @@ namespace VMS
             ViewConfig.Instance.SwapView(dc1.nViewOrder, dc2.nViewOrder);
             // In the special split mode, the current layout span records dc1's view order as its
             // previous pane.
-            if (ViewConfig.Instance.pDisPlayGrid.SplitSpanModeCombo.SelectedIndex == (int)VmsEnum.SPLITMODE.SPECIAL)
+            if (ViewConfig.Instance.pDisPlayGrid.SplitSpanModeCombo.SelectedIndex == (int)DisplayGrid.LayoutMode.Browse)
             {
                 var view = ViewConfig.Instance.ShowedView;
                 var spans = view.GetLayoutSpans(view.CurrentLayout);

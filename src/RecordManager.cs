@@ -914,7 +914,7 @@ namespace VMS
             string msg = "Please format the below folder(s):\r\n";
             foreach (KeyValuePair<string, DATABASE_STATUS> item in DatabaseStatusMap)
             {
-                if (item.Value != DATABASE_STATUS.DATABASE_OK)
+                if (item.Value != DATABASE_STATUS.DATABASE_STATUS_OK)
                 {
                     count++;
                     msg += item.Key; msg += "\r\n";

@@ -119,7 +119,7 @@ namespace VMS
             }
             catch (Exception ex)
             {
-                Console.WriteLine("CMSSDK_DeleteAccount error: {0}", ex.ToString());
+                Console.WriteLine("CMSSDK_EditAccount error: {0}", ex.ToString());
             }
         }
 
@@ -235,7 +235,7 @@ namespace VMS
                     {
                         foreach (eTabName _tabName in Enum.GetValues(typeof(eTabName)))
                         {
-                            if (!_tabName.Equals(eTabName.MainWindow) && !_tabName.Equals(eTabName.ViewSettings))
+                            if (!_tabName.Equals(eTabName.MainWindow) && !_tabName.Equals(eTabName.LiveView))
                             {
                                 chromeTabControl.RecoverTab(_tabName);
                             }
@@ -267,7 +267,7 @@ namespace VMS
                     {
                         foreach (eTabName _tabName in Enum.GetValues(typeof(eTabName)))
                         {
-                            if (!_tabName.Equals(eTabName.MainWindow) && !_tabName.Equals(eTabName.ViewSettings))
+                            if (!_tabName.Equals(eTabName.MainWindow) && !_tabName.Equals(eTabName.LiveView))
                             {
                                 chromeTabControl.LightGreyTab(_tabName);
                             }
@@ -277,7 +277,7 @@ namespace VMS
                     {
                         foreach (eTabName _tabName in Enum.GetValues(typeof(eTabName)))
                         {
-                            if (!_tabName.Equals(eTabName.MainWindow) && !_tabName.Equals(eTabName.ViewSettings))
+                            if (!_tabName.Equals(eTabName.MainWindow) && !_tabName.Equals(eTabName.LiveView))
                             {
                                 chromeTabControl.LightGreyTab(_tabName);
                             }

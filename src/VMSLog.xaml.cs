@@ -752,7 +752,7 @@ namespace VMS
         {
             // This uses the configured day count, unlike the fixed 7 days applied to combo pages,
             // so files can outlive their pages or the other way round.
-            DateTime expireDate = latestDate.Subtract(TimeSpan.FromDays(BaseConfig<VMSConfig>.Instance.LogExpiredTime));
+            DateTime expireDate = latestDate.Subtract(TimeSpan.FromDays((int)BaseConfig<VMSConfig>.Instance.LogExpiredTime));
             var files = Directory.GetFiles(BaseConfig<VMSConfig>.Instance.DefaultLogPath);
             foreach(string file in files)
             {

@@ -2717,7 +2717,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
                         PrePopUpSplit = st.CurrentSplit;
                     }
 
-                    st.SetSplit(VMS.eSpiltMode.split_1, this.nViewOrder);
+                    st.SetSplit(eSpiltMode.split_1, this.nViewOrder);
                 }
             }
             else
@@ -2730,7 +2730,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
 
                 st.ShowedView.SplitMode = this.PrePopUpSplit;
                 st.ShowedView.SplitSpanIndexBefore1 = 0;
-                st.ShowedView.SplitModeBefore1 = VMS.eSpiltMode.split_0;
+                st.ShowedView.SplitModeBefore1 = eSpiltMode.split_0;
                 st.ShowedView.SplitFirstIndexBefore1 = 0;
             }
         }
@@ -2940,8 +2940,8 @@ namespace VMS.CustomizeUtility.DisplayGrid
         private void AddOperatorLog(string name, string type, string ip, string viewGroup, string description)
         {
             VMS.ChromeTab.eTabName eTab = DisplayGridDragDrop.GetIsIntegrateWithView(this._displayGrid) ?
-                    VMS.ChromeTab.eTabName.TAB_DEVICE :
-                    VMS.ChromeTab.eTabName.TAB_LIVE;
+                    VMS.ChromeTab.eTabName.LiveView :
+                    VMS.ChromeTab.eTabName.Playback;
 
             VMSLog.Instance.AddOperatorLogItem(
                 eTab,

@@ -196,7 +196,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
                             this.splitToolbar.SetSplit(Spans, SV.SplitSpanIndexBefore1, SV.SplitModeBefore1, SV.SplitFirstIndexBefore1);
                             if (DeviceContent.Instance.MotionSetupExp.IsExpanded)
                             {
-                                if (dc.DewarpMode != CMSSDK.DEWARP_MODE.DEWARP_MODE_OFF || dc.IsDewarping)
+                                if (dc.DewarpMode != CMSSDK.DEWARP_MODE.DEWARP_MODE_NONE || dc.IsDewarping)
                                 {
                                     dc.MotionWindowCanvas.Children.Clear();
                                 }
@@ -358,7 +358,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
         private void InstantRecordBtn_Click(object sender, RoutedEventArgs e)
         {
             RecordManager.Instance.PushRecordTask(EnableInstantRecord ?
-                RecordManager.WorkingType.InstRecStart : RecordManager.WorkingType.InstRecStop);
+                RecordManager.WorkingType.StartInstant : RecordManager.WorkingType.StopInstant);
         }
 
         private void AudioBtn_Click(object sender, RoutedEventArgs e)
@@ -548,7 +548,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
             DisplayGridDragDrop.SetDraggedItemTemplate(splitGrid, (DataTemplate)this.FindResource("DraggedDisplayContentTemplate"));
             if (DisplayGridDragDrop.GetIsIntegrateWithView(this))
             {
-                ViewConfig.Instance.SetCurSelCamera(null, bEnableAudioAlways: false);
+                ViewConfig.Instance.SetCurSelCamera(null, false);
                 SetDisplayContentSelection(null);
                 ShowResizeAdorner(splitGrid.Children[0] as DisplayContent);
             }
@@ -764,7 +764,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
                     try
                     {
                         if (isAudioOn(uid) != bEnable)
-                            SiteManager.SendCommand(IntPtr.Zero, (int)COMMAND.SET_AUDIO, _ch, 4, uid, setAudioCallback, false);
+                            SiteManager.SendCommand(IntPtr.Zero, (int)COMMAND_TYPE.CMD_SET_AUDIO, _ch, 4, uid, setAudioCallback, false);
                     }
                     catch (Exception)
                     {
@@ -805,7 +805,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
             try
             {
                 if (isAudioOn(uid) == false)
-                    SiteManager.SendCommand(IntPtr.Zero, (int)COMMAND.SET_AUDIO, _ch, 4, uid, callback, false);
+                    SiteManager.SendCommand(IntPtr.Zero, (int)COMMAND_TYPE.CMD_SET_AUDIO, _ch, 4, uid, callback, false);
             }
             catch (Exception)
             {
@@ -868,7 +868,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
                     {
                         try
                         {
-                            SiteManager.SendCommand(IntPtr.Zero, (int)COMMAND.SET_AUDIO, _ch, 4, uid, setAudioCallback, false);
+                            SiteManager.SendCommand(IntPtr.Zero, (int)COMMAND_TYPE.CMD_SET_AUDIO, _ch, 4, uid, setAudioCallback, false);
                         }
                         catch (Exception)
                         {
@@ -883,7 +883,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
                     {
                         try
                         {
-                            RemotePbExpanderContent.SendCommand(IntPtr.Zero, (int)COMMAND.SET_AUDIO, _ch, 4, uid, RemotePbExpanderContent.cmdCallback, false);
+                            RemotePbExpanderContent.SendCommand(IntPtr.Zero, (int)COMMAND_TYPE.CMD_SET_AUDIO, _ch, 4, uid, RemotePbExpanderContent.cmdCallback, false);
                         }
                         catch (Exception)
                         {

@@ -287,7 +287,8 @@ namespace VMS.CustomizeUtility.DisplayGrid
                     rect.Opacity = 0.6;
                     // Zones marked NO stay NO and an activated one is not demoted; only the others
                     // become YES_NonActivated.
-                    if ((int)rect.Tag != (int)DisplayContent.MotionWindowStatus.NO
+                    if ((int)rect.Tag != (int)DisplayContent.MotionWindowStatus.NO_Activated
+                     && (int)rect.Tag != (int)DisplayContent.MotionWindowStatus.NO_NonActivated
                      && (int)rect.Tag != (int)DisplayContent.MotionWindowStatus.YES_Activated)
                     {
                         rect.Tag = DisplayContent.MotionWindowStatus.YES_NonActivated;

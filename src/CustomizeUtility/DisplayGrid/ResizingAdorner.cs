@@ -19,8 +19,8 @@ namespace VMS.CustomizeUtility.DisplayGrid
         // Resizing adorner uses Thumbs for visual elements.  
         // The Thumbs have built-in mouse input handling.
         private UIElement _adornedElement;
-        private VMS.DisplayGrid dg;
-        private VMS.DisplayContent dc;
+        private DisplayGrid dg;
+        private DisplayContent dc;
         private AdornerLayer _adornerLayer = null;
         private VisualCollection _visualChildren = null;
         private Thumb _left = null;
@@ -42,7 +42,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
         private double _rightOffset;
         private double _bottomOffset;
 
-        public VMS.DisplayContent DC
+        public DisplayContent DC
         {
             get { return this.dc; }
         }
@@ -52,7 +52,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
         /// layer is found, so the element must already sit under an AdornerDecorator, such as a
         /// window's.
         /// </summary>
-        public ResizingAdorner(UIElement adornedElement, VMS.DisplayGrid dg, VMS.DisplayContent dc) : base(adornedElement)
+        public ResizingAdorner(UIElement adornedElement, DisplayGrid dg, DisplayContent dc) : base(adornedElement)
         {
             _visualChildren = new VisualCollection(this);
             _adornedElement = adornedElement;

@@ -83,7 +83,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
 
             // This is outside the null checks, so splitTools and its displayGrid must be set
             // whenever this property changes.
-            splitTools.displayGrid.WarningAudioPlay();
+            splitTools.displayGrid.WarningAudioPlay(false);
         }
 
         public View ShowedView
@@ -1470,7 +1470,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
 
             // With no active playback only the layout moves. Otherwise the render targets are
             // moved and the layout stays the same.
-            if (pbMode == PbMode.PbNull)
+            if (pbMode == PbMode.Default)
             {
                 SetSplit(_currentSplit, firstIndex);
             }
@@ -1675,7 +1675,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
         {
             // The log goes to the Live tab when the grid is bound to a view, and to Playback
             // otherwise.
-            eTabName tabName = DisplayGridDragDrop.GetIsIntegrateWithView(displayGrid) ? eTabName.eTabNameLive : eTabName.eTabNamePlayback;
+            eTabName tabName = DisplayGridDragDrop.GetIsIntegrateWithView(displayGrid) ? eTabName.LiveView : eTabName.Playback;
             VMSLog.Instance.AddOperatorLogItem(tabName, name, type, description, false, "--");
         }
         #endregion

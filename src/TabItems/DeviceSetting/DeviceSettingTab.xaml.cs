@@ -159,7 +159,7 @@ namespace VMS.TabItems.DeviceSetting
                         eType = (CMSSDK.DeviceType)connectSite.iDeviceType,
                         sIP = connectSite.sIP,
                         nPort = connectSite.iHttpPort,
-                        MAC = connectSite.sMAC,
+                        sMAC = connectSite.sMAC,
                         sModel = connectSite.sModelName,
                         sUsername = connectSite.sAccount,
                         sPassword = connectSite.sPassword,
@@ -536,7 +536,7 @@ namespace VMS.TabItems.DeviceSetting
                         return;
                     }
                     break;
-                case (int)DeviceTypeForFilter.IPCam:
+                case (int)DeviceTypeForFilter.IPcam:
                     if (stDevice.Type != CMSSDK.DeviceType.IPcam)
                     {
                         return;
@@ -1087,7 +1087,7 @@ namespace VMS.TabItems.DeviceSetting
             SiteList.Clear();
             ViewConfig.Instance.ShowedView.CustomStartCamInterval.ForEach(x => x = 0);
             ViewConfig.Instance.ShowedView.BrowseStartCamInterval.ForEach(x => x = 0);
-            if (ViewConfig.Instance.pDisPlayGrid.SplitSpanModeCombo.SelectedIndex == (int)DISPLAY_MODE.DISPLAY_MODE_BROWSE)
+            if (ViewConfig.Instance.pDisPlayGrid.SplitSpanModeCombo.SelectedIndex == (int)VMS.CustomizeUtility.DisplayGrid.DisplayGrid.LayoutMode.Browse)
             {
                 ViewConfig.Instance.ShowedView.BrowseModeClearAll();
             }
@@ -1635,7 +1635,7 @@ namespace VMS.TabItems.DeviceSetting
             // `GetNVRJSONCallback` when the dialog finishes.
             if (SelectedInfo.IsSelected)
             {
-                SelectedDeviceItem.IsDisabled = true;
+                SelectedInfo.IsDisabled = true;
                 GCHandle gch = GCHandle.Alloc(SelectedInfo);
                 IntPtr var = (IntPtr)gch;
                 try
@@ -1681,7 +1681,7 @@ namespace VMS.TabItems.DeviceSetting
 
             if (SelectedInfo.IsSelected)
             {
-                SelectedDeviceItem.IsDisabled = true;
+                SelectedInfo.IsDisabled = true;
                 GCHandle gch = GCHandle.Alloc(SelectedInfo);
                 IntPtr var = (IntPtr)gch;
                 try

@@ -330,7 +330,7 @@ namespace VMS.TabItems.LiveView
 
                     OnPropertyChanged(e.PropertyName);
                     ToolTip = string.Format("{0} ( {1} )", ChannelName, this.pParent.sIP);
-                    OnPropertyChanged("Tooltip");
+                    OnPropertyChanged("ToolTip");
                     break;
                 case "CameraModelName":
                     this.CameraModelName = pChannelInfo.CameraModelName;
@@ -354,7 +354,7 @@ namespace VMS.TabItems.LiveView
                     break;
                 case "sIP":
                     ToolTip = string.Format("{0} ( {1} )", ChannelName, this.pParent.sIP);
-                    OnPropertyChanged("Tooltip");
+                    OnPropertyChanged("ToolTip");
                     break;
                 case "CamType":
                     if (CamType != pChannelInfo.CamType)

@@ -305,12 +305,12 @@ namespace VMS.TabItems.LiveView
         /// </summary>
         public DispatcherTimer showConfigTimer = new DispatcherTimer();
 
-        private Dictionary<CustomizeUtility.DEVICE_WINDOW_TYPE, Expander> dictDeviceWindow = new Dictionary<CustomizeUtility.DEVICE_WINDOW_TYPE, Expander>();
+        private Dictionary<DEVICE_WINDOW_TYPE, Expander> dictDeviceWindow = new Dictionary<DEVICE_WINDOW_TYPE, Expander>();
         /// <summary>
         /// Remembers, per window type, whether that window was last expanded; AddWindow restores
         /// it.
         /// </summary>
-        public Dictionary<CustomizeUtility.DEVICE_WINDOW_TYPE, /*IsExpanded*/bool> DefaultExpanderStatus = new Dictionary<CustomizeUtility.DEVICE_WINDOW_TYPE, bool>();
+        public Dictionary<DEVICE_WINDOW_TYPE, /*IsExpanded*/bool> DefaultExpanderStatus = new Dictionary<DEVICE_WINDOW_TYPE, bool>();
         public string[] Device_Window_Key = new string[] { "DeviceContentStr", "View_ManagementStr", "Dome_ControlStr", "Camera_InfoStr" };
         /// <summary>
         /// Stream mode options of VideoFormat.
@@ -379,7 +379,7 @@ namespace VMS.TabItems.LiveView
             InitializeComponent();
 
             // Every window type starts collapsed until the user expands it.
-            foreach (CustomizeUtility.DEVICE_WINDOW_TYPE item in Enum.GetValues(typeof(CustomizeUtility.DEVICE_WINDOW_TYPE)))
+            foreach (DEVICE_WINDOW_TYPE item in Enum.GetValues(typeof(DEVICE_WINDOW_TYPE)))
             {
                 DefaultExpanderStatus[item] = false;
             }
@@ -497,11 +497,11 @@ namespace VMS.TabItems.LiveView
         #endregion // View management
 
         #region Device Windows API
-        public void AddWindow(CustomizeUtility.DEVICE_WINDOW_TYPE wtType)
+        public void AddWindow(DEVICE_WINDOW_TYPE wtType)
         {
             // Each window type is added once. DeviceContent and ViewList are never created as
             // floating windows here.
-            if (dictDeviceWindow.ContainsKey(wtType) || wtType == CustomizeUtility.DEVICE_WINDOW_TYPE.DeviceContent || wtType == CustomizeUtility.DEVICE_WINDOW_TYPE.ViewList)
+            if (dictDeviceWindow.ContainsKey(wtType) || wtType == DEVICE_WINDOW_TYPE.DeviceList || wtType == DEVICE_WINDOW_TYPE.ViewList)
                 return;
 
             CustomizeExpander custExp = new CustomizeExpander();
@@ -509,7 +509,7 @@ namespace VMS.TabItems.LiveView
             custExp.Tag = wtType;
             custExp.TitleSize = 26;
             // The camera info window is 40 units taller than the others: 236 + 40 = 276.
-            custExp.Height = cnExpandedConstHright + (wtType == CustomizeUtility.DEVICE_WINDOW_TYPE.CamInfo ? 40 : 0);
+            custExp.Height = cnExpandedConstHright + (wtType == DEVICE_WINDOW_TYPE.CamInfo ? 40 : 0);
             custExp.Style = FindResource("ExpanderToWindowStyle") as Style;
             custExp.Expanded += ExpandedOrCollapsed;
             custExp.Collapsed += ExpandedOrCollapsed;
@@ -535,12 +535,12 @@ namespace VMS.TabItems.LiveView
             custExp.Header = dp;
             switch (wtType)
             {
-                case CustomizeUtility.DEVICE_WINDOW_TYPE.DomeControl:
+                case DEVICE_WINDOW_TYPE.DomeControl:
                     DomeControlDlg domePanel = new DomeControlDlg();
                     domePanel.SetBinding(DomeControlDlg.SelectedCameraProperty, new Binding("SelectedCamera") { Source = ViewConfig.Instance });
                     custExp.Content = domePanel;
                     break;
-                case CustomizeUtility.DEVICE_WINDOW_TYPE.CamInfo:
+                case DEVICE_WINDOW_TYPE.CamInfo:
                     CameraInfoDlg infoPanel = new CameraInfoDlg();
                     infoPanel.SetBinding(CameraInfoDlg.SelectedCameraProperty, new Binding("SelectedCamera") { Source = ViewConfig.Instance });
                     custExp.Content = infoPanel;
@@ -564,7 +564,7 @@ namespace VMS.TabItems.LiveView
                 return;
             }
             // Tag holds the enum value and is parsed from its name.
-            CustomizeUtility.DEVICE_WINDOW_TYPE wType = (CustomizeUtility.DEVICE_WINDOW_TYPE)Enum.Parse(typeof(CustomizeUtility.DEVICE_WINDOW_TYPE), exp.Tag.ToString());
+            DEVICE_WINDOW_TYPE wType = (DEVICE_WINDOW_TYPE)Enum.Parse(typeof(DEVICE_WINDOW_TYPE), exp.Tag.ToString());
             DefaultExpanderStatus[wType] = exp.IsExpanded;
         }
         #endregion // Device Windows API
@@ -1433,10 +1433,10 @@ namespace VMS.TabItems.LiveView
 
             // With dewarping, or in a non-normal view mode, motion windows are drawn only in
             // single-split layout with a normal view.
-            if (dc.IsDewarping || dc.DewarpMode != DisplayContent.ImageViewMode.normal)
+            if (dc.IsDewarping || dc.DewarpMode != CMSSDK.DEWARP_MODE.DEWARP_MODE_NONE)
             {
                 if (ViewConfig.Instance.pDisPlayGrid.splitToolbar.CurrentSplit != eSpiltMode.split_1 ||
-                    (ViewConfig.Instance.pDisPlayGrid.splitToolbar.CurrentSplit == eSpiltMode.split_1 && dc.ViewMode != DisplayContent.ImageViewMode.normal))
+                    (ViewConfig.Instance.pDisPlayGrid.splitToolbar.CurrentSplit == eSpiltMode.split_1 && dc.ViewMode != CMSSDK.VIEW_MODE.VIEW_MODE_NORMAL))
                 {
                     return;
                 }

@@ -103,11 +103,11 @@ namespace VMS.TabItems.LiveView
 
             if (SelectedCamera == null || SelectedCamera.CamType == CMSSDK.CAMERA_TYPE.NoConnectCamera)
             {
-                SetDomeUI(CMSSDK.DomeType.P_T, CMSSDK.DeviceType.IPcam);
+                SetDomeUI(CMSSDK.DomeType.P_T_cam, CMSSDK.DeviceType.IPcam);
             }
             else
             {
-                SetDomeUI(CMSSDK.DomeType.P_T, SiteManager.GetSitefromUID((SelectedCamera.nSiteUID)).eType);
+                SetDomeUI(CMSSDK.DomeType.P_T_cam, SiteManager.GetSitefromUID((SelectedCamera.nSiteUID)).eType);
             }
         }
 
@@ -164,7 +164,7 @@ namespace VMS.TabItems.LiveView
             }
             else if (pSiteInfo.eType != CMSSDK.DeviceType.ONVIF)
             {
-                if ((pSiteInfo.eType == CMSSDK.DeviceType.NVR && pSiteInfo.nvrType == CMSSDK.NVR_SERVER_TYPE.NVR) || pSiteInfo.eType == CMSSDK.DeviceType.DVR)
+                if ((pSiteInfo.eType == CMSSDK.DeviceType.NVR && pSiteInfo.nvrType == CMSSDK.NVRType.OLD_NVR) || pSiteInfo.eType == CMSSDK.DeviceType.DVR)
                 {
                     if (SelectedCamera.CamType == CMSSDK.CAMERA_TYPE.IPCamera)
                         DomeControlContent.IsEnabled = pSiteInfo.IsConnected;
@@ -573,9 +573,9 @@ namespace VMS.TabItems.LiveView
             m_bMouseDown = false;
 
             string sTip = (string)FindResource("StopPanTiltStr");
-            m_stDomeCtrl.iDomeControlID = (int)CMSSDK.DOME_CONTROL_ID.DOME_STOP;
+            m_stDomeCtrl.iDomeControlID = (int)CMSSDK.DOME_CONTROL_ID.PAN_TILT_STOP;
             // The stop must match the action started. Focus, zoom and iris each have their own
-            // stop ID, and anything else gets DOME_STOP.
+            // stop ID, and anything else gets PAN_TILT_STOP.
             switch (m_eCtrlID)
             {
                 case CMSSDK.DOME_CONTROL_ID.FOCUS_FAR:
@@ -614,7 +614,7 @@ namespace VMS.TabItems.LiveView
             // Setting m_bMouseDown here means the next DomeControlMouseUp sends a stop for
             // whatever m_eCtrlID last held.
             m_bMouseDown = true;
-            m_stDomeCtrl.iDomeControlID = (int)CMSSDK.DOME_CONTROL_ID.AUTO_FOCUS_ON;
+            m_stDomeCtrl.iDomeControlID = (int)CMSSDK.DOME_CONTROL_ID.AUTO_FOCUS;
             Marshal.StructureToPtr(m_stDomeCtrl, ptrDomeControl, true);
             try
             {

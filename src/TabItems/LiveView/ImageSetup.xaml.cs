@@ -23,8 +23,8 @@ namespace VMS.TabItems.LiveView
                 if (info != null)
                 {
                     // These two values are read but not used here.
-                    int indexLWhiteBalance = DeviceContent.Instance.DeviceConfig.L_WhiteBalance;
-                    int indexWhiteBalance = DeviceContent.Instance.DeviceConfig.WhiteBalance;
+                    string indexLWhiteBalance = DeviceContent.Instance.DeviceConfig.L_WhiteBalance;
+                    string indexWhiteBalance = DeviceContent.Instance.DeviceConfig.WhiteBalance;
                     if (WhiteBalanceCBox.SelectedItem == null)
                         return;
                     string WhiteBalancetemp = WhiteBalanceCBox.SelectedItem.ToString();

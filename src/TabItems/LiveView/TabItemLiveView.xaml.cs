@@ -9,7 +9,6 @@ using VMS.CustomizeUtility.DisplayGrid;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Runtime.InteropServices;
-using VMS.Formats.H264;
 using System.Windows.Shapes;
 using System.Security.Principal;
 using System.Security.AccessControl;
@@ -47,7 +46,7 @@ namespace VMS.TabItems.LiveView
     {
         #region DLL of ipcamera
         [System.Runtime.InteropServices.DllImport("CMSSDK.dll")]
-        private static extern IntPtr GetIPCamConfig(int uid);
+        private static extern IntPtr GetIPCamConfig(int uid, int ch);
         [System.Runtime.InteropServices.DllImport("CMSSDK.dll")]
         private static extern int SetIPCamConfig(int uid, int ch, ref CMSSDK.stIPCamconfig config_new);
         #endregion DLL of ipcamera

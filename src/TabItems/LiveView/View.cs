@@ -2228,7 +2228,7 @@ namespace VMS.TabItems.LiveView
                 return false;
 
             List<SplitSpan> ssp = null;
-            if (dc._currentType == DisplayContent.eDisplayType.LiveView)
+            if (dc._currentType == CMSSDK.VIEW_PLAY_TYPE.VIEW_LIVE)
                 ssp = this.CurrentSpans;
             else
             {

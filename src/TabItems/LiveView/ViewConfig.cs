@@ -408,7 +408,7 @@ namespace VMS.TabItems.LiveView
 
             ShowedView.ChangeSiteStatus(siteUid, bPbPlaying);
             if (pDisPlayGrid!=null && pDisPlayGrid.SelectedDisplayContent!=null)
-                pDisPlayGrid.PlayAudio(pDisPlayGrid.SelectedDisplayContent);
+                pDisPlayGrid.PlayAudio(pDisPlayGrid.SelectedDisplayContent, null);
         }
 
         /*Set by Site and nChIdx*/

@@ -1053,7 +1053,7 @@ namespace VMS.TabItems.LiveView
                         mtree.TreeChildren.Add(temp);
                         if (!mtree.IsGoogleMap)
                         {
-                            mtree.AddIcon(temp);
+                            mtree.AddIcon(temp, true, false, false, false);
                         }
                         ShowIcons(mtree);
                     }
@@ -1066,7 +1066,7 @@ namespace VMS.TabItems.LiveView
                 mt.TreeChildren.Add(temp);
                 if (!mt.IsGoogleMap)
                 {
-                    mt.AddIcon(temp);
+                    mt.AddIcon(temp, true, false, false, false);
                 }
                 ShowIcons(mt);
             }

@@ -82,7 +82,7 @@ namespace VMS.TabItems.LoginPage
             p.IsOpen = false;
             // A non-administrator session is switched to userList[0] before the login window
             // opens, so this expects userList to hold at least one entry.
-            if (UserManagement.Instance.CurrentAccount._Type != eAccountType.Administrator)
+            if (UserManagement.Instance.CurrentAccount._Type != UserType.Admin)
             {
                 UserManagement.Instance.Login_ThisAccount(UserManagement.Instance.userList[0]);
             }

@@ -196,7 +196,7 @@ namespace VMS.TabItems.Playback {
                 this._bookmarks.Add(newBookmark);
                 this.BookmarkListView.SelectedItem = newBookmark;
 
-                var eventType = this.bIsEvent ? PbType.PbEvent : PbType.PbNormal;
+                var eventType = this.bIsEvent ? PbType.Event : PbType.Playback;
                 switch (this.pbMode) {
                     case PbMode.RemotePbMode:
                         TabItemPlayback.Instance.PrintOperatorLog(

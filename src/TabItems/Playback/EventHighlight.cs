@@ -210,10 +210,10 @@ namespace VMS.TabItems.Playback
                     case GetDataAction.direct:
                         p_channelstate = new ulong[3 * numIntervals];
                         int iUid = RemotePbExpanderContent.Instance.GetSiteUid();
-                        SiteInfo si = CMSSDK.SiteManager.GetSitefromUID(iUid);
+                        SiteInfo si = SiteManager.GetSitefromUID(iUid);
                         // For DVRs and NET_DVR-type NVRs, the end time passed in is one less than
                         // endTime. The prior path always passes endTime as given.
-                        if (si.eType == CMSSDK.DeviceType.DVR || (si.eType == CMSSDK.DeviceType.NVR && si.nvrType == CMSSDK.NVRTYPE.NET_DVR))
+                        if (si.eType == CMSSDK.DeviceType.DVR || (si.eType == CMSSDK.DeviceType.NVR && si.nvrType == CMSSDK.NVRType.OLD_NVR))
                             EventHighlight.GetRemoteNVRPlaybackChannelState(iUid, startTime, endTime - 1, numIntervals, p_channelstate);
                         else
                             EventHighlight.GetRemoteNVRPlaybackChannelState(iUid, startTime, endTime, numIntervals, p_channelstate);

@@ -279,7 +279,7 @@ namespace VMS.TabItems.Playback
                 var site = SiteManager.GetSitefromUID(siteid);
                 // DVR and type I NVR sites get AVI alone at index 0; everything else gets five
                 // formats with AVI at index 1.
-                if(site.eType == DeviceType.DVR || (site.eType == DeviceType.NVR && site.nvrType == device_nvr_type.DEVICE_NVR_TYPE_I))
+                if(site.eType == DeviceType.DVR || (site.eType == DeviceType.NVR && site.nvrType == NVRType.OLD_NVR))
                 {
                     if(ExportFormtCb.ToString() != "EXPORT_FORMAT_AVI")
                     {

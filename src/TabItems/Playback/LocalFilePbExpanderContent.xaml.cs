@@ -183,7 +183,7 @@ namespace VMS.TabItems.Playback
                         // Spans of three seconds or less are not listed.
                         if ((endTime - startTime).TotalSeconds > 3)
                         {
-                            LocalFilePbListViewItem item = new LocalFilePbListViewItem(filename, PathStr, startTime, endTime, -1, CamStr, SiteStr, StartTriggerTime, EndTriggerTime);
+                            LocalFilePbListViewItem item = new LocalFilePbListViewItem(filename, PathStr, startTime, endTime, -1, CamStr, SiteStr, (long)StartTriggerTime, (long)EndTriggerTime);
 
                             localFilePbStackPanel.LocalFilePbListView.Items.Add(item);
                             tabItemPlayback.PlaybackDisplayGrid.ListView.FilePbListView.Items.Add(item);

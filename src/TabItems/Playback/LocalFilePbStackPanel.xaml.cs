@@ -131,7 +131,7 @@ namespace VMS.TabItems.Playback
 			if (bIsPlaying == true)
 			{
 				bDoStopping = true;
-				foreach (var item in tabItemPlayback.PlaybackDisplayGrid.splitToolbar.GetDisplayContentList())
+				foreach (DisplayContent item in tabItemPlayback.PlaybackDisplayGrid.splitToolbar.GetDisplayContentList())
 				{
 					if (item.IsChInfoValid)
 					{
@@ -172,7 +172,7 @@ namespace VMS.TabItems.Playback
 				tabItemPlayback.bPaused = true;
 				LocalFilePbPlayBtn.IsChecked = false;
 			}
-			foreach (var item in tabItemPlayback.PlaybackDisplayGrid.splitToolbar.GetDisplayContentList())
+			foreach (DisplayContent item in tabItemPlayback.PlaybackDisplayGrid.splitToolbar.GetDisplayContentList())
 			{
 				if (item.IsChInfoValid)
 				{
@@ -1281,7 +1281,7 @@ namespace VMS.TabItems.Playback
 				LocalCameraData tempData = new LocalCameraData();
 				int iTempIndex = i;
 				Dictionary<int, VMS.TabItems.LiveView.ChannelStreamInfo> tempChSetDict = new Dictionary<int, VMS.TabItems.LiveView.ChannelStreamInfo>();
-				tempChSetDict.Add(i, new VMS.TabItems.LiveView.ChannelStreamInfo(CMSSDK.STREAM_TYPE.STREAM_MAIN));
+				tempChSetDict.Add(i, new VMS.TabItems.LiveView.ChannelStreamInfo(CMSSDK.STREAM_TYPE.STREAM_MAIN, 1));
 				tempData.ViewType = CMSSDK.VIEW_PLAY_TYPE.VIEW_LOCAL_FILE_PB;
 				tempData.Info = siteInfo;
 

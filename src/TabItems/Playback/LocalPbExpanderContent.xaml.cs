@@ -1377,7 +1377,7 @@ namespace VMS.TabItems.Playback
                 stEventFilter.lEndTime = tabItemPlayback.ConvertToUnixTimestamp((DateTime)EventSearchByEndDatePicker.Value);
             }
             else
-                stEventFilter.bChannelFilterEnable = false;
+                stEventFilter.bTimeFilterEnable = false;
 
             if (SearchByTypeCheckBox.IsChecked == true)
             {

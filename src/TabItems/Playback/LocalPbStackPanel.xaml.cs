@@ -77,7 +77,7 @@ namespace VMS.TabItems.Playback
         public static extern int GetRealChannelLocalPB(int streamingIndx);
 
         [DllImport("CMSSDK.dll")]
-        public static extern void GetPBChannelState(long startTime, long endTime, int num, ulong[] channelstate);
+        public static extern bool GetPBChannelState(long startTime, long endTime, int num, ulong[] channelstate);
 
         [DllImport("CMSSDK.dll")]
         public static extern void ConfigureLocalPbDecoders();

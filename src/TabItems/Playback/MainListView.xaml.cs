@@ -85,7 +85,7 @@ namespace VMS.TabItems.Playback
         private void EventPreviousPagetBtn_Click(object sender, RoutedEventArgs e)
         {
             // Only REMOTE_PB pages the remote panel; every other mode pages the local event list.
-            if (TabItemPlayback.Instance.currentPbMode == TabItemPlayback.PB_MODE.REMOTE_PB)
+            if (TabItemPlayback.Instance.currentPbMode == PbMode.RemotePbMode)
             {
                 RemotePbStackPanel.Instance.EventPreviousPagetBtn_Click(sender, null);
             }
@@ -97,7 +97,7 @@ namespace VMS.TabItems.Playback
 
         private void EventNextPageBtn_Click(object sender, RoutedEventArgs e)
         {
-            if (TabItemPlayback.Instance.currentPbMode == TabItemPlayback.PB_MODE.REMOTE_PB)
+            if (TabItemPlayback.Instance.currentPbMode == PbMode.RemotePbMode)
             {
                 RemotePbStackPanel.Instance.EventNextPageBtn_Click(sender, null);
             }

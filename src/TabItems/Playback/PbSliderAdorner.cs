@@ -61,7 +61,7 @@ namespace VMS.TabItems.Playback
 
 			Rect rect = new Rect( AdornedElement.DesiredSize );
 
-			if( PbType.Normal == _pbType )
+			if( PbType.Playback == _pbType )
 			{
 				brush = new SolidColorBrush( Colors.Yellow );
 			}
@@ -120,7 +120,7 @@ namespace VMS.TabItems.Playback
 				double pbLineTime = ( ( searchEndTime - searchStartTime ) * _zoomRatio );
 				double pbLineLength = pbLineTime / PB_SLIDER_SECONDS * pbSliderLength;
 
-				if( PbType.Normal == _pbType )
+				if( PbType.Playback == _pbType )
 				{
 					Point startPoint = new Point( pbStart, centerY );
 					Point endPoint = new Point( pbStart + pbLineLength, centerY );
@@ -146,7 +146,7 @@ namespace VMS.TabItems.Playback
 
 			Rect rect = new Rect( AdornedElement.DesiredSize );
 
-			if( PbType.Normal == _pbType )
+			if( PbType.Playback == _pbType )
 			{
 				brush = new SolidColorBrush( Colors.Yellow );
 			}
@@ -192,7 +192,7 @@ namespace VMS.TabItems.Playback
 				double pbLineTime = ( ( searchEndTime - searchStartTime ) * _zoomRatio );
 				double pbLineLength = pbLineTime / PB_SLIDER_SECONDS * pbSliderLength;
 
-				if( PbType.Normal == _pbType )
+				if( PbType.Playback == _pbType )
 				{
 					Point startPoint = new Point( pbStart, centerY );
 					Point endPoint = new Point( pbStart - pbLineLength, centerY );
@@ -218,7 +218,7 @@ namespace VMS.TabItems.Playback
 
 			Rect rect = new Rect( AdornedElement.DesiredSize );
 
-			if( PbType.Normal == _pbType )
+			if( PbType.Playback == _pbType )
 			{
 				brush = new SolidColorBrush( Colors.Yellow );
 			}
@@ -264,7 +264,7 @@ namespace VMS.TabItems.Playback
 				double pbLineTime = ( ( searchEndTime - searchStartTime ) * _zoomRatio );
 				double pbLineLength = pbLineTime / PB_SLIDER_SECONDS * pbSliderLength;
 
-				if( PbType.Normal == _pbType )
+				if( PbType.Playback == _pbType )
 				{
 					Point startPoint = new Point( pbStart, centerY );
 					Point endPoint = new Point( pbStart + pbLineLength, centerY );

@@ -421,7 +421,7 @@ namespace VMS.TabItems.Playback
 
                 // Nothing is allocated here; Marshal.FreeHGlobal does nothing with IntPtr.Zero.
                 IntPtr pData = IntPtr.Zero;
-                try { SendCommand(IntPtr.Zero, (int)CMSSDK.COMMAND_TYPE.CMD_END_PLAYBACK, pData, iDataLen, uid, null, false); }
+                try { SendCommand(IntPtr.Zero, (int)CMSSDK.COMMAND_TYPE.CMD_RETURN_LIVE, pData, iDataLen, uid, null, false); }
                 catch (Exception e) { Console.WriteLine(" RemotePbExpanderContent.SendCommand Exception"); }
                 finally { Marshal.FreeHGlobal(pData); }
             }
@@ -669,7 +669,7 @@ namespace VMS.TabItems.Playback
             RemotePbCalendar.IsEnabled = false;
             MainPanel.IsEnabled = false;
             bShowingLoadAni = true;
-            if (tabItemPlayback.currentPbMode == PbMode.RemoteNormalMode)
+            if (tabItemPlayback.currentPbMode == PbMode.RemotePbMode)
             {
                 SetLoadingVisibility(Visibility.Visible);
             }
@@ -864,7 +864,7 @@ namespace VMS.TabItems.Playback
 
         public void RemotePbCalendar_SelectedDatesChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (tabItemPlayback != null && PbTypeToggleSwitch.IsChecked == true && oldSiteItem != null && oldSiteItem.GetSiteInfo().IsConnected && tabItemPlayback.currentPbMode == PbMode.RemoteNormalMode)
+            if (tabItemPlayback != null && PbTypeToggleSwitch.IsChecked == true && oldSiteItem != null && oldSiteItem.GetSiteInfo().IsConnected && tabItemPlayback.currentPbMode == PbMode.RemotePbMode)
             {
                 ClearAdorners();
                 DrawTickTimeText_remote();

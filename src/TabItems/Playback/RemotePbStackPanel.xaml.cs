@@ -256,7 +256,7 @@ namespace VMS.TabItems.Playback
                 try
                 {
                     RemotePbExpanderContent.SendCommand(IntPtr.Zero, (int)COMMAND_TYPE.CMD_RETURN_LIVE,
-                    param_arr, param_len, uid, cmdCallback);
+                    param_arr, param_len, uid, cmdCallback, false);
                 }
                 catch (Exception)
                 {
@@ -875,7 +875,7 @@ namespace VMS.TabItems.Playback
                 try
                 {
                     RemotePbExpanderContent.SendCommand(IntPtr.Zero, (int)COMMAND_TYPE.CMD_PB_START,
-                    param_arr, param_len, SiteUid, cmdCallback);
+                    param_arr, param_len, SiteUid, cmdCallback, false);
                 }
                 catch (Exception)
                 {
@@ -1008,7 +1008,7 @@ namespace VMS.TabItems.Playback
             {
                 RemotePbExpanderContent.SendCommand(
                     ret_info, (int)COMMAND_TYPE.CMD_PB_CONTROL,
-                    param_arr, param_len, uid, cmdCallback);
+                    param_arr, param_len, uid, cmdCallback, false);
             }
             catch (Exception)
             {
@@ -1050,7 +1050,7 @@ namespace VMS.TabItems.Playback
             {
                 // DVRs and this NVR type cannot play slower than normal. Setting the value back to
                 // 0 raises this handler again, which then sends 0 instead.
-                if(s.eType == CMSSDK.DeviceType.DVR || (s.eType == CMSSDK.DeviceType.NVR && s.nvrType == NVRType.ACTI_NVR))
+                if(s.eType == CMSSDK.DeviceType.DVR || (s.eType == CMSSDK.DeviceType.NVR && s.nvrType == NVRType.OLD_NVR))
                 {
                     if (SpeedSlider.Value == -2 || SpeedSlider.Value == -1)
                     {
@@ -1075,7 +1075,7 @@ namespace VMS.TabItems.Playback
             try
             {
                 RemotePbExpanderContent.SendCommand(IntPtr.Zero, (int)COMMAND_TYPE.CMD_PB_SET_SPEED,
-                    param_arr, param_len, uid, cmdCallback);
+                    param_arr, param_len, uid, cmdCallback, false);
             }
             catch (Exception)
             {
@@ -1110,7 +1110,7 @@ namespace VMS.TabItems.Playback
             {
                 return;
             }
-            if (site.eType == DeviceType.NVR && site.nvrType == NVRType.ACTI_NVR || site.eType == DeviceType.DVR)
+            if (site.eType == DeviceType.NVR && site.nvrType == NVRType.OLD_NVR || site.eType == DeviceType.DVR)
             {
                 if (!bInTimeSelectState)
                 {
@@ -1712,7 +1712,7 @@ namespace VMS.TabItems.Playback
                 {
                     int uid = bChangeSite ? remotePbExpanderContent.GetPreSiteUid() : SiteUid;
                     SiteInfo s = SiteManager.GetSitefromUID(uid);
-                    if (s != null && s.IsConnected && tabItemPlayback.currentPbMode == CMSSDK.ModuleType.RemotePlayback_Normal)
+                    if (s != null && s.IsConnected && tabItemPlayback.currentPbMode == PbMode.RemotePbMode)
                     {
                         SetPbStream(false);
                         if(bChangeDecoder)
@@ -1784,7 +1784,7 @@ namespace VMS.TabItems.Playback
                         
                         // For DVRs and this NVR type the channel number comes from
                         // sSelectedListNVR, and the value is always 2 whatever setType is.
-                        if ((s.eType == DeviceType.NVR && s.nvrType == NVRType.ACTI_NVR) || s.eType == DeviceType.DVR)
+                        if ((s.eType == DeviceType.NVR && s.nvrType == NVRType.OLD_NVR) || s.eType == DeviceType.DVR)
                         {
                             chSet += string.Format("ch{0}={1}&", s.sSelectedListNVR[chidx] + 1, 2);
                         }
@@ -1817,7 +1817,7 @@ namespace VMS.TabItems.Playback
             try
             {
                 RemotePbExpanderContent.SendCommand(IntPtr.Zero, (int)COMMAND_TYPE.CMD_SET_VIDEO_CH,
-                    param_arr, param_len, uid, cmdCallback);
+                    param_arr, param_len, uid, cmdCallback, false);
             }
             catch (Exception)
             {
@@ -1915,7 +1915,7 @@ namespace VMS.TabItems.Playback
             {
                 // With auto stream, this NVR type shows a single-pane channel on the main stream
                 // and returns without setting the connected caption.
-                if (IsAutoMainStream(dc) && selectedSite.nvrType == NVRType.ACTI_NVR)
+                if (IsAutoMainStream(dc) && selectedSite.nvrType == NVRType.OLD_NVR)
                 {
                     dc.Play(uid, chIdx, STREAM_TYPE.STREAM_MAIN);
                     return;
@@ -1951,7 +1951,7 @@ namespace VMS.TabItems.Playback
             }
             else
             {
-                if ((s.eType == DeviceType.NVR && s.nvrType == NVRType.ACTI_NVR) || s.eType == DeviceType.DVR)
+                if ((s.eType == DeviceType.NVR && s.nvrType == NVRType.OLD_NVR) || s.eType == DeviceType.DVR)
                 {
                     s_4decoder += string.Format("ch{0}={1}&", s.sSelectedListNVR[chIdx] + 1, 2);
                 }
@@ -1967,7 +1967,7 @@ namespace VMS.TabItems.Playback
                 SetDecoderStreamType(uid, decoderStream_ptr, false);
                 // Only DVRs and this NVR type receive the per-channel on/off switch: 0 for
                 // STREAM_NONE, otherwise 1.
-                if ((s.eType == DeviceType.NVR && s.nvrType == NVRType.ACTI_NVR) || s.eType == DeviceType.DVR)
+                if ((s.eType == DeviceType.NVR && s.nvrType == NVRType.OLD_NVR) || s.eType == DeviceType.DVR)
                 {
                     SetDecoderOnOffByChannel(uid, chIdx, w8, false);
                 }

@@ -179,7 +179,7 @@ namespace VMS.TabItems.VMSConfig
                 string argument = "interface ip set address name=\"{0}\" {1} {2} {3} {4} 1";
                 object[] parameters = new object[5];
                 parameters[0] = NameArg;  // network card name
-                parameters[1] = (EnableAutoDNSCheckBox.IsChecked == true) ? "dhcp" : "static";  // static or dhcp
+                parameters[1] = (EnableDHCPCheckBox.IsChecked == true) ? "dhcp" : "static";  // static or dhcp
                 parameters[2] = IPAddressTextBox.GetIPAddress();                       // IP
                 parameters[3] = SubnetMaskTextBox.GetIPAddress();                      // subnet mask
                 parameters[4] = DefaultGatewayTextBox.GetIPAddress();                  // gateway address

@@ -550,7 +550,7 @@ namespace VMS.TabItems.VMSConfig
             cb.SelectedIndex = preIndex;
             UIFunctions.ChangeAddSplitpanelChildrenName();
             LocalPbExpanderContent.Instance.EventSearchByTypeCombo.ItemsSource = null;
-            var eventtype = Enum.GetNames(typeof(EventType));
+            var eventtype = Enum.GetNames(typeof(VMS.TabItems.Playback.EventType));
             List<ComboBoxItem> items = new List<ComboBoxItem>();
             for (int i = 0; i < eventtype.Length-1; i++)
             {
@@ -808,7 +808,7 @@ namespace VMS.TabItems.VMSConfig
 
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    if (cmdType == CMSSDK.REMOTE_ACCOUNT_SETUP.REMOTE_ACCOUNT_SETUP_ADD)
+                    if (cmdType == CMSSDK.REMOTE_ACCOUNT_SETUP.REMOTE_ACCOUNT_SETUP_NEW)
                     {
                         Instance.Change_AccountGridViewHeight(1);
                     }
