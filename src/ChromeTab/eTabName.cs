@@ -12,5 +12,6 @@ namespace VMS.ChromeTab
         Record,
         VMSConfig,
         VMSLog,
+        UserSetting,
     }
 }
