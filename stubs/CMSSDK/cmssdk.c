@@ -1,0 +1,1285 @@
+/* CMSSDK.dll stand-in: a plain stand-in for the device SDK behind VMS's [DllImport("CMSSDK.dll")],
+   written from the C# callers (every called entry point, stdcall, undecorated). No video: render
+   and decode calls store what they are given and draw nothing; archives, exports and conversions
+   report progress but write no files; no mail or DDNS is sent.
+
+   It keeps the state the calls set and answers from it: the site table, who is logged in, live
+   streams, accounts, record settings and the channels recording (a log of recorded spans in
+   memory, which local playback plays back), playback position and speed. Callbacks run on the
+   caller's thread when the call says it blocks (and SetRecordConfig's database check), else on a
+   thread of their own.
+
+   The devices it stands for are read from devices.txt beside the DLL, one device a line, fields
+   split by '|' ('#' starts a comment line):
+     address | port | account | password | type | channel titles | recorded spans
+   type: DVR, VSS, NVR, NVR-H (new-series NVR), IPcam or ONVIF.
+   channel titles: comma-separated; a title ending in '*' is a PTZ dome.
+   recorded spans: ';'-separated "DAY HH:MM-HH:MM [M|A|L]", DAY being YYYY-MM-DD or a day count
+   from today (0 today, -1 yesterday); every channel recorded the span; M, A or L marks it as
+   recorded on a motion, alarm or video-loss event starting at the span's start.
+   Times are local wall-clock seconds since 1970, as the C# reads them. */
+#include <windows.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <stddef.h>
+#include <stdint.h>
+
+#define API(t) __declspec(dllexport) t __stdcall
+#define CB __stdcall
+typedef long long i64;
+typedef unsigned long long u64;
+#define MAXCH 128
+#define SLOTS 192
+
+typedef void (CB *LOGIN_CB)(void *, int, BOOL, int, int, int, const char *, const char *, const char *);
+typedef void (CB *LOGOUT_CB)(void *, int, BOOL, int);
+typedef void (CB *LIVE_CB)(int, int);
+typedef void (CB *CMD_CB)(void *, int, int, BOOL, void *, int);
+typedef void (CB *REC_CB)(int, int);
+typedef void (CB *DB_CB)(int, const wchar_t *);
+typedef void (CB *ARC_CB)(int, int, int);
+typedef void (CB *LPB_CB)(void *, int, void *);
+typedef int (CB *LEV_CB)(void *, BOOL);
+typedef void (CB *DAYS_CB)(int *, int, int, int);
+typedef void (CB *MP4_CB)(void *, void *, int, int);
+typedef void (CB *AVI_CB)(void *, void *, int, int, void *);
+typedef void (CB *SNAP_CB)(const char *, void *, int);
+typedef void (CB *NVR_CB)(void *, int, void *);
+typedef void (CB *SEARCH_CB)(void *, void *);
+typedef void (CB *MAIL_CB)(void *, int);
+typedef void (CB *TOFF_CB)(i64);
+typedef void (CB *DDNS_CB)(BOOL, const char *);
+
+/* Interop records, laid out as the C# marshals them (bool = 4-byte BOOL, long = 8 bytes). */
+typedef struct { const char *name, *addr; int port, sport; const char *user, *pwd;
+                 int type, stype, proto, hseries, nlist; const int *list; } SiteIn;
+typedef struct { char name[64], addr[128]; unsigned w, h; int fmt; unsigned sw, sh; int sfmt;
+                 char model[64]; i64 time; unsigned mbps, sbps; double mloss, sloss;
+                 BOOL motion, alarm, cross, vloss; unsigned mval; int mthr; } ChInfo;
+typedef struct { char model[64], proj[64], name[64], ip[16]; int port; char dns[16], mac[24]; int nch; } DevInfo;
+typedef struct { void *ev, *th; BOOL keep; int wait; SEARCH_CB cb; } SearchParam;
+typedef struct { char acct[16]; int sub, main; char host[32], mac[32]; int port; char model[16], mname[32];
+                 int idx; char pwd[32], proto[16]; int rtsp; char title[32]; int ich; } NvrCh;
+typedef struct { char acct[32], pwd[32]; BOOL dev, ptz, pb, setup; int type; } User;
+typedef struct { int serial; i64 t; int ch, play, type; } Ev;
+typedef struct { int count; Ev ev[200]; i64 s, e; int ch, type; } EvList;
+typedef struct { int page; BOOL filter; i64 s, e; int type, ch; } EvQuery;
+typedef struct { int min[18432], day[31]; } Calendar;
+typedef struct { i64 s, e; BOOL dst; i64 dlt; } PbTime;
+typedef struct { int n; int *types; } Collect;
+typedef struct { BOOL live; char *set; } VideoCh;
+typedef struct { int ch, pos; char *name; } DomeStr;
+typedef struct { i64 s, e; int dir; double speed; } PbStart;
+typedef struct { BOOL fwd; int speed; } PbSpeed;
+typedef struct { int circ, ctype, cbytes, cpct, pre, dur, life; } RecCfg;
+typedef struct { BOOL tf, cf, yf; i64 s, e; int ch, type, dev, first, last; BOOL total; } EvFilter;
+typedef struct { int count; void *list; } LocalEvList;
+typedef struct { int cms, grp; i64 s, e, pos; int fwd; } LocalPb;
+typedef struct { int uid, type, ch, cms, grp; i64 s, e; int port, fwd; char *site, *ip; } LocalEv;
+typedef struct { int uid, nch, ch, type; char *title, *site; } EvStart;
+typedef struct { BOOL force; int type; } PbFinish;
+typedef struct { char *path; i64 now, s, e; int ch; } ArcParam;
+typedef struct { char *path; int ch, idx; i64 t; } ArcEvParam;
+typedef struct { wchar_t *subject, *msg, *port, *acct, *pwd, *server, *mail; BOOL ssl; } MailInfo;
+
+_Static_assert(sizeof(SiteIn) == 48 && sizeof(ChInfo) == 336 && sizeof(DevInfo) == 256, "layout");
+_Static_assert(sizeof(SearchParam) == 20 && sizeof(NvrCh) == 232 && sizeof(User) == 84, "layout");
+_Static_assert(sizeof(EvList) == 6432 && offsetof(EvList, s) == 6408 && sizeof(EvQuery) == 32, "layout");
+_Static_assert(sizeof(PbTime) == 32 && sizeof(PbStart) == 32 && sizeof(EvFilter) == 56, "layout");
+_Static_assert(sizeof(LocalPb) == 40 && sizeof(LocalEv) == 56 && sizeof(ArcParam) == 40, "layout");
+_Static_assert(sizeof(ArcEvParam) == 24 && sizeof(Calendar) == 73852 && sizeof(EvStart) == 24, "layout");
+
+/* Devices, sites and the rest of the state, guarded by one lock never held during a callback. */
+typedef struct { i64 s, e; int ev; } Span; /* ev: 0, or calendar bit 2 motion, 4 alarm, 8 loss */
+typedef struct { char addr[64], acct[32], pwd[32]; int port, type, hseries, nch, nspan;
+                 char title[MAXCH][32]; BOOL dome[MAXCH]; Span *span; } Dev;
+typedef struct { int uid, port, sport, type, proto, hseries, nsel, sel[MAXCH];
+                 char name[64], addr[64], user[32], pwd[32];
+                 Dev *dev; BOOL in, live, audio, arcing; char *vch, *dec;
+                 BOOL pb, pbpause; int pbdir, evpage; double pbrate, pbpos; i64 pbt0;
+                 int mode[MAXCH], open[MAXCH], recv[MAXCH], view[MAXCH], rst[MAXCH], rvt[MAXCH], rsz[MAXCH][2];
+                 BOOL inst[MAXCH], bps[MAXCH], play[MAXCH], lplay[MAXCH], onoff[MAXCH], dewarp;
+                 void *rcb[MAXCH]; unsigned char *ipcfg[MAXCH]; ChInfo ci[MAXCH]; } Site;
+typedef struct { int slot; i64 s, e; } Rec; /* a recorded span of a stream-server slot; e 0: open */
+
+static CRITICAL_SECTION cs;
+static char dir[MAX_PATH];
+static Dev *devs; static int ndevs = -1;
+static Site **sites; static int nsites;
+static User *users; static int nusers; static User lastuser;
+static Rec *recs; static int nrecs;
+static RecCfg reccfg; static REC_CB reccb; static DB_CB dbcb; static wchar_t **paths; static int npaths;
+static struct { BOOL on, pause, audio; int gen, type; double pos, speed; int dir; i64 s, e; LPB_CB cb; void *p; } lpb;
+static int exported[SLOTS], nexported, converting, aviconv, mp4conv, mailer, rtspport = 554, rtspauth;
+static i64 timeoff;
+static DDNS_CB ddnscb;
+static void *hooks[16]; /* remote-control and settings callbacks: kept, never fired (no remote side) */
+static SearchParam *searching;
+__declspec(dllimport) int __cdecl stream_server_get_uidch_map_ind(int ind, int *uid, int *ch);
+
+static void lock(void) { EnterCriticalSection(&cs); }
+static void unlock(void) { LeaveCriticalSection(&cs); }
+static char *dupstr(const char *s) { return strdup(s ? s : ""); }
+static void cpy(char *d, const char *s, size_t n) { size_t l = 0; for (; s && l < n - 1 && s[l]; l++) d[l] = s[l]; d[l] = 0; }
+
+/* Wall-clock time as local seconds since 1970 (days from civil date, no time zone). */
+static i64 days(int y, int m, int d)
+{
+    y -= m <= 2;
+    int era = (y >= 0 ? y : y - 399) / 400, yoe = y - era * 400;
+    int doy = (153 * (m + (m > 2 ? -3 : 9)) + 2) / 5 + d - 1;
+    return (i64)era * 146097 + yoe * 365 + yoe / 4 - yoe / 100 + doy - 719468;
+}
+static void civil(i64 z, int *y, int *m)
+{
+    z += 719468;
+    i64 era = (z >= 0 ? z : z - 146096) / 146097;
+    int doe = (int)(z - era * 146097), yoe = (doe - doe / 1460 + doe / 36524 - doe / 146096) / 365;
+    int doy = doe - (365 * yoe + yoe / 4 - yoe / 100), mp = (5 * doy + 2) / 153;
+    *m = mp < 10 ? mp + 3 : mp - 9;
+    *y = (int)(yoe + era * 400) + (*m <= 2);
+}
+static i64 now(void)
+{
+    SYSTEMTIME t;
+    GetLocalTime(&t);
+    return days(t.wYear, t.wMonth, t.wDay) * 86400 + t.wHour * 3600 + t.wMinute * 60 + t.wSecond;
+}
+static i64 dayof(i64 t) { return (t >= 0 ? t : t - 86399) / 86400 * 86400; }
+
+/* devices.txt */
+static char *trim(char *s)
+{
+    while (*s == ' ' || *s == '\t') s++;
+    char *e = s + strlen(s);
+    while (e > s && strchr(" \t\r\n", e[-1])) *--e = 0;
+    return s;
+}
+static void load(void)
+{
+    char path[MAX_PATH + 16], line[8192];
+    ndevs = 0;
+    snprintf(path, sizeof path, "%sdevices.txt", dir);
+    FILE *f = fopen(path, "r");
+    if (!f)
+        return;
+    static const char *types[] = { "DVR", "VSS", "NVR", "IPcam", "ONVIF", "NVR-H" };
+    while (fgets(line, sizeof line, f)) {
+        char *fld[7] = { 0 }, *p = line, *q;
+        int n = 0;
+        if (*trim(line) == '#' || !*trim(line))
+            continue;
+        while (n < 7 && p) {
+            q = strchr(p, '|');
+            if (q) *q++ = 0;
+            fld[n++] = trim(p);
+            p = q;
+        }
+        if (n < 5)
+            continue;
+        devs = realloc(devs, (ndevs + 1) * sizeof *devs);
+        Dev *d = memset(&devs[ndevs++], 0, sizeof *devs);
+        cpy(d->addr, fld[0], sizeof d->addr), cpy(d->acct, fld[2], sizeof d->acct), cpy(d->pwd, fld[3], sizeof d->pwd);
+        d->port = atoi(fld[1]);
+        for (int i = 0; i < 6; i++)
+            if (!_stricmp(fld[4], types[i]))
+                d->type = i < 5 ? i + 1 : 3, d->hseries = i == 5;
+        for (p = fld[5] ? strtok(fld[5], ",") : NULL; p && d->nch < MAXCH; p = strtok(NULL, ",")) {
+            p = trim(p);
+            size_t l = strlen(p);
+            if ((d->dome[d->nch] = l && p[l - 1] == '*'))
+                p[l - 1] = 0;
+            cpy(d->title[d->nch++], trim(p), 32);
+        }
+        if (!d->nch)
+            strcpy(d->title[d->nch++], "CH1");
+        for (p = fld[6] ? strtok(fld[6], ";") : NULL; p; p = strtok(NULL, ";")) {
+            int y, mo, dd, h1, m1, h2, m2, k = 0;
+            i64 day;
+            if (sscanf(p, "%d-%d-%d %d:%d-%d:%d%n", &y, &mo, &dd, &h1, &m1, &h2, &m2, &k) == 7)
+                day = days(y, mo, dd) * 86400;
+            else if (sscanf(p, "%d %d:%d-%d:%d%n", &dd, &h1, &m1, &h2, &m2, &k) == 5)
+                day = dayof(now()) + dd * 86400LL;
+            else
+                continue;
+            char *ev = trim(p + k);
+            Span sp = { day + h1 * 3600 + m1 * 60, day + h2 * 3600 + m2 * 60,
+                        *ev == 'M' ? 2 : *ev == 'A' ? 4 : *ev == 'L' ? 8 : 0 };
+            if (sp.e <= sp.s)
+                continue;
+            d->span = realloc(d->span, (d->nspan + 1) * sizeof(Span));
+            d->span[d->nspan++] = sp;
+        }
+    }
+    fclose(f);
+}
+static Dev *dev_at(const char *addr, int port)
+{
+    if (ndevs < 0)
+        load();
+    for (int i = 0; i < ndevs; i++)
+        if (!strcmp(devs[i].addr, addr ? addr : "") && devs[i].port == port)
+            return &devs[i];
+    return NULL;
+}
+static Dev *dev_login(const char *addr, int port, const char *acct, const char *pwd)
+{
+    Dev *d = dev_at(addr, port);
+    return d && !strcmp(d->acct, acct ? acct : "") && !strcmp(d->pwd, pwd ? pwd : "") ? d : NULL;
+}
+
+/* Sites: a site's channel i is device channel sel[i] for recorders with a selection, else i. */
+static Site *site(int uid)
+{
+    for (int i = 0; i < nsites; i++)
+        if (sites[i]->uid == uid)
+            return sites[i];
+    return NULL;
+}
+static Site *on(int uid) { Site *s = site(uid); return s && s->in ? s : NULL; }
+static int nch(Site *s)
+{
+    int n = s->type <= 3 && s->nsel ? s->nsel : s->dev ? s->dev->nch : 0;
+    return n < MAXCH ? n : MAXCH;
+}
+static int devch(Site *s, int i) { return s->type <= 3 && i < s->nsel ? s->sel[i] : i; }
+static int span_in(Dev *d, i64 s, i64 e, int ev)
+{
+    for (int i = 0; d && i < d->nspan; i++)
+        if (d->span[i].s < e && d->span[i].e > s && (!ev || d->span[i].ev))
+            return 1;
+    return 0;
+}
+static void set_site(const SiteIn *in, int uid)
+{
+    Site *s = site(uid);
+    if (!s) {
+        sites = realloc(sites, (nsites + 1) * sizeof *sites);
+        s = sites[nsites++] = calloc(1, sizeof(Site));
+        s->uid = uid;
+    }
+    cpy(s->name, in->name, 64), cpy(s->addr, in->addr, 64), cpy(s->user, in->user, 32), cpy(s->pwd, in->pwd, 32);
+    s->port = in->port, s->sport = in->sport, s->type = in->type, s->proto = in->proto, s->hseries = in->hseries;
+    s->nsel = in->list && in->nlist > 0 ? (in->nlist < MAXCH ? in->nlist : MAXCH) : 0;
+    if (s->nsel)
+        memcpy(s->sel, in->list, s->nsel * sizeof(int));
+}
+
+/* Local recording: a channel records while its site is logged in, a record path is set and its
+   schedule says normal recording (mode 2) or an instant recording runs; spans go to recs. */
+static int slot_of(int uid, int ch)
+{
+    int u, c;
+    for (int i = 0; i < SLOTS; i++)
+        if (stream_server_get_uidch_map_ind(i, &u, &c) && u == uid && c == ch)
+            return i;
+    return -1;
+}
+static void rec_update(Site *s)
+{
+    i64 t = now();
+    for (int j = 0; j < MAXCH; j++) {
+        BOOL want = s->in && npaths && j < nch(s) && (s->mode[j] == 2 || s->inst[j]);
+        if (want && !s->open[j]) {
+            int slot = slot_of(s->uid, devch(s, j));
+            s->open[j] = -1;
+            if (slot >= 0) {
+                recs = realloc(recs, (nrecs + 1) * sizeof *recs);
+                recs[nrecs++] = (Rec){ slot, t, 0 };
+                s->open[j] = nrecs;
+            }
+        } else if (!want && s->open[j]) {
+            if (s->open[j] > 0)
+                recs[s->open[j] - 1].e = t;
+            s->open[j] = 0;
+        }
+    }
+}
+static void rec_all(void) { for (int i = 0; i < nsites; i++) rec_update(sites[i]); }
+/* Slot bits of the spans recorded in [s, e) into state[0..2]; returns the slot count. */
+static int rec_bits(i64 s, i64 e, u64 *state)
+{
+    int n = 0;
+    memset(state, 0, 3 * sizeof(u64));
+    for (int i = 0; i < nrecs; i++)
+        if (recs[i].slot < SLOTS && recs[i].s < e && (recs[i].e ? recs[i].e : now() + 1) > s
+            && !(state[recs[i].slot / 64] & 1ULL << recs[i].slot % 64))
+            state[recs[i].slot / 64] |= 1ULL << recs[i].slot % 64, n++;
+    return n;
+}
+static BOOL has_bit(const u64 *st, int i) { return i >= 0 && i < SLOTS && (st[i / 64] >> i % 64 & 1); }
+
+/* Callbacks: a job runs on the caller's thread or on a thread of its own. */
+enum { J_LOGIN, J_LOGOUT, J_LIVE, J_CMD, J_REC, J_SEARCH, J_SNAP, J_NVR, J_DAYS, J_LEV, J_PROG, J_LPB, J_FIN, J_MAIL, J_TOFF, J_DDNS };
+typedef struct { int kind; void *cb, *p; int uid, a, b, c, ntgt; i64 t; void *data, **tgt; char *s[3]; volatile int *flag; } Job;
+
+static Job *job(int kind, void *cb, void *p, int uid)
+{
+    Job *j = calloc(1, sizeof *j);
+    j->kind = kind, j->cb = cb, j->p = p, j->uid = uid;
+    return j;
+}
+static void progress(Job *j, void *target, int pct, int res)
+{
+    if (j->b == 0)
+        ((ARC_CB)j->cb)(j->uid, pct, res);
+    else if (j->b == 1)
+        ((MP4_CB)j->cb)(j->p, target, pct, res);
+    else
+        ((AVI_CB)j->cb)(j->p, target, pct, res, j->s[0]);
+}
+static DWORD WINAPI run(void *v)
+{
+    Job *j = v;
+    int i, k;
+    if (j->cb) switch (j->kind) {
+    case J_LOGIN:
+        ((LOGIN_CB)j->cb)(j->p, j->uid, j->a == 1455, j->a, j->b, j->c,
+                          j->s[0] ? j->s[0] : "", j->s[1] ? j->s[1] : "", j->s[2] ? j->s[2] : "");
+        break;
+    case J_LOGOUT: ((LOGOUT_CB)j->cb)(j->p, j->uid, j->a == 1455, j->a); break;
+    case J_LIVE: ((LIVE_CB)j->cb)(j->uid, j->a); break;
+    case J_CMD: ((CMD_CB)j->cb)(j->p, j->uid, j->a, j->b, j->data, j->b ? 1455 : j->c); break;
+    case J_REC: ((REC_CB)j->cb)(j->uid, j->a); break;
+    case J_SEARCH: /* until EndDeviceSearch */
+        for (i = 0; i < j->a; i++) {
+            lock();
+            BOOL go = searching == j->p;
+            unlock();
+            if (go)
+                ((SEARCH_CB)j->cb)((DevInfo *)j->data + i, j->p);
+        }
+        break;
+    case J_SNAP: ((SNAP_CB)j->cb)(j->s[0], NULL, 0); break;
+    case J_NVR: ((NVR_CB)j->cb)(j->data, j->a, j->p); break;
+    case J_DAYS: ((DAYS_CB)j->cb)(j->data, j->a, j->b, j->c); break;
+    case J_LEV: ((LEV_CB)j->cb)(j->data, j->a); break;
+    case J_PROG: /* b: 0 archive, 1 MP4 export or conversion, 2 AVI conversion; a: result, -1
+                    running; each target (a site uid or a file name) runs in turn */
+        for (k = 0, i = -1; k < j->ntgt && i; k++) {
+            for (i = 0; j->a < 0 && i <= 100 && *j->flag != 2; i += 10) {
+                progress(j, j->tgt[k], i, j->b ? 2 : i ? 10 : 7);
+                Sleep(100);
+            }
+            i = j->a >= 0 ? j->a : *j->flag == 2 ? (j->b ? 4 : 11) : (j->b ? 3 : 12);
+            progress(j, j->tgt[k], i == 3 || i == 12 ? 100 : 0, i);
+            i = i == 3 || i == 12;
+        }
+        if (j->a < 0) {
+            lock();
+            *j->flag = 0;
+            unlock();
+        }
+        break;
+    case J_LPB: /* a: -1 failed start; b: session; then a position sync a second until it ends */
+        ((LPB_CB)j->cb)(j->p, j->a, j->data);
+        for (; j->a == 0;) {
+            Sleep(1000);
+            lock();
+            BOOL live = lpb.on && lpb.gen == j->b, pause = lpb.pause, end;
+            if (live && !pause)
+                lpb.pos += lpb.dir * lpb.speed;
+            i64 pos = (i64)lpb.pos;
+            PbFinish fin = { FALSE, lpb.type == 2 };
+            if ((end = live && (pos > lpb.e || pos < lpb.s)))
+                lpb.on = FALSE, lpb.gen++;
+            unlock();
+            if (!live)
+                break;
+            if (end) {
+                ((LPB_CB)j->cb)(j->p, 3, &fin);
+                break;
+            }
+            if (!pause)
+                ((LPB_CB)j->cb)(j->p, 2, &pos);
+        }
+        break;
+    case J_FIN: ((LPB_CB)j->cb)(j->p, 3, j->data); break;
+    case J_MAIL: ((MAIL_CB)j->cb)(j->p, j->a); break;
+    case J_TOFF: ((TOFF_CB)j->cb)(j->t); break;
+    case J_DDNS: ((DDNS_CB)j->cb)(FALSE, NULL); break;
+    }
+    for (i = 0; j->kind == J_PROG && j->c && i < j->ntgt; i++)
+        free(j->tgt[i]);
+    free(j->data), free(j->tgt), free(j->s[0]), free(j->s[1]), free(j->s[2]), free(j);
+    return 0;
+}
+static void fire(Job *j, BOOL blocking)
+{
+    HANDLE h = blocking ? NULL : CreateThread(NULL, 0, run, j, 0, NULL);
+    if (h)
+        CloseHandle(h);
+    else
+        run(j);
+}
+static void *memdup(const void *p, size_t n) { void *d = malloc(n); memcpy(d, p, n); return d; }
+
+/* Sites and logins */
+API(void) InsertSite(const SiteIn *in, int uid) { lock(); set_site(in, uid); unlock(); }
+API(void) ChangeSiteInfo(const SiteIn *in, int uid) { lock(); set_site(in, uid); unlock(); }
+
+static char *csv(Site *s, int what) /* 0 titles, 1 dome protocols, 2 dome ids */
+{
+    int n = nch(s);
+    char *r = calloc(1, n * 34 + 1), *p = r;
+    for (int i = 0; i < n; i++) {
+        int c = devch(s, i);
+        BOOL dome = c < s->dev->nch && s->dev->dome[c];
+        p += sprintf(p, i ? ",%s" : "%s", what == 0 ? (c < s->dev->nch ? s->dev->title[c] : "") :
+                     what == 1 ? (dome ? "PTZ" : "") : (dome && s->dev->type == 1 ? "1" : "0"));
+    }
+    return r;
+}
+API(void) Login(void *param, int uid, LOGIN_CB cb, BOOL blocking)
+{
+    Job *j = job(J_LOGIN, cb, param, uid);
+    lock();
+    Site *s = site(uid);
+    Dev *d = s ? dev_at(s->addr, s->port) : NULL;
+    j->a = !s ? 1450 : !d ? 1454 : !dev_login(s->addr, s->port, s->user, s->pwd) ? 1304 : s->in ? 1452 : 1455;
+    if (j->a == 1455) {
+        s->in = TRUE, s->dev = d;
+        j->b = nch(s), j->c = d->type == 1 ? 0 : j->b;
+        for (int i = 0; i < 3; i++)
+            j->s[i] = csv(s, i);
+        rec_update(s);
+    }
+    unlock();
+    fire(j, blocking);
+}
+static void logout(Site *s)
+{
+    s->in = s->live = s->pb = s->audio = FALSE;
+    rec_update(s);
+}
+API(void) Logout(void *param, int uid, LOGOUT_CB cb, BOOL kick, BOOL blocking)
+{
+    Job *j = job(J_LOGOUT, cb, param, uid);
+    lock();
+    Site *s = site(uid);
+    j->a = !s ? 1450 : !s->in ? 1454 : 1455;
+    if (j->a == 1455)
+        logout(s);
+    unlock();
+    fire(j, blocking);
+}
+API(void) LogoutAll(void) { lock(); for (int i = 0; i < nsites; i++) logout(sites[i]); unlock(); }
+API(BOOL) GetConnectionState(int uid) { lock(); BOOL r = on(uid) != NULL; unlock(); return r; }
+API(int) ReconnectSite(int uid, const int *cfg)
+{
+    lock();
+    Site *s = site(uid);
+    Dev *d = s ? dev_login(s->addr, s->port, s->user, s->pwd) : NULL;
+    int r = -1;
+    if (d) {
+        s->dev = d, s->proto = cfg ? *cfg : s->proto, s->in = TRUE, r = 0;
+        rec_update(s);
+    }
+    unlock();
+    return r;
+}
+API(BOOL) StartLiveVideoStream(int uid, LIVE_CB cb)
+{
+    lock();
+    Site *s = on(uid);
+    if (s)
+        s->live = TRUE;
+    unlock();
+    if (s) {
+        Job *j = job(J_LIVE, cb, NULL, uid);
+        j->a = 1;
+        fire(j, FALSE);
+    }
+    return s != NULL;
+}
+API(int) SetRecvStreamCallback(int uid, int ch, int type)
+{
+    lock();
+    Site *s = site(uid);
+    if (s && ch >= 0 && ch < MAXCH)
+        s->recv[ch] = type;
+    unlock();
+    return 0;
+}
+API(void) ClearVideoLossEvent(int uid, int ch)
+{
+    lock();
+    Site *s = site(uid);
+    if (s && ch >= 0 && ch < MAXCH)
+        s->ci[ch].vloss = FALSE;
+    unlock();
+}
+API(int) CheckIsNVRHSeries(const char *addr, const char *acct, const char *pwd, int port)
+{
+    lock();
+    Dev *d = dev_login(addr, port, acct, pwd);
+    int r = d && d->type == 3 ? d->hseries : -1;
+    unlock();
+    return r;
+}
+API(int) SetConnectSiteCallback(void *cb) { hooks[0] = cb; return 0; }
+API(int) SetDisconnectSiteCallback(void *cb) { hooks[1] = cb; return 0; }
+API(int) SetDisconnectAllSiteCallback(void *cb) { hooks[2] = cb; return 0; }
+API(int) SetChangeConnectMethodCallback(void *cb) { hooks[3] = cb; return 0; }
+
+/* SendCommand: replies are built from the command's argument struct and the site's state. */
+static void calendar(Site *s, i64 t, Calendar *r)
+{
+    Dev *d = s->dev;
+    int n = nch(s), y, m;
+    i64 day = dayof(t);
+    civil(day / 86400, &y, &m);
+    i64 m0 = days(y, m, 1) * 86400, m1 = days(m == 12 ? y + 1 : y, m % 12 + 1, 1) * 86400;
+    for (int i = 0; i < d->nspan; i++) {
+        Span *sp = &d->span[i];
+        for (int k = 0; k < 144; k++)
+            if (sp->s < day + k * 600 + 600 && sp->e > day + k * 600)
+                for (int c = 0; c < n; c++)
+                    r->min[c * 144 + k] |= 1 | sp->ev;
+        for (int k = 0; k < 31 && m0 + k * 86400 < m1; k++)
+            if (sp->s < m0 + k * 86400 + 86400 && sp->e > m0 + k * 86400)
+                r->day[k] = 1;
+    }
+}
+static void events(Site *s, const EvQuery *q, EvList *r)
+{
+    int n = nch(s), serial = 0, skip;
+    s->evpage = q->page == 0 ? 0 : q->page == 2 ? s->evpage + 200 : s->evpage >= 200 ? s->evpage - 200 : 0;
+    skip = s->evpage;
+    r->s = q->s, r->e = q->e, r->ch = q->ch, r->type = q->type;
+    for (int i = 0; i < s->dev->nspan; i++)
+        for (int c = 0; c < n && s->dev->span[i].ev; c++) {
+            Ev e = { ++serial, s->dev->span[i].s, c + 1, serial, s->dev->span[i].ev == 2 ? 1 : s->dev->span[i].ev == 4 ? 0 : 2 };
+            if (q->filter && ((q->s != -1 && (e.t < q->s || e.t >= q->e)) || (q->type != -1 && e.type != q->type)
+                              || (q->ch != -1 && c != q->ch)))
+                continue;
+            if (skip > 0)
+                skip--;
+            else if (r->count < 200)
+                r->ev[r->count++] = e;
+        }
+}
+static void pb_now(Site *s)
+{
+    i64 t = now();
+    if (s->pb && !s->pbpause)
+        s->pbpos += (t - s->pbt0) * s->pbdir * s->pbrate;
+    s->pbt0 = t;
+}
+static void *echo_str(const void *args, int size) /* {int, int, char *} echoed with its own string */
+{
+    const DomeStr *a = args;
+    if (size < (int)sizeof *a)
+        return NULL;
+    const char *v = a->name ? a->name : "";
+    DomeStr *r = malloc(sizeof *r + strlen(v) + 1);
+    *r = *a, r->name = strcpy((char *)(r + 1), v);
+    return r;
+}
+static int command(Site *s, int cmd, void *args, int size, void **out)
+{
+    Dev *d = s->dev;
+    int n = nch(s), i, *v;
+    switch (cmd) {
+    case 33: { /* CMD_COLLECT_IPCAM_CONFIG: CAMERA_TYPE per channel, 7 for a PTZ dome */
+        Collect *r = calloc(1, sizeof *r + n * sizeof(int));
+        r->n = n, r->types = (int *)(r + 1);
+        for (i = 0; i < n; i++) {
+            BOOL dome = devch(s, i) < d->nch && d->dome[devch(s, i)];
+            r->types[i] = d->type == 1 ? (dome ? 4 : 2) : dome ? 7 : 3;
+        }
+        *out = r;
+        return 1; }
+    case 7: { /* CMD_SET_VIDEO_CH */
+        const VideoCh *a = args;
+        if (size < (int)sizeof *a)
+            return 0;
+        free(s->vch);
+        s->vch = dupstr(a->set);
+        VideoCh *r = malloc(sizeof *r + strlen(s->vch) + 1);
+        r->live = a->live, r->set = strcpy((char *)(r + 1), s->vch);
+        *out = r;
+        return 1; }
+    case 8: /* CMD_SET_AUDIO */
+        s->audio = size >= 4 && *(int *)args != 0;
+        *out = memdup(&s->audio, 4);
+        return 1;
+    case 1: { /* CMD_GET_PB_INFO */
+        PbTime r = { 0 };
+        for (i = 0; i < d->nspan; i++) {
+            if (!i || d->span[i].s < r.s) r.s = d->span[i].s;
+            if (!i || d->span[i].e > r.e) r.e = d->span[i].e;
+        }
+        *out = d->nspan ? memdup(&r, sizeof r) : NULL;
+        return d->nspan > 0; }
+    case 2: /* CMD_GET_CALENDAR_SEARCH: the day's 10-minute slots and the month's days */
+        if (size < 8)
+            return 0;
+        calendar(s, *(i64 *)args, *out = calloc(1, sizeof(Calendar)));
+        return 1;
+    case 4: /* CMD_GET_EVENT_LIST */
+        if (size < (int)sizeof(EvQuery))
+            return 0;
+        events(s, args, *out = calloc(1, sizeof(EvList)));
+        return 1;
+    case 31: case 32: /* IP camera storage: the stand-in's cameras have none */
+        return 0;
+    case 14: case 16: /* CMD_DOME_SET_PRESET, CMD_DOME_SET_TOUR */
+        return (*out = echo_str(args, size)) != NULL;
+    case 18: case 21: /* CMD_PB_START, CMD_PLAY_EVENT */
+        if (size < (cmd == 18 ? (int)sizeof(PbStart) : (int)sizeof(Ev)) || !d->nspan)
+            return 0;
+        s->pb = TRUE, s->pbpause = FALSE, s->pbt0 = now(), s->pbdir = 1, s->pbrate = 1;
+        if (cmd == 21)
+            s->pbpos = ((Ev *)args)->t;
+        else {
+            const PbStart *a = args;
+            s->pbpos = a->s, s->pbdir = a->dir < 0 ? -1 : 1, s->pbrate = a->speed > 0 ? a->speed : 1;
+        }
+        return 1;
+    case 19: /* CMD_PB_CONTROL: the reply is the signed speed */
+        if (size < 4 || !s->pb)
+            return 0;
+        pb_now(s);
+        i = *(int *)args;
+        if (i <= 1)
+            s->pbpause = i == 0;
+        else if (i <= 3)
+            s->pbdir = i == 2 ? 1 : -1, s->pbrate = s->pbrate < 16 ? s->pbrate * 2 : 16, s->pbpause = FALSE;
+        else
+            s->pbpos += i == 4 ? 1 : -1;
+        v = malloc(4);
+        *v = s->pbdir * (s->pbrate >= 1 ? (int)s->pbrate : 1);
+        *out = v;
+        return 1;
+    case 34: { /* CMD_PB_SET_SPEED: slider -2..2 is 1/4 to 4 times; the reply echoes it */
+        const PbSpeed *a = args;
+        if (size < (int)sizeof *a || !s->pb)
+            return 0;
+        pb_now(s);
+        s->pbdir = a->fwd ? 1 : -1, s->pbrate = a->speed >= 0 ? 1 << a->speed : 1.0 / (1 << -a->speed);
+        *out = memdup(&a->speed, 4);
+        return 1; }
+    case 20: /* CMD_RETURN_LIVE */
+        s->pb = FALSE;
+        return 1;
+    default: /* dome moves and the rest: done, echoing the arguments */
+        *out = args && size > 0 ? memdup(args, size) : NULL;
+        return 1;
+    }
+}
+API(int) SendCommand(void *param, int cmd, void *args, int size, int uid, CMD_CB cb, BOOL blocking)
+{
+    Job *j = job(J_CMD, cb, param, uid);
+    j->a = cmd;
+    lock();
+    Site *s = site(uid);
+    j->c = !s ? 1450 : !s->in ? 1454 : 1453;
+    if (!args)
+        size = 0;
+    if (s && s->in)
+        j->b = command(s, cmd, args, size, &j->data);
+    unlock();
+    fire(j, blocking);
+    return 0;
+}
+
+/* Live view, decoding and rendering: no video, so nothing is ever drawn. */
+API(void *) GetChannelInfoPointer(int uid, int ch)
+{
+    lock();
+    Site *s = on(uid);
+    ChInfo *c = s && ch >= 0 && ch < nch(s) ? &s->ci[ch] : NULL;
+    if (c) {
+        static const char *proto[] = { "", "TCP", "UDP", "HTTP" };
+        cpy(c->name, s->dev->title[devch(s, ch) < s->dev->nch ? devch(s, ch) : 0], 64);
+        snprintf(c->addr, 128, "%s:%d:%s", s->addr, s->sport, proto[s->proto >= 1 && s->proto <= 3 ? s->proto : 0]);
+        snprintf(c->model, 64, "%s", (const char *[]){ "", "DVR", "VSS", "NVR", "IPcam", "ONVIF" }[s->dev->type]);
+        c->time = now();
+    }
+    unlock();
+    return c;
+}
+API(BOOL) GetChannelInfoLiveStreamServer(int uid, int ch, double *out)
+{
+    lock();
+    Site *s = on(uid);
+    if (s && out) {
+        memset(out, 0, 16 * sizeof(double));
+        for (int i = 0; i < MAXCH; i++)
+            s->ci[i].time = now();
+    }
+    unlock();
+    return s && out;
+}
+API(BOOL) SetCountingBPS(int uid, int ch, BOOL on_)
+{
+    lock();
+    Site *s = site(uid);
+    if (s && ch >= 0 && ch < MAXCH)
+        s->bps[ch] = on_;
+    unlock();
+    return s != NULL;
+}
+static void set_render(int uid, int ch, int stream, const int *size, int view, void *cb)
+{
+    lock();
+    Site *s = site(uid);
+    if (s && ch >= 0 && ch < MAXCH) {
+        s->rcb[ch] = cb, s->rst[ch] = stream, s->rvt[ch] = view;
+        s->rsz[ch][0] = size ? size[0] : 0, s->rsz[ch][1] = size ? size[1] : 0;
+    }
+    unlock();
+}
+API(void) SetDecoderRenderCallback(int uid, int ch, int stream, const int *size, int view, void *cb) { set_render(uid, ch, stream, size, view, cb); }
+API(void) SetLocalDewarpRenderCallback(int uid, int ch, int stream, const int *size, int view, void *cb) { set_render(uid, ch, stream, size, view, cb); }
+API(BOOL) IsWorkingRenderTarget(void *target) { return FALSE; }
+API(void *) LockDecodedImage(int uid, int ch, int *size, int type) { if (size) size[0] = size[1] = 0; return NULL; }
+API(void *) LockHDDecodedImage(int uid, int ch, int *size, int type) { if (size) size[0] = size[1] = 0; return NULL; }
+API(void) UnlockDecodedImage(int uid, int ch, int type) {}
+API(void) UnlockHDDecodedImage(int uid, int ch, int type) {}
+API(int) Render(int uid, int ch, BOOL live) { return 0; }
+API(int) LocalRender(int uid, int ch) { return 0; }
+API(int) LocalDewarpRender(int uid, BOOL main) { return 0; }
+API(void) SetDecoderStreamType(int uid, const char *set, BOOL live)
+{
+    lock();
+    Site *s = site(uid);
+    if (s)
+        free(s->dec), s->dec = dupstr(set);
+    unlock();
+}
+API(void) SetDecoderOnOffByChannel(int uid, int ch, int state, BOOL live)
+{
+    lock();
+    Site *s = site(uid);
+    if (s && ch >= 0 && ch < MAXCH)
+        s->onoff[ch] = state;
+    unlock();
+}
+API(BOOL) IsChannelSupportDual(int uid, int ch) /* IP channels have a main and a sub stream */
+{
+    lock();
+    Site *s = on(uid);
+    BOOL r = s && ch >= 0 && ch < nch(s) && s->dev->type != 1;
+    unlock();
+    return r;
+}
+API(BOOL) IsRecording(int uid, int ch)
+{
+    lock();
+    Site *s = site(uid);
+    BOOL r = s && ch >= 0 && ch < MAXCH && s->open[ch];
+    unlock();
+    return r;
+}
+API(BOOL) IsFisheyeLocal(int uid, int ch, BOOL main) { return FALSE; }
+API(int) GetDewarpMode(int uid, int ch, int view) { return 0; }
+API(int) GetDewarpModeLocal(int uid, int view, BOOL main) { return 0; }
+static int dewarp(int uid, BOOL on_) { lock(); Site *s = site(uid); if (s) s->dewarp = on_; unlock(); return s ? 0 : -1; }
+API(int) StartDewarpLocal(int uid, BOOL main) { return dewarp(uid, TRUE); }
+API(int) StopDewarpLocal(int uid) { return dewarp(uid, FALSE); }
+API(int) GetAvailableViewMode(int uid, int ch, int view) { return 0; }
+API(int) GetViewMode(int uid, int ch, int view)
+{
+    lock();
+    Site *s = site(uid);
+    int r = s && ch >= 0 && ch < MAXCH ? s->view[ch] : 0;
+    unlock();
+    return r;
+}
+API(void) SetViewMode(int uid, int ch, int stream, int view, int mode)
+{
+    lock();
+    Site *s = site(uid);
+    if (s && ch >= 0 && ch < MAXCH)
+        s->view[ch] = mode;
+    unlock();
+}
+API(void) SetDewarpPosition(int uid, int ch, int stream, int view, int quad, double w, double h, double x, double y, BOOL moving) {}
+API(void) SetDewarpZoom(int uid, int ch, int stream, int view, int quad, double zoom) {}
+
+/* Audio */
+static void audio(int uid, int ch, BOOL local, BOOL v)
+{
+    lock();
+    Site *s = site(uid);
+    for (int i = 0; s && i < MAXCH; i++)
+        if (i == ch || ch < 0)
+            (local ? s->lplay : s->play)[i] = v;
+    unlock();
+}
+API(BOOL) isAudioOn(int uid) { lock(); Site *s = site(uid); BOOL r = s && s->audio; unlock(); return r; }
+API(void) playCHAudio(int uid, int ch) { audio(uid, ch, FALSE, TRUE); }
+API(void) muteCHAudio(int uid, int ch) { audio(uid, ch, FALSE, FALSE); }
+API(void) playCHAudio_Local(int uid, int ch) { audio(uid, ch, TRUE, TRUE); }
+API(void) muteCHAudio_Local(int uid, int ch) { audio(uid, ch, TRUE, FALSE); }
+API(void) muteAllCHAudio(int uid) { audio(uid, -1, FALSE, FALSE); }
+API(BOOL) SetAudio(int uid, BOOL enable) { lock(); lpb.audio = enable; BOOL r = lpb.on; unlock(); return r; }
+
+/* Remote playback and archive, from the device's recorded spans */
+API(i64) GetCurRTSPTime(int uid, int ch)
+{
+    lock();
+    Site *s = on(uid);
+    i64 r = 0;
+    if (s && s->pb)
+        pb_now(s), r = (i64)s->pbpos;
+    unlock();
+    return r;
+}
+API(BOOL) GetRemoteNVRPlaybackChannelState(int uid, i64 start, i64 end, int n, u64 *state)
+{
+    lock();
+    Site *s = site(uid);
+    for (int i = 0; s && s->dev && state && i < n; i++) {
+        i64 a = start + (end - start) * i / n, b = start + (end - start) * (i + 1) / n;
+        memset(state + 3 * i, 0, 3 * sizeof(u64));
+        for (int c = 0; c < nch(s) && c < SLOTS && span_in(s->dev, a, b + (b == a), 0); c++)
+            state[3 * i + c / 64] |= 1ULL << c % 64;
+    }
+    unlock();
+    return s && s->dev;
+}
+static void archive(int uid, i64 s0, i64 e0, ARC_CB cb)
+{
+    Job *j = job(J_PROG, cb, NULL, uid);
+    j->tgt = calloc(j->ntgt = 1, sizeof(void *));
+    lock();
+    Site *s = on(uid);
+    j->a = !s || !span_in(s->dev, s0, e0, 0) ? 9 : s->arcing ? 8 : -1;
+    if (j->a < 0)
+        s->arcing = 1, j->flag = &s->arcing;
+    unlock();
+    fire(j, FALSE);
+}
+API(void) StartArchive(int uid, const ArcParam *a, ARC_CB cb) { archive(uid, a ? a->s : 0, a ? a->e : 0, cb); }
+API(void) StartEventArchive(int uid, const ArcEvParam *a, ARC_CB cb) { archive(uid, a ? a->t : 0, a ? a->t + 1 : 0, cb); }
+API(void) CancelArchive(int uid) { lock(); Site *s = site(uid); if (s && s->arcing) s->arcing = 2; unlock(); }
+
+/* Local playback, from the spans recorded here (recs); positions move by the speed each second */
+API(void) StartPlayback(void *param, int type, const void *args, int size, LPB_CB cb)
+{
+    Job *j = job(J_LPB, cb, param, 0);
+    u64 st[3];
+    lock();
+    lpb.on = FALSE, lpb.gen++;
+    j->a = -1;
+    if (type == 1 && size >= (int)sizeof(LocalPb)) {
+        const LocalPb *a = args;
+        lpb.s = a->s, lpb.e = a->e, lpb.pos = a->pos, lpb.dir = a->fwd ? 1 : -1;
+    } else if (type == 2 && size >= (int)sizeof(LocalEv)) {
+        const LocalEv *a = args;
+        Site *s = site(a->uid);
+        const char *t = s && s->dev && a->ch >= 0 && devch(s, a->ch) < s->dev->nch ? s->dev->title[devch(s, a->ch)] : "";
+        EvStart *r = j->data = calloc(1, sizeof *r + strlen(t) + 66);
+        *r = (EvStart){ a->uid, 1, a->ch, s ? s->type : 0, strcpy((char *)(r + 1), t), NULL };
+        r->site = strcpy(r->title + strlen(t) + 1, s ? s->name : "");
+        lpb.s = a->s, lpb.e = a->e, lpb.pos = a->s, lpb.dir = a->fwd ? 1 : -1;
+    } /* type 0, recorded files: no video files can be read */
+    i64 first = nrecs ? recs[0].s : 0; /* day playback starts no earlier than the first recording */
+    for (int i = 1; i < nrecs; i++)
+        first = recs[i].s < first ? recs[i].s : first;
+    if (type == 1 && first > lpb.s)
+        lpb.s = first;
+    if (type && rec_bits(lpb.s, lpb.e, st)) {
+        lpb.on = TRUE, lpb.pause = FALSE, lpb.type = type, lpb.speed = 1, lpb.cb = cb, lpb.p = param;
+        if (lpb.e > now()) lpb.e = now();
+        j->a = 0, j->b = lpb.gen;
+    }
+    unlock();
+    fire(j, FALSE);
+}
+API(void) StopPlayback(BOOL closing)
+{
+    lock();
+    BOOL was = lpb.on;
+    lpb.on = FALSE, lpb.gen++;
+    Job *j = job(J_FIN, lpb.cb, lpb.p, 0);
+    j->data = memdup(&(PbFinish){ TRUE, lpb.type == 2 }, sizeof(PbFinish));
+    unlock();
+    if (was && !closing)
+        fire(j, FALSE);
+    else
+        j->cb = NULL, run(j);
+}
+static BOOL pbset(int pause, int dir, double step)
+{
+    lock();
+    BOOL r = lpb.on;
+    if (pause >= 0) lpb.pause = pause;
+    if (dir) lpb.dir = dir;
+    if (lpb.pause) lpb.pos += step;
+    unlock();
+    return r;
+}
+API(BOOL) playbackPause(void) { return pbset(1, 0, 0); }
+API(BOOL) playbackResume(void) { return pbset(0, 0, 0); }
+API(BOOL) playbackStepForward(void) { return pbset(-1, 1, 1); }
+API(BOOL) playbackStepBackward(void) { return pbset(-1, -1, -1); }
+API(int) playbackSetSpeed(float speed) { lock(); if (speed > 0) lpb.speed = speed; BOOL r = lpb.on; unlock(); return r; }
+API(void) setPlaybackTargetTime(i64 t) { lock(); lpb.pos = t; unlock(); }
+API(int) GetPlaybackChannelState(i64 t, u64 *state, BOOL start) { lock(); int n = rec_bits(t, t + 1, state); unlock(); return n; }
+API(BOOL) GetPBChannelState(i64 start, i64 end, int n, u64 *state)
+{
+    lock();
+    for (int i = 0; i < n; i++) {
+        i64 a = start + (end - start) * i / n, b = start + (end - start) * (i + 1) / n;
+        rec_bits(a, b + (b == a), state + 3 * i);
+    }
+    unlock();
+    return TRUE;
+}
+API(int) GetLocalStreamingIndxMap(unsigned short *map)
+{
+    u64 st[3];
+    lock();
+    int n = rec_bits((i64)lpb.pos, (i64)lpb.pos + 1, st);
+    for (int i = 0; i < SLOTS; i++)
+        map[i] = has_bit(st, i) ? i : 65535;
+    unlock();
+    return n;
+}
+API(int) GetRealChannelLocalPB(int ind) /* a slot is CH ind+1 */
+{
+    u64 st[3];
+    lock();
+    rec_bits(lpb.on ? (i64)lpb.pos : 0, lpb.on ? (i64)lpb.pos + 1 : now() + 1, st);
+    unlock();
+    return has_bit(st, ind) ? ind : 65535;
+}
+API(void) ConfigureLocalPbDecoders(void) {}
+API(void) ChangeStreamType_Local(int uid, int ch, int type)
+{
+    lock();
+    Site *s = site(uid);
+    if (s && ch >= 0 && ch < MAXCH)
+        s->rst[ch] = type;
+    unlock();
+}
+API(void *) GetPreviewImage(int uid, int ch, int *size, int type, i64 t) { if (size) size[0] = size[1] = 0; return NULL; }
+API(void) PreviewRelease(void) {}
+API(int) GetExportedChannelNum(i64 start, i64 end)
+{
+    u64 st[3];
+    lock();
+    rec_bits(start, end, st);
+    nexported = 0;
+    for (int i = 0; i < SLOTS; i++)
+        if (has_bit(st, i))
+            exported[nexported++] = i;
+    unlock();
+    return nexported;
+}
+API(void) GetExportedChannelList(int *list) { lock(); memcpy(list, exported, nexported * sizeof(int)); unlock(); }
+API(BOOL) GetLocalEventList(unsigned cms, EvFilter filter, LEV_CB cb)
+{
+    /* Local events come from live events, and the stand-in's devices raise none. */
+    Job *j = job(J_LEV, cb, NULL, 0);
+    j->data = calloc(1, sizeof(LocalEvList));
+    j->a = filter.total;
+    fire(j, FALSE);
+    return TRUE;
+}
+API(void) GetDataInInterval(unsigned cms, i64 start, i64 end, int year, int month, DAYS_CB cb)
+{
+    Job *j = job(J_DAYS, cb, NULL, 0);
+    u64 st[3];
+    int n = end > start ? (int)((end - start + 86399) / 86400) : 0, *d = j->data = calloc(n + 1, sizeof(int));
+    lock();
+    for (int i = 0; i < n; i++)
+        d[i] = rec_bits(start + i * 86400LL, start + i * 86400LL + 86400, st) > 0;
+    unlock();
+    j->a = n, j->b = year, j->c = month;
+    fire(j, FALSE);
+}
+
+/* Recording */
+API(void) SetCheckDataBaseCallback(DB_CB cb) { dbcb = cb; }
+API(void) SetRecordConfig(const RecCfg *cfg, REC_CB cb, int n, wchar_t **p)
+{
+    lock();
+    reccfg = cfg ? *cfg : reccfg, reccb = cb;
+    while (npaths)
+        free(paths[--npaths]);
+    paths = realloc(paths, (n > 0 ? n : 1) * sizeof *paths);
+    for (int i = 0; i < n; i++)
+        paths[npaths++] = _wcsdup(p[i]);
+    rec_all();
+    DB_CB db = dbcb;
+    unlock();
+    for (int i = 0; db && i < n; i++) {
+        DWORD a = GetFileAttributesW(p[i]);
+        db(a != INVALID_FILE_ATTRIBUTES && a & FILE_ATTRIBUTE_DIRECTORY ? 0 : 3, p[i]);
+    }
+}
+static void record(int uid, int ch, int mode, int inst)
+{
+    Job *j = job(J_REC, NULL, NULL, uid);
+    lock();
+    Site *s = site(uid);
+    if (s && ch >= 0 && ch < MAXCH) {
+        if (mode >= 0) s->mode[ch] = mode;
+        if (inst >= 0) s->inst[ch] = inst;
+        rec_update(s);
+    }
+    j->cb = reccb;
+    j->a = !npaths ? 1 : !s ? 2 : !s->in ? 6 : 0;
+    unlock();
+    if (j->a && (mode > 0 || inst > 0))
+        fire(j, FALSE);
+    else
+        j->cb = NULL, run(j);
+}
+API(void) StartScheduleRecord(int uid, BOOL iframe, int mode, int stream, int ch) { record(uid, ch, mode, -1); }
+API(void) StartInstantRecord(int uid, int ch) { record(uid, ch, -1, 1); }
+API(void) StopInstantRecord(void)
+{
+    lock();
+    for (int i = 0; i < nsites; i++)
+        memset(sites[i]->inst, 0, sizeof sites[i]->inst);
+    rec_all();
+    unlock();
+}
+API(BOOL) AllowedCircularOff(void) /* every record path keeps the circular threshold free */
+{
+    lock();
+    BOOL r = npaths > 0;
+    for (int i = 0; i < npaths; i++) {
+        ULARGE_INTEGER fr, tot;
+        if (!GetDiskFreeSpaceExW(paths[i], &fr, &tot, NULL))
+            r = FALSE;
+        else if (reccfg.ctype == 0 ? fr.QuadPart * 100 < tot.QuadPart * (u64)reccfg.cpct
+                                   : fr.QuadPart < ((u64)reccfg.cbytes << 30))
+            r = FALSE;
+    }
+    unlock();
+    return r;
+}
+API(void) SetRecordConfigModifyCallback(void *cb) { hooks[4] = cb; }
+API(void) SetRecordTemplateModifyCallback(void *cb) { hooks[5] = cb; }
+API(void) SetRecordTemplateEditChCallback(void *cb) { hooks[6] = cb; }
+
+/* Export and conversion: progress, no files written */
+/* Targets: the site uid parsed from "SiteNN" in an archive's name, or each file's name. */
+static void *uid_of(const char *name) { const char *p = name ? strstr(name, "Site") : NULL; return (void *)(intptr_t)(p ? atoi(p + 4) : 0); }
+static void convert(int kind, BOOL ok, void *param, void *cb, const char *name, int n, void **tgt, BOOL owned)
+{
+    Job *j = job(J_PROG, cb, param, 0);
+    j->b = kind, j->s[0] = name ? dupstr(name) : NULL, j->ntgt = n > 0 ? n : 1, j->c = owned;
+    j->tgt = memcpy(calloc(j->ntgt, sizeof(void *)), tgt, n > 0 ? n * sizeof(void *) : sizeof(void *));
+    lock();
+    j->a = converting ? 1 : ok ? -1 : 0; /* 1 already converting, 0 failed */
+    if (j->a < 0)
+        converting = 1, j->flag = &converting;
+    unlock();
+    fire(j, FALSE);
+}
+API(void) CreateAVIConvert(void) { aviconv = 1; }
+API(void) DestroyAVIConvert(void) { aviconv = 0; }
+API(void) CreateMP4Convert(void) { mp4conv = 1; }
+API(void) DestroyMP4Convert(void) { mp4conv = 0; }
+API(void) ConvertDRVToAVI(const char *drv, const char *avi, void *param, AVI_CB cb)
+{
+    void *t = uid_of(drv);
+    convert(2, aviconv && drv && *drv, param, cb, avi, 1, &t, FALSE);
+}
+API(void) ConvertDRVToMP4(char **drv, int n, const char *mp4, void *param, MP4_CB cb)
+{
+    void *t = uid_of(n > 0 ? drv[0] : NULL);
+    convert(1, mp4conv && n > 0, param, cb, NULL, 1, &t, FALSE);
+}
+API(void) ConvertMultiDRVToMP4s(void **drv, int n, const char *mp4, void *param, MP4_CB cb)
+{
+    typedef struct { int uid; char *name; i64 s, e; } FileInfo; /* stFileInfo */
+    void **t = calloc(n > 0 ? n : 1, sizeof(void *));
+    for (int i = 0; i < n; i++)
+        t[i] = dupstr(drv[i] ? ((FileInfo *)drv[i])->name : NULL);
+    convert(1, mp4conv && n > 0, param, cb, NULL, n, t, TRUE);
+    free(t);
+}
+API(void) ExportVideo(int uid, i64 start, i64 end, const wchar_t *path, void *param, MP4_CB cb, const int *idx, int n, int format)
+{
+    u64 st[3];
+    lock();
+    BOOL ok = rec_bits(start, end, st) > 0;
+    if (ok && n > 0 && idx)
+        for (int i = ok = 0; i < n; i++)
+            ok |= has_bit(st, idx[i]);
+    unlock();
+    void *t = (void *)(intptr_t)uid;
+    convert(1, ok, param, cb, NULL, 1, &t, FALSE);
+}
+API(void) StopExportVideo(void) { lock(); if (converting) converting = 2; unlock(); }
+
+/* Device setup */
+API(BOOL) DoDeviceSearch(SearchParam *param)
+{
+    if (!param || !param->cb)
+        return FALSE;
+    Job *j = job(J_SEARCH, param->cb, param, 0);
+    static const char *proj[] = { "", "DVR", "VSS", "NVR", "IPCAM", "ONVIF" }, *name[] = { "", "DVR", "VSS", "NVR", "IP camera", "ONVIF camera" };
+    lock();
+    if (ndevs < 0)
+        load();
+    DevInfo *r = j->data = calloc(ndevs + 1, sizeof(DevInfo));
+    for (int i = 0; i < ndevs; i++) {
+        Dev *d = &devs[i];
+        unsigned a[4] = { 0 };
+        sscanf(d->addr, "%u.%u.%u.%u", &a[0], &a[1], &a[2], &a[3]);
+        cpy(r[j->a].model, d->hseries ? "NVR-H" : proj[d->type], 64), cpy(r[j->a].proj, proj[d->type], 64);
+        snprintf(r[j->a].name, 64, "%s %s", name[d->type], d->addr);
+        cpy(r[j->a].ip, d->addr, 16);
+        snprintf(r[j->a].mac, 24, "00:%02X:%02X:%02X:%02X:%02X", a[0] & 255, a[1] & 255, a[2] & 255, a[3] & 255, d->port & 255);
+        r[j->a].port = d->port, r[j->a++].nch = d->nch;
+    }
+    searching = param;
+    unlock();
+    fire(j, FALSE);
+    return TRUE;
+}
+API(void) EndDeviceSearch(void *param) { lock(); searching = NULL; unlock(); }
+API(BOOL) GetDeviceSnapshot(const char *ip, int port, const char *name, const char *pwd, SNAP_CB cb)
+{
+    lock();
+    BOOL r = dev_login(ip, port, name, pwd) != NULL;
+    unlock();
+    Job *j = job(J_SNAP, cb, NULL, 0);
+    j->s[0] = dupstr(ip); /* no video: no picture */
+    fire(j, FALSE);
+    return r;
+}
+API(void) StopAllDeviceSnapshot(void) {}
+static void nvr_channels(const char *ip, const char *name, const char *pwd, int port, NVR_CB cb, void *var)
+{
+    Job *j = job(J_NVR, cb, var, 0);
+    lock();
+    Dev *d = dev_login(ip, port, name, pwd);
+    NvrCh *r = j->data = d ? calloc(d->nch, sizeof(NvrCh)) : NULL;
+    for (int i = 0; d && i < d->nch; i++) {
+        cpy(r[i].acct, d->acct, 16), cpy(r[i].pwd, d->pwd, 32), cpy(r[i].host, d->addr, 32), cpy(r[i].title, d->title[i], 32);
+        cpy(r[i].model, d->type == 1 ? "Analog" : "IPcam", 16), cpy(r[i].mname, d->dome[i] ? "PTZ" : "Camera", 32);
+        cpy(r[i].proto, "TCP", 16), snprintf(r[i].mac, 32, "00:00:00:00:%02X:%02X", port & 255, i & 255);
+        r[i].sub = r[i].main = 1, r[i].port = port, r[i].rtsp = 554, r[i].idx = i, r[i].ich = i + 1;
+    }
+    j->a = d ? d->nch : 0;
+    unlock();
+    fire(j, FALSE);
+}
+API(void) GetNVRConnectionData(const char *ip, const char *name, const char *pwd, int port, int type, NVR_CB cb, void *var) { nvr_channels(ip, name, pwd, port, cb, var); }
+API(void) GetOldModelDeviceData(const char *ip, const char *name, const char *pwd, int port, NVR_CB cb, void *var) { nvr_channels(ip, name, pwd, port, cb, var); }
+#define IPCFG 4448 /* sizeof stIPCamconfig: fixed ANSI strings; stored as given */
+API(void *) GetIPCamConfig(int uid, int ch)
+{
+    lock();
+    Site *s = site(uid);
+    void *r = s && ch >= 0 && ch < MAXCH ? s->ipcfg[ch] ? s->ipcfg[ch] : (s->ipcfg[ch] = calloc(1, IPCFG)) : NULL;
+    unlock();
+    return r;
+}
+API(int) SetIPCamConfig(int uid, int ch, const void *cfg)
+{
+    void *p = GetIPCamConfig(uid, ch);
+    lock();
+    BOOL ok = p && cfg && on(uid);
+    if (ok)
+        memcpy(p, cfg, IPCFG);
+    unlock();
+    return ok ? 0 : -1;
+}
+
+/* System settings */
+API(void) SetUserTimeOffSet(i64 off) { timeoff = off; }
+API(void) CheckUserTimeOffSet(i64 t, TOFF_CB cb)
+{
+    Job *j = job(J_TOFF, cb, NULL, 0);
+    j->t = t - (now() + timeoff);
+    if (!j->t)
+        j->cb = NULL;
+    fire(j, !j->cb);
+}
+API(void) SetLoadDefaultCallback(void *cb) { hooks[7] = cb; }
+API(void) SetNetWorkRetrieveInfoCallback(void *cb) { hooks[8] = cb; }
+API(void) SetEmailSetupCallback(void *cb) { hooks[9] = cb; }
+API(void) SetEventSetupCallback(void *cb) { hooks[10] = cb; }
+API(void) SetAccountCheckCallback(void *cb) { hooks[11] = cb; }
+API(void) SetAccountSetupFinishedCallback(void *cb) { hooks[12] = cb; }
+API(void) SetDDNSUpdateCallback(DDNS_CB cb) { ddnscb = cb; }
+API(void) RestartRTSPServer(unsigned short port, int auth) { rtspport = port, rtspauth = auth; }
+API(void) DDNSChangeIP(char *host, char *user, char *pwd, char *domain, int port) { fire(job(J_DDNS, ddnscb, NULL, 0), FALSE); }
+API(void) DDNSNoIP(char *host, char *user, char *pwd, char *domain, int port) { fire(job(J_DDNS, ddnscb, NULL, 0), FALSE); }
+API(void) CreateMailSender(void) { mailer = 1; }
+API(void) SendMail(const MailInfo *m, void *param, MAIL_CB cb) /* no mail is sent: 2 failed, 3 no server */
+{
+    Job *j = job(J_MAIL, cb, param, 0);
+    j->a = mailer && m && m->server && *m->server ? 2 : 3;
+    fire(j, FALSE);
+}
+
+/* Accounts */
+static int user_at(const char *acct)
+{
+    for (int i = 0; i < nusers; i++)
+        if (!strncmp(users[i].acct, acct ? acct : "", 32))
+            return i;
+    return -1;
+}
+API(BOOL) AddUserAccount(const User *u)
+{
+    lock();
+    BOOL r = u && user_at(u->acct) < 0;
+    if (r) {
+        users = realloc(users, (nusers + 1) * sizeof *users);
+        users[nusers] = *u, users[nusers].acct[31] = users[nusers].pwd[31] = 0, nusers++;
+    }
+    unlock();
+    return r;
+}
+API(void) EditUserAccount(const User *u)
+{
+    lock();
+    int i = u ? user_at(u->acct) : -1;
+    if (i >= 0)
+        users[i] = *u, users[i].acct[31] = users[i].pwd[31] = 0;
+    unlock();
+}
+API(void) DeleteUserAccount(const char *acct)
+{
+    lock();
+    int i = user_at(acct);
+    if (i >= 0)
+        memmove(&users[i], &users[i + 1], (--nusers - i) * sizeof *users);
+    unlock();
+}
+API(int) GetAccountCount(void) { return nusers; }
+API(User *) GetAccount(int i)
+{
+    lock();
+    User *r = i >= 0 && i < nusers ? (lastuser = users[i], &lastuser) : NULL;
+    unlock();
+    return r;
+}
+static BOOL perm(const char *acct, int k)
+{
+    lock();
+    int i = user_at(acct);
+    BOOL r = i >= 0 && (&users[i].dev)[k];
+    unlock();
+    return r;
+}
+API(BOOL) GetAccountDevicePermission(const char *acct) { return perm(acct, 0); }
+API(BOOL) GetAccountPTZPermission(const char *acct) { return perm(acct, 1); }
+API(BOOL) GetAccountPlaybackPermission(const char *acct) { return perm(acct, 2); }
+API(BOOL) GetAccountSetupPermission(const char *acct) { return perm(acct, 3); }
+
+BOOL WINAPI DllMain(HINSTANCE h, DWORD why, void *r)
+{
+    if (why == DLL_PROCESS_ATTACH) {
+        InitializeCriticalSection(&cs);
+        GetModuleFileNameA(h, dir, MAX_PATH);
+        char *p = strrchr(dir, '\\');
+        p ? (void)(p[1] = 0) : (void)(dir[0] = 0);
+    }
+    return TRUE;
+}
