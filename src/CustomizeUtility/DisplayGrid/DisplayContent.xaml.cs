@@ -1656,7 +1656,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
                         if (CMSSDK.DEWARP_MODE.DEWARP_MODE_FRONTEND_CEILING == this._dewarpMode ||
                             CMSSDK.DEWARP_MODE.DEWARP_MODE_FRONTEND_WALL == _dewarpMode)
                         {
-                            if (!VMS.ChromeTab.DragDropUtilities.IsMovementBigEnough(this._previousOffset, this._currentOffset))
+                            if (!VMS.ChromeTab.DragDropUtilities.IsMovementBigEnough((Point)this._previousOffset, (Point)this._currentOffset))
                             {
                                 return;
                             }
