@@ -72,6 +72,8 @@ typedef struct { BOOL live; char *set; } VideoCh;
 typedef struct { int ch, pos; char *name; } DomeStr;
 typedef struct { i64 s, e; int dir; double speed; } PbStart;
 typedef struct { BOOL fwd; int speed; } PbSpeed;
+typedef struct { int n; char name[128], size[32], remain[32]; int nch; BOOL add; } ExpList; /* stRemoteExportList */
+typedef struct { char s[32], e[32]; int ch; } ExpStart;
 typedef struct { int circ, ctype, cbytes, cpct, pre, dur, life; } RecCfg;
 typedef struct { BOOL tf, cf, yf; i64 s, e; int ch, type, dev, first, last; BOOL total; } EvFilter;
 typedef struct { int count; void *list; } LocalEvList;
@@ -89,6 +91,7 @@ _Static_assert(sizeof(EvList) == 6432 && offsetof(EvList, s) == 6408 && sizeof(E
 _Static_assert(sizeof(PbTime) == 32 && sizeof(PbStart) == 32 && sizeof(EvFilter) == 56, "layout");
 _Static_assert(sizeof(LocalPb) == 40 && sizeof(LocalEv) == 56 && sizeof(ArcParam) == 40, "layout");
 _Static_assert(sizeof(ArcEvParam) == 24 && sizeof(Calendar) == 73852 && sizeof(EvStart) == 24, "layout");
+_Static_assert(sizeof(ExpList) == 204 && sizeof(ExpStart) == 68, "layout");
 
 /* Devices, sites and the rest of the state, guarded by one lock never held during a callback. */
 typedef struct { i64 s, e; int ev; } Span; /* ev: 0, or calendar bit 2 motion, 4 alarm, 8 loss */
@@ -100,7 +103,8 @@ typedef struct { int uid, port, sport, type, proto, hseries, nsel, sel[MAXCH];
                  BOOL pb, pbpause; int pbdir, evpage; double pbrate, pbpos; i64 pbt0;
                  int mode[MAXCH], open[MAXCH], recv[MAXCH], view[MAXCH], rst[MAXCH], rvt[MAXCH], rsz[MAXCH][2];
                  BOOL inst[MAXCH], bps[MAXCH], play[MAXCH], lplay[MAXCH], onoff[MAXCH], dewarp;
-                 void *rcb[MAXCH]; unsigned char *ipcfg[MAXCH]; ChInfo ci[MAXCH]; } Site;
+                 void *rcb[MAXCH]; unsigned char *ipcfg[MAXCH]; ChInfo ci[MAXCH];
+                 struct { char name[128]; int mb; } exp[32]; int nexp; } Site; /* exp: the recorder's exports */
 typedef struct { int slot; i64 s, e; } Rec; /* a recorded span of a stream-server slot; e 0: open */
 
 static CRITICAL_SECTION cs;
@@ -660,6 +664,45 @@ static int command(Site *s, int cmd, void *args, int size, void **out)
         pb_now(s);
         s->pbdir = a->fwd ? 1 : -1, s->pbrate = a->speed >= 0 ? 1 << a->speed : 1.0 / (1 << -a->speed);
         *out = memdup(&a->speed, 4);
+        return 1; }
+    case 35: { /* CMD_REMOTE_EXPORT_START: the recorder exports the recorded part of a channel's range */
+        const ExpStart *a = args;
+        int y, mo, dd, h, mi, se, y2, mo2, dd2, h2, mi2, se2;
+        if (size < (int)sizeof *a || a->ch < 0 || a->ch >= n || s->nexp == 32
+            || sscanf(a->s, "%d/%d/%d %d:%d:%d", &y, &mo, &dd, &h, &mi, &se) != 6
+            || sscanf(a->e, "%d/%d/%d %d:%d:%d", &y2, &mo2, &dd2, &h2, &mi2, &se2) != 6)
+            return 0;
+        i64 t0 = days(y, mo, dd) * 86400 + h * 3600 + mi * 60 + se, t1 = days(y2, mo2, dd2) * 86400 + h2 * 3600 + mi2 * 60 + se2, sec = 0;
+        for (i = 0; i < d->nspan; i++) {
+            i64 a0 = d->span[i].s > t0 ? d->span[i].s : t0, a1 = d->span[i].e < t1 ? d->span[i].e : t1;
+            sec += a1 > a0 ? a1 - a0 : 0;
+        }
+        if (!sec)
+            return 0;
+        snprintf(s->exp[s->nexp].name, 128, "CH%02d_%04d%02d%02d%02d%02d%02d", a->ch + 1, y, mo, dd, h, mi, se);
+        s->exp[s->nexp++].mb = (int)((sec + 59) / 60); /* a megabyte a minute */
+        goto list; }
+    case 36: /* CMD_REMOTE_EXPORT_REMOVE: an empty name removes nothing and only reads the list */
+        if (size < 128)
+            return 0;
+        for (i = 0; i < s->nexp && strncmp(s->exp[i].name, args, 128); i++)
+            ;
+        if (i < s->nexp)
+            memmove(&s->exp[i], &s->exp[i + 1], (--s->nexp - i) * sizeof s->exp[0]);
+        else if (*(char *)args)
+            return 0;
+    list: { /* the reply: one entry an export, each with the count; the disk holds 4096 MB */
+        ExpList *r = calloc(s->nexp > 0 ? s->nexp : 1, sizeof *r);
+        int used = 0;
+        for (i = 0; i < s->nexp; i++)
+            used += s->exp[i].mb;
+        for (i = 0; i < s->nexp; i++) {
+            r[i].n = s->nexp, r[i].nch = 1;
+            cpy(r[i].name, s->exp[i].name, 128);
+            snprintf(r[i].size, 32, "%d MB", s->exp[i].mb);
+            snprintf(r[i].remain, 32, "%d MB", 4096 - used);
+        }
+        *out = r;
         return 1; }
     case 20: /* CMD_RETURN_LIVE */
         s->pb = FALSE;
