@@ -884,6 +884,15 @@ namespace VMS.TabItems.Playback
                 // recording.
                 bCurDateHavePb = !string.IsNullOrEmpty(RemotePbCalendar.HighlightedDateText[RemotePbCalendar.SelectedDate.Value.Day - 1]);
 
+                // The day's timeline is refilled: the lists are emptied and the daily chain
+                // (today, yesterday, tomorrow; see OnGetPbDailyInfo) starts with the selected day.
+                InitAllListTime();
+                if (bCurDateHavePb)
+                {
+                    getDailyType = GetDailyInfo.Today;
+                    GetPbDailyInfo(tabItemPlayback.ConvertToUnixTimestamp(RemotePbCalendar.SelectedDate.Value.Date));
+                }
+
                 #region stop loading animation
                 if (bShowingLoadAni)
                 {

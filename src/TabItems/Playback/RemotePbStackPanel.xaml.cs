@@ -743,6 +743,12 @@ namespace VMS.TabItems.Playback
 
         private void BookmarkBtn_Click(object sender, RoutedEventArgs e)
         {
+            if (remotePbExpanderContent.RemoteSiteCombo.SelectedItem == null)
+                return;
+            if (tabItemPlayback.IsMustSelectItemForBk && !bIsNormalPb && EventListView.SelectedItem == null)
+                return;
+
+            tabItemPlayback.StartRemotePbBookmark();
         }
 
         private void PreviousBtn_Click(object sender, RoutedEventArgs e)
