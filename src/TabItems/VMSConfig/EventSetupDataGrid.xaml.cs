@@ -49,10 +49,13 @@ namespace VMS.TabItems.VMSConfig
                 TotalPage = 1;
             }
 
-            // Initial
-            EventDataList = new List<ObservableCollection<EventPopUpData>>();
-
-            LoadEventPopUpSetting();
+            _instance = this;
+            // Initial: the list is static and shared, so it is built once
+            if (EventDataList == null)
+            {
+                EventDataList = new List<ObservableCollection<EventPopUpData>>();
+                LoadEventPopUpSetting();
+            }
 
             if (EventDataList.Count != 0)
             {
@@ -349,9 +352,8 @@ namespace VMS.TabItems.VMSConfig
 
             switch (CurrentCellPosition)
             {
-                // Columns 3 to 7 toggle Alarm1 to AlarmOut although the audio file column sits at
-                // index 3. Each case changes only the first page that holds the row, then leaves
-                // the loop.
+                // Columns 3 to 7 toggle Alarm1 to AlarmOut. Each case changes only the first page
+                // that holds the row, then leaves the loop.
                 case 1:
                     foreach (var epd in EventDataList)
                     {    
