@@ -178,6 +178,7 @@ namespace VMS.TabItems.VMSConfig
             foreach (EmailBoxStaus item_StatusList in EmailStatus_List)
             {
                 item_StatusList.BoxChecked = true;
+                TabItemVMSConfig.Instance.EmailChannelChecked[EmailStatus_List.IndexOf(item_StatusList)] = true;
             }
         }
 
@@ -187,6 +188,7 @@ namespace VMS.TabItems.VMSConfig
             foreach (EmailBoxStaus item_StatusList in EmailStatus_List)
             {
                 item_StatusList.BoxChecked = false;
+                TabItemVMSConfig.Instance.EmailChannelChecked[EmailStatus_List.IndexOf(item_StatusList)] = false;
             }
         }
 
@@ -209,7 +211,9 @@ namespace VMS.TabItems.VMSConfig
             }
             foreach (EmailBoxStaus item_StatusList in dg.Items)
             {
-                EmailStatus_List[EmailStatus_List.IndexOf(item_StatusList)].BoxChecked = allChecked;
+                int idx = EmailStatus_List.IndexOf(item_StatusList);
+                EmailStatus_List[idx].BoxChecked = allChecked;
+                TabItemVMSConfig.Instance.EmailChannelChecked[idx] = allChecked;
             }
         }
 
