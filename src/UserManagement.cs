@@ -53,11 +53,12 @@ namespace VMS
         public bool InitialLogined = false;
 
         private static UserManagement _instance = null;
+        private static readonly object _lock = new object();
         public static UserManagement Instance
         {
             get
             {
-                if (_instance == null) lock (new object())
+                if (_instance == null) lock (_lock)
                     {
                         _instance = (_instance == null ? (new UserManagement()) : _instance);
                     }

@@ -1744,7 +1744,7 @@ namespace VMS.TabItems.VMSConfig
             }
 
             UserManagement.Instance.CMSSDK_DeleteAcount(UserManagement.Instance.TransferData(wow));
-            UserManagement.Instance.userList.Remove(wow);
+            UserManagement.Instance.userList.RemoveAll(u => u.Account == wow.Account);
             UserAccountList.Remove(wow);
             Instance.Change_AccountGridViewHeight(-1);
 
