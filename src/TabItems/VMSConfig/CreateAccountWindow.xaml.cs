@@ -29,7 +29,7 @@ namespace VMS.TabItems.VMSConfig
                         AccountFlag = false;
                     }
                 }
-                if (CreateAccountUserNameTB.Text.Length <= 2 || CreateAccountUserNameTB.Text[0] == '_' || CreateAccountUserNameTB.Text.Length > 32)
+                if (CreateAccountUserNameTB.Text.Length <= 2 || CreateAccountUserNameTB.Text[0] == '_' || CreateAccountUserNameTB.Text.Length > 31)
                 {
                     UserNamePopUp.Visibility = Visibility.Visible;
                     UsernameImg.Visibility = Visibility.Visible;

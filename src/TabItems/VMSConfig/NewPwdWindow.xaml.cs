@@ -29,7 +29,7 @@ namespace VMS.TabItems.VMSConfig
             bool dontmatch = true;//是否輸入的密碼既沒有符合第一個跟第二個條件
             foreach (char tmp in ChangeAccountPWDTB.Password)
             {
-                if (!char.IsLetter(tmp) || !char.IsNumber(tmp))
+                if (char.IsLetter(tmp) || char.IsNumber(tmp))
                 {
                     dontmatch = false;
                 }
@@ -42,9 +42,10 @@ namespace VMS.TabItems.VMSConfig
                 PwdImg.Visibility = System.Windows.Visibility.Visible;
                 isCorrect = false;
             }
+            dontmatch = true;
             foreach (char tmp in ChangeConfirmPWDTB.Password)
             {
-                if (!char.IsLetter(tmp) || !char.IsNumber(tmp))
+                if (char.IsLetter(tmp) || char.IsNumber(tmp))
                 {
                     dontmatch = false;
                 }

@@ -702,7 +702,7 @@ namespace VMS.TabItems.VMSConfig
              
                 zipT.Save();
               
-                VMS.VMSLog.Instance.AddOperatorLogItem(eTabName.MainWindow, "--", "--", "--", false, string.Format((string)this.FindResource("ExportSettingToX0Str"), outputPath), false);
+                VMS.VMSLog.Instance.AddOperatorLogItem(eTabName.MainWindow, "--", "--", string.Format((string)this.FindResource("ExportSettingToX0Str"), outputPath), false, "--", false);
             }
             catch (Exception ex)
             {
@@ -771,7 +771,7 @@ namespace VMS.TabItems.VMSConfig
                     zip.ExtractAll(MainWindow.sInstallPath, ExtractExistingFileAction.OverwriteSilently);
 
                     // show notification in eventlogexpander
-                    VMS.VMSLog.Instance.AddOperatorLogItem(eTabName.MainWindow, "--", "--", "--", bRemote, string.Format((string)this.FindResource("ImportSettingFromX0Str"), dir), false);
+                    VMS.VMSLog.Instance.AddOperatorLogItem(eTabName.MainWindow, "--", "--", string.Format((string)this.FindResource("ImportSettingFromX0Str"), dir), bRemote, "--", false);
                     (Application.Current.MainWindow as MainWindow).LoadSetting(true);
                     return 0;
                 }

@@ -930,20 +930,13 @@ namespace VMS.TabItems.VMSConfig
                     else if (args[0] != null || args[1] != null)
                     {
                         string missingInput = "";
-                        for (int j = 0; j < args.Count; j++)
+                        if (args[0] == "")
                         {
-                            if (missingInput != "")
-                            {
-                                missingInput += ",";
-                            }
-                            if (args[0] == "")
-                            {
-                                missingInput += " IP address";
-                            }
-                            if (args[1] == "")
-                            {
-                                missingInput += " Submask";
-                            }
+                            missingInput += " IP address";
+                        }
+                        if (args[1] == "")
+                        {
+                            missingInput += (missingInput != "" ? "," : "") + " Submask";
                         }
 
                         ShowWaringWindow_IPAddress(missingInput);
@@ -1034,7 +1027,7 @@ namespace VMS.TabItems.VMSConfig
                 ButtonPanel = { HorizontalAlignment = System.Windows.HorizontalAlignment.Center },
                 OkButton = { Width = 90, Content = "OK", IsDefault = false },
                 CancelButton = { Width = 90, Visibility = Visibility.Collapsed, IsDefault = true },
-                MessageText = { Visibility = Visibility.Collapsed, Text = "Please enter " + missingInput + "." }
+                MessageText = { Visibility = Visibility.Visible, Text = "Please enter " + missingInput + "." }
             };
             bool? result = wWindow.ShowDialog();
         }
@@ -1321,7 +1314,8 @@ namespace VMS.TabItems.VMSConfig
             }
             finally
             {
-                Marshal.FreeHGlobal(pParam);
+                foreach (IntPtr p in new[] { info.sSubject, info.sMailMessage, info.sSMTPPort, info.sSMTPAccount, info.sSMTPPassWord, info.sSMTPServer, info.sEmail })
+                    Marshal.FreeHGlobal(p);
             }
         }
 
