@@ -190,6 +190,8 @@ namespace VMS.TabItems.VMSConfig
             }
             catch { }
 
+            // The snapshot and log path boxes are bound to the general config
+            this.GeneralConfig.DataContext = BaseConfig<VMSConfig>.Instance;
             this.ShowFunctionBar.Checked += new RoutedEventHandler(ShowFunctionBar_checked);
             this.ShowFunctionBar.Unchecked += new RoutedEventHandler(ShowFunctionBar_Unchecked);
 
