@@ -190,6 +190,8 @@ namespace VMS.TabItems.VMSConfig
             }
             catch { }
 
+            // The snapshot and log path boxes are bound to the general config
+            this.GeneralConfig.DataContext = BaseConfig<VMSConfig>.Instance;
             this.ShowFunctionBar.Checked += new RoutedEventHandler(ShowFunctionBar_checked);
             this.ShowFunctionBar.Unchecked += new RoutedEventHandler(ShowFunctionBar_Unchecked);
 
@@ -702,7 +704,7 @@ namespace VMS.TabItems.VMSConfig
              
                 zipT.Save();
               
-                VMS.VMSLog.Instance.AddOperatorLogItem(eTabName.MainWindow, "--", "--", "--", false, string.Format((string)this.FindResource("ExportSettingToX0Str"), outputPath), false);
+                VMS.VMSLog.Instance.AddOperatorLogItem(eTabName.MainWindow, "--", "--", string.Format((string)this.FindResource("ExportSettingToX0Str"), outputPath), false, "--", false);
             }
             catch (Exception ex)
             {
@@ -771,7 +773,7 @@ namespace VMS.TabItems.VMSConfig
                     zip.ExtractAll(MainWindow.sInstallPath, ExtractExistingFileAction.OverwriteSilently);
 
                     // show notification in eventlogexpander
-                    VMS.VMSLog.Instance.AddOperatorLogItem(eTabName.MainWindow, "--", "--", "--", bRemote, string.Format((string)this.FindResource("ImportSettingFromX0Str"), dir), false);
+                    VMS.VMSLog.Instance.AddOperatorLogItem(eTabName.MainWindow, "--", "--", string.Format((string)this.FindResource("ImportSettingFromX0Str"), dir), bRemote, "--", false);
                     (Application.Current.MainWindow as MainWindow).LoadSetting(true);
                     return 0;
                 }
