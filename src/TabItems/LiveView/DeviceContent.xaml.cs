@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -401,7 +402,74 @@ namespace VMS.TabItems.LiveView
             );
 
             this.ImageSetupExp.Visibility = this.DomeControlExp.Visibility = this.VideoFormatExp.Visibility = this.FisheyeSettingExp.Visibility = this.MotionSetupExp.Visibility = System.Windows.Visibility.Visible;
+
+            // The device list: one TreeItem per site, kept in step with the site list; its sites
+            // and cameras are dragged onto the display grid.
+            foreach (SiteInfo site in SiteManager.GetSiteList())
+            {
+                DeviceTree.Items.Add(new TreeItem(site, this));
+            }
+            SiteManager.RegisterEventToSiteList(OnSiteListChanged);
+            DisplayGridDragDrop.SetIsDragSource(DeviceTree, true);
         }
+
+        #region Device list
+        /// <summary>
+        /// Device tree item under the last right click; TreeItem opens the site menu only for a site.
+        /// </summary>
+        public TreeViewItem CurSelTreeViewItem { get; private set; }
+
+        private void DeviceTree_PreviewMouseRightButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            CurSelTreeViewItem = UIFunctions.FindVisualParent<TreeViewItem>(e.OriginalSource as DependencyObject);
+            if (null != CurSelTreeViewItem)
+            {
+                CurSelTreeViewItem.IsSelected = true;
+            }
+        }
+
+        private void OnSiteListChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                DeviceTree.Items.Clear();
+            }
+            foreach (SiteInfo site in e.OldItems ?? new SiteInfo[0])
+            {
+                DeviceTree.Items.Remove(DeviceTree.Items.OfType<TreeItem>().FirstOrDefault(t => t.GetSiteInfo() == site));
+            }
+            foreach (SiteInfo site in e.NewItems ?? new SiteInfo[0])
+            {
+                DeviceTree.Items.Add(new TreeItem(site, this));
+            }
+        }
+
+        /// <summary>
+        /// A site renamed in the tree is written to its file.
+        /// </summary>
+        public void SitenameChanged(object sender, RoutedEventArgs e)
+        {
+            SiteInfo site = ((sender as FrameworkElement).Parent as TreeItem).GetSiteInfo();
+            site.SetInfoChanged(true);
+            SiteManager.WriteSiteInfoToFile(site);
+        }
+
+        /// <summary>
+        /// Shows a site only while its name contains the filter text.
+        /// </summary>
+        public void FilterText(TreeItem item)
+        {
+            item.Visibility = item.SiteName.IndexOf(DeviceFilterBox.Text, StringComparison.OrdinalIgnoreCase) >= 0 ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        private void DeviceFilterBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            foreach (TreeItem item in DeviceTree.Items)
+            {
+                FilterText(item);
+            }
+        }
+        #endregion // Device list
 
         ~DeviceContent()
         {
@@ -611,15 +679,15 @@ namespace VMS.TabItems.LiveView
             if (clickExp == ViewListExp)
                 return;
 
-            // Accordion behaviour: opening one section collapses every other one except the view
-            // list. This relies on every child of the panel being a CustomizeExpander.
+            // Accordion behaviour: opening one section collapses every other one except the device
+            // and view lists. This relies on every child of the panel being a CustomizeExpander.
             foreach (var item in DeviceContentPanel.Children)
             {
                 CustomizeExpander exp = item as CustomizeExpander;
 
                 if (exp == clickExp)
                     continue;
-                if (exp == this.ViewListExp)
+                if (exp == this.ViewListExp || exp == this.DeviceListExp)
                     continue;
                 exp.IsExpanded = false;
             }
