@@ -1651,7 +1651,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
                 {
 
                     if (tupleList.Count == 0)
-                        tupleList.Add(new Tuple<int, int, bool>(tupleList[idx].Item1, cd.ChannelInfo.IndStreamServer, true));
+                        tupleList.Add(new Tuple<int, int, bool>(0, cd.ChannelInfo.IndStreamServer, true));
                     else
                     {
                         if ((CurrentSpanIdx + 1 >= tupleList.Count))

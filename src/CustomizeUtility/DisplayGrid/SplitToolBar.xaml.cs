@@ -139,6 +139,8 @@ namespace VMS.CustomizeUtility.DisplayGrid
                 viewBox.nViewOrder = i;
                 _back.Add(viewBox); 
             }
+            // Paging and the layout limits stay within the pool.
+            MaxDisplayNum = _back.Count;
         }
 
         public void CtrlAnimationUIThread(bool reg)
@@ -1801,7 +1803,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
             }
             else
             {
-                Close_flag = true;
+                Close_flag = false;
             }
         }
 

@@ -89,6 +89,8 @@ namespace VMS.TabItems.LiveView
         {
             this.InitializeComponent();
             ViewConfig.Instance.pDisPlayGrid = displayGrid;
+            // Marks this grid as the live one (the playback grid leaves it false).
+            DisplayGridDragDrop.SetIsIntegrateWithView(displayGrid, true);
             ViewConfig.Instance.EmapControl = EmapBorder;
             ViewConfig.Instance.EmapPicView = MapPictureBorder;
             ViewConfig.Instance.EmapCanvas = MapCanvas;

@@ -760,7 +760,6 @@ namespace VMS.TabItems.LiveView
                 case "SiteName":
                     if (SiteUid != -1)
                     {
-                        ViewName = SiteManager.GetSitefromUID(SiteUid).SiteName;
                         SiteInfo si = SiteManager.GetSitefromUID(SiteUid);
                         if (si == null)
                             return;
