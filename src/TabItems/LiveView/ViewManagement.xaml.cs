@@ -1084,6 +1084,7 @@ namespace VMS.TabItems.LiveView
                 return;
             }
             ViewConfig.Instance.EmapControl.Visibility = System.Windows.Visibility.Collapsed;
+            ViewConfig.Instance.EmapPicView.Visibility = System.Windows.Visibility.Collapsed;
             ViewConfig.Instance.pDisPlayGrid.Visibility = System.Windows.Visibility.Visible;
         }
         private void EmapRB_Checked(object sender, RoutedEventArgs e)
@@ -1099,6 +1100,7 @@ namespace VMS.TabItems.LiveView
                 if (!(object_data as MTree).IsGoogleMap)
                 {
                     ViewConfig.Instance.EmapControl.Visibility = System.Windows.Visibility.Collapsed;
+                    ViewConfig.Instance.EmapPicView.Visibility = System.Windows.Visibility.Visible;
                 }
                 else
                 {
@@ -1106,8 +1108,8 @@ namespace VMS.TabItems.LiveView
                 }
             }
             ViewConfig.Instance.pDisPlayGrid.Visibility = System.Windows.Visibility.Collapsed;
-            // The handler is added again each time E-Map mode is chosen, so repeated switches add
-            // it several times.
+            // Removed first, so repeated switches keep one subscription.
+            ViewConfig.Instance.EmapCanvas.SizeChanged -= EmapCanvas_SizeChanged;
             ViewConfig.Instance.EmapCanvas.SizeChanged += EmapCanvas_SizeChanged;
             EnableEmapComponent(UserManagement.Instance.CurrentAccount.Setup);
         }
