@@ -574,7 +574,8 @@ namespace VMS.CustomizeUtility.DisplayGrid
             }
             this.clearRemoveBtn();
             this.CloseResizeAdorner();
-            DisplayGridDragDrop.SetIsDropTarget(this.splitGrid, false);
+            // The live grid stays a drop target for the device list.
+            DisplayGridDragDrop.SetIsDropTarget(this.splitGrid, DisplayGridDragDrop.GetIsIntegrateWithView(this));
             DisplayGridDragDrop.SetIsDragSource(this.splitGrid, false);
             DisplayGridDragDrop.SetDraggedItemTemplate(splitGrid, new DataTemplate());
             ClearBrowseUI();

@@ -105,6 +105,9 @@ namespace VMS.CustomizeUtility.DisplayGrid
         public SplitToolBar()
         {
             InitializeComponent();
+            // The items are found by their index in PART_ToolBarPanel, so none may overflow.
+            foreach (UIElement item in Items)
+                SetOverflowMode(item, OverflowMode.Never);
             // The toolbar is its own binding source.
             DataContext = this; // to enable xaml binding  
             displayGrid = null;

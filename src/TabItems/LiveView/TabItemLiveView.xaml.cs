@@ -89,8 +89,10 @@ namespace VMS.TabItems.LiveView
         {
             this.InitializeComponent();
             ViewConfig.Instance.pDisPlayGrid = displayGrid;
-            // Marks this grid as the live one (the playback grid leaves it false).
+            // Marks this grid as the live one (the playback grid leaves it false); its cells take
+            // sites and cameras dropped from the device list.
             DisplayGridDragDrop.SetIsIntegrateWithView(displayGrid, true);
+            DisplayGridDragDrop.SetIsDropTarget(displayGrid.splitGrid, true);
             ViewConfig.Instance.EmapControl = EmapBorder;
             ViewConfig.Instance.EmapPicView = MapPictureBorder;
             ViewConfig.Instance.EmapCanvas = MapCanvas;
