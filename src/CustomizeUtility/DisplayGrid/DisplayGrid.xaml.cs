@@ -574,7 +574,8 @@ namespace VMS.CustomizeUtility.DisplayGrid
             }
             this.clearRemoveBtn();
             this.CloseResizeAdorner();
-            DisplayGridDragDrop.SetIsDropTarget(this.splitGrid, false);
+            // The live grid stays a drop target for the device list.
+            DisplayGridDragDrop.SetIsDropTarget(this.splitGrid, DisplayGridDragDrop.GetIsIntegrateWithView(this));
             DisplayGridDragDrop.SetIsDragSource(this.splitGrid, false);
             DisplayGridDragDrop.SetDraggedItemTemplate(splitGrid, new DataTemplate());
             ClearBrowseUI();
@@ -1651,7 +1652,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
                 {
 
                     if (tupleList.Count == 0)
-                        tupleList.Add(new Tuple<int, int, bool>(tupleList[idx].Item1, cd.ChannelInfo.IndStreamServer, true));
+                        tupleList.Add(new Tuple<int, int, bool>(0, cd.ChannelInfo.IndStreamServer, true));
                     else
                     {
                         if ((CurrentSpanIdx + 1 >= tupleList.Count))

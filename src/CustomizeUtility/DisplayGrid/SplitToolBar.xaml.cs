@@ -105,6 +105,9 @@ namespace VMS.CustomizeUtility.DisplayGrid
         public SplitToolBar()
         {
             InitializeComponent();
+            // The items are found by their index in PART_ToolBarPanel, so none may overflow.
+            foreach (UIElement item in Items)
+                SetOverflowMode(item, OverflowMode.Never);
             // The toolbar is its own binding source.
             DataContext = this; // to enable xaml binding  
             displayGrid = null;
@@ -139,6 +142,8 @@ namespace VMS.CustomizeUtility.DisplayGrid
                 viewBox.nViewOrder = i;
                 _back.Add(viewBox); 
             }
+            // Paging and the layout limits stay within the pool.
+            MaxDisplayNum = _back.Count;
         }
 
         public void CtrlAnimationUIThread(bool reg)
@@ -1801,7 +1806,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
             }
             else
             {
-                Close_flag = true;
+                Close_flag = false;
             }
         }
 
