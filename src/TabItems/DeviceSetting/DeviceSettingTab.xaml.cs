@@ -222,24 +222,8 @@ namespace VMS.TabItems.DeviceSetting
                         {
                             lock (pSite)
                             {
-                                // `RestartConnection` runs after 5 seconds and reconnects only
-                                // once the site reports it is disconnected.
-                                Timers.Interval = new TimeSpan(0, 0, 5);
-                                Timers.Tick += (_sender, _e) => 
-                                    { 
-                                        RestartConnection(_sender, _e, pSite); 
-                                    };
-                                SiteManager.DisConnectSite(pSite, true, false);
                                 pSite.protocolType = (CMSSDK.ProtocolConnection)connectSite.iMethod;
-                                // The old per-site JSON file is deleted before
-                                // `WriteSiteInfoToFile`, so the file on disk reflects the new
-                                // protocol.
-                                string configPath = String.Format("{0}{1}.json", sSiteInfoPath, pSite.UID);
-                                pSite.SetInfoChanged(true);
-                                if (File.Exists(configPath))
-                                    File.Delete(configPath);
-                                SiteManager.WriteSiteInfoToFile(pSite);
-                                Timers.Start();
+                                ApplySiteChange(pSite);
                                 dInfo.Protocol = (CMSSDK.ProtocolConnection)connectSite.iMethod;
                                 PrintOperatorLog(dInfo, string.Format((string)FindResource("ModifyProtocolTypeStr"), dInfo.Protocol), true);
                             }
@@ -822,9 +806,12 @@ namespace VMS.TabItems.DeviceSetting
                 pt.Tick -= DeviceSearch;
                 return;
             }
+            // Nothing is searched until `InitialDeviceSearch` has allocated the parameters.
+            if (!bSetDeviceSearchParam)
+                return;
             // The loop walks backwards so removing an entry does not shift entries still to be
             // visited.
-            for (int i = TempList.Count - 1; i > 0; i--)
+            for (int i = TempList.Count - 1; i >= 0; i--)
             {
                 var info = TempList[i];
                 info.minusCnt();
@@ -862,11 +849,11 @@ namespace VMS.TabItems.DeviceSetting
 
         private void DeviceSearchListGrid_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            DataGridColumnHeader header = sender as DataGridColumnHeader;
+            DataGridColumnHeader header = CustomizeUtility.UIFunctions.FindVisualParent<DataGridColumnHeader>(e.OriginalSource as DependencyObject);
             if (null != header)
             {
                 // Pressing on the header of the checkbox column selects every listed device.
-                if ("CheckAllBoxColumnHeader" == header.Name)
+                if (header.Column == CheckAllBoxColumnHeader)
                 {
                     SelectAllDeviceList();
                 }
@@ -883,7 +870,7 @@ namespace VMS.TabItems.DeviceSetting
 
         private void DeviceSelectionBox_Click(object sender, RoutedEventArgs e)
         {
-            SelectedDeviceItem = DeviceSearchListGrid.SelectedItem as DeviceInfo;
+            SelectedDeviceItem = (sender as FrameworkElement).DataContext as DeviceInfo;
 
             // The NVR series is probed once, while `nvrType` is still `NOT_NVR`, using the
             // device's own login or else the default for its type.
@@ -1036,10 +1023,10 @@ namespace VMS.TabItems.DeviceSetting
 
         private void RemoveDeviceFromList(DeviceInfo SelectInfo)
         {
-            SiteList.Remove(SelectInfo);
             // If `SiteManager` refuses the removal, the device keeps its selection and login.
             if (!SiteManager.RemoveSite(SelectInfo.GetSiteInfo()))
                 return;
+            SiteList.Remove(SelectInfo);
             SelectInfo.IsInBothList = false;
             SelectInfo.IsSelected = false;
             SelectInfo.Username = "";
@@ -1052,16 +1039,13 @@ namespace VMS.TabItems.DeviceSetting
 
         private void RemoveDeviceFromList(object sender, RoutedEventArgs e)
         {
-            DeviceInfo SelectInfo = DeviceSearchListGrid.SelectedItem as DeviceInfo;
-            if (DisplayMode != ListDeviceMode.DetailsView)
-            {
-                SelectInfo = SelectedDeviceItem;
-            }
+            DeviceInfo SelectInfo = (sender as FrameworkElement).DataContext as DeviceInfo;
 
-            // The entry leaves `DeviceSearchList` only if `SiteManager` accepts the removal.
-            SiteList.Remove(SelectInfo);
-            if (!SiteManager.RemoveSite(SelectInfo.GetSiteInfo()))
+            // Only a site goes through `SiteManager`; the entry leaves the lists only if it
+            // accepts the removal.
+            if (SiteList.Contains(SelectInfo) && !SiteManager.RemoveSite(SelectInfo.GetSiteInfo()))
                 return;
+            SiteList.Remove(SelectInfo);
 
             DeviceSearchList.Remove(SelectInfo);
             PrintOperatorLog(SelectInfo, FindResource("RemoveSiteStr") as string);
@@ -1217,7 +1201,33 @@ namespace VMS.TabItems.DeviceSetting
             info.bInfoChanged = true;
         }
 
-        public DispatcherTimer Timers = new DispatcherTimer();
+        /// <summary>
+        /// Disconnects a site and rewrites its file; a timer of its own then runs
+        /// `RestartConnection` every 5 seconds until the site reports it is disconnected.
+        /// </summary>
+        private void ApplySiteChange(SiteInfo pSite)
+        {
+            var timer = new DispatcherTimer { Interval = new TimeSpan(0, 0, 5) };
+            timer.Tick += (_sender, _e) => { RestartConnection(_sender, _e, pSite); };
+            SiteManager.DisConnectSite(pSite, true, false);
+            // The old per-site JSON file is deleted before `WriteSiteInfoToFile`, so the file on
+            // disk reflects the new info.
+            string configPath = String.Format("{0}{1}.json", sSiteInfoPath, pSite.UID);
+            pSite.SetInfoChanged(true);
+            if (File.Exists(configPath))
+                File.Delete(configPath);
+            SiteManager.WriteSiteInfoToFile(pSite);
+            timer.Start();
+        }
+
+        /// <summary>
+        /// Applies an edit of a site's address, port or account that needs a reconnect.
+        /// </summary>
+        private void ApplyEditedSite(DeviceInfo info)
+        {
+            if (info.IsSelected && info.GetSiteInfo().IsInfoChangedWithNeedReconnect())
+                ApplySiteChange(info.GetSiteInfo());
+        }
 
         private void RestartConnection(object sender, EventArgs e, SiteInfo pInfo)
         {
@@ -1225,8 +1235,7 @@ namespace VMS.TabItems.DeviceSetting
             {
                 SiteManager.changeSiteInfo(pInfo);
                 SiteManager.ConnectSite(pInfo);
-                Timers.Tick -= (_sender, _e) => { RestartConnection(_sender, _e, pInfo); };
-                Timers.Stop();
+                (sender as DispatcherTimer).Stop();
             }
         }
 
@@ -1246,9 +1255,6 @@ namespace VMS.TabItems.DeviceSetting
             if (info.IsSelected)
             {
                 SiteInfo pSite = info.GetSiteInfo();
-                Timers.Interval = new TimeSpan(0,0,5);
-                Timers.Tick += (_sender, _e) => { RestartConnection(_sender, _e, pSite); };
-                SiteManager.DisConnectSite(pSite, true, false);
                 if ((CMSSDK.ProtocolConnection)e.AddedItems[0] == CMSSDK.ProtocolConnection.TCP)
                 {
                     pSite.protocolType = CMSSDK.ProtocolConnection.TCP;
@@ -1261,11 +1267,7 @@ namespace VMS.TabItems.DeviceSetting
                 {
                     pSite.protocolType = CMSSDK.ProtocolConnection.HTTP;
                 }
-                Timers.Start();
-                string configPath = String.Format("{0}{1}.json", sSiteInfoPath, pSite.UID);
-                if (File.Exists(configPath))
-                    File.Delete(configPath);
-                SiteManager.WriteSiteInfoToFile(pSite);
+                ApplySiteChange(pSite);
             }
             PrintOperatorLog(info, string.Format((string)FindResource("ModifyProtocolTypeStr"), info.Protocol));
             info.bInfoChanged = true;
@@ -1275,11 +1277,9 @@ namespace VMS.TabItems.DeviceSetting
             var tb = sender as TextBox;
             string sAccount = tb.Text;
             
-            int idx = DefaultAccountGrid.SelectedIndex;
-            // The grid row index is compared directly with `(int)info.Type`, with row 0 compared
-            // against type 4. Only sites still on default credentials follow the new value.
-            if (DefaultAccountGrid.SelectedIndex == 0)
-                idx = idx + 4;
+            // Row i serves device type value i + 1. Only sites still on default credentials follow
+            // the new value.
+            int idx = DefaultAccountGrid.SelectedIndex + 1;
             foreach (DeviceInfo info in SiteList)
             {
                 if (info.UseDefault && ((int)info.Type == idx))
@@ -1297,9 +1297,7 @@ namespace VMS.TabItems.DeviceSetting
             var tb = sender as BindingPasswordBox;
             string sPassword = tb.Password;
 
-            int idx = DefaultAccountGrid.SelectedIndex;
-            if (DefaultAccountGrid.SelectedIndex == 0)
-                idx = idx + 4;
+            int idx = DefaultAccountGrid.SelectedIndex + 1;
             foreach (DeviceInfo info in SiteList)
             {
                 if (info.UseDefault && ((int)info.Type == idx))
@@ -1414,6 +1412,7 @@ namespace VMS.TabItems.DeviceSetting
             if (null != info && info.IsNeedToPrintToLog())
             {
                 PrintOperatorLog(info, string.Format((string)FindResource("ModifyAccountToX0Str"), info.Username));
+                ApplyEditedSite(info);
             }
         }
 
@@ -1428,6 +1427,7 @@ namespace VMS.TabItems.DeviceSetting
             if (null != info && info.IsNeedToPrintToLog())
             {
                 PrintOperatorLog(info, (string)FindResource("ModifyPasswordStr"));
+                ApplyEditedSite(info);
             }
         }
 
@@ -1450,6 +1450,7 @@ namespace VMS.TabItems.DeviceSetting
             if (null != info && info.IsNeedToPrintToLog())
             {
                 PrintOperatorLog(info, string.Format((string)FindResource("ModifyIPToX0Str"), info.IP));
+                ApplyEditedSite(info);
             }
         }
 
@@ -1459,6 +1460,7 @@ namespace VMS.TabItems.DeviceSetting
             if (null != info && info.IsNeedToPrintToLog())
             {
                 PrintOperatorLog(info, string.Format((string)FindResource("ModifyPortToX0Str"), info.Port));
+                ApplyEditedSite(info);
             }
         }
 
@@ -1468,6 +1470,7 @@ namespace VMS.TabItems.DeviceSetting
             if (null != info && info.IsNeedToPrintToLog())
             {
                 PrintOperatorLog(info, string.Format((string)FindResource("ModifyStreamPortToX0Str"), info.StreamPort));
+                ApplyEditedSite(info);
             }
         }
 
