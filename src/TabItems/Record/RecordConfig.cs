@@ -26,10 +26,10 @@ namespace VMS.TabItems.Record
         //VMS與SUB Record數量是不一樣
         bool IsVMS = false;
         /// <summary>
-        /// Stays 0 until SetMaxRecordNumber is called; with 0 every selected channel is turned off
-        /// when loaded on a VMS.
+        /// The cap on recorded channels on a VMS, the same the record tab is given. It is set
+        /// here because the first Instance, which loads the file, may come before the tab.
         /// </summary>
-        int MaxRecordNumber = 0;
+        int MaxRecordNumber = MainWindow.UIViewNum;
 
         // Minimum total size of a drive allowed for recording (100 GB)
         static readonly long DiskLimit = 100L * 1024 * 1024 * 1024;
@@ -954,7 +954,10 @@ namespace VMS.TabItems.Record
                             NowRecordChannelNumber -= 1;
                         }
 
-                        Sites.Remove(siteNameMapping[_oldSite.UID + "_0"]);
+                        lock (RecordConnfigLock)
+                        {
+                            Sites.Remove(siteNameMapping[_oldSite.UID + "_0"]);
+                        }
                     }
                     else if (_oldSite.eType == CMSSDK.DeviceType.DVR ||
                              _oldSite.eType == CMSSDK.DeviceType.NVR ||

@@ -120,7 +120,9 @@ namespace VMS.TabItems.Record
 
             Unloaded += TabItemRecord_Unloaded;
             IsKeyboardFocusWithinChanged += TabItemRecord_IsKeyboardFocusedChanged;
-            CommandBindings.Add(new CommandBinding(TabItemRecord.CopyCommand, CopyExecuted, CanCopy));
+            // On the list itself: the tab's content is hosted by the tab control, so commands
+            // from the list items never route through this tab.
+            TemplateListBox.CommandBindings.Add(new CommandBinding(TabItemRecord.CopyCommand, CopyExecuted, CanCopy));
 
             setRecordConfigCallback = SetRecordConfigDelegate;
             setRecordTemplateCallback = SetRecordTemplateDelegate;
@@ -240,7 +242,7 @@ namespace VMS.TabItems.Record
             }
             else
             {
-                CircularSpaceLimitCheckBox.IsEnabled = true;
+                CircularSpaceLimitCheckBox.IsEnabled = false;
             }
             // Calling the handler with nulls rebinds the I-frame box, schedule editor and adorner
             // to the current template each time the tab is shown.
@@ -427,7 +429,7 @@ namespace VMS.TabItems.Record
             ComboBox comboBox = (ComboBox)sender;
             // Day count comes from the item text, so index and text must stay in step; choosing 0
             // also unticks the retention box.
-            if (comboBox != null || e.AddedItems.Count > 0)
+            if (comboBox != null && e.AddedItems.Count > 0)
             {
                 ComboBoxItem selecteditem = (ComboBoxItem)e.AddedItems[0];
                 _dataLifeTimeData.NumDays = Convert.ToInt32(selecteditem.Content);
@@ -787,7 +789,7 @@ namespace VMS.TabItems.Record
         private void DeviceSelectionBox_Click(object sender, RoutedEventArgs e)
         {
             RecordConfig instance = BaseConfig<RecordConfig>.Instance;
-            RecordConfig.Site SelectedSite = SiteListGrid.SelectedItem as RecordConfig.Site;
+            RecordConfig.Site SelectedSite = (sender as FrameworkElement).DataContext as RecordConfig.Site;
             if(SelectedSite.IsSelected)
             {
                 // The channel is refused and the box unticked once the recording count reaches the
