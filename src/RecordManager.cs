@@ -56,11 +56,8 @@ namespace VMS
             this.RecordSites = new Dictionary<int, RecordSiteInfo>();
             this.LastTime = DigitalClock.Instance.CurTime.TimeOfDay;
             this.checkDatabaseStatusCallback = new CHECK_DATABASE_STATUS_CALLBACK(CheckDataBaseStatusDelegate);
-            // The database callback is registered before the map it writes into is created. A
-            // native call that arrives before the next line runs would find DatabaseStatusMap
-            // null.
-            SetCheckDataBaseCallback(checkDatabaseStatusCallback);
             DatabaseStatusMap = new Dictionary<string, DATABASE_STATUS>();
+            SetCheckDataBaseCallback(checkDatabaseStatusCallback);
         }
 
         [DllImport("CMSSDK.dll")]

@@ -209,7 +209,7 @@ namespace VMS
                 }
 
                 pSite = GetSitefromUID(uid);
-                if (pSite == null || pStrCamTitle == IntPtr.Zero || pStrDomePROs == IntPtr.Zero)
+                if (pSite == null || pStrCamTitle == IntPtr.Zero || pStrDomePROs == IntPtr.Zero || pStrDomeIDs == IntPtr.Zero)
                 {
                     return;
                 }
@@ -502,8 +502,8 @@ namespace VMS
 
         public static void DisConnectSite(SiteInfo pSite, bool bSendForceKick = true, bool bThreadBlocking = false)
         {
-            // The second clause can never be true, so only connected sites are logged out.
-            if (pSite.IsConnected || (!pSite.IsConnecting && pSite.IsConnecting))
+            // A site still logging in is logged out too.
+            if (pSite.IsConnected || pSite.IsConnecting)
             {
                 try
                 {
@@ -603,12 +603,10 @@ namespace VMS
             MapMutex.WaitOne();
             foreach (ChannelInfo ch in pSite.ChannelList)
             {
-                // The first channel without a mapped slot stops the whole removal, so any later
-                // channels keep their mappings.
+                // A channel without a mapped slot is skipped; later channels are still released.
                 if (!chInfoMapToIndx.ContainsKey(ch.IndStreamServer))
                 {
-                    MapMutex.ReleaseMutex();
-                    return;
+                    continue;
                 }
                 try
                 {
@@ -652,7 +650,6 @@ namespace VMS
             // The array always has UIView entries and is copied in full, unused entries being
             // zero. A selection list longer than UIViewNum would overflow here.
             var selectedLst = new int[MainWindow.UIViewNum];
-            // Unlike AddSite, this buffer is not freed after the call.
             cmsInfo.NVRList = Marshal.AllocHGlobal(sizeof(Int32) * MainWindow.UIViewNum);
             int i = 0;
             foreach (int nCh in Info.sSelectedListNVR)
@@ -674,6 +671,7 @@ namespace VMS
             {
                 Console.WriteLine("changeSiteInfo Exception");
             }
+            Marshal.FreeHGlobal(cmsInfo.NVRList);
 
         }
 
@@ -1081,18 +1079,15 @@ namespace VMS
                 fn = System.IO.Directory.GetFiles(sSiteInfoPath);
             else
                 fn = System.IO.Directory.GetFiles(_sSiteInfoPath);
-            // The pattern is unanchored, so any file name holding a digit from 1 to 9 matches (for
-            // example "SiteTable2.json" or "105.json"); the int.Parse of the text before the first
-            // dot can then throw on a name that is not purely numeric.
-            Regex rule = new Regex("[1-9]|[1-9][0-9]\\.json");
+            // Only "<UID>.json" names match, e.g. "105.json".
+            Regex rule = new Regex("^[0-9]+\\.json$");
             foreach (string item in fn)
             {
                 string item_ = item.Substring(item.LastIndexOf("\\") + 1);
                 Match match = rule.Match(item_);
                 if (match.Success)
                 {
-                    // The UID is the text before the first dot, so "12.json" yields 12. A name
-                    // whose prefix is not numeric throws here and ends the whole scan.
+                    // The UID is the text before the first dot, so "12.json" yields 12.
                     int matchedNumber = int.Parse(item_.Substring(0, item_.IndexOf(".")));
                     if (!UIDList.Contains(matchedNumber))
                     {
