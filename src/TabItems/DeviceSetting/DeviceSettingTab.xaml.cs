@@ -936,7 +936,8 @@ namespace VMS.TabItems.DeviceSetting
 
         private void ListViewSelectionBox_Click(object sender, RoutedEventArgs e)
         {
-            ProcessItem(SelectedDeviceItem);
+            // The same path as the details grid, so a DVR, NVR or VSS gets its channel dialog.
+            DeviceSelectionBox_Click(sender, e);
         }
 
         private void TiggerSelection(object sender, MouseButtonEventArgs e)

@@ -539,6 +539,14 @@ namespace VMS.TabItems.DeviceSetting
 
             HttpWebRequest WebRequester = null;
 
+            // An unrecognised device has no default-account row; a throw here would end the process.
+            if (m_stSiteInfo.eType == DeviceType.UNKNOWN)
+            {
+                Firmware = "Failure";
+                FirmwareThreadWrodk = false;
+                return;
+            }
+
             string strUsername = this.m_stSiteInfo.sUsername;
             string strPassword = this.m_stSiteInfo.sPassword;
 
