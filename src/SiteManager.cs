@@ -502,8 +502,8 @@ namespace VMS
 
         public static void DisConnectSite(SiteInfo pSite, bool bSendForceKick = true, bool bThreadBlocking = false)
         {
-            // A site still logging in is logged out too.
-            if (pSite.IsConnected || pSite.IsConnecting)
+            // The second clause can never be true, so only connected sites are logged out.
+            if (pSite.IsConnected || (!pSite.IsConnecting && pSite.IsConnecting))
             {
                 try
                 {
