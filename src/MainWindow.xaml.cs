@@ -11,6 +11,8 @@ using VMS.ChromeTab;
 using VMS.ChromeWindow;
 using VMS.TabItems.DeviceSetting;
 using VMS.TabItems.LiveView;
+using VMS.TabItems.Record;
+using VMS.TabItems.VMSConfig;
 
 namespace VMS
 {
@@ -70,12 +72,13 @@ namespace VMS
         public MainWindow()
         {
             InitializeComponent();
+            this.Closed += ChromeTabControl.Closed;
         }
 
         /// <summary>
-        /// Loads every setting from sSettingFolder: language, accounts, sites and views, record
-        /// settings, the saved window layout; then logs in the current account. Called at start
-        /// and again after an import (bReload).
+        /// Loads every setting from sSettingFolder: language, accounts, sites and views, the saved
+        /// window layout; then logs in the current account. Called at start and again after an
+        /// import (bReload), which also reads the configs again.
         /// </summary>
         public void LoadSetting(bool bReload)
         {
@@ -89,6 +92,12 @@ namespace VMS
 
             Step("Loading accounts");
             UserManagement.Instance.LoadUserAccount();
+
+            if (bReload)
+            {
+                BaseConfig<VMSConfig>.Instance.LoadConfig();
+                BaseConfig<RecordConfig>.Instance.LoadConfig();
+            }
 
             Step("Loading devices");
             SiteManager.InitialSiteList();
