@@ -110,6 +110,7 @@ namespace VMS.TabItems.Playback
                 if (!bCreateAVIConverter)
                 {
                     CreateAVIConvert();
+                    bCreateAVIConverter = true;
                 }
             }
             catch (Exception)
@@ -124,6 +125,7 @@ namespace VMS.TabItems.Playback
                 if (bCreateAVIConverter)
                 {
                     DestroyAVIConvert();
+                    bCreateAVIConverter = false;
                 }
             }
             catch (Exception)
@@ -158,6 +160,7 @@ namespace VMS.TabItems.Playback
                 if (!bCreateMP4Converter)
                 {
                     CreateMP4Convert();
+                    bCreateMP4Converter = true;
                 }
             }
             catch (Exception)
@@ -172,6 +175,7 @@ namespace VMS.TabItems.Playback
                 if (bCreateMP4Converter)
                 {
                     DestroyMP4Convert();
+                    bCreateMP4Converter = false;
                 }
             }
             catch (Exception)

@@ -1140,6 +1140,10 @@ namespace VMS.TabItems.Playback
                     sArchivePath = Path.GetDirectoryName(exportParamWindow.FileName);
                     sArchiveFolderPath = exportParamWindow.FileName;
                     Directory.CreateDirectory(sArchiveFolderPath);
+                    // The panel's format combo lists DRV, MP4 and DRV+MP4 in ARCHIVE_OUTPUTFORMAT
+                    // order; with none chosen the archive becomes AVI, the dialog's format here.
+                    int format = remotePbExpanderContent.ArchiveFormatCombo.SelectedIndex;
+                    eAechiveOuputFomat = format >= 0 ? (ARCHIVE_OUTPUTFORMAT)format : ARCHIVE_OUTPUTFORMAT.AVI;
                     
                     ArchiveParam.iEnableCH = 0;
                     int used_ch_count = 0;
@@ -1225,7 +1229,7 @@ namespace VMS.TabItems.Playback
             if (archiveFileName == "")
             {
                 // {1:00} pads the site UID to at least two digits, so 7 becomes "07".
-                archiveFileName = String.Format("{0}Arc_Site{1:00}_{2}.drv", sArchiveFolderPath, site.UID, str_now);
+                archiveFileName = Path.Combine(sArchiveFolderPath, String.Format("Arc_Site{0:00}_{1}.drv", site.UID, str_now));
             }
 
             ((MainWindow)Application.Current.MainWindow).MenuToolBar.IsEnabled = false;
@@ -2530,8 +2534,8 @@ namespace VMS.TabItems.Playback
         }
         private void DeleteConvertedSourceFiles(string fileName)
         {
-            File.Delete(sArchiveFolderPath + ".DB");
-            File.Delete(sArchiveFolderPath + "RecordDB");
+            File.Delete(Path.Combine(sArchiveFolderPath, ".DB"));
+            File.Delete(Path.Combine(sArchiveFolderPath, "RecordDB"));
             DirectoryInfo folder = new DirectoryInfo(sArchiveFolderPath);
             foreach (string extension in new string[] { ".drv", ".idx" })
             {
