@@ -42,6 +42,7 @@ typedef void (CB *ARC_CB)(int, int, int);
 typedef void (CB *LPB_CB)(void *, int, void *);
 typedef int (CB *LEV_CB)(void *, BOOL);
 typedef void (CB *DAYS_CB)(int *, int, int, int);
+typedef void (CB *DAILY_CB)(void *);
 typedef void (CB *MP4_CB)(void *, void *, int, int);
 typedef void (CB *AVI_CB)(void *, void *, int, int, void *);
 typedef void (CB *SNAP_CB)(const char *, void *, int);
@@ -74,6 +75,8 @@ typedef struct { i64 s, e; int dir; double speed; } PbStart;
 typedef struct { BOOL fwd; int speed; } PbSpeed;
 typedef struct { int n; char name[128], size[32], remain[32]; int nch; BOOL add; } ExpList; /* stRemoteExportList */
 typedef struct { char s[32], e[32]; int ch; } ExpStart;
+typedef struct { int uid; wchar_t *name, *ip; int nn, nm, na, nv; i64 *norm, *mot, *alm, *vl; } SitePb; /* stRetSitePBTime */
+typedef struct { int n; SitePb *p; } AllPb; /* stALLSitePBTime */
 typedef struct { int circ, ctype, cbytes, cpct, pre, dur, life; } RecCfg;
 typedef struct { BOOL tf, cf, yf; i64 s, e; int ch, type, dev, first, last; BOOL total; } EvFilter;
 typedef struct { int count; void *list; } LocalEvList;
@@ -91,7 +94,7 @@ _Static_assert(sizeof(EvList) == 6432 && offsetof(EvList, s) == 6408 && sizeof(E
 _Static_assert(sizeof(PbTime) == 32 && sizeof(PbStart) == 32 && sizeof(EvFilter) == 56, "layout");
 _Static_assert(sizeof(LocalPb) == 40 && sizeof(LocalEv) == 56 && sizeof(ArcParam) == 40, "layout");
 _Static_assert(sizeof(ArcEvParam) == 24 && sizeof(Calendar) == 73852 && sizeof(EvStart) == 24, "layout");
-_Static_assert(sizeof(ExpList) == 204 && sizeof(ExpStart) == 68, "layout");
+_Static_assert(sizeof(ExpList) == 204 && sizeof(ExpStart) == 68 && sizeof(SitePb) == 44, "layout");
 
 /* Devices, sites and the rest of the state, guarded by one lock never held during a callback. */
 typedef struct { i64 s, e; int ev; } Span; /* ev: 0, or calendar bit 2 motion, 4 alarm, 8 loss */
@@ -315,7 +318,7 @@ static int rec_bits(i64 s, i64 e, u64 *state)
 static BOOL has_bit(const u64 *st, int i) { return i >= 0 && i < SLOTS && (st[i / 64] >> i % 64 & 1); }
 
 /* Callbacks: a job runs on the caller's thread or on a thread of its own. */
-enum { J_LOGIN, J_LOGOUT, J_LIVE, J_CMD, J_REC, J_SEARCH, J_SNAP, J_NVR, J_DAYS, J_LEV, J_PROG, J_LPB, J_FIN, J_MAIL, J_TOFF, J_DDNS };
+enum { J_LOGIN, J_LOGOUT, J_LIVE, J_CMD, J_REC, J_SEARCH, J_SNAP, J_NVR, J_DAYS, J_DAILY, J_LEV, J_PROG, J_LPB, J_FIN, J_MAIL, J_TOFF, J_DDNS };
 typedef struct { int kind; void *cb, *p; int uid, a, b, c, ntgt; i64 t; void *data, **tgt; char *s[3]; volatile int *flag; } Job;
 
 static Job *job(int kind, void *cb, void *p, int uid)
@@ -358,6 +361,7 @@ static DWORD WINAPI run(void *v)
     case J_SNAP: ((SNAP_CB)j->cb)(j->s[0], NULL, 0); break;
     case J_NVR: ((NVR_CB)j->cb)(j->data, j->a, j->p); break;
     case J_DAYS: ((DAYS_CB)j->cb)(j->data, j->a, j->b, j->c); break;
+    case J_DAILY: ((DAILY_CB)j->cb)(j->data); break;
     case J_LEV: ((LEV_CB)j->cb)(j->data, j->a); break;
     case J_PROG: /* b: 0 archive, 1 MP4 export or conversion, 2 AVI conversion; a: result, -1
                     running; each target (a site uid or a file name) runs in turn */
@@ -1035,6 +1039,42 @@ API(void) GetDataInInterval(unsigned cms, i64 start, i64 end, int year, int mont
         d[i] = rec_bits(start + i * 86400LL, start + i * 86400LL + 86400, st) > 0;
     unlock();
     j->a = n, j->b = year, j->c = month;
+    fire(j, FALSE);
+}
+static int by_start(const void *a, const void *b) { i64 d = *(const i64 *)a - *(const i64 *)b; return d < 0 ? -1 : d > 0; }
+/* A day's recorded spans of each site that has any, merged over its channels and clipped to the
+   day (end 23:59:59 at most), in one block: the header, the site records, then each site's spans,
+   name and address. No local events, so the event lists are empty. */
+API(void) GetDetailDailyPBTime(unsigned cms, int year, int month, int day, DAILY_CB cb)
+{
+    Job *j = job(J_DAILY, cb, NULL, 0);
+    i64 d0 = days(year, month, day) * 86400, d1 = d0 + 86399;
+    lock();
+    AllPb *r = j->data = calloc(1, sizeof *r + nsites * (sizeof(SitePb) + 256) + nrecs * 16);
+    char *q = (char *)(r->p = (SitePb *)(r + 1)) + nsites * sizeof(SitePb);
+    for (int i = 0; i < nsites; i++) {
+        SitePb *sp = &r->p[r->n];
+        i64 *it = (i64 *)q, a, b;
+        int k = 0, w = 0, u, c;
+        for (int m = 0; m < nrecs; m++)
+            if (stream_server_get_uidch_map_ind(recs[m].slot, &u, &c) && u == sites[i]->uid
+                && (a = recs[m].s) <= d1 && (b = recs[m].e ? recs[m].e : now()) >= d0)
+                it[2 * k] = a > d0 ? a : d0, it[2 * k + 1] = b < d1 ? b : d1, k++;
+        if (!k)
+            continue;
+        qsort(it, k, 16, by_start);
+        for (int m = 1; m < k; m++)
+            if (it[2 * m] <= it[2 * w + 1])
+                it[2 * w + 1] = it[2 * m + 1] > it[2 * w + 1] ? it[2 * m + 1] : it[2 * w + 1];
+            else
+                ++w, it[2 * w] = it[2 * m], it[2 * w + 1] = it[2 * m + 1];
+        sp->uid = sites[i]->uid, sp->nn = w + 1, sp->norm = it;
+        q += sp->nn * 16;
+        MultiByteToWideChar(CP_ACP, 0, sites[i]->name, -1, sp->name = (wchar_t *)q, 64), q += 128;
+        MultiByteToWideChar(CP_ACP, 0, sites[i]->addr, -1, sp->ip = (wchar_t *)q, 64), q += 128;
+        r->n++;
+    }
+    unlock();
     fire(j, FALSE);
 }
 

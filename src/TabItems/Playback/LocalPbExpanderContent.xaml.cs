@@ -33,6 +33,7 @@ namespace VMS.TabItems.Playback
         /// </summary>
         public static CMSSDK.LOCAL_PB_TIME_DETAILED getPbInfoDelegate = new CMSSDK.LOCAL_PB_TIME_DETAILED(GetPbInfoCallback);
         public static CMSSDK.LOCAL_GETEVENT_CALLBACK getLocalPbEventdelegate = new CMSSDK.LOCAL_GETEVENT_CALLBACK(GetLocalPbEventCallback);
+        public static CMSSDK.LOCAL_DETAIL_DAILY_PBTIME_CALLBACK getDailyPbTimeDelegate = new CMSSDK.LOCAL_DETAIL_DAILY_PBTIME_CALLBACK(GetDailyPbTimeCallback);
 
         public PbType currentType;
         CMSSDK.stEventFilter stEventFilter;
@@ -628,6 +629,19 @@ namespace VMS.TabItems.Playback
             if (localPbStackPanel.bInTimeSelectState)
                 localPbStackPanel.DrawExportAdorner();
 
+            // The day's timeline is refilled: the lists, titles and site choice are emptied and the
+            // daily chain (today, yesterday, tomorrow; see OnGetPbDailyInfo) starts with this day.
+            InitAllListTime();
+            ClearCanvas();
+            LocalPbSiteCombo.Items.Clear();
+            listUid = new List<int>();
+            listIntervalTime = new List<Time>();
+            list_Interval_Y = new List<int>();
+            list_Interval_T = new List<int>();
+            IsGettingDailyInfo = true;
+            getDailyType = GetDailyInfo.Today;
+            GetPbDailyInfo(selectedDate.Date);
+
             if (!localPbStackPanel.IsStop && !localPbStackPanel.IsDragging)
             {
                 // Keeps the playing time of day on the new date. The slider value counts seconds
@@ -803,6 +817,88 @@ namespace VMS.TabItems.Playback
 
                 }
             }));
+        }
+
+        private GetDailyInfo getDailyType = GetDailyInfo.Today;
+
+        private void GetPbDailyInfo(DateTime day)
+        {
+            try
+            {
+                GetDetailDailyPBTime(0, day.Year, day.Month, day.Day, getDailyPbTimeDelegate);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("GetDetailDailyPBTime Exception");
+            }
+        }
+
+        /// <summary>
+        /// Called on an SDK thread. Invoke blocks it until the UI thread has read the native data.
+        /// </summary>
+        public static void GetDailyPbTimeCallback(IntPtr allSitePBTime)
+        {
+            LocalPbExpanderContent LocalPb = LocalPbExpanderContent.Instance;
+            LocalPb.Dispatcher.Invoke(new Action(() => LocalPb.OnGetPbDailyInfo(allSitePBTime)));
+        }
+
+        /// <summary>
+        /// Daily info comes from three chained requests, as on the remote side: the reply for the
+        /// selected day asks for the day before, that reply for the day after, and the third
+        /// reply draws. getDailyType records which reply is expected, since the reply has no date.
+        /// </summary>
+        private void OnGetPbDailyInfo(IntPtr allSitePbTime)
+        {
+            DateTime curDay = LocalPbCalendar.SelectedDate.Value.Date;
+            if (getDailyType == GetDailyInfo.Today)
+            {
+                OnGetPbDailyInfo_Today(allSitePbTime);
+                getDailyType = GetDailyInfo.Yesterday;
+                GetPbDailyInfo(curDay.AddDays(-1));
+                return;
+            }
+            if (getDailyType == GetDailyInfo.Yesterday)
+            {
+                OnGetPbDailyInfo_Yesterday(allSitePbTime);
+                getDailyType = GetDailyInfo.Tomorrow;
+                GetPbDailyInfo(curDay.AddDays(1));
+                return;
+            }
+            OnGetPbDailyInfo_Tomorrow(allSitePbTime);
+            IsGettingDailyInfo = false;
+            tabItemPlayback.InitLocalPbDailyIntervalTime(listIntervalTime);
+
+            // One title per site, in listUid order, its Uid the site's uid; the first site is
+            // chosen and shown red on light blue.
+            for (int i = 0; i < listUid.Count; i++)
+            {
+                TextBlock title = new TextBlock { Text = ((ComboBoxItem)LocalPbSiteCombo.Items[i]).Content.ToString(), Foreground = new SolidColorBrush(Colors.Black) };
+                localPbStackPanel.CameraTitlePanel.Children.Add(new Border { Uid = listUid[i].ToString(), Child = title });
+            }
+            if (listUid.Count > 0)
+            {
+                LocalPbSiteCombo.SelectedIndex = 0;
+                tabItemPlayback.InitLocalPbSiteIndex(0);
+                TextBlock first = (TextBlock)((Border)localPbStackPanel.CameraTitlePanel.Children[0]).Child;
+                first.Foreground = new SolidColorBrush(Colors.Red);
+                first.Background = new SolidColorBrush(Colors.LightBlue);
+
+                // In archive mode the range follows the new day.
+                if (PbFunctionToggleSwitch.IsChecked == false && tabItemPlayback.currentSiteIndex < listUid.Count)
+                {
+                    tabItemPlayback.ResetArchiveIntervalTime(tabItemPlayback.currentSiteIndex);
+                    InitArchiveIntervalTime();
+                }
+            }
+            tabItemPlayback.bChangeDayByCanvas = false;
+            ClearAdorners();
+            DrawTickTimeText_local();
+
+            if (bShowingLoadAni)
+                StopCanvasLoading();
+
+            if (localPbStackPanel.IsReplayFromBk)
+                BookmarkWindow.Instance.OnGetDailyInfo_Local(listUid);
         }
 
         private void OnGetPbDailyInfo_Today(IntPtr allSitePbTime)
