@@ -225,15 +225,9 @@ namespace VMS.TabItems.Playback
         {
             try
             {
-                // The path is built relative to the start folder. The trailing backslash makes
-                // GetParent return that same folder, so .Parent ends two levels above StartupPath.
-                // Example: X\A\B\C gives X\A\VMS\VMS\Resources\grab.cur.
-                string fullPath = Directory.GetParent(System.Windows.Forms.Application.StartupPath)+@"\";
-                DirectoryInfo PaengtInfo = Directory.GetParent(fullPath);
-                String sPath = PaengtInfo.Parent.FullName;
-                sPath += "\\VMS\\VMS\\Resources\\grab.cur";
-                PlaybackBarStackPanel.Cursor = new System.Windows.Input.Cursor(new MemoryStream(File.ReadAllBytes(@sPath)));
-                PbSliderCanvasScroll.Cursor = new System.Windows.Input.Cursor(new MemoryStream(File.ReadAllBytes(@sPath)));
+                // The grab cursor comes from the pack resource, as in the drag handlers.
+                PlaybackBarStackPanel.Cursor = new System.Windows.Input.Cursor(Application.GetResourceStream(new System.Uri(@"/Resources/grab.cur", UriKind.RelativeOrAbsolute)).Stream);
+                PbSliderCanvasScroll.Cursor = new System.Windows.Input.Cursor(Application.GetResourceStream(new System.Uri(@"/Resources/grab.cur", UriKind.RelativeOrAbsolute)).Stream);
 
                 // If the cursor file cannot be read, the exception also skips the timer setup.
                 // imagePreviewTimer then stays null and the hover handlers do nothing.
@@ -763,8 +757,13 @@ namespace VMS.TabItems.Playback
             bDragging = false;
         }
 
-        private void PbSlider_PreviewMouseDown(object sender, MouseEventArgs e)
+        /// <summary>
+        /// The press is kept from the slider itself (no track jumps); it seeks to the slider's
+        /// time when that changed since the last seek.
+        /// </summary>
+        private void PbSlider_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
+            e.Handled = true;
             if (bStop) { return; }
 
             DateTime dt = localPbExpanderContent.LocalPbCalendar.SelectedDate.Value;
@@ -3309,19 +3308,63 @@ namespace VMS.TabItems.Playback
             SetPreviewImageVisibility(Visibility.Collapsed);
         }
 
-        private void PbSlider_PreviewMouseDown(object sender, MouseButtonEventArgs e)
-        {
-            e.Handled = true;
-        }
-
         private void StartImagePreview()
         {
             bShowingPreview = true;
             SetPreviewImageVisibility(Visibility.Visible);
         }
 
+        /// <summary>
+        /// As in LocalFilePbStackPanel: the preview adorner over MainPlaybackGrid shows the frame of
+        /// the selected view at the hovered slider time (the thumb's time while dragging).
+        /// </summary>
         private void SetPreviewImageVisibility(Visibility vState)
         {
+            // While nothing is playing, this method may only hide the preview.
+            if (bStop && vState != Visibility.Collapsed) { return; }
+
+            AdornerLayer al = AdornerLayer.GetAdornerLayer(tabItemPlayback.MainPlaybackGrid);
+            if (al == null) { return; }
+            if (al.GetAdorners(tabItemPlayback.MainPlaybackGrid) == null) { tabItemPlayback.AddImagePreviewAdorner(); }
+
+            ImagePreviewAdorner p = al.GetAdorners(tabItemPlayback.MainPlaybackGrid)?.FirstOrDefault(a => a.Uid.StartsWith("ImagePreview")) as ImagePreviewAdorner;
+            if (p == null) { return; }
+            if (vState == Visibility.Visible)
+            {
+                // The hovered x maps linearly onto the slider's range, as the slider itself does.
+                double sec = bDragging ? PbSlider.Value : (pbMouse_X - leftValidX) / (rightValidX - leftValidX) * PbSlider.Maximum;
+                long Timestamp = tabItemPlayback.ConvertToUnixTimestamp(localPbExpanderContent.LocalPbCalendar.SelectedDate.Value.Date.AddSeconds(sec));
+                DisplayContent selDisplayContent = tabItemPlayback.PlaybackDisplayGrid.SelectedDisplayContent;
+                if (selDisplayContent == null) { return; }
+
+                SIZE CaptureSize = new SIZE(0, 0);
+                try
+                {
+                    IntPtr Img = GetPreviewImage(selDisplayContent.SiteUid, selDisplayContent.GetChannlIdx(), CaptureSize, (int)VIEW_PLAY_TYPE.VIEW_LOCAL_PB, Timestamp);
+                    p.SetUIfromValidFrame(Img != IntPtr.Zero);
+                    if (Img != IntPtr.Zero)
+                    {
+                        // Bgr24 rows; released once WritePixels has copied them.
+                        WriteableBitmap CaptureBitmap = new WriteableBitmap(CaptureSize.cx, CaptureSize.cy, 96, 96, PixelFormats.Bgr24, null);
+                        CaptureBitmap.WritePixels(new Int32Rect(0, 0, CaptureBitmap.PixelWidth, CaptureBitmap.PixelHeight), Img,
+                            CaptureBitmap.BackBufferStride * CaptureSize.cy, CaptureBitmap.BackBufferStride);
+                        p.SetShowingImage(CaptureBitmap);
+                        PreviewRelease();
+                    }
+                }
+                catch (Exception)
+                {
+                    Console.WriteLine("LocalPbStackPanel.GetPreviewImage Exception");
+                }
+
+                // Same placement as the file version: above the slider at the hovered time.
+                p.SetShowingPosition(new Point(p.PreviewWidth / 2 + 750.0 + leftValidX + sec / PbSlider.Maximum * PbSliderBorder.Width,
+                    tabItemPlayback.PlaybackDisplayGrid.ActualHeight + 15));
+                p.SetShowingTime(Timestamp);
+            }
+            // Showing is applied only while bShowingPreview is still set. Hiding is always applied.
+            if (vState == Visibility.Collapsed || bShowingPreview) { p.Visibility = vState; }
+            p.InvalidateVisual();
         }
         #endregion
 
