@@ -155,11 +155,8 @@ namespace VMS.TabItems.Playback
                     string SiteStr = TmpSiteValue.Split('\0').First();
 
                     //Epoch Time 확인
-                    lBinData = 0;
-                    // Little-endian read of bytes 720 to 727 (720 + j), counted as seconds since
-                    // 1970.
-                    for (int j = 0; j < SpecTimeBinSize; ++j)
-                        lBinData += BinBuffer[SpecBinSize - SpecTimeBinSize - (SpecTimeBinSize - j)] * (int)(Math.Pow(256, (double)j));
+                    // Little-endian 64-bit read of bytes 720 to 727, counted as seconds since 1970.
+                    lBinData = BitConverter.ToInt64(BinBuffer, SpecBinSize - 2 * SpecTimeBinSize);
                     UInt64 StartTriggerTime = (UInt64)lBinData;
 
                     DateTime startTime = Jan1st1970.AddSeconds(lBinData);
@@ -167,10 +164,8 @@ namespace VMS.TabItems.Playback
 
                     //Epoch Time 확인
 
-                    lBinData = 0;
                     // Same read for the end time at bytes 728 to 735.
-                    for (int j = 0; j < SpecTimeBinSize; ++j)
-                        lBinData += BinBuffer[SpecBinSize - (SpecTimeBinSize - j)] * (int)(Math.Pow(256, (double)j)); 
+                    lBinData = BitConverter.ToInt64(BinBuffer, SpecBinSize - SpecTimeBinSize);
 
                     UInt64 EndTriggerTime = (UInt64)lBinData;
 
@@ -183,7 +178,7 @@ namespace VMS.TabItems.Playback
                         // Spans of three seconds or less are not listed.
                         if ((endTime - startTime).TotalSeconds > 3)
                         {
-                            LocalFilePbListViewItem item = new LocalFilePbListViewItem(filename, PathStr, startTime, endTime, -1, CamStr, SiteStr, (long)StartTriggerTime, (long)EndTriggerTime);
+                            LocalFilePbListViewItem item = new LocalFilePbListViewItem(filename, PathStr, startTime, endTime, -1, SiteStr, CamStr, (long)StartTriggerTime, (long)EndTriggerTime);
 
                             localFilePbStackPanel.LocalFilePbListView.Items.Add(item);
                             tabItemPlayback.PlaybackDisplayGrid.ListView.FilePbListView.Items.Add(item);

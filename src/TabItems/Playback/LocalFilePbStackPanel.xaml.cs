@@ -281,8 +281,27 @@ namespace VMS.TabItems.Playback
 
 		#endregion
 
+		/// <summary>
+		/// The slider's sign is the direction and its size the speed; 0 (paused or stopped) sends
+		/// nothing. START_PB_SUCCESS applies it again, for a start that was still pending.
+		/// </summary>
 		private void SpeedSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
 		{
+			if (!bIsPlaying || LocalFilePbSpeedSlider.Value == 0)
+				return;
+			iPlaySpeed = (int)LocalFilePbSpeedSlider.Value;
+			try
+			{
+				if (iPlaySpeed > 0)
+					LocalPbStackPanel.playbackStepForward();
+				else
+					LocalPbStackPanel.playbackStepBackward();
+				LocalPbStackPanel.playbackSetSpeed(Math.Abs(iPlaySpeed));
+			}
+			catch (Exception)
+			{
+				Console.WriteLine("LocalPbStackPanel.playbackSetSpeed Exception");
+			}
 		}
 
 		private void BookmarkBtn_Click(object sender, RoutedEventArgs e)
@@ -430,6 +449,19 @@ namespace VMS.TabItems.Playback
 					bIsPlaying = true;
 					StartDrvPlayback();
 				}
+				else
+				{
+					try
+					{
+						LocalPbStackPanel.playbackResume();
+					}
+					catch (Exception)
+					{
+						Console.WriteLine("LocalPbStackPanel.playbackResume Exception");
+					}
+				}
+				// Plain play goes forward at 1x, so sequential play moves on to the next file.
+				LocalFilePbSpeedSlider.Value = 1;
 			}
 			else
 			{
@@ -557,6 +589,7 @@ namespace VMS.TabItems.Playback
 			{
 				return;
 			}
+			LocalFilePbSpeedSlider.Value++;
             if (!tabItemPlayback.bPaused)
             {
                 if (this.iPlaySpeed > 0)
@@ -1125,6 +1158,7 @@ namespace VMS.TabItems.Playback
 							LocalPb.LocalFilePbListView.IsEnabled = true;
 
 							LocalPb.OnStartPbSuccess(callbackInfo);
+							LocalPb.SpeedSlider_ValueChanged(null, null);
 
 							LocalPb.BarTimePanel.Visibility = Visibility.Visible;
 
@@ -1188,6 +1222,8 @@ namespace VMS.TabItems.Playback
 							{
 								LocalPb.bDoStopping = false;
 								LocalPb.InitPlayTimeUI();
+								// The next file plays on in the same direction.
+								LocalPb.LocalFilePbSpeedSlider.Value = LocalPb.bChangeToNext ? 1 : -1;
 								LocalPb.StartDrvPlayback();
 							}
 
@@ -1491,8 +1527,8 @@ namespace VMS.TabItems.Playback
 			if (!this.IsPlaying)
 			{
 				this.PlayBtn_Click(sender, null);
-				// Set after PlayBtn_Click has started playback; StartDrvPlayback does not read it.
-				iPlaySpeed = -1;
+				// Set after PlayBtn_Click has started playback forward; START_PB_SUCCESS applies it.
+				LocalFilePbSpeedSlider.Value = -1;
 				return;
 			}
 			if (tabItemPlayback.bPaused == true)
@@ -1514,9 +1550,9 @@ namespace VMS.TabItems.Playback
 					return;
 				}
 
-				iPlaySpeed = 1;
 				tabItemPlayback.bPaused = false;
 			}
+			LocalFilePbSpeedSlider.Value = -1;
 		}
 
 		public void ForwardPlayBtn_Click(object sender, RoutedEventArgs e)
@@ -1533,7 +1569,6 @@ namespace VMS.TabItems.Playback
 			if (!this.IsPlaying)
 			{
 				this.PlayBtn_Click(sender,null);
-				iPlaySpeed = 1;
 				return;
 			}
 			if (tabItemPlayback.bPaused == true)
@@ -1555,9 +1590,9 @@ namespace VMS.TabItems.Playback
 					return;
 				}
 
-				iPlaySpeed = 1;
 				tabItemPlayback.bPaused = false;
 			}
+			LocalFilePbSpeedSlider.Value = 1;
 		}
 
 		private void PauseBtn_Click(object sender, RoutedEventArgs e)

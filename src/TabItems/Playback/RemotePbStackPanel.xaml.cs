@@ -315,10 +315,6 @@ namespace VMS.TabItems.Playback
             return "";
         }
 
-        private void PbSlider_PreviewMouseDown(object sender, MouseButtonEventArgs e)
-        {
-        }
-
         private void PbSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             if (tabItemPlayback == null)
@@ -369,7 +365,7 @@ namespace VMS.TabItems.Playback
             bDragging = false;
         }
 
-        private void PbSlider_PreviewMouseDown(object sender, MouseEventArgs e)
+        private void PbSlider_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             if (bStop || bDoStopping)
             {
