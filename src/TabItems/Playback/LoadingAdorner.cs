@@ -44,12 +44,15 @@ namespace VMS.TabItems.Playback
         protected override Size ArrangeOverride(Size finalSize)
         {
             Rect renderRect = new Rect(AdornedElement.DesiredSize);
+            // The animation's own size: its Viewbox sets no Width or Height.
+            loadingAnimation.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            Size size = loadingAnimation.DesiredSize;
 
-            double x = (renderRect.Width / 2) - (loadingAnimation.MainSize.Width / 2);
+            double x = (renderRect.Width / 2) - (size.Width / 2);
             // The top of the animation is at the vertical midpoint, so the animation sits below
             // the centre rather than on it.
             double y = (renderRect.Height / 2);
-            loadingAnimation.Arrange(new Rect(x, y, loadingAnimation.MainSize.Width, loadingAnimation.MainSize.Height));
+            loadingAnimation.Arrange(new Rect(x, y, size.Width, size.Height));
             
             return finalSize;
         }
