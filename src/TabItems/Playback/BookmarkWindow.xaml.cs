@@ -449,7 +449,7 @@ namespace VMS.TabItems.Playback {
             } else {
                 remotePbExpanderContent.PbTypeToggleSwitch.IsChecked = false;
                 RemoteSiteStatus status = this.CheckIsBkValid_Event();
-                if (this.CheckIsBkValid_Event() == RemoteSiteStatus.AlreadyLogIn) {
+                if (status == RemoteSiteStatus.AlreadyLogIn) {
 #if DEBUG
                     Trace.WriteLine("AlreadyLogIn");
 #endif
@@ -734,7 +734,7 @@ namespace VMS.TabItems.Playback {
             }
 
             // select event playback
-            RemotePbStackPanel.Instance.EventListView.SelectedIndex = 3;
+            RemotePbStackPanel.Instance.EventListView.SelectedItem = this.eventItem;
             RemotePbStackPanel.Instance.PlayingEventIndex = RemotePbStackPanel.Instance.EventListView.SelectedIndex;
         }
 

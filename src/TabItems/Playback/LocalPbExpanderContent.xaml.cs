@@ -704,11 +704,10 @@ namespace VMS.TabItems.Playback
             {
                 localPbStackPanel.ZoomSlider.Value = 0;
                 int spanTime = (int)(endTime - startTime).TotalSeconds;
-                // Zooms in one step at a time from 0, up to a slider value of 8. It stops before
+                // Zooms in one step at a time from 0, up to the slider's maximum. It stops before
                 // the visible range would be less than twice the export span. For example, a span
-                // of 3600 s needs a range of at least 7200 s. sliderRange shrinks only if
-                // zoomRatio follows ZoomSlider. Otherwise the loop ends when the slider reaches 8.
-                while (localPbStackPanel.ZoomSlider.Value < 8)
+                // of 3600 s needs a range of at least 7200 s.
+                while (localPbStackPanel.ZoomSlider.Value < localPbStackPanel.ZoomSlider.Maximum)
                 {
                     int sliderRange = tabItemPlayback.PB_SLIDER_SECONDS / tabItemPlayback.zoomRatio;
                     double curValue = localPbStackPanel.PbSlider.Value;

@@ -1774,12 +1774,11 @@ namespace VMS.TabItems.Playback
 
       if (this.RemotePbExpanderContent.EventSearchByTypeCombo.Items.Count == 0)
       {
-        String[] eventTypeStrArray = Enum.GetNames(typeof(EventType));
-        // The last name of EventType is left out of the type combo.
-        for (int i = 0; i < (eventTypeStrArray.Length - 1); i++)
+        // Listed in CMSSDK.EVENT_TYPE order, as StartGetEventList casts the index to it.
+        foreach (EventType type in new EventType[] { EventType.Alarm, EventType.Motion, EventType.VideoLoss })
         {
           ComboBoxItem item = new ComboBoxItem();
-          item.Content = eventTypeStrArray[i];
+          item.Content = type.ToString();
           this.RemotePbExpanderContent.EventSearchByTypeCombo.Items.Add(item);
         }
         this.RemotePbExpanderContent.EventSearchByTypeCombo.SelectedIndex = 0;
@@ -2014,7 +2013,7 @@ namespace VMS.TabItems.Playback
         else if (DateTime.Compare(remotePbConfig.SelectCalendarDate, default(DateTime)) == 0)
           this.RemotePbExpanderContent.RemotePbCalendar.DisplayDate = DigitalClock.Instance.CurTime;
         else
-          this.RemotePbExpanderContent.RemotePbCalendar.DisplayDate = DigitalClock.Instance.CurTime;
+          this.RemotePbExpanderContent.RemotePbCalendar.DisplayDate = remotePbConfig.SelectCalendarDate;
       }
     }
 
