@@ -1913,8 +1913,8 @@ namespace VMS.TabItems.Playback
             // are applied.
             PlaybackArchiveStartTime.Value = new DateTime();
             PlaybackArchiveEndTime.Value = new DateTime();
-            PlaybackArchiveStartTime.CustomFormat = "yyyy/MM/dd hh:mm:ss";
-            PlaybackArchiveEndTime.CustomFormat = "yyyy/MM/dd hh:mm:ss";
+            PlaybackArchiveStartTime.CustomFormat = "yyyy/MM/dd HH:mm:ss";
+            PlaybackArchiveEndTime.CustomFormat = "yyyy/MM/dd HH:mm:ss";
 
             // If the day was not changed from the timeline canvas, the range is the selected day's
             // recorded span. Otherwise the range fixed on the stack panel is kept.
