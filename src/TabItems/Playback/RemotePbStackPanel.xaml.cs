@@ -128,11 +128,13 @@ namespace VMS.TabItems.Playback
         {
             try
             {
-                string sPath = Directory.GetParent(System.Windows.Forms.Application.StartupPath) + @"\";
-                DirectoryInfo di = Directory.GetParent(sPath);
-                string desPath = di.Parent.FullName;
-                desPath += @"\VMS\VMS\Resources\grab.cur";
-                byte[] data1 = File.ReadAllBytes(desPath);
+                // The grab cursor comes from the pack resource, as in the drag handlers.
+                byte[] data1;
+                using (MemoryStream ms = new MemoryStream())
+                {
+                    Application.GetResourceStream(new Uri(@"/Resources/grab.cur", UriKind.RelativeOrAbsolute)).Stream.CopyTo(ms);
+                    data1 = ms.ToArray();
+                }
 
                 // Each Cursor gets its own MemoryStream over the same bytes.
                 PlaybackBarStackPanel.Cursor = new Cursor(new MemoryStream(data1));

@@ -713,9 +713,9 @@ namespace VMS.TabItems.Playback
           // the active row it needs twice the header height. The active panel's row becomes Auto
           // and the other rows keep header height.
           MainDockPanel.RowDefinitions[0].Height = new GridLength(leftGridExpanderHeight * 2);
-          MainDockPanel.RowDefinitions[1].Height = new GridLength(1, System.Windows.GridUnitType.Auto);
+          MainDockPanel.RowDefinitions[1].Height = new GridLength(leftGridExpanderHeight);
           MainDockPanel.RowDefinitions[2].Height = new GridLength(leftGridExpanderHeight);
-          MainDockPanel.RowDefinitions[3].Height = new GridLength(leftGridExpanderHeight);
+          MainDockPanel.RowDefinitions[3].Height = new GridLength(1, System.Windows.GridUnitType.Auto);
           break;
         case PbMode.LocalPbMode:
 
@@ -2898,14 +2898,14 @@ namespace VMS.TabItems.Playback
           this.RemotePbExpanderContent.RemoteSiteCombo.SelectedIndex = SiteList.IndexOf(item);
         }
       }
-      // With no saved date, the remote calendar selects the current time.
+      // With no saved date, the remote calendar selects today.
       if (remotePbConfig.SelectCalendarDate != default(DateTime))
       {
         this.RemotePbExpanderContent.RemotePbCalendar.SelectedDate = remotePbConfig.SelectCalendarDate;
       }
       else
       {
-        this.RemotePbExpanderContent.RemotePbCalendar.SelectedDate = DigitalClock.Instance.CurTime;
+        this.RemotePbExpanderContent.RemotePbCalendar.SelectedDate = DigitalClock.Instance.CurTime.Date;
       }
       var listChannelSelect = this.RemotePbExpanderContent.ChannelSelectWrapPanel.Children.OfType<CheckBox>();
 
