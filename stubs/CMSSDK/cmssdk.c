@@ -661,9 +661,9 @@ static int command(Site *s, int cmd, void *args, int size, void **out)
         *v = s->pbdir * (s->pbrate >= 1 ? (int)s->pbrate : 1);
         *out = v;
         return 1;
-    case 34: { /* CMD_PB_SET_SPEED: slider -2..2 is 1/4 to 4 times; the reply echoes it */
+    case 34: { /* CMD_PB_SET_SPEED: slider -2..2 is 1/4 to 4 times; the reply echoes it, played or not */
         const PbSpeed *a = args;
-        if (size < (int)sizeof *a || !s->pb)
+        if (size < (int)sizeof *a)
             return 0;
         pb_now(s);
         s->pbdir = a->fwd ? 1 : -1, s->pbrate = a->speed >= 0 ? 1 << a->speed : 1.0 / (1 << -a->speed);

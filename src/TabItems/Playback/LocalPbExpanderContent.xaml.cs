@@ -580,7 +580,7 @@ namespace VMS.TabItems.Playback
                 long tStartTime = tabItemPlayback.ConvertToUnixTimestamp(firstDayOfMonth);
                 try
                 {
-                    GetDataInInterval(0, tStartTime, tEndTime, lastDayOfMonth.Year, lastDayOfMonth.Month, getPbInfoDelegate);
+                    GetDataInInterval(0, tStartTime, tEndTime, firstDayOfMonth.Year, firstDayOfMonth.Month, getPbInfoDelegate);
                 }
                 catch (Exception ec)
                 {
