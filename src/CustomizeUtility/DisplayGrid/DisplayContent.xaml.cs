@@ -1313,6 +1313,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
                 SetStreamTypeImage(status);
             }
             SetStretchTypeImage();
+            SetSnapshotImage(status);
             SetRotateImage(status);
             SetAudioImage(status);
             SetDewarpImage();
