@@ -1263,9 +1263,9 @@ namespace VMS.CustomizeUtility.DisplayGrid
             {
                 VMS.TabItems.LiveView.CameraData camData = view.CameraList.FirstOrDefault(c => c.nViewIdx == nViewOrder);
 
-                if (camData != null)
+                if (camData != null && this == camData.GetDisplayContent())
                 {
-                    camData.GetDisplayContent();
+                    this.closeButton.Visibility = Visibility.Visible;
                 }
             }
         }
