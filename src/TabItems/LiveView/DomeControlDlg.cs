@@ -79,6 +79,7 @@ namespace VMS.TabItems.LiveView
                     this.GoTourNoCombobox.Items.Add(i.ToString());
                 this.PresetNoCombobox.Items.Add(i.ToString());
             }
+            this.GoTourNoCombobox.SelectedIndex = 0;
 
             instance = this;
             if (!Directory.Exists(sSettingFolder))
