@@ -91,6 +91,11 @@ namespace VMS
             MyEZLocalize.ChangeLanguage(LanguageDict[CurSelLanguage]);
 
             Step("Loading accounts");
+            // The SDK keeps the accounts it holds and refuses to add a name twice, so an import
+            // first takes them out for the imported ones to replace.
+            if (bReload)
+                foreach (User u in UserManagement.Instance.userList)
+                    UserManagement.Instance.CMSSDK_DeleteAcount(UserManagement.Instance.TransferData(u));
             UserManagement.Instance.LoadUserAccount();
 
             if (bReload)
@@ -107,6 +112,10 @@ namespace VMS
             RestoreLayout(bReload);
             Importing = false;
 
+            // The login writes the account name into the tab strip's login control, whose templates
+            // are not yet applied while this window has not been shown.
+            ChromeTabControl.ApplyTemplate();
+            ((TabItems.LoginPage.LoginControl)((Panel)ChromeTabControl.Template.FindName("ButtonsPanel", ChromeTabControl)).Children[0]).LoginToggle.ApplyTemplate();
             UserManagement.Instance.Login_ThisAccount(UserManagement.Instance.CurrentAccount);
             Step("Starting record");
             RecordManager.Instance.StartScheduleThread();

@@ -214,8 +214,8 @@ namespace VMS
         private bool OperatorPageFilter(object obj)
         {
             VMSLogConfig.OperatorLogItem item = obj as VMSLogConfig.OperatorLogItem;
-            // Items at or below the cut are the ones loaded before this session's first log.
-            if (item.Index <= this.cutIndex)
+            // Items below the cut are the ones loaded before this session's first log.
+            if (item.Index < this.cutIndex)
                 return false;
             else
                 return true;
@@ -223,7 +223,7 @@ namespace VMS
         private bool EventPageFilter(object obj)
         {
             VMSLogConfig.EventLogItem item = obj as VMSLogConfig.EventLogItem;
-            if (item.Index <= this.cutIndex)
+            if (item.Index < this.cutIndex)
                 return false;
             else
                 return true;
@@ -231,7 +231,7 @@ namespace VMS
         private bool AlertPageFilter(object obj)
         {
             VMSLogConfig.AlertLogItem item = obj as VMSLogConfig.AlertLogItem;
-            if (item.Index <= this.cutIndex)
+            if (item.Index < this.cutIndex)
                 return false;
             else
                 return true;

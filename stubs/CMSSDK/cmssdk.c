@@ -1290,8 +1290,13 @@ API(void) SetAccountCheckCallback(void *cb) { hooks[11] = cb; }
 API(void) SetAccountSetupFinishedCallback(void *cb) { hooks[12] = cb; }
 API(void) SetDDNSUpdateCallback(DDNS_CB cb) { ddnscb = cb; }
 API(void) RestartRTSPServer(unsigned short port, int auth) { rtspport = port, rtspauth = auth; }
-API(void) DDNSChangeIP(char *host, char *user, char *pwd, char *domain, int port) { fire(job(J_DDNS, ddnscb, NULL, 0), FALSE); }
-API(void) DDNSNoIP(char *host, char *user, char *pwd, char *domain, int port) { fire(job(J_DDNS, ddnscb, NULL, 0), FALSE); }
+static void ddns(const char *domain) /* the start-up replay passes "NOCALLBACK" and gets no answer */
+{
+    if (!domain || strcmp(domain, "NOCALLBACK"))
+        fire(job(J_DDNS, ddnscb, NULL, 0), FALSE);
+}
+API(void) DDNSChangeIP(char *host, char *user, char *pwd, char *domain, int port) { ddns(domain); }
+API(void) DDNSNoIP(char *host, char *user, char *pwd, char *domain, int port) { ddns(domain); }
 API(void) CreateMailSender(void) { mailer = 1; }
 API(void) SendMail(const MailInfo *m, void *param, MAIL_CB cb) /* no mail is sent: 2 failed, 3 no server */
 {

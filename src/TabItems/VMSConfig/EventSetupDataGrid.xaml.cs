@@ -114,7 +114,7 @@ namespace VMS.TabItems.VMSConfig
                         {
                             temp.Add(new EventPopUpData("CH0" + idx.ToString(), true, false, false, false, false, false, ""));
                         }
-                        else if ((idx) >= 10 && (idx) <= 128)
+                        else
                         {
                             temp.Add(new EventPopUpData("CH" + idx.ToString(), true, false, false, false, false, false, ""));
                         }

@@ -176,11 +176,19 @@ namespace VMS.TabItems.VMSConfig
             DSTComboboxSetup();
             EmailControlsSetup();
             
+            // Focus loss saves both files from the boxes, so the boxes start from the files.
             if (!ReadJasonSMTPLayoutConfig())
                 this.SmtplayoutConfig.Save(this.sLayoutPath, this);
+            else
+                SMTPSettingsFromJSON();
             
             if(!ReadJasonDDNSConfig())
                 this.DDNSConfig.Save(this.sDDNSConfigPath, this);
+            else
+            {
+                DDNSFromJSON();
+                DDNS_Update();
+            }
 
 
             loadSysTimebaseFile();
