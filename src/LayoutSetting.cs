@@ -36,8 +36,9 @@ namespace VMS
 
             foreach (Window wndWindow in Application.Current.Windows)
             {
-                //Message boxes are not part of the layout
-                if (wndWindow is CustomizeMessageBox)
+                // Only the main window and its SubWindows hold tabs; message boxes, dialogs and
+                // the like are not part of the layout.
+                if (!(wndWindow is MainWindow || wndWindow is SubWindow))
                     continue;
 
                 ChromeTabControl ChromeTabControl = null;
@@ -73,8 +74,6 @@ namespace VMS
                 else
                 {
                     WindowList.Add(wndLayout);
-                    // Every window other than a message box is cast to SubWindow; any other window
-                    // type gives null here and the next line throws.
                     ChromeTabControl = (wndWindow as SubWindow).ChromeTabControl;
                 }
                   
