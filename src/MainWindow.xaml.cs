@@ -102,6 +102,7 @@ namespace VMS
             {
                 BaseConfig<VMSConfig>.Instance.LoadConfig();
                 BaseConfig<RecordConfig>.Instance.LoadConfig();
+                TabItemVMSConfig.Instance.ReloadSetting();
             }
 
             Step("Loading devices");

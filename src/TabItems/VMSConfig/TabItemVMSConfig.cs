@@ -249,6 +249,18 @@ namespace VMS.TabItems.VMSConfig
             catch { }
         }
 
+        /// <summary>
+        /// Refills the e-mail and DDNS boxes from their files after an import, since focus loss
+        /// saves the boxes back over them.
+        /// </summary>
+        public void ReloadSetting()
+        {
+            if (ReadJasonSMTPLayoutConfig())
+                SMTPSettingsFromJSON();
+            if (ReadJasonDDNSConfig())
+                DDNSFromJSON();
+        }
+
         public void GetNetWorkInfoDelegate(ref CMSSDK.stNETWORK_INFO curInfo, uint uNumAdapters, uint curIndx)
         {
             NetworkInterface[] nics = NetworkInterface.GetAllNetworkInterfaces();
