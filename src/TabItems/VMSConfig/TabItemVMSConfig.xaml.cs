@@ -1731,7 +1731,9 @@ namespace VMS.TabItems.VMSConfig
                 return;
             }
             User wow = AccountGridView.SelectedItem as User;
-            if (wow._Type == UserType.Admin || wow._Type == UserType.Lvl0)
+            // The built-in accounts stay: Admin, and Guest, whose rights the login fixes and to
+            // whom LoginControl falls back.
+            if (wow._Type == UserType.Admin || wow._Type == UserType.Guest)
             {
                 UIFunctions.WarningWindow((string)Application.Current.FindResource("CantDeleteThisAccStr"));
                 return;
@@ -1791,7 +1793,7 @@ namespace VMS.TabItems.VMSConfig
             if (wow == null)
                 return;
             bool IsAdmin = false;
-            if (wow._Type == UserType.Admin || wow._Type == UserType.Lvl0)
+            if (wow._Type == UserType.Admin || wow._Type == UserType.Guest)
             {
                 IsAdmin = true;
             }
