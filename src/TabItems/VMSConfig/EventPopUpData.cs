@@ -5,7 +5,7 @@ using System.ComponentModel;
 namespace VMS.TabItems.VMSConfig
 {
     /// <summary>
-    /// Per-channel pop-up options; only Motion, Audio and AudioFilePath raise change notifications.
+    /// Per-channel pop-up options; all but Channel raise change notifications.
     /// </summary>
     public class EventPopUpData: INotifyPropertyChanged
     {
@@ -47,15 +47,13 @@ namespace VMS.TabItems.VMSConfig
             }
         }
 
-        /// <summary>
-        /// These alarm flags raise no PropertyChanged, so bound views are not refreshed when they
-        /// are set in code.
-        /// </summary>
-        public bool Alarm1 { get; set; }
-        public bool Alarm2 { get; set; }
-        public bool Alarm3 { get; set; }
-        public bool Alarm4 { get; set; }
-        public bool AlarmOut { get; set; }
+        // The grid shows the alarm flags through one-way bindings, so they notify too.
+        private bool _alarm1, _alarm2, _alarm3, _alarm4, _alarmOut;
+        public bool Alarm1 { get { return _alarm1; } set { _alarm1 = value; OnPropertyChanged("Alarm1"); } }
+        public bool Alarm2 { get { return _alarm2; } set { _alarm2 = value; OnPropertyChanged("Alarm2"); } }
+        public bool Alarm3 { get { return _alarm3; } set { _alarm3 = value; OnPropertyChanged("Alarm3"); } }
+        public bool Alarm4 { get { return _alarm4; } set { _alarm4 = value; OnPropertyChanged("Alarm4"); } }
+        public bool AlarmOut { get { return _alarmOut; } set { _alarmOut = value; OnPropertyChanged("AlarmOut"); } }
 
         private void OnPropertyChanged(String info)
         {
