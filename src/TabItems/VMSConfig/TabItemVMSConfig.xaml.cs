@@ -1482,7 +1482,7 @@ namespace VMS.TabItems.VMSConfig
             {
                 string subject = CamTypeStr + " Event Notification [ Importance : High ]";
                 string alarminfo = "An event has been triggered on " + CamTypeStr + " at " + VMS.CustomizeUtility.DigitalClock.Instance.CurTime.ToString("yyyy/MM/dd HH:mm:ss") + "\n";
-                string CH0 = "Camera CH" + (chIdx + 1).ToString() + ":[" + "Motion" + "]";
+                string CH0 = "Camera CH" + (chIdx + 1).ToString() + ":[" + (type == CMSSDK.EVENT_TYPE.EVENT_TYPE_ALARM ? "Alarm" : "Motion") + "]";
                 string content = alarminfo + CH0 + "\nPlease check your " + CamTypeStr + " to confirm the alarm and take appropriate actions.";
                 SendEventNotificationMail(subject, content);
             }
