@@ -82,18 +82,19 @@ namespace VMS
             UpdateRemoteConfig();
         }
 
-        public void CMSSDK_AddAcount(CMSSDK_USER _user)
+        public bool CMSSDK_AddAcount(CMSSDK_USER _user)
         {
             try
             {
                 IntPtr AccountData = IntPtr.Zero;
                 AccountData = Marshal.AllocHGlobal(Marshal.SizeOf(_user));
                 Marshal.StructureToPtr(_user, AccountData, true);
-                AddUserAccount(AccountData);
+                return AddUserAccount(AccountData);
             }
             catch (Exception ex)
             {
                 Console.WriteLine("CMSSDK_AddAccount error: {0}", ex.ToString());
+                return false;
             }
         }
 

@@ -47,17 +47,15 @@ namespace VMS.TabItems.VMSConfig
             {
                 ChangeAccountUserNameTB.Text = "Admin";
             }
-            // The SDK keys accounts by name, so a renamed account is deleted under its old name and added anew.
+            // The SDK keys accounts by name, so a renamed account is added under the new name and,
+            // once the SDK has taken it, deleted under the old one.
             string oldAccount = _user.Account;
             _user.Account = ChangeAccountUserNameTB.Text;
             _user.SetPassword(ChangeAccountPWDTB.Password);
             if (oldAccount == _user.Account)
                 UserManagement.Instance.CMSSDK_EditAcount(UserManagement.Instance.TransferData(_user));
-            else
-            {
+            else if (UserManagement.Instance.CMSSDK_AddAcount(UserManagement.Instance.TransferData(_user)))
                 UserManagement.Instance.CMSSDK_DeleteAcount(new CMSSDK_USER { Account = oldAccount });
-                UserManagement.Instance.CMSSDK_AddAcount(UserManagement.Instance.TransferData(_user));
-            }
             UserManagement.Instance.SaveUserAccounts();
             UserManagement.Instance.UpdateRemoteConfig();
             MainWindow.ReloadRemoteWeb();
