@@ -17,7 +17,9 @@ namespace VMS.TabItems.VMSConfig
             ChangeAccountPWDTB.Password = (TabItemVMSConfig.Instance.AccountGridView.SelectedItem as User).GetPassword();
             ChangeAccountPWDTB.IsHitTestVisible = false;
             _user = (TabItemVMSConfig.Instance.AccountGridView.SelectedItem as User);
-            if (_user._Type == UserType.Admin || _user._Type == UserType.SuperAdmin)
+            // Built-in names stay; a renamed Guest would also move from userList[0], where
+            // LoginControl expects it.
+            if (_user._Type == UserType.Admin || _user._Type == UserType.SuperAdmin || _user._Type == UserType.Guest)
             {
                 ChangeAccountUserNameTB.IsHitTestVisible = false;
             }
