@@ -17,7 +17,9 @@ namespace VMS.TabItems.VMSConfig
             ChangeAccountPWDTB.Password = (TabItemVMSConfig.Instance.AccountGridView.SelectedItem as User).GetPassword();
             ChangeAccountPWDTB.IsHitTestVisible = false;
             _user = (TabItemVMSConfig.Instance.AccountGridView.SelectedItem as User);
-            if (_user._Type == UserType.Admin || _user._Type == UserType.SuperAdmin)
+            // Built-in names stay; a renamed Guest would also move from userList[0], where
+            // LoginControl expects it.
+            if (_user._Type == UserType.Admin || _user._Type == UserType.SuperAdmin || _user._Type == UserType.Guest)
             {
                 ChangeAccountUserNameTB.IsHitTestVisible = false;
             }
@@ -47,9 +49,15 @@ namespace VMS.TabItems.VMSConfig
             {
                 ChangeAccountUserNameTB.Text = "Admin";
             }
+            // The SDK keys accounts by name, so a renamed account is added under the new name and,
+            // once the SDK has taken it, deleted under the old one.
+            string oldAccount = _user.Account;
             _user.Account = ChangeAccountUserNameTB.Text;
             _user.SetPassword(ChangeAccountPWDTB.Password);
-            UserManagement.Instance.CMSSDK_EditAcount(UserManagement.Instance.TransferData(_user));
+            if (oldAccount == _user.Account)
+                UserManagement.Instance.CMSSDK_EditAcount(UserManagement.Instance.TransferData(_user));
+            else if (UserManagement.Instance.CMSSDK_AddAcount(UserManagement.Instance.TransferData(_user)))
+                UserManagement.Instance.CMSSDK_DeleteAcount(new CMSSDK_USER { Account = oldAccount });
             UserManagement.Instance.SaveUserAccounts();
             UserManagement.Instance.UpdateRemoteConfig();
             MainWindow.ReloadRemoteWeb();

@@ -176,11 +176,19 @@ namespace VMS.TabItems.VMSConfig
             DSTComboboxSetup();
             EmailControlsSetup();
             
+            // Focus loss saves both files from the boxes, so the boxes start from the files.
             if (!ReadJasonSMTPLayoutConfig())
                 this.SmtplayoutConfig.Save(this.sLayoutPath, this);
+            else
+                SMTPSettingsFromJSON();
             
             if(!ReadJasonDDNSConfig())
                 this.DDNSConfig.Save(this.sDDNSConfigPath, this);
+            else
+            {
+                DDNSFromJSON();
+                DDNS_Update();
+            }
 
 
             loadSysTimebaseFile();
@@ -239,6 +247,18 @@ namespace VMS.TabItems.VMSConfig
                 SetDDNSUpdateCallback(DDNSUpdateCallback);
             }
             catch { }
+        }
+
+        /// <summary>
+        /// Refills the e-mail and DDNS boxes from their files after an import, since focus loss
+        /// saves the boxes back over them.
+        /// </summary>
+        public void ReloadSetting()
+        {
+            if (ReadJasonSMTPLayoutConfig())
+                SMTPSettingsFromJSON();
+            if (ReadJasonDDNSConfig())
+                DDNSFromJSON();
         }
 
         public void GetNetWorkInfoDelegate(ref CMSSDK.stNETWORK_INFO curInfo, uint uNumAdapters, uint curIndx)
