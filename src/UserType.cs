@@ -9,7 +9,6 @@ namespace VMS
         Admin,
         SuperAdmin,
         NewCreated,
-        Error,
-        Lvl0
+        Error
     }
 }
