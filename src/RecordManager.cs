@@ -87,6 +87,9 @@ namespace VMS
             this.TaskList = new List<TaskItem>(4);
             this.RecordThread = new Thread(ThreadPool);
             this.RecordThread.Start();
+            // The settings RecordConfig loaded before this point were dropped, so the first task
+            // hands them to the recorder.
+            this.PushRecordTask(WorkingType.SetParam);
         }
 
         public void StopScheduleThread()

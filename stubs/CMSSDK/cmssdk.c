@@ -1093,6 +1093,7 @@ API(void) SetRecordConfig(const RecCfg *cfg, REC_CB cb, int n, wchar_t **p)
     DB_CB db = dbcb;
     unlock();
     for (int i = 0; db && i < n; i++) {
+        CreateDirectoryW(p[i], NULL); /* a recorder makes its folder; only one it can't make fails */
         DWORD a = GetFileAttributesW(p[i]);
         db(a != INVALID_FILE_ATTRIBUTES && a & FILE_ATTRIBUTE_DIRECTORY ? 0 : 3, p[i]);
     }
@@ -1134,7 +1135,7 @@ API(BOOL) AllowedCircularOff(void) /* every record path keeps the circular thres
         if (!GetDiskFreeSpaceExW(paths[i], &fr, &tot, NULL))
             r = FALSE;
         else if (reccfg.ctype == 0 ? fr.QuadPart * 100 < tot.QuadPart * (u64)reccfg.cpct
-                                   : fr.QuadPart < ((u64)reccfg.cbytes << 30))
+                                   : fr.QuadPart < ((u64)reccfg.cbytes << 20)) /* size limit in MB */
             r = FALSE;
     }
     unlock();

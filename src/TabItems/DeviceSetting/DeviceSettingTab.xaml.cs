@@ -964,8 +964,9 @@ namespace VMS.TabItems.DeviceSetting
                 RemoveDeviceFromList(SeletedInfo);
                 var index = DeviceSearchList.IndexOf(SeletedInfo);
                 // Once removed, the device moves to the first slot after the remaining sites. With
-                // 4 sites left, it goes to index 4.
-                DeviceSearchList.Move(index, SiteList.Count);
+                // 4 sites left, it goes to index 4. A refused removal leaves it where it is.
+                if (!SeletedInfo.IsSelected)
+                    DeviceSearchList.Move(index, SiteList.Count);
             }
         }
         private void ProjectFilterCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -1026,7 +1027,10 @@ namespace VMS.TabItems.DeviceSetting
         {
             // If `SiteManager` refuses the removal, the device keeps its selection and login.
             if (!SiteManager.RemoveSite(SelectInfo.GetSiteInfo()))
+            {
+                SelectInfo.IsSelected = true;
                 return;
+            }
             SiteList.Remove(SelectInfo);
             SelectInfo.IsInBothList = false;
             SelectInfo.IsSelected = false;
@@ -1070,8 +1074,10 @@ namespace VMS.TabItems.DeviceSetting
             }
 
             SiteList.Clear();
-            ViewConfig.Instance.ShowedView.CustomStartCamInterval.ForEach(x => x = 0);
-            ViewConfig.Instance.ShowedView.BrowseStartCamInterval.ForEach(x => x = 0);
+            List<int> customStart = ViewConfig.Instance.ShowedView.CustomStartCamInterval;
+            List<int> browseStart = ViewConfig.Instance.ShowedView.BrowseStartCamInterval;
+            for (int i = 0; i < customStart.Count; i++) customStart[i] = 0;
+            for (int i = 0; i < browseStart.Count; i++) browseStart[i] = 0;
             if (ViewConfig.Instance.pDisPlayGrid.SplitSpanModeCombo.SelectedIndex == (int)VMS.CustomizeUtility.DisplayGrid.DisplayGrid.LayoutMode.Browse)
             {
                 ViewConfig.Instance.ShowedView.BrowseModeClearAll();
@@ -1477,7 +1483,8 @@ namespace VMS.TabItems.DeviceSetting
 
         private void SiteNameBoxLostFocus(object sender, RoutedEventArgs e)
         {
-            DeviceInfo info = DeviceSearchListGrid.SelectedItem as DeviceInfo;
+            // The box's own row: the image view selects no row of the grid.
+            DeviceInfo info = (sender as FrameworkElement).DataContext as DeviceInfo;
             if (null != info && info.IsNeedToPrintToLog())
             {
                 PrintOperatorLog(info, (string)FindResource("ModifySiteNameStr"));
@@ -1847,6 +1854,9 @@ namespace VMS.TabItems.DeviceSetting
 
         private void ShowSnapshot_Click(object sender, RoutedEventArgs e)
         {
+            // A header box switches the column; the load passes null to apply the saved choice.
+            if (sender != null)
+                ShowAllSnapshot = !ShowAllSnapshot;
             if (ShowAllSnapshot)
             {
                 // Rows are taller when the snapshot column is shown: 71 instead of 24.

@@ -945,7 +945,10 @@ namespace VMS.TabItems.Record
 
                 foreach (SiteInfo _oldSite in e.OldItems)
                 {
-                    if (_oldSite.eType == CMSSDK.DeviceType.IPcam)
+                    // Every type but a recorder has its one site under UID_0, as added above.
+                    if (_oldSite.eType != CMSSDK.DeviceType.DVR &&
+                        _oldSite.eType != CMSSDK.DeviceType.NVR &&
+                        _oldSite.eType != CMSSDK.DeviceType.VSS)
                     {
                         // The dictionary indexer throws if this camera has no site entry under the
                         // key UID_0.

@@ -464,14 +464,21 @@ namespace VMS.TabItems.Record
             if (comboBox != null)
             {
                 option = (DiskLimitOption)comboBox.SelectedItem;
+                _circularSpaceLimit.Option = option;
+                // Rewriting the text with the stored limit of the chosen unit triggers
+                // ValueChanged, which clamps it to that unit's bounds. It comes before the box's
+                // own bounds change, since a bound clamps the text it holds and ValueChanged
+                // stores that under Option.
+                CircularSpaceLimitText.Text = _circularSpaceLimit.Limit.ToString();
                 switch (option)
                 {
                     case DiskLimitOption.Percentage:
                         SpaceLimitTypeText.Text = "%";
                         // Percentage limits are kept within 15..90; size limits in MB have a floor
-                        // of 5120 and no practical ceiling.
-                        CircularSpaceLimitText.MaxValue = UpperBoundDiskLimit;
+                        // of 5120 and no practical ceiling. The floor goes first, as the ceiling
+                        // clamps against the floor still set.
                         CircularSpaceLimitText.MinValue = LowerBoundDiskLimit;
+                        CircularSpaceLimitText.MaxValue = UpperBoundDiskLimit;
                         break;
                     case DiskLimitOption.Size:
                         SpaceLimitTypeText.Text = "MB";
@@ -479,10 +486,6 @@ namespace VMS.TabItems.Record
                         CircularSpaceLimitText.MinValue = LowerBoundDiskLimitMB;
                         break;
                 }
-                _circularSpaceLimit.Option = option;
-                // Rewriting the text with the stored limit triggers ValueChanged, which clamps it
-                // to the bounds of the newly chosen unit, e.g. 20000 MB becomes 90%.
-                CircularSpaceLimitText.Text = _circularSpaceLimit.Limit.ToString();
             }
         }
 
