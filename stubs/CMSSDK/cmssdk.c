@@ -1126,6 +1126,7 @@ API(void) StopInstantRecord(void)
     rec_all();
     unlock();
 }
+API(int) get_dyna_nvr_type(void) { return -1; } /* DYNA_NVR_TYPE_UNKNOWN: no recorder model, a VMS */
 API(BOOL) AllowedCircularOff(void) /* every record path keeps the circular threshold free */
 {
     lock();

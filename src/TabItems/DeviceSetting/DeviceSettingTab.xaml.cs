@@ -1375,6 +1375,7 @@ namespace VMS.TabItems.DeviceSetting
                     info.Password = Account.sPassword;
                     info.bInfoChanged = true;
                     PrintOperatorLog(info, (string)FindResource("SetAccountToDefaltStr"));
+                    ApplyEditedSite(info);
                 }
             }
             bUserInput = true;
