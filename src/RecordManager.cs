@@ -82,13 +82,14 @@ namespace VMS
             }
 
 
+            // The record settings load here if nothing loaded them yet; the task a load queues
+            // before the worker exists is dropped, so the first task hands them to the recorder.
+            _ = BaseConfig<RecordConfig>.Instance;
             // TaskList is created only here. Until the thread starts, ClearAllTask does nothing
             // and PushRecordTask drops every task.
             this.TaskList = new List<TaskItem>(4);
             this.RecordThread = new Thread(ThreadPool);
             this.RecordThread.Start();
-            // The settings RecordConfig loaded before this point were dropped, so the first task
-            // hands them to the recorder.
             this.PushRecordTask(WorkingType.SetParam);
         }
 
