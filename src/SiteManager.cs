@@ -941,6 +941,9 @@ namespace VMS
             // logout callback may then find no site and only clears logOutList.
             TaskFactoryDisConnectSite(pSite, true);
             m_SiteList.Remove(pSite);
+            // The next start takes a table that lists more sites than there are files for a
+            // damaged folder, so the table follows the file deleted above.
+            WriteSiteTable();
             RemoveChIdx(pSite);
             tempDict.Remove(pSite.UID);
             pSite.ChannelList.Clear();

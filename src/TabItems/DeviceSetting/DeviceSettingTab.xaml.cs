@@ -100,6 +100,9 @@ namespace VMS.TabItems.DeviceSetting
         public TabItemDeviceSetting()
         {
             InitializeComponent();
+            // The tab control hosts the content outside this item, so focus leaving the content
+            // is passed on to the save in OnIsKeyboardFocusWithinChanged as well.
+            ((UIElement)Content).IsKeyboardFocusWithinChanged += (s, e) => OnIsKeyboardFocusWithinChanged(e);
 
             pThis = this;
 
