@@ -941,8 +941,8 @@ namespace VMS
             // logout callback may then find no site and only clears logOutList.
             TaskFactoryDisConnectSite(pSite, true);
             m_SiteList.Remove(pSite);
-            // The next start takes a table that lists more sites than there are files for a
-            // damaged folder, so the table follows the file deleted above.
+            // The table goes with the file deleted above: at the next start a table naming a
+            // site with no file counts as a damaged folder, which is restored or emptied.
             WriteSiteTable();
             RemoveChIdx(pSite);
             tempDict.Remove(pSite.UID);
