@@ -1028,8 +1028,9 @@ namespace VMS.TabItems.DeviceSetting
 
         private void RemoveDeviceFromList(DeviceInfo SelectInfo)
         {
-            // If `SiteManager` refuses the removal, the device keeps its selection and login.
-            if (!SiteManager.RemoveSite(SelectInfo.GetSiteInfo()))
+            // If `SiteManager` refuses the removal, the device keeps its selection and login. Only
+            // a site goes to `SiteManager`: another device's info has no UID of its own.
+            if (SiteList.Contains(SelectInfo) && !SiteManager.RemoveSite(SelectInfo.GetSiteInfo()))
             {
                 SelectInfo.IsSelected = true;
                 return;
