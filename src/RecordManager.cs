@@ -82,11 +82,15 @@ namespace VMS
             }
 
 
+            // The record settings load here if nothing loaded them yet; the task a load queues
+            // before the worker exists is dropped, so the first task hands them to the recorder.
+            _ = BaseConfig<RecordConfig>.Instance;
             // TaskList is created only here. Until the thread starts, ClearAllTask does nothing
             // and PushRecordTask drops every task.
             this.TaskList = new List<TaskItem>(4);
             this.RecordThread = new Thread(ThreadPool);
             this.RecordThread.Start();
+            this.PushRecordTask(WorkingType.SetParam);
         }
 
         public void StopScheduleThread()

@@ -941,6 +941,9 @@ namespace VMS
             // logout callback may then find no site and only clears logOutList.
             TaskFactoryDisConnectSite(pSite, true);
             m_SiteList.Remove(pSite);
+            // The table goes with the file deleted above: at the next start a table naming a
+            // site with no file counts as a damaged folder, which is restored or emptied.
+            WriteSiteTable();
             RemoveChIdx(pSite);
             tempDict.Remove(pSite.UID);
             pSite.ChannelList.Clear();
