@@ -77,6 +77,20 @@ namespace VMS.CustomizeUtility.DisplayGrid
         public static SENDCOMMAND_CALLBACK setAudioCallback = SetAudioCallback;
         public static void SetAudioCallback(IntPtr pParam, int uid, int cmdType, bool bResult, IntPtr retInfo, int error_no)
         {
+            // Once the site's audio stream is on, the live tile that owns audio plays again (as
+            // RemotePbExpanderContent.OnSetAudio does for playback). Not after switching off, or
+            // PlayAudio would switch it back on.
+            if (!bResult)
+                return;
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                DisplayGrid grid = ViewConfig.Instance.pDisPlayGrid;
+                if (grid == null || ViewConfig.Instance.ShowedView == null || !ViewConfig.Instance.ShowedView.bAudio)
+                    return;
+                DisplayContent dc = grid.PlayAudioDisplayContent;
+                if (dc != null && dc.GetSiteUid() == uid)
+                    grid.PlayAudio(dc, null);
+            }));
         }
         #endregion
 

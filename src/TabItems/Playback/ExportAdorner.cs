@@ -323,7 +323,10 @@ namespace VMS.TabItems.Playback
         //MouseWheel
         private void ExportAdorner_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
-
+            // As in ArchiveAdorner: the wheel rescales the bar, so any uncommitted drag offset
+            // is dropped and the stored ends stay.
+            leftOffset = 0;
+            rightOffset = 0;
         }
 
         private void CheckClickOnLine()

@@ -1169,7 +1169,13 @@ namespace VMS.TabItems.Playback
 
         private void OnSetAudio(IntPtr pParam, int index, bool bResult, IntPtr retInfo, int error_no)
         {
-
+            // As the local EnableAudioStream does once the audio is switched: the tile that owns
+            // audio plays again. Not after switching off, or PlayAudio would switch it back on.
+            if (!bResult || !tabItemPlayback.bAudio)
+                return;
+            DisplayGrid displayGrid = tabItemPlayback.PlaybackDisplayGrid;
+            if (displayGrid != null && displayGrid.PlayAudioDisplayContent != null)
+                displayGrid.PlayAudio(displayGrid.PlayAudioDisplayContent, null);
         }
 
         #endregion Callback
@@ -2308,6 +2314,12 @@ namespace VMS.TabItems.Playback
 
         private void RemoteNormal_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
+            // As for the local expanders: a click while archiving or converting asks to stop it,
+            // and a refusal cancels the click.
+            if (e.LeftButton == MouseButtonState.Pressed)
+            {
+                tabItemPlayback.ChangeExpanderWhileArchving(e);
+            }
         }
 
         private void RemoteEvent_Expanded(object sender, RoutedEventArgs e)
@@ -2354,6 +2366,12 @@ namespace VMS.TabItems.Playback
 
         private void RemoteEvent_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
+            // As for the local expanders: a click while archiving or converting asks to stop it,
+            // and a refusal cancels the click.
+            if (e.LeftButton == MouseButtonState.Pressed)
+            {
+                tabItemPlayback.ChangeExpanderWhileArchving(e);
+            }
         }
 
         private void RemoteExport_Expanded(object sender, RoutedEventArgs e)
@@ -2405,6 +2423,12 @@ namespace VMS.TabItems.Playback
 
         private void RemoteExport_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
+            // As for the local expanders: a click while archiving or converting asks to stop it,
+            // and a refusal cancels the click.
+            if (e.LeftButton == MouseButtonState.Pressed)
+            {
+                tabItemPlayback.ChangeExpanderWhileArchving(e);
+            }
         }
 
         private void SetAllCollapsedStatus()

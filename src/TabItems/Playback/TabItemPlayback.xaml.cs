@@ -3555,6 +3555,11 @@ namespace VMS.TabItems.Playback
 
     public void SwapViewIndex(int viewIndex1, int viewIndex2)
     {
+      // Two panes swapped by drag keep their cameras, so their view-to-camera entries trade places.
+      Dictionary<int, int> dict = ViewDict;
+      int camIdx = dict[viewIndex1];
+      dict[viewIndex1] = dict[viewIndex2];
+      dict[viewIndex2] = camIdx;
     }
 
     void InitViewDict()
