@@ -945,6 +945,11 @@ namespace VMS.TabItems.DeviceSetting
 
         private void TiggerSelection(object sender, MouseButtonEventArgs e)
         {
+            // A click on the tile, or on the row's box cell or picture, ticks or unticks the
+            // device as its box does (clicks on the box, the X and the name box stay theirs).
+            DeviceInfo info = ((FrameworkElement)sender).DataContext as DeviceInfo;
+            info.IsSelected = !info.IsSelected;
+            DeviceSelectionBox_Click(sender, e);
         }
         /// <summary>
         /// This keeps `DeviceSearchList` ordered with selected sites first. The moves rely on

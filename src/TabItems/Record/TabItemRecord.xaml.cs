@@ -787,6 +787,11 @@ namespace VMS.TabItems.Record
 
         private void TiggerSelection(object sender, MouseButtonEventArgs e)
         {
+            // A click in the cell beside the box ticks or unticks it as a click on the box does.
+            // A click on the box itself is handled by the box and never gets here.
+            CheckBox checkBox = ((Grid)sender).Children[0] as CheckBox;
+            checkBox.IsChecked = checkBox.IsChecked != true;
+            DeviceSelectionBox_Click(checkBox, e);
         }
 
         private void DeviceSelectionBox_Click(object sender, RoutedEventArgs e)
