@@ -39,7 +39,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
         private Dictionary<string, int> _backupMap = null;
         public bool EnableAudio
         {
-            get { return true; }
+            get { return (bool)GetValue(EnableAudioProperty); }
             set
             {
                 SetValue(EnableAudioProperty, value);
