@@ -274,47 +274,229 @@ namespace VMS.TabItems.Playback
         }
 
 #region PLAYBACK_TIME
+        private string inputTimeByKey = null;
+        /// <summary>
+        /// As on the local panel: keyboard entry works in normal playback with the hour, minute or
+        /// second field toggled. Digits are taken in pairs; Up, Down and Return act at once and drop
+        /// a half-typed digit.
+        /// </summary>
         private void PbTimeText_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
+            if ((HrBtn.IsChecked == false && MinBtn.IsChecked == false && SecBtn.IsChecked == false)
+                || (bIsNormalPb == false)) { return; }
+
+            if (e.Key == Key.Up) { e.Handled = true; ShowPbTimeUpBtn_Click(sender, e); inputTimeByKey = null; }
+            if (e.Key == Key.Down) { e.Handled = true; ShowPbTimeDownBtn_Click(sender, e); inputTimeByKey = null; }
+            if (e.Key == Key.Return) { e.Handled = true; PbTimeText_LostFocus(sender, e); inputTimeByKey = null; }
+            if ((e.Key >= Key.D0 && e.Key <= Key.D9) || (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9))
+            {
+                // The first digit is shown alone and kept; the second is appended and the pair is
+                // applied.
+                if (inputTimeByKey == null)
+                {
+                    inputTimeByKey = GetValueFromKey(e.Key);
+                    ShowPbTimeByKeyInput(inputTimeByKey);
+                }
+                else
+                {
+                    ShowPbTimeByKeyInput(inputTimeByKey + GetValueFromKey(e.Key));
+                    inputTimeByKey = null;
+                }
+            }
         }
+        /// <summary>
+        /// Commits a single pending digit padded to two places, then sets PbTime (and so the
+        /// slider) to h×3600 + m×60 + s.
+        /// </summary>
         private void PbTimeText_LostFocus(object sender, RoutedEventArgs e)
         {
+            if (tabItemPlayback == null || inputTimeByKey == null) { return; }
+
+            string text = inputTimeByKey.Length == 1 ? "0" + inputTimeByKey : inputTimeByKey;
+            if (HrBtn.IsChecked == true) { HrTxt.Text = text; }
+            if (MinBtn.IsChecked == true) { MinTxt.Text = text; }
+            if (SecBtn.IsChecked == true) { SecTxt.Text = text; }
+            inputTimeByKey = null;
+
+            tabItemPlayback.selectPbTime_remote.PbTime = int.Parse(HrTxt.Text) * 3600 + int.Parse(MinTxt.Text) * 60 + int.Parse(SecTxt.Text);
         }
         private void ShowPbTimeUpBtn_Click(object sender, RoutedEventArgs e)
         {
+            if (tabItemPlayback == null || bIsNormalPb == false) { return; }
+            if (HrBtn.IsChecked == false && MinBtn.IsChecked == false && SecBtn.IsChecked == false)
+            {
+                HrBtn.IsChecked = true;
+            }
+
+            int time = 0;
+            int iHr = int.Parse(HrTxt.Text);
+            int iMin = int.Parse(MinTxt.Text);
+            int iSec = int.Parse(SecTxt.Text);
+            if (HrBtn.IsChecked == true)
+            {
+                // Fields stop at their bounds without carrying over, as on the local panel.
+                if (iHr == 23) { return; }
+                iHr += 1;
+                time = 60 * 60;
+                HrTxt.Text = iHr.ToString("00");
+            }
+            else if (MinBtn.IsChecked == true)
+            {
+                if (iMin == 59) { return; }
+                iMin += 1;
+                time = 60;
+                MinTxt.Text = iMin.ToString("00");
+            }
+            else if (SecBtn.IsChecked == true)
+            {
+                if (iSec == 59) { return; }
+                iSec += 1;
+                time = 1;
+                SecTxt.Text = iSec.ToString("00");
+            }
+            else if (AmPmBtn.IsChecked == true)
+            {
+                AmPmTxt.Text = AmPmTxt.Text == "AM" ? "PM" : "AM";
+            }
+            if (tabItemPlayback.alignmentType_remote == AlignmentType.Center)
+            {
+                tabItemPlayback.selectPbTime_remote.PbTime += time;
+                tabItemPlayback.selectPbTime_remote.PbTime = PbSlider.Value;
+            }
+            else
+            {
+                tabItemPlayback.selectPbTime_remote.PbTime = (iHr * 60 * 60) + (iMin * 60) + iSec;
+            }
         }
         private void ShowPbTimeDownBtn_Click(object sender, RoutedEventArgs e)
         {
+            if (tabItemPlayback == null || bIsNormalPb == false) { return; }
+            if (HrBtn.IsChecked == false && MinBtn.IsChecked == false && SecBtn.IsChecked == false)
+            {
+                HrBtn.IsChecked = true;
+            }
+
+            int time = 0;
+            int iHr = int.Parse(HrTxt.Text);
+            int iMin = int.Parse(MinTxt.Text);
+            int iSec = int.Parse(SecTxt.Text);
+            if (HrBtn.IsChecked == true)
+            {
+                if (iHr == 0) { return; }
+                iHr -= 1;
+                time = -60 * 60;
+                HrTxt.Text = iHr.ToString("00");
+            }
+            else if (MinBtn.IsChecked == true)
+            {
+                if (iMin == 0) { return; }
+                iMin -= 1;
+                time = -60;
+                MinTxt.Text = iMin.ToString("00");
+            }
+            else if (SecBtn.IsChecked == true)
+            {
+                if (iSec == 0) { return; }
+                iSec -= 1;
+                time = -1;
+                SecTxt.Text = iSec.ToString("00");
+            }
+            else if (AmPmBtn.IsChecked == true)
+            {
+                AmPmTxt.Text = AmPmTxt.Text == "AM" ? "PM" : "AM";
+            }
+            if (tabItemPlayback.alignmentType_remote == AlignmentType.Center)
+            {
+                tabItemPlayback.selectPbTime_remote.PbTime += time;
+                tabItemPlayback.selectPbTime_remote.PbTime = PbSlider.Value;
+            }
+            else
+            {
+                tabItemPlayback.selectPbTime_remote.PbTime = (iHr * 60 * 60) + (iMin * 60) + iSec;
+            }
         }
 
+        private DispatcherTimer pbTimeChangerTimer = null;
+        /// <summary>
+        /// Holding a time button repeats it every 200 ms; mouse-up stops the timer.
+        /// </summary>
         private void ShowPbTimeUpBtn_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
+            pbTimeChangerTimer = new DispatcherTimer();
+            pbTimeChangerTimer.Tick += new EventHandler(ShowPbTimeUpBtn_Tick);
+            pbTimeChangerTimer.Interval = new TimeSpan(0, 0, 0, 0, 200);
+            pbTimeChangerTimer.Start();
         }
 
         private void ShowPbTimeUpBtn_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
+            if (pbTimeChangerTimer == null) { return; }
+
+            pbTimeChangerTimer.Stop();
         }
         private void ShowPbTimeUpBtn_Tick(object sender, EventArgs e)
         {
+            ShowPbTimeUpBtn_Click(sender, null);
+            CommandManager.InvalidateRequerySuggested();
         }
 
         private void ShowPbTimeDownBtn_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
+            pbTimeChangerTimer = new DispatcherTimer();
+            pbTimeChangerTimer.Tick += new EventHandler(ShowPbTimeDownBtn_Tick);
+            pbTimeChangerTimer.Interval = new TimeSpan(0, 0, 0, 0, 200);
+            pbTimeChangerTimer.Start();
         }
         private void ShowPbTimeDownBtn_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
+            if (pbTimeChangerTimer == null) { return; }
+
+            pbTimeChangerTimer.Stop();
         }
         private void ShowPbTimeDownBtn_Tick(object sender, EventArgs e)
         {
+            ShowPbTimeDownBtn_Click(sender, null);
+            CommandManager.InvalidateRequerySuggested();
         }
 
+        /// <summary>
+        /// Shows the typed digits in the toggled field. Once two digits are in, the fields are
+        /// clamped (23 h, 59 min, 59 s) and PbTime follows.
+        /// </summary>
         private void ShowPbTimeByKeyInput(string input)
         {
+            if (tabItemPlayback == null) { return; }
+
+            if (HrBtn.IsChecked == true) { HrTxt.Text = input; }
+            if (MinBtn.IsChecked == true) { MinTxt.Text = input; }
+            if (SecBtn.IsChecked == true) { SecTxt.Text = input; }
+            int _Hr = int.Parse(HrTxt.Text);
+            int _Min = int.Parse(MinTxt.Text);
+            int _Sec = int.Parse(SecTxt.Text);
+
+            if (input.Length == 2)
+            {
+                if (_Hr >= 23) { _Hr = 23; HrTxt.Text = "23"; }
+                if (_Min >= 59) { _Min = 59; MinTxt.Text = "59"; }
+                if (_Sec >= 59) { _Sec = 59; SecTxt.Text = "59"; }
+                if (tabItemPlayback.alignmentType_remote == AlignmentType.Center)
+                {
+                    tabItemPlayback.selectPbTime_remote.PbTime += (_Hr * 60 * 60) + (_Min * 60) + _Sec - tabItemPlayback.selectPbTime_remote.PbTime;
+                    tabItemPlayback.selectPbTime_remote.PbTime = PbSlider.Value;
+                }
+                else
+                {
+                    tabItemPlayback.selectPbTime_remote.PbTime = (_Hr * 60 * 60) + (_Min * 60) + _Sec;
+                }
+            }
         }
 
         private string GetValueFromKey(Key key)
         {
-            return "";
+            int value = 0;
+            if ((key >= Key.NumPad0) && (key <= Key.NumPad9)) { value = key - Key.NumPad0; }
+            if ((key >= Key.D0) && (key <= Key.D9)) { value = key - Key.D0; }
+            return value.ToString();
         }
 
         private void PbSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -569,26 +751,56 @@ namespace VMS.TabItems.Playback
             PbSlider.Value = PbSlider.Value + shift;
         }
       
+        private DispatcherTimer pbPageChangerTimer = null;
+        private DateTime sliderPageChangeTime;
+        /// <summary>
+        /// Holding a page button repeats the page step every 70 ms once it has been held for 500
+        /// ms, so a short click steps only once (by its Click).
+        /// </summary>
         private void SliderPreBtn_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
+            sliderPageChangeTime = DigitalClock.Instance.CurTime;
+            pbPageChangerTimer = new DispatcherTimer();
+            pbPageChangerTimer.Tick += new EventHandler(SliderPreBtnTimer_Tick);
+            pbPageChangerTimer.Interval = new TimeSpan(0, 0, 0, 0, 70);
+            pbPageChangerTimer.Start();
         }
 
         private void SliderPreBtn_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
+            if (pbPageChangerTimer != null) { pbPageChangerTimer.Stop(); }
         }
         private void SliderPreBtnTimer_Tick(object sender, EventArgs e)
         {
+            if (DigitalClock.Instance.CurTime.Subtract(sliderPageChangeTime).TotalMilliseconds < 500)
+            {
+                return;
+            }
+            SliderPreByCanvas(-1 * GetSliderBtnShiftScale());
+            CommandManager.InvalidateRequerySuggested();
         }
 
         private void SliderNextBtn_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
+            sliderPageChangeTime = DigitalClock.Instance.CurTime;
+            pbPageChangerTimer = new DispatcherTimer();
+            pbPageChangerTimer.Tick += new EventHandler(SliderNextBtnTimer_Tick);
+            pbPageChangerTimer.Interval = new TimeSpan(0, 0, 0, 0, 70);
+            pbPageChangerTimer.Start();
         }
 
         private void SliderNextBtn_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
+            if (pbPageChangerTimer != null) { pbPageChangerTimer.Stop(); }
         }
         private void SliderNextBtnTimer_Tick(object sender, EventArgs e)
         {
+            if (DigitalClock.Instance.CurTime.Subtract(sliderPageChangeTime).TotalMilliseconds < 500)
+            {
+                return;
+            }
+            SliderNextByCanvas(GetSliderBtnShiftScale());
+            CommandManager.InvalidateRequerySuggested();
         }
 
         /// <summary>
@@ -687,10 +899,12 @@ namespace VMS.TabItems.Playback
 
         private void ZoomInBtn_Click(object sender, RoutedEventArgs e)
         {
+            ZoomSlider.Value += 1;
         }
 
         private void ZoomOutBtn_Click(object sender, RoutedEventArgs e)
         {
+            ZoomSlider.Value -= 1;
         }
         int zoomRatio = 0;
         private void ZoomSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -717,26 +931,45 @@ namespace VMS.TabItems.Playback
                 }
         }
 
+        private DispatcherTimer zoomTimer;
+        /// <summary>
+        /// Holding a zoom button steps the zoom every 500 ms until mouse-up; the slider keeps it
+        /// within 0..7.
+        /// </summary>
         private void ZoomOutBtn_MouseDown(object sender, MouseButtonEventArgs e)
         {
+            zoomTimer = new DispatcherTimer();
+            zoomTimer.Tick += new EventHandler(ZoomOutTimer_Tick);
+            zoomTimer.Interval = new TimeSpan(0, 0, 0, 0, 500);
+            zoomTimer.Start();
         }
 
         private void ZoomOutBtn_MouseUp(object sender, MouseButtonEventArgs e)
         {
+            if (zoomTimer != null) { zoomTimer.Stop(); }
         }
         private void ZoomOutTimer_Tick(object sender, EventArgs e)
         {
+            ZoomSlider.Value -= 1;
+            CommandManager.InvalidateRequerySuggested();
         }
 
         private void ZoomInBtn_MouseDown(object sender, MouseButtonEventArgs e)
         {
+            zoomTimer = new DispatcherTimer();
+            zoomTimer.Tick += new EventHandler(ZoomInTimer_Tick);
+            zoomTimer.Interval = new TimeSpan(0, 0, 0, 0, 500);
+            zoomTimer.Start();
         }
 
         private void ZoomInBtn_MouseUp(object sender, MouseButtonEventArgs e)
         {
+            if (zoomTimer != null) { zoomTimer.Stop(); }
         }
         private void ZoomInTimer_Tick(object sender, EventArgs e)
         {
+            ZoomSlider.Value += 1;
+            CommandManager.InvalidateRequerySuggested();
         }
 
         private void BookmarkBtn_Click(object sender, RoutedEventArgs e)
