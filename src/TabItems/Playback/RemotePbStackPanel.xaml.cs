@@ -2255,23 +2255,71 @@ namespace VMS.TabItems.Playback
             return (eSpiltMode.split_1 == splitToobar.CurrentSplit) && IsDisplay(dc);
         }
 #region IPCamDownload Event
+        /// <summary>
+        /// The four columns (name, start, end, size) share the width left of the vertical scroll
+        /// bar equally.
+        /// </summary>
         private void IPCamExportListView_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-
+            GridView gridView = IPCamExportListView.View as GridView;
+            double width = IPCamExportListView.ActualWidth - SystemParameters.VerticalScrollBarWidth;
+            foreach (GridViewColumn column in gridView.Columns)
+            {
+                column.Width = width / gridView.Columns.Count;
+            }
         }
 
+        private GridViewColumnHeader ipcamSortCol = null;
+        private SortAdorner ipcamSortAdorner = null;
+        /// <summary>
+        /// As the event lists: the header's Tag names the sorted property; a second click on an
+        /// ascending column sorts it descending, any other click ascending.
+        /// </summary>
         private void IPCamExportListViewSortClick(object sender, RoutedEventArgs e)
         {
+            GridViewColumnHeader curHeader = sender as GridViewColumnHeader;
+            string sortBy = curHeader.Tag as string;
+            if (ipcamSortCol != null)
+            {
+                AdornerLayer.GetAdornerLayer(ipcamSortCol).Remove(ipcamSortAdorner);
+                IPCamExportListView.Items.SortDescriptions.Clear();
+            }
 
+            System.ComponentModel.ListSortDirection newDir = System.ComponentModel.ListSortDirection.Ascending;
+            if (ipcamSortCol == curHeader && ipcamSortAdorner.Direction == newDir)
+                newDir = System.ComponentModel.ListSortDirection.Descending;
+
+            ipcamSortCol = curHeader;
+            ipcamSortAdorner = new SortAdorner(ipcamSortCol, newDir);
+            AdornerLayer.GetAdornerLayer(ipcamSortCol).Add(ipcamSortAdorner);
+            IPCamExportListView.Items.SortDescriptions.Add(new System.ComponentModel.SortDescription(sortBy, newDir));
         }
 
         private void IPCamExportListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-
+            if (tabItemPlayback == null)
+            {
+                return;
+            }
+            // The tab's list shows the same files and follows this selection, as this one follows
+            // it (MainListView).
+            tabItemPlayback.PlaybackDisplayGrid.ListView.IPCamExportListView.SelectedIndex = IPCamExportListView.SelectedIndex;
         }
         private void IPCamExportListView_DragDelta(object sender, System.Windows.Controls.Primitives.DragDeltaEventArgs e)
         {
-           
+            Thumb senderThumb = e.OriginalSource as Thumb;
+            GridViewColumnHeader gh = senderThumb.TemplatedParent as GridViewColumnHeader;
+            if (gh == null)
+            {
+                return;
+            }
+            // Minimum widths as in the event lists: 130 for the date/time columns, 30 otherwise.
+            int minWidth = ("StartTime".Equals(gh.Tag) || "EndTime".Equals(gh.Tag)) ? 130 : 30;
+            if (gh.Column.Width < minWidth)
+            {
+                //Cancel the sizing of the GridViewColumn
+                gh.Column.Width = minWidth;
+            }
         }
 
         private void IPCamRefreshBtn_Click(object sender, RoutedEventArgs e)
@@ -2279,12 +2327,26 @@ namespace VMS.TabItems.Playback
             
         }
 
+        /// <summary>
+        /// Asks the SDK to stop the download; it ends by reporting DWONLOAD_USER_CANCELED.
+        /// </summary>
         private void IPCamStopBtn_Click(object sender, RoutedEventArgs e)
         {
-            
+            try
+            {
+                cancelDownlodIPCFiles(SiteUid);
+            }
+            catch (Exception)
+            {
+                Console.WriteLine("cancelDownlodIPCFiles Exception");
+            }
         }
         private void DeleteIncompleteFile(string filePath)
         {
+            if (File.Exists(filePath))
+            {
+                File.Delete(filePath);
+            }
         }
         private void IPCamStartBtn_Click(object sender, RoutedEventArgs e)
         {
@@ -2295,27 +2357,90 @@ namespace VMS.TabItems.Playback
            
         }
 
+        private string ipcamFilePath;
+        /// <summary>
+        /// Downloads the file selected in the list from the camera's storage to filePath
+        /// (CMD_DOWNLOAD_IPCAM_STORAGE_ITEMS); OnDownloadFileCallback reports its progress and end.
+        /// </summary>
         private void IPCamExportStart(string filePath)
         {
-           
+            IPCamExportListViewItem item = IPCamExportListView.SelectedItem as IPCamExportListViewItem;
+            if (item == null)
+            {
+                return;
+            }
+            stDownloadFiles downloadFiles = new stDownloadFiles();
+            downloadFiles.selectedFiles = item.FileName;
+            downloadFiles.saveFilePath = filePath;
+            ipcamFilePath = filePath;
+            bIsIPCamArchiving = true;
+            IPCamProgressBar.Value = 0;
+            PrintIPCamDownloadLog(OperatorLog.START_IPCAM_DOWNLOAD);
+
+            int param_len = Marshal.SizeOf(downloadFiles);
+            IntPtr param_arr = Marshal.AllocHGlobal(param_len);
+            Marshal.StructureToPtr(downloadFiles, param_arr, false);
+            try
+            {
+                // The reply is routed to OnDownloadFileCallback by the expander's callback.
+                RemotePbExpanderContent.SendCommand(IntPtr.Zero, (int)COMMAND_TYPE.CMD_DOWNLOAD_IPCAM_STORAGE_ITEMS,
+                    param_arr, param_len, SiteUid, RemotePbExpanderContent.cmdCallback, false);
+            }
+            catch (Exception)
+            {
+                Console.WriteLine("RemotePbExpanderContent.SendCommand Exception");
+            }
+            finally
+            {
+                // Frees the two marshalled strings as well as the block.
+                Marshal.DestroyStructure(param_arr, typeof(stDownloadFiles));
+                Marshal.FreeHGlobal(param_arr);
+            }
         }
 
         private void IPCamProgressBar_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            
+            RemoteIPCamExpanderContent.Instance.IPCamExportStatus.Text = ((int)e.NewValue).ToString() + "%";
         }
 
         //Callback
         public void OnDownloadFileCallback(IntPtr pParam, Int32 index, IntPtr retInfo)
         {
-            
+            // retInfo holds an int: the progress 0..100 or a DOWNLOAD_FILE_RESULT.
+            SetDownloadStatus(retInfo == IntPtr.Zero ? (int)DOWNLOAD_FILE_RESULT.DOWNLOAD_UNKNOWN_ERR : Marshal.ReadInt32(retInfo));
         }
+        /// <summary>
+        /// 0..100 moves the progress bar. DOWNLOAD_FINISH, a cancel or an error ends the
+        /// download; a download that did not finish leaves no partial file.
+        /// </summary>
         private void SetDownloadStatus(int downloadResult)
         {
+            if (downloadResult >= 0 && downloadResult <= 100)
+            {
+                IPCamProgressBar.Value = downloadResult;
+                return;
+            }
+            bIsIPCamArchiving = false;
+            switch ((DOWNLOAD_FILE_RESULT)downloadResult)
+            {
+                case DOWNLOAD_FILE_RESULT.DOWNLOAD_FINISH:
+                    IPCamProgressBar.Value = 100;
+                    PrintIPCamDownloadLog(OperatorLog.SUCCESS_IPCAM_DOWNLOAD);
+                    break;
+                case DOWNLOAD_FILE_RESULT.DWONLOAD_USER_CANCELED:
+                    DeleteIncompleteFile(ipcamFilePath);
+                    PrintIPCamDownloadLog(OperatorLog.STOP_IPCAM_DOWNLOAD);
+                    break;
+                default:
+                    DeleteIncompleteFile(ipcamFilePath);
+                    PrintIPCamDownloadLog(OperatorLog.FAIL_IPCAM_DOWNLOAD);
+                    break;
+            }
         }
         //Log
         private void PrintIPCamDownloadLog(OperatorLog log)
         {
+            tabItemPlayback.PrintOperatorLog(log, PbMode.RemoteIPCamMode);
         }
 
         #endregion
