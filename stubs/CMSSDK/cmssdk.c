@@ -1,7 +1,7 @@
 /* CMSSDK.dll stand-in: a plain stand-in for the device SDK behind VMS's [DllImport("CMSSDK.dll")],
    written from the C# callers (every called entry point, stdcall, undecorated). No video: render
    and decode calls store what they are given and draw nothing; archives, exports and conversions
-   report progress but write no files; no mail or DDNS is sent.
+   report progress, IP camera downloads their end, but none writes a file; no mail or DDNS is sent.
 
    It keeps the state the calls set and answers from it: the site table, who is logged in, live
    streams, accounts, record settings and the channels recording (a log of recorded spans in
@@ -75,6 +75,9 @@ typedef struct { i64 s, e; int dir; double speed; } PbStart;
 typedef struct { BOOL fwd; int speed; } PbSpeed;
 typedef struct { int n; char name[128], size[32], remain[32]; int nch; BOOL add; } ExpList; /* stRemoteExportList */
 typedef struct { char s[32], e[32]; int ch; } ExpStart;
+typedef struct { char name[32], s[32], e[32], size[16]; } IpcFile; /* stIPCamFileItem */
+typedef struct { int n; IpcFile *items; } IpcList; /* stIPCamFileList */
+typedef struct { const char *files, *path; } Download; /* stDownloadFiles */
 typedef struct { int uid; wchar_t *name, *ip; int nn, nm, na, nv; i64 *norm, *mot, *alm, *vl; } SitePb; /* stRetSitePBTime */
 typedef struct { int n; SitePb *p; } AllPb; /* stALLSitePBTime */
 typedef struct { int circ, ctype, cbytes, cpct, pre, dur, life; } RecCfg;
@@ -95,6 +98,7 @@ _Static_assert(sizeof(PbTime) == 32 && sizeof(PbStart) == 32 && sizeof(EvFilter)
 _Static_assert(sizeof(LocalPb) == 40 && sizeof(LocalEv) == 56 && sizeof(ArcParam) == 40, "layout");
 _Static_assert(sizeof(ArcEvParam) == 24 && sizeof(Calendar) == 73852 && sizeof(EvStart) == 24, "layout");
 _Static_assert(sizeof(ExpList) == 204 && sizeof(ExpStart) == 68 && sizeof(SitePb) == 44, "layout");
+_Static_assert(sizeof(IpcFile) == 112 && sizeof(IpcList) == 8 && sizeof(Download) == 8, "layout");
 
 /* Devices, sites and the rest of the state, guarded by one lock never held during a callback. */
 typedef struct { i64 s, e; int ev; } Span; /* ev: 0, or calendar bit 2 motion, 4 alarm, 8 loss */
@@ -568,6 +572,21 @@ static void events(Site *s, const EvQuery *q, EvList *r)
                 r->ev[r->count++] = e;
         }
 }
+/* An IP camera's storage holds one file a recorded span, a megabyte a minute, its size in KB. */
+static void ipc_file(const Span *sp, IpcFile *f)
+{
+    int v[2][6];
+    for (int k = 0; k < 2; k++) {
+        i64 t = k ? sp->e : sp->s, day = dayof(t);
+        civil(day / 86400, &v[k][0], &v[k][1]);
+        v[k][2] = (int)(day / 86400 - days(v[k][0], v[k][1], 1)) + 1;
+        v[k][3] = (int)(t - day) / 3600, v[k][4] = (int)(t - day) / 60 % 60, v[k][5] = (int)(t - day) % 60;
+    }
+    snprintf(f->name, 32, "%04d%02d%02d_%02d%02d%02d.avi", v[0][0], v[0][1], v[0][2], v[0][3], v[0][4], v[0][5]);
+    snprintf(f->s, 32, "%04d/%02d/%02d %02d:%02d:%02d", v[0][0], v[0][1], v[0][2], v[0][3], v[0][4], v[0][5]);
+    snprintf(f->e, 32, "%04d/%02d/%02d %02d:%02d:%02d", v[1][0], v[1][1], v[1][2], v[1][3], v[1][4], v[1][5]);
+    snprintf(f->size, 16, "%d", (int)((sp->e - sp->s + 59) / 60) * 1024);
+}
 static void pb_now(Site *s)
 {
     i64 t = now();
@@ -631,8 +650,27 @@ static int command(Site *s, int cmd, void *args, int size, void **out)
             return 0;
         events(s, args, *out = calloc(1, sizeof(EvList)));
         return 1;
-    case 31: case 32: /* IP camera storage: the stand-in's cameras have none */
-        return 0;
+    case 31: { /* CMD_GET_IPCAM_STORAGE_LIST: an IP camera's files, one a recorded span */
+        if (d->type < 4)
+            return 0;
+        IpcList *r = calloc(1, sizeof *r + d->nspan * sizeof(IpcFile));
+        r->n = d->nspan, r->items = (IpcFile *)(r + 1);
+        for (i = 0; i < d->nspan; i++)
+            ipc_file(&d->span[i], &r->items[i]);
+        *out = r;
+        return 1; }
+    case 32: { /* CMD_DOWNLOAD_IPCAM_STORAGE_ITEMS: done at once (DOWNLOAD_FINISH 101) when the
+                  file is on the camera, else DOWNLOAD_FILE_NOT_EXIST (-4); no file is written */
+        const Download *a = args;
+        IpcFile f;
+        if (size < (int)sizeof *a)
+            return 0;
+        v = malloc(4), *v = -4;
+        for (i = 0; d->type >= 4 && i < d->nspan && *v < 0; i++)
+            if (ipc_file(&d->span[i], &f), a->files && !strcmp(f.name, a->files))
+                *v = 101;
+        *out = v;
+        return 1; }
     case 14: case 16: /* CMD_DOME_SET_PRESET, CMD_DOME_SET_TOUR */
         return (*out = echo_str(args, size)) != NULL;
     case 18: case 21: /* CMD_PB_START, CMD_PLAY_EVENT */
@@ -903,6 +941,7 @@ static void archive(int uid, i64 s0, i64 e0, ARC_CB cb)
 }
 API(void) StartArchive(int uid, const ArcParam *a, ARC_CB cb) { archive(uid, a ? a->s : 0, a ? a->e : 0, cb); }
 API(void) StartEventArchive(int uid, const ArcEvParam *a, ARC_CB cb) { archive(uid, a ? a->t : 0, a ? a->t + 1 : 0, cb); }
+API(void) cancelDownlodIPCFiles(int uid) { } /* downloads end at once: nothing left to cancel */
 API(void) CancelArchive(int uid) { lock(); Site *s = site(uid); if (s && s->arcing) s->arcing = 2; unlock(); }
 
 /* Local playback, from the spans recorded here (recs); positions move by the speed each second */
