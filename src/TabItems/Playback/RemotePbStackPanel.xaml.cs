@@ -2324,7 +2324,7 @@ namespace VMS.TabItems.Playback
 
         private void IPCamRefreshBtn_Click(object sender, RoutedEventArgs e)
         {
-            
+            remotePbExpanderContent.GetIPCamStorageList();
         }
 
         /// <summary>
@@ -2348,13 +2348,32 @@ namespace VMS.TabItems.Playback
                 File.Delete(filePath);
             }
         }
+        /// <summary>
+        /// Asks where to save the file selected in the list, then downloads it there. The dialog
+        /// is kept in its field: the finalizer deletes its file if a download is unfinished.
+        /// </summary>
         private void IPCamStartBtn_Click(object sender, RoutedEventArgs e)
         {
-            
+            IPCamExportListViewItem item = IPCamExportListView.SelectedItem as IPCamExportListViewItem;
+            if (item == null || bIsIPCamArchiving)
+            {
+                return;
+            }
+            dialog = new Microsoft.Win32.SaveFileDialog { FileName = Path.GetFileName(item.FileName) };
+            SetFileExtension(dialog);
+            if (dialog.ShowDialog() == true)
+            {
+                IPCamExportStart(dialog.FileName);
+            }
         }
+        /// <summary>
+        /// The saved file keeps the extension of the file on the camera.
+        /// </summary>
         private void SetFileExtension(Microsoft.Win32.SaveFileDialog dialog)
         {
-           
+            string ext = Path.GetExtension(dialog.FileName);
+            dialog.DefaultExt = ext;
+            dialog.Filter = string.IsNullOrEmpty(ext) ? "All files (*.*)|*.*" : string.Format("{0} files (*{0})|*{0}", ext);
         }
 
         private string ipcamFilePath;
