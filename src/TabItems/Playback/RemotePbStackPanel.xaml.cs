@@ -631,16 +631,78 @@ namespace VMS.TabItems.Playback
             return shift;
         }
 
+        /// <summary>
+        /// Sum of the column proportions below plus 20, so the columns use about 96% of the width.
+        /// </summary>
+        private double EVENT_LIST_VIEW_WIDTH = 500;
         private void EventListView_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            GridView gridView = EventListView.View as GridView;
+            // The available width is the list's width minus the vertical scroll bar.
+            double width = EventListView.ActualWidth - SystemParameters.VerticalScrollBarWidth;
+
+            // Channel, Type, Date, Percent keep these proportions of the width.
+            double[] tempProp = { 135, 80, 190, 75 };
+            for (int i = 0; i < tempProp.Count(); i++)
+            {
+                gridView.Columns[i].Width = (width * tempProp[i]) / EVENT_LIST_VIEW_WIDTH;
+            }
         }
 
+        private GridViewColumnHeader eventSortCol = null;
+        private SortAdorner eventSortAdorner = null;
+        /// <summary>
+        /// Tag holds the bound property name used for the sort description. Each click replaces the
+        /// previous sort and its arrow.
+        /// </summary>
         private void EventSortClick(object sender, RoutedEventArgs e)
         {
+            GridViewColumnHeader curHeader = sender as GridViewColumnHeader;
+            string sortBy = curHeader.Tag as string;
+            if (eventSortCol != null)
+            {
+                AdornerLayer.GetAdornerLayer(eventSortCol).Remove(eventSortAdorner);
+                EventListView.Items.SortDescriptions.Clear();
+            }
+
+            System.ComponentModel.ListSortDirection newDir = System.ComponentModel.ListSortDirection.Ascending;
+            // A second click on the ascending column sorts it descending; anything else starts
+            // ascending.
+            if (eventSortCol == curHeader && eventSortAdorner.Direction == newDir)
+                newDir = System.ComponentModel.ListSortDirection.Descending;
+
+            eventSortCol = curHeader;
+            eventSortAdorner = new SortAdorner(eventSortCol, newDir);
+            AdornerLayer.GetAdornerLayer(eventSortCol).Add(eventSortAdorner);
+            EventListView.Items.SortDescriptions.Add(new System.ComponentModel.SortDescription(sortBy, newDir));
         }
 
+        private bool bCancelSelect = false;
         private void EventListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // In playback mode (function switch on) any row may be chosen.
+            if (remotePbExpanderContent.PbFunctionToggleSwitch.IsChecked == true)
+            {
+                return;
+            }
+
+            // Writing SelectedItem below raises this handler again. bCancelSelect makes that
+            // nested call fall through to the reset without reverting a second time.
+            if (bCancelSelect == false)
+            {
+                bCancelSelect = true;
+
+                // While an event archive or its conversion runs, its progress goes into the
+                // selected row (SetExportProgress), so the selection is put back on the row that
+                // was just left.
+                SiteInfo site = SiteManager.GetSitefromUID(SiteUid);
+                if (e.RemovedItems.Count > 0 && ((site != null && site.IsArchiving) || FileConverter.Instance.IsConverting))
+                {
+                    EventListView.SelectedItem = e.RemovedItems[0];
+                }
+            }
+
+            bCancelSelect = false;
         }
         public void EventPreviousPagetBtn_Click(object sender, RoutedEventArgs e)
         {
@@ -655,6 +717,33 @@ namespace VMS.TabItems.Playback
 
         private void ListView_DragDelta(object sender, DragDeltaEventArgs e)
         {
+            Thumb senderThumb = e.OriginalSource as Thumb;
+            GridViewColumnHeader gh = senderThumb.TemplatedParent as GridViewColumnHeader;
+            if (gh == null)
+            {
+                return;
+            }
+            // Columns are matched on the header text, so these strings must stay identical to the
+            // XAML headers. Percent has no minimum width.
+            int minWidth = 0;
+            switch (gh.Content.ToString())
+            {
+                case "Channel":
+                    minWidth = 110;
+                    break;
+                case "Type":
+                    minWidth = 90;
+                    break;
+                case "Date":
+                    minWidth = 130;
+                    break;
+            }
+
+            if (gh.Column.Width < minWidth)
+            {
+                //Cancel the sizing of the GridViewColumn
+                gh.Column.Width = minWidth;
+            }
         }
 
         private Boolean bChangeSite = false;
