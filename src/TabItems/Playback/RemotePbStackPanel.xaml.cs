@@ -706,13 +706,71 @@ namespace VMS.TabItems.Playback
         }
         public void EventPreviousPagetBtn_Click(object sender, RoutedEventArgs e)
         {
+            if (tabItemPlayback == null) { return; }
+
+            if (FileConverter.Instance.IsConverting)
+            {
+                if (System.Windows.MessageBox.Show((string)this.FindResource("StopConvertQuestionStr"), (string)this.FindResource("MainAppNameStr"), System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Warning) == System.Windows.MessageBoxResult.No)
+                {
+                    return;
+                }
+
+                FileConverter.Instance.StopExport();
+                return;
+            }
+
+            if (remotePbExpanderContent.PageIndex - 1 < 0) { return; }
+            ChangeEventPage(GET_EVENT_PAGE.EVENT_PREV_PAGE);
         }
         public void EventNextPageBtn_Click(object sender, RoutedEventArgs e)
         {
+            if (tabItemPlayback == null) { return; }
+
+            if (FileConverter.Instance.IsConverting)
+            {
+                if (System.Windows.MessageBox.Show((string)this.FindResource("StopConvertQuestionStr"), (string)this.FindResource("MainAppNameStr"), System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Warning) == System.Windows.MessageBoxResult.No)
+                {
+                    return;
+                }
+
+                FileConverter.Instance.StopExport();
+                return;
+            }
+
+            // A page shorter than a full one is the last.
+            if (tabItemPlayback.listEventItem_remote == null || tabItemPlayback.listEventItem_remote.Count < tabItemPlayback.eventNumPerPage_remote) { return; }
+            ChangeEventPage(GET_EVENT_PAGE.EVENT_NEXT_PAGE);
         }
 
+        /// <summary>
+        /// The device keeps the page position, so only the direction is sent, with the same filter
+        /// as StartGetEventList. PageIndex moves at once, and the serial of the current page's first
+        /// event is remembered: if the reply starts with that serial, the device stayed on the page,
+        /// and OnGetEventList moves PageIndex back.
+        /// </summary>
         private void ChangeEventPage(GET_EVENT_PAGE pageType)
         {
+            RemotePbExpanderContent c = remotePbExpanderContent;
+            // Only the marker of this request is set, so one left from an earlier request cannot
+            // match this reply.
+            int firstSerial = tabItemPlayback.listEventItem_remote.Count > 0 ? tabItemPlayback.listEventItem_remote[0].SerialNo : -1;
+            bool bPrev = pageType == GET_EVENT_PAGE.EVENT_PREV_PAGE;
+            c.PageIndex += bPrev ? -1 : 1;
+            bPreEventSerial = bPrev ? firstSerial : -1;
+            bNextEventSerial = bPrev ? -1 : firstSerial;
+
+            bool bTime = c.SearchByTimeCheckBox.IsChecked == true;
+            bool bType = c.SearchByTypeCheckBox.IsChecked == true;
+            bool bCH = c.SearchByChannelCheckBox.IsChecked == true;
+            long filterStart = bTime ? tabItemPlayback.ConvertToUnixTimestamp(c.EventSearchByStartDatePicker.Value.Value) : -1;
+            long filterEnd = bTime ? tabItemPlayback.ConvertToUnixTimestamp(c.EventSearchByEndDatePicker.Value.Value) : -1;
+            if (bTime && filterStart == filterEnd)
+            {
+                filterEnd++;
+            }
+            c.GetEventList(pageType, bTime || bType || bCH, filterStart, filterEnd,
+                bType ? (EVENT_TYPE)c.EventSearchByTypeCombo.SelectedIndex : EVENT_TYPE.EVENT_TYPE_NONE,
+                bCH ? c.EventSearchByChannelCombo.SelectedIndex : -1);
         }
 
         private void ListView_DragDelta(object sender, DragDeltaEventArgs e)
