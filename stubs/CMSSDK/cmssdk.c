@@ -550,23 +550,34 @@ static void calendar(Site *s, i64 t, Calendar *r)
                 r->day[k] = 1;
     }
 }
+#define EVPAGE 120 /* events a page, as the C# pager counts them */
+/* The recorder keeps the page position: page 0 starts over, 1 goes back, 2 goes on; at either
+   end it stays on the page it is at. Pass 0 counts the matches, pass 1 fills the page. */
 static void events(Site *s, const EvQuery *q, EvList *r)
 {
-    int n = nch(s), serial = 0, skip;
-    s->evpage = q->page == 0 ? 0 : q->page == 2 ? s->evpage + 200 : s->evpage >= 200 ? s->evpage - 200 : 0;
-    skip = s->evpage;
+    int n = nch(s), total = 0, skip = 0;
     r->s = q->s, r->e = q->e, r->ch = q->ch, r->type = q->type;
-    for (int i = 0; i < s->dev->nspan; i++)
-        for (int c = 0; c < n && s->dev->span[i].ev; c++) {
-            Ev e = { ++serial, s->dev->span[i].s, c + 1, serial, s->dev->span[i].ev == 2 ? 1 : s->dev->span[i].ev == 4 ? 0 : 2 };
-            if (q->filter && ((q->s != -1 && (e.t < q->s || e.t >= q->e)) || (q->type != -1 && e.type != q->type)
-                              || (q->ch != -1 && c != q->ch)))
-                continue;
-            if (skip > 0)
-                skip--;
-            else if (r->count < 200)
-                r->ev[r->count++] = e;
+    for (int pass = 0; pass < 2; pass++) {
+        int serial = 0;
+        if (pass) {
+            s->evpage = q->page == 0 ? 0 : q->page == 2 ? (s->evpage + EVPAGE < total ? s->evpage + EVPAGE : s->evpage)
+                                                      : s->evpage >= EVPAGE ? s->evpage - EVPAGE : 0;
+            skip = s->evpage;
         }
+        for (int i = 0; i < s->dev->nspan; i++)
+            for (int c = 0; c < n && s->dev->span[i].ev; c++) {
+                Ev e = { ++serial, s->dev->span[i].s, c + 1, serial, s->dev->span[i].ev == 2 ? 1 : s->dev->span[i].ev == 4 ? 0 : 2 };
+                if (q->filter && ((q->s != -1 && (e.t < q->s || e.t >= q->e)) || (q->type != -1 && e.type != q->type)
+                                  || (q->ch != -1 && c != q->ch)))
+                    continue;
+                if (!pass)
+                    total++;
+                else if (skip > 0)
+                    skip--;
+                else if (r->count < EVPAGE)
+                    r->ev[r->count++] = e;
+            }
+    }
 }
 static void pb_now(Site *s)
 {
