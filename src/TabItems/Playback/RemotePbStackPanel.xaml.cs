@@ -830,6 +830,11 @@ namespace VMS.TabItems.Playback
 
         private void EventListView_ItemDoubleClick(object sender, MouseButtonEventArgs e)
         {
+            // Only in playback mode (function switch on); in archive mode a double click selects.
+            if (remotePbExpanderContent.PbFunctionToggleSwitch.IsChecked == true)
+            {
+                Play_Event();
+            }
         }
 
         private void ZoomInBtn_Click(object sender, RoutedEventArgs e)
@@ -896,8 +901,29 @@ namespace VMS.TabItems.Playback
             tabItemPlayback.StartRemotePbBookmark();
         }
 
+        /// <summary>
+        /// Goes back to the beginning: in event mode the playing event starts again, in day mode
+        /// playback seeks to the day's first recorded second, the same way a drag on the bar does.
+        /// </summary>
         private void PreviousBtn_Click(object sender, RoutedEventArgs e)
         {
+            if (bStop || bDoStopping) { return; }
+
+            tabItemPlayback.PrintOperatorLog(OperatorLog.VIDEO_BEGIN, PbMode.RemotePbMode, GetCurrentPbType());
+
+            if (!bIsNormalPb)
+            {
+                EventListView.SelectedIndex = playingEventIndex;
+                Play_Event();
+            }
+            else
+            {
+                // The pause reply restarts playback at the slider, since bSetTargetTime keeps the
+                // direction flags.
+                bSetTargetTime = true;
+                PbSlider.Value = remotePbExpanderContent.drawStartDateTime.TimeOfDay.TotalSeconds;
+                StopPlaying(true);
+            }
         }
         int iPlaySpeed = 1;
         private void BackwardBtn_Click(object sender, RoutedEventArgs e)
@@ -956,8 +982,29 @@ namespace VMS.TabItems.Playback
             }
         }
         
+        /// <summary>
+        /// Plays the selected event. A running session is paused first, and the event starts once
+        /// the pause reply has cleared bDoStopping.
+        /// </summary>
         private void Play_Event()
         {
+            if (!bStop)
+            {
+                StopPlaying();
+                Task.Factory.StartNew(() =>
+                {
+                    // Polls off the UI thread, since the pause reply is handled on it.
+                    while (bDoStopping) { Thread.Sleep(100); }
+
+                    Dispatcher.Invoke(new Action(() =>
+                    {
+                        StartRemotePlayback_Event();
+                    }));
+                });
+                return;
+            }
+
+            StartRemotePlayback_Event();
         }
         public Boolean IsStartNormal { get { return bStartNormal; } set { bStartNormal = value; } }
         /// <summary>
@@ -1038,8 +1085,57 @@ namespace VMS.TabItems.Playback
                 }
             }
         }
+        /// <summary>
+        /// Sends the selected row to the device. The reply goes to OnStartPlayback_Event, and
+        /// both panels stay disabled until it arrives.
+        /// </summary>
         private void StartRemotePlayback_Event()
         {
+            RemoteEventItem item = EventListView.SelectedItem as RemoteEventItem;
+            if (item == null)
+            {
+                MessageBox.Show(FindResource("SelectAtLeaseOneStr").ToString(), FindResource("MainAppNameStr").ToString());
+                return;
+            }
+
+            InitPlayParam();
+            // An event plays forward only.
+            bBackPlay = false;
+            bForwardPlay = true;
+            PauseButton.Content = FindResource("_Pause");
+            PlayButton.Content = FindResource("_PlayPress");
+            RewindButton.Content = FindResource("_Rewind");
+
+            stEvent playEvent = new stEvent();
+            playEvent.serialNo = item.SerialNo;
+            playEvent.triggerTime = item.TriggerTime;
+            playEvent.channel = item.Channel;
+            playEvent.playIndex = item.PlayIndex;
+            // Type holds the SDK's number cast to EventType, so the cast back gives it unchanged.
+            playEvent.type = (int)item.Type;
+
+            int param_len = Marshal.SizeOf(playEvent);
+            IntPtr param_arr = Marshal.AllocHGlobal(param_len);
+            Marshal.StructureToPtr(playEvent, param_arr, false);
+
+            IsReplayFromBk = false;
+            if (tabItemPlayback.IsTabSelected())
+            {
+                try
+                {
+                    RemotePbExpanderContent.SendCommand(IntPtr.Zero, (int)COMMAND_TYPE.CMD_PLAY_EVENT,
+                    param_arr, param_len, SiteUid, cmdCallback, false);
+                }
+                catch (Exception)
+                {
+                    Console.WriteLine("RemotePbExpanderContent.SendCommand Exception");
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(param_arr);
+                }
+            }
+            playingEventIndex = EventListView.SelectedIndex;
         }
 
         /// <summary>
@@ -1112,8 +1208,21 @@ namespace VMS.TabItems.Playback
             }
         }
 
+        /// <summary>
+        /// Goes to the end: playback stops, in day mode with the slider on the day's last
+        /// recorded second.
+        /// </summary>
         private void NextBtn_Click(object sender, RoutedEventArgs e)
         {
+            if (bStop || bDoStopping) { return; }
+
+            tabItemPlayback.PrintOperatorLog(OperatorLog.VIDEO_END, PbMode.RemotePbMode, GetCurrentPbType());
+
+            StopPlaying();
+            if (bIsNormalPb)
+            {
+                PbSlider.Value = remotePbExpanderContent.drawEndDateTime.TimeOfDay.TotalSeconds;
+            }
         }
         private void DoPbControl(PB_CONTROL controlType)
         {
@@ -2333,6 +2442,50 @@ namespace VMS.TabItems.Playback
         }
         private void OnStartPlayback_Event(IntPtr pParam, int index, bool bResult, IntPtr retInfo, int error_no)
         {
+            // If the user left the tab while the event was starting, the device is sent back to
+            // live instead.
+            if (!tabItemPlayback.IsTabSelected())
+            {
+                DoReturnLive();
+                return;
+            }
+            if (!bResult)
+            {
+                if (IsReplayFromBk)
+                {
+                    BookmarkWindow.Instance.TryReplayFail();
+                }
+                InitStopInfo();
+                return;
+            }
+            if (IsReplayFromBk)
+            {
+                IsReplayFromBk = false;
+                BookmarkWindow.Instance.Close();
+            }
+            int uid = bChangeSite ? remotePbExpanderContent.GetPreSiteUid() : SiteUid;
+            SiteInfo site = SiteManager.GetSitefromUID(uid);
+            if (site != null)
+            {
+                site.IsPbPlaying = true;
+            }
+            tabItemPlayback.bPaused = false;
+            bStop = false;
+            bSetTargetTime = false;
+
+            // The calendar date and the slider show the event's trigger time, which
+            // EventTimeText reads (PbSlider_ValueChanged).
+            RemoteEventItem item = EventListView.SelectedItem as RemoteEventItem;
+            if (item != null)
+            {
+                DateTime dt = tabItemPlayback.ConvertFromUnixTimestamp(item.TriggerTime);
+                remotePbExpanderContent.RemotePbCalendar.SelectedDate = dt.Date;
+                PbSlider.Value = dt.TimeOfDay.TotalSeconds;
+            }
+            SetPbStreamAndDecoder(true);
+            PlayAudio();
+            tabItemPlayback.PrintOperatorLog(OperatorLog.START_PB_REMOTE, PbMode.RemotePbMode, GetCurrentPbType());
+            EventTimeText.Visibility = Visibility.Visible;
         }
         private void PlayAudio()
         {
