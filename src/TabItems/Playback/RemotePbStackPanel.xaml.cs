@@ -1347,19 +1347,28 @@ namespace VMS.TabItems.Playback
             }
         }
 
+        /// <summary>
+        /// Filter slots are 1 for motion, 2 for video loss and 3 for alarm, as on the local panel.
+        /// </summary>
         private void MotionCheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            
+            if (tabItemPlayback == null) { return; }
+
+            tabItemPlayback.bEventFilterByType_remote[1] = MotionCheckBox.IsChecked.Value;
         }
 
         private void AlarmCheckBox_Checked(object sender, RoutedEventArgs e)
         {
-           
+            if (tabItemPlayback == null) { return; }
+
+            tabItemPlayback.bEventFilterByType_remote[3] = AlarmCheckBox.IsChecked.Value;
         }
 
         private void VideoLossCheckBox_Checked(object sender, RoutedEventArgs e)
         {
-           
+            if (tabItemPlayback == null) { return; }
+
+            tabItemPlayback.bEventFilterByType_remote[2] = VideoLossCheckBox.IsChecked.Value;
         }
 
         private void ArchiveStartBtn_Click(object sender, RoutedEventArgs e)
