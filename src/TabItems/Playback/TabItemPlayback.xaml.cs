@@ -3210,8 +3210,39 @@ namespace VMS.TabItems.Playback
       return null;
     }
 
+    /// <summary>
+    /// Words of each OperatorLog entry, in the enum's order.
+    /// </summary>
+    private static readonly string[] operatorLogText =
+    {
+      "Start remote playback", "Stop remote playback", "Start local playback", "Stop local playback",
+      "Start file playback", "Stop file playback", "Start IP camera download", "Stop IP camera download",
+      "IP camera download finished", "IP camera download failed", "Go to beginning", "Go to end",
+      "Backward", "Forward", "Add remote playback bookmark", "Add local playback bookmark",
+      "Add file playback bookmark"
+    };
+
+    /// <summary>
+    /// Writes one operator log entry per device the action concerns. A start adds the time played
+    /// from, and a speed step the speed.
+    /// </summary>
     public void PrintOperatorLog(OperatorLog log, PbMode mode, PbType type = PbType.Playback, bool bBookmark = false)
     {
+      List<string> listName = GetDeviceName(mode, type, bBookmark);
+      List<string> listType = GetDeviceType(mode, type, bBookmark);
+      string sAction = string.Format("{0} ({1})", operatorLogText[(int)log], type);
+      if (log == OperatorLog.START_PB_REMOTE || log == OperatorLog.START_PB_LOCAL || log == OperatorLog.START_PB_FILE)
+      {
+        sAction += GetPlayTime(mode);
+      }
+      else if (log == OperatorLog.VIDEO_BACKWARD || log == OperatorLog.VIDEO_FORWARD)
+      {
+        sAction += GetSpeedText(mode);
+      }
+      for (int i = 0; i < listName.Count; i++)
+      {
+        VMSLog.Instance.AddOperatorLogItem(eTabName.Playback, listName[i], listType.ElementAtOrDefault(i) ?? "--", sAction, false, "--");
+      }
     }
 
     private List<string> GetDeviceName(PbMode mode, PbType type, bool bBookmark)
