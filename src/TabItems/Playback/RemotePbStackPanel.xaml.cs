@@ -677,7 +677,7 @@ namespace VMS.TabItems.Playback
             EventListView.Items.SortDescriptions.Add(new System.ComponentModel.SortDescription(sortBy, newDir));
         }
 
-        private bool bCancelSelect = false;
+        private bool bCancelEventSelect = false;
         private void EventListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // In playback mode (function switch on) any row may be chosen.
@@ -686,11 +686,11 @@ namespace VMS.TabItems.Playback
                 return;
             }
 
-            // Writing SelectedItem below raises this handler again. bCancelSelect makes that
+            // Writing SelectedItem below raises this handler again. bCancelEventSelect makes that
             // nested call fall through to the reset without reverting a second time.
-            if (bCancelSelect == false)
+            if (bCancelEventSelect == false)
             {
-                bCancelSelect = true;
+                bCancelEventSelect = true;
 
                 // While an event archive or its conversion runs, its progress goes into the
                 // selected row (SetExportProgress), so the selection is put back on the row that
@@ -702,7 +702,7 @@ namespace VMS.TabItems.Playback
                 }
             }
 
-            bCancelSelect = false;
+            bCancelEventSelect = false;
         }
         public void EventPreviousPagetBtn_Click(object sender, RoutedEventArgs e)
         {
