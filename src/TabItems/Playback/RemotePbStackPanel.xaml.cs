@@ -843,30 +843,177 @@ namespace VMS.TabItems.Playback
             return shift;
         }
 
+        /// <summary>
+        /// Sum of the column proportions below plus 20, so the columns use about 96% of the width.
+        /// </summary>
+        private double EVENT_LIST_VIEW_WIDTH = 500;
         private void EventListView_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            GridView gridView = EventListView.View as GridView;
+            // The available width is the list's width minus the vertical scroll bar.
+            double width = EventListView.ActualWidth - SystemParameters.VerticalScrollBarWidth;
+
+            // Channel, Type, Date, Percent keep these proportions of the width.
+            double[] tempProp = { 135, 80, 190, 75 };
+            for (int i = 0; i < tempProp.Count(); i++)
+            {
+                gridView.Columns[i].Width = (width * tempProp[i]) / EVENT_LIST_VIEW_WIDTH;
+            }
         }
 
+        private GridViewColumnHeader eventSortCol = null;
+        private SortAdorner eventSortAdorner = null;
+        /// <summary>
+        /// Tag holds the bound property name used for the sort description. Each click replaces the
+        /// previous sort and its arrow.
+        /// </summary>
         private void EventSortClick(object sender, RoutedEventArgs e)
         {
+            GridViewColumnHeader curHeader = sender as GridViewColumnHeader;
+            string sortBy = curHeader.Tag as string;
+            if (eventSortCol != null)
+            {
+                AdornerLayer.GetAdornerLayer(eventSortCol).Remove(eventSortAdorner);
+                EventListView.Items.SortDescriptions.Clear();
+            }
+
+            System.ComponentModel.ListSortDirection newDir = System.ComponentModel.ListSortDirection.Ascending;
+            // A second click on the ascending column sorts it descending; anything else starts
+            // ascending.
+            if (eventSortCol == curHeader && eventSortAdorner.Direction == newDir)
+                newDir = System.ComponentModel.ListSortDirection.Descending;
+
+            eventSortCol = curHeader;
+            eventSortAdorner = new SortAdorner(eventSortCol, newDir);
+            AdornerLayer.GetAdornerLayer(eventSortCol).Add(eventSortAdorner);
+            EventListView.Items.SortDescriptions.Add(new System.ComponentModel.SortDescription(sortBy, newDir));
         }
 
+        private bool bCancelEventSelect = false;
         private void EventListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // In playback mode (function switch on) any row may be chosen.
+            if (remotePbExpanderContent.PbFunctionToggleSwitch.IsChecked == true)
+            {
+                return;
+            }
+
+            // Writing SelectedItem below raises this handler again. bCancelEventSelect makes that
+            // nested call fall through to the reset without reverting a second time.
+            if (bCancelEventSelect == false)
+            {
+                bCancelEventSelect = true;
+
+                // While an event archive or its conversion runs, its progress goes into the
+                // selected row (SetExportProgress), so the selection is put back on the row that
+                // was just left.
+                SiteInfo site = SiteManager.GetSitefromUID(SiteUid);
+                if (e.RemovedItems.Count > 0 && ((site != null && site.IsArchiving) || FileConverter.Instance.IsConverting))
+                {
+                    EventListView.SelectedItem = e.RemovedItems[0];
+                }
+            }
+
+            bCancelEventSelect = false;
         }
         public void EventPreviousPagetBtn_Click(object sender, RoutedEventArgs e)
         {
+            if (tabItemPlayback == null) { return; }
+
+            if (FileConverter.Instance.IsConverting)
+            {
+                if (System.Windows.MessageBox.Show((string)this.FindResource("StopConvertQuestionStr"), (string)this.FindResource("MainAppNameStr"), System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Warning) == System.Windows.MessageBoxResult.No)
+                {
+                    return;
+                }
+
+                FileConverter.Instance.StopExport();
+                return;
+            }
+
+            if (remotePbExpanderContent.PageIndex - 1 < 0) { return; }
+            ChangeEventPage(GET_EVENT_PAGE.EVENT_PREV_PAGE);
         }
         public void EventNextPageBtn_Click(object sender, RoutedEventArgs e)
         {
+            if (tabItemPlayback == null) { return; }
+
+            if (FileConverter.Instance.IsConverting)
+            {
+                if (System.Windows.MessageBox.Show((string)this.FindResource("StopConvertQuestionStr"), (string)this.FindResource("MainAppNameStr"), System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Warning) == System.Windows.MessageBoxResult.No)
+                {
+                    return;
+                }
+
+                FileConverter.Instance.StopExport();
+                return;
+            }
+
+            // A page shorter than a full one is the last.
+            if (tabItemPlayback.listEventItem_remote == null || tabItemPlayback.listEventItem_remote.Count < tabItemPlayback.eventNumPerPage_remote) { return; }
+            ChangeEventPage(GET_EVENT_PAGE.EVENT_NEXT_PAGE);
         }
 
+        /// <summary>
+        /// The device keeps the page position, so only the direction is sent, with the same filter
+        /// as StartGetEventList. PageIndex moves at once, and the serial of the current page's first
+        /// event is remembered: if the reply starts with that serial, the device stayed on the page,
+        /// and OnGetEventList moves PageIndex back.
+        /// </summary>
         private void ChangeEventPage(GET_EVENT_PAGE pageType)
         {
+            RemotePbExpanderContent c = remotePbExpanderContent;
+            // Only the marker of this request is set, so one left from an earlier request cannot
+            // match this reply.
+            int firstSerial = tabItemPlayback.listEventItem_remote.Count > 0 ? tabItemPlayback.listEventItem_remote[0].SerialNo : -1;
+            bool bPrev = pageType == GET_EVENT_PAGE.EVENT_PREV_PAGE;
+            c.PageIndex += bPrev ? -1 : 1;
+            bPreEventSerial = bPrev ? firstSerial : -1;
+            bNextEventSerial = bPrev ? -1 : firstSerial;
+
+            bool bTime = c.SearchByTimeCheckBox.IsChecked == true;
+            bool bType = c.SearchByTypeCheckBox.IsChecked == true;
+            bool bCH = c.SearchByChannelCheckBox.IsChecked == true;
+            long filterStart = bTime ? tabItemPlayback.ConvertToUnixTimestamp(c.EventSearchByStartDatePicker.Value.Value) : -1;
+            long filterEnd = bTime ? tabItemPlayback.ConvertToUnixTimestamp(c.EventSearchByEndDatePicker.Value.Value) : -1;
+            if (bTime && filterStart == filterEnd)
+            {
+                filterEnd++;
+            }
+            c.GetEventList(pageType, bTime || bType || bCH, filterStart, filterEnd,
+                bType ? (EVENT_TYPE)c.EventSearchByTypeCombo.SelectedIndex : EVENT_TYPE.EVENT_TYPE_NONE,
+                bCH ? c.EventSearchByChannelCombo.SelectedIndex : -1);
         }
 
         private void ListView_DragDelta(object sender, DragDeltaEventArgs e)
         {
+            Thumb senderThumb = e.OriginalSource as Thumb;
+            GridViewColumnHeader gh = senderThumb.TemplatedParent as GridViewColumnHeader;
+            if (gh == null)
+            {
+                return;
+            }
+            // Columns are matched on the header text, so these strings must stay identical to the
+            // XAML headers. Percent has no minimum width.
+            int minWidth = 0;
+            switch (gh.Content.ToString())
+            {
+                case "Channel":
+                    minWidth = 110;
+                    break;
+                case "Type":
+                    minWidth = 90;
+                    break;
+                case "Date":
+                    minWidth = 130;
+                    break;
+            }
+
+            if (gh.Column.Width < minWidth)
+            {
+                //Cancel the sizing of the GridViewColumn
+                gh.Column.Width = minWidth;
+            }
         }
 
         private Boolean bChangeSite = false;
@@ -895,6 +1042,11 @@ namespace VMS.TabItems.Playback
 
         private void EventListView_ItemDoubleClick(object sender, MouseButtonEventArgs e)
         {
+            // Only in playback mode (function switch on); in archive mode a double click selects.
+            if (remotePbExpanderContent.PbFunctionToggleSwitch.IsChecked == true)
+            {
+                Play_Event();
+            }
         }
 
         private void ZoomInBtn_Click(object sender, RoutedEventArgs e)
@@ -982,8 +1134,29 @@ namespace VMS.TabItems.Playback
             tabItemPlayback.StartRemotePbBookmark();
         }
 
+        /// <summary>
+        /// Goes back to the beginning: in event mode the playing event starts again, in day mode
+        /// playback seeks to the day's first recorded second, the same way a drag on the bar does.
+        /// </summary>
         private void PreviousBtn_Click(object sender, RoutedEventArgs e)
         {
+            if (bStop || bDoStopping) { return; }
+
+            tabItemPlayback.PrintOperatorLog(OperatorLog.VIDEO_BEGIN, PbMode.RemotePbMode, GetCurrentPbType());
+
+            if (!bIsNormalPb)
+            {
+                EventListView.SelectedIndex = playingEventIndex;
+                Play_Event();
+            }
+            else
+            {
+                // The pause reply restarts playback at the slider, since bSetTargetTime keeps the
+                // direction flags.
+                bSetTargetTime = true;
+                PbSlider.Value = remotePbExpanderContent.drawStartDateTime.TimeOfDay.TotalSeconds;
+                StopPlaying(true);
+            }
         }
         int iPlaySpeed = 1;
         private void BackwardBtn_Click(object sender, RoutedEventArgs e)
@@ -1042,8 +1215,29 @@ namespace VMS.TabItems.Playback
             }
         }
         
+        /// <summary>
+        /// Plays the selected event. A running session is paused first, and the event starts once
+        /// the pause reply has cleared bDoStopping.
+        /// </summary>
         private void Play_Event()
         {
+            if (!bStop)
+            {
+                StopPlaying();
+                Task.Factory.StartNew(() =>
+                {
+                    // Polls off the UI thread, since the pause reply is handled on it.
+                    while (bDoStopping) { Thread.Sleep(100); }
+
+                    Dispatcher.Invoke(new Action(() =>
+                    {
+                        StartRemotePlayback_Event();
+                    }));
+                });
+                return;
+            }
+
+            StartRemotePlayback_Event();
         }
         public Boolean IsStartNormal { get { return bStartNormal; } set { bStartNormal = value; } }
         /// <summary>
@@ -1124,8 +1318,57 @@ namespace VMS.TabItems.Playback
                 }
             }
         }
+        /// <summary>
+        /// Sends the selected row to the device. The reply goes to OnStartPlayback_Event, and
+        /// both panels stay disabled until it arrives.
+        /// </summary>
         private void StartRemotePlayback_Event()
         {
+            RemoteEventItem item = EventListView.SelectedItem as RemoteEventItem;
+            if (item == null)
+            {
+                MessageBox.Show(FindResource("SelectAtLeaseOneStr").ToString(), FindResource("MainAppNameStr").ToString());
+                return;
+            }
+
+            InitPlayParam();
+            // An event plays forward only.
+            bBackPlay = false;
+            bForwardPlay = true;
+            PauseButton.Content = FindResource("_Pause");
+            PlayButton.Content = FindResource("_PlayPress");
+            RewindButton.Content = FindResource("_Rewind");
+
+            stEvent playEvent = new stEvent();
+            playEvent.serialNo = item.SerialNo;
+            playEvent.triggerTime = item.TriggerTime;
+            playEvent.channel = item.Channel;
+            playEvent.playIndex = item.PlayIndex;
+            // Type holds the SDK's number cast to EventType, so the cast back gives it unchanged.
+            playEvent.type = (int)item.Type;
+
+            int param_len = Marshal.SizeOf(playEvent);
+            IntPtr param_arr = Marshal.AllocHGlobal(param_len);
+            Marshal.StructureToPtr(playEvent, param_arr, false);
+
+            IsReplayFromBk = false;
+            if (tabItemPlayback.IsTabSelected())
+            {
+                try
+                {
+                    RemotePbExpanderContent.SendCommand(IntPtr.Zero, (int)COMMAND_TYPE.CMD_PLAY_EVENT,
+                    param_arr, param_len, SiteUid, cmdCallback, false);
+                }
+                catch (Exception)
+                {
+                    Console.WriteLine("RemotePbExpanderContent.SendCommand Exception");
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(param_arr);
+                }
+            }
+            playingEventIndex = EventListView.SelectedIndex;
         }
 
         /// <summary>
@@ -1198,8 +1441,21 @@ namespace VMS.TabItems.Playback
             }
         }
 
+        /// <summary>
+        /// Goes to the end: playback stops, in day mode with the slider on the day's last
+        /// recorded second.
+        /// </summary>
         private void NextBtn_Click(object sender, RoutedEventArgs e)
         {
+            if (bStop || bDoStopping) { return; }
+
+            tabItemPlayback.PrintOperatorLog(OperatorLog.VIDEO_END, PbMode.RemotePbMode, GetCurrentPbType());
+
+            StopPlaying();
+            if (bIsNormalPb)
+            {
+                PbSlider.Value = remotePbExpanderContent.drawEndDateTime.TimeOfDay.TotalSeconds;
+            }
         }
         private void DoPbControl(PB_CONTROL controlType)
         {
@@ -1324,19 +1580,28 @@ namespace VMS.TabItems.Playback
             }
         }
 
+        /// <summary>
+        /// Filter slots are 1 for motion, 2 for video loss and 3 for alarm, as on the local panel.
+        /// </summary>
         private void MotionCheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            
+            if (tabItemPlayback == null) { return; }
+
+            tabItemPlayback.bEventFilterByType_remote[1] = MotionCheckBox.IsChecked.Value;
         }
 
         private void AlarmCheckBox_Checked(object sender, RoutedEventArgs e)
         {
-           
+            if (tabItemPlayback == null) { return; }
+
+            tabItemPlayback.bEventFilterByType_remote[3] = AlarmCheckBox.IsChecked.Value;
         }
 
         private void VideoLossCheckBox_Checked(object sender, RoutedEventArgs e)
         {
-           
+            if (tabItemPlayback == null) { return; }
+
+            tabItemPlayback.bEventFilterByType_remote[2] = VideoLossCheckBox.IsChecked.Value;
         }
 
         private void ArchiveStartBtn_Click(object sender, RoutedEventArgs e)
@@ -2563,6 +2828,50 @@ namespace VMS.TabItems.Playback
         }
         private void OnStartPlayback_Event(IntPtr pParam, int index, bool bResult, IntPtr retInfo, int error_no)
         {
+            // If the user left the tab while the event was starting, the device is sent back to
+            // live instead.
+            if (!tabItemPlayback.IsTabSelected())
+            {
+                DoReturnLive();
+                return;
+            }
+            if (!bResult)
+            {
+                if (IsReplayFromBk)
+                {
+                    BookmarkWindow.Instance.TryReplayFail();
+                }
+                InitStopInfo();
+                return;
+            }
+            if (IsReplayFromBk)
+            {
+                IsReplayFromBk = false;
+                BookmarkWindow.Instance.Close();
+            }
+            int uid = bChangeSite ? remotePbExpanderContent.GetPreSiteUid() : SiteUid;
+            SiteInfo site = SiteManager.GetSitefromUID(uid);
+            if (site != null)
+            {
+                site.IsPbPlaying = true;
+            }
+            tabItemPlayback.bPaused = false;
+            bStop = false;
+            bSetTargetTime = false;
+
+            // The calendar date and the slider show the event's trigger time, which
+            // EventTimeText reads (PbSlider_ValueChanged).
+            RemoteEventItem item = EventListView.SelectedItem as RemoteEventItem;
+            if (item != null)
+            {
+                DateTime dt = tabItemPlayback.ConvertFromUnixTimestamp(item.TriggerTime);
+                remotePbExpanderContent.RemotePbCalendar.SelectedDate = dt.Date;
+                PbSlider.Value = dt.TimeOfDay.TotalSeconds;
+            }
+            SetPbStreamAndDecoder(true);
+            PlayAudio();
+            tabItemPlayback.PrintOperatorLog(OperatorLog.START_PB_REMOTE, PbMode.RemotePbMode, GetCurrentPbType());
+            EventTimeText.Visibility = Visibility.Visible;
         }
         private void PlayAudio()
         {
