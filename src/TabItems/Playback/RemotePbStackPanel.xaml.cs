@@ -3438,7 +3438,11 @@ namespace VMS.TabItems.Playback
                     }
                 }
             }
-           
+            else if (bStop)
+            {
+                // Event mode plays the event selected in the list.
+                Play_Event();
+            }
         }
 
         private void TimeSelectBtn_MouseEnter(object sender, MouseEventArgs e)
