@@ -357,6 +357,10 @@ namespace VMS.TabItems.LiveView
                 return;
 
             int nPresetNo = PresetNoCombobox.SelectedIndex;
+            // Names are filed under the 1-based position SetPreset_BtnClick sends; the combo's
+            // tooltip shows the selected one's, or none.
+            string sName;
+            PresetNoCombobox.ToolTip = m_dictPresetName.TryGetValue(nPresetNo + 1, out sName) ? sName : null;
         }
 
         private void PresetNoChanged(object sender, SelectionChangedEventArgs e)

@@ -3451,6 +3451,20 @@ namespace VMS.TabItems.Playback
     private string GetSpeedText(PbMode mode)
     {
       string nameSpeed = null;
+      // Remote and local sliders step -2..2 for x0.25..x4; the file slider's size is the speed
+      // it sets, its sign the direction.
+      switch (mode)
+      {
+        case PbMode.RemotePbMode:
+          nameSpeed = " x" + Math.Pow(2, SpeedSlider_remote.Value);
+          break;
+        case PbMode.LocalPbMode:
+          nameSpeed = " x" + Math.Pow(2, SpeedSlider_local.Value);
+          break;
+        case PbMode.LocalFilePbMode:
+          nameSpeed = " x" + Math.Abs(this.LocalFilePbStackPanel.LocalFilePbSpeedSlider.Value);
+          break;
+      }
       return nameSpeed;
     }
 
