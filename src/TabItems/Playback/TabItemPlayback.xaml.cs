@@ -3563,13 +3563,17 @@ namespace VMS.TabItems.Playback
           return;
 
       SetCamInfoVisual(currentPbMode);
+      // The mode's expander hands the tile's camera to its camera info panel.
       switch (currentPbMode)
       {
           case PbMode.RemotePbMode:
+              this.RemotePbExpanderContent.SetCurSelCamera(nViewIdx, RemoteCamInfo);
               break;
           case PbMode.LocalPbMode:
+              this.LocalPbExpanderContent.SetCurSelCamera(nViewIdx, LocalCamInfo);
               break;
           case PbMode.LocalFilePbMode:
+              this.LocalFilePbExpanderContent.SetCurSelCamera(nViewIdx, LocalFileCamInfo);
               break;
       }
     }
@@ -3580,6 +3584,20 @@ namespace VMS.TabItems.Playback
       {
         if (PlaybackDisplayGrid.SelectedDisplayContent == null)
           return;
+      }
+      // The mode's camera info panel shows for the selected tile and collapses on close.
+      Visibility visibility = bClose ? Visibility.Collapsed : Visibility.Visible;
+      switch (mode)
+      {
+        case PbMode.RemotePbMode:
+          RemoteCamInfo.Visibility = visibility;
+          break;
+        case PbMode.LocalPbMode:
+          LocalCamInfo.Visibility = visibility;
+          break;
+        case PbMode.LocalFilePbMode:
+          LocalFileCamInfo.Visibility = visibility;
+          break;
       }
     }
 
@@ -3619,13 +3637,17 @@ namespace VMS.TabItems.Playback
       if (!bIsInitialComplete)
           return;
 
+      // Local and file playback show the page from firstIndex again (file playback plays through
+      // the local panel).
       switch (currentPbMode)
       {
         case PbMode.RemotePbMode:
             break;
         case PbMode.LocalPbMode:
+            this.LocalPbStackPanel.SwitchPlayPage(firstIndex);
             break;
         case PbMode.LocalFilePbMode:
+            this.LocalPbStackPanel.SwitchPlayPage(firstIndex, true);
             break;
       }
     }
