@@ -123,7 +123,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
         private CMSSDK.STREAM_TYPE __chSetStreamType = CMSSDK.STREAM_TYPE.STREAM_NONE;
 
         /// <summary>
-        /// The setter only builds a Main/Sub log text on a live switch. The stored value changes
+        /// The setter writes a Main/Sub operator log entry on a live switch. The stored value changes
         /// either way.
         /// </summary>
         private CMSSDK.STREAM_TYPE _chSetStreamType
@@ -156,6 +156,8 @@ namespace VMS.CustomizeUtility.DisplayGrid
                         if (_currentType == CMSSDK.VIEW_PLAY_TYPE.VIEW_LIVE)
                         {
                             string sViewGroup = VMS.TabItems.LiveView.ViewConfig.Instance.ShowedView.ViewName;
+                            // The operator log has no view group column; the switch is logged per camera.
+                            VMSLog.Instance.AddOperatorLogItem(ChromeTab.eTabName.LiveView, sEventName, sCameraType, strLog, false, sIP);
                         }
                     }
                 }
