@@ -3451,6 +3451,20 @@ namespace VMS.TabItems.Playback
     private string GetSpeedText(PbMode mode)
     {
       string nameSpeed = null;
+      // Remote and local sliders step -2..2 for x0.25..x4; the file slider's size is the speed
+      // it sets, its sign the direction.
+      switch (mode)
+      {
+        case PbMode.RemotePbMode:
+          nameSpeed = " x" + Math.Pow(2, SpeedSlider_remote.Value);
+          break;
+        case PbMode.LocalPbMode:
+          nameSpeed = " x" + Math.Pow(2, SpeedSlider_local.Value);
+          break;
+        case PbMode.LocalFilePbMode:
+          nameSpeed = " x" + Math.Abs(this.LocalFilePbStackPanel.LocalFilePbSpeedSlider.Value);
+          break;
+      }
       return nameSpeed;
     }
 
@@ -3549,13 +3563,17 @@ namespace VMS.TabItems.Playback
           return;
 
       SetCamInfoVisual(currentPbMode);
+      // The mode's expander hands the tile's camera to its camera info panel.
       switch (currentPbMode)
       {
           case PbMode.RemotePbMode:
+              this.RemotePbExpanderContent.SetCurSelCamera(nViewIdx, RemoteCamInfo);
               break;
           case PbMode.LocalPbMode:
+              this.LocalPbExpanderContent.SetCurSelCamera(nViewIdx, LocalCamInfo);
               break;
           case PbMode.LocalFilePbMode:
+              this.LocalFilePbExpanderContent.SetCurSelCamera(nViewIdx, LocalFileCamInfo);
               break;
       }
     }
@@ -3566,6 +3584,20 @@ namespace VMS.TabItems.Playback
       {
         if (PlaybackDisplayGrid.SelectedDisplayContent == null)
           return;
+      }
+      // The mode's camera info panel shows for the selected tile and collapses on close.
+      Visibility visibility = bClose ? Visibility.Collapsed : Visibility.Visible;
+      switch (mode)
+      {
+        case PbMode.RemotePbMode:
+          RemoteCamInfo.Visibility = visibility;
+          break;
+        case PbMode.LocalPbMode:
+          LocalCamInfo.Visibility = visibility;
+          break;
+        case PbMode.LocalFilePbMode:
+          LocalFileCamInfo.Visibility = visibility;
+          break;
       }
     }
 
@@ -3605,13 +3637,17 @@ namespace VMS.TabItems.Playback
       if (!bIsInitialComplete)
           return;
 
+      // Local and file playback show the page from firstIndex again (file playback plays through
+      // the local panel).
       switch (currentPbMode)
       {
         case PbMode.RemotePbMode:
             break;
         case PbMode.LocalPbMode:
+            this.LocalPbStackPanel.SwitchPlayPage(firstIndex);
             break;
         case PbMode.LocalFilePbMode:
+            this.LocalPbStackPanel.SwitchPlayPage(firstIndex, true);
             break;
       }
     }
