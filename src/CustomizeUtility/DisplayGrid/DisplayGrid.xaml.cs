@@ -78,14 +78,14 @@ namespace VMS.CustomizeUtility.DisplayGrid
         public static void SetAudioCallback(IntPtr pParam, int uid, int cmdType, bool bResult, IntPtr retInfo, int error_no)
         {
             // Once the site's audio stream is on, the live tile that owns audio plays again (as
-            // RemotePbExpanderContent.OnSetAudio does for playback). Not after switching off, or
-            // PlayAudio would switch it back on.
+            // RemotePbExpanderContent.OnSetAudio does for playback); not while the grid's audio is
+            // off.
             if (!bResult)
                 return;
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
                 DisplayGrid grid = ViewConfig.Instance.pDisPlayGrid;
-                if (grid == null || ViewConfig.Instance.ShowedView == null || !ViewConfig.Instance.ShowedView.bAudio)
+                if (grid == null || !grid.EnableAudio)
                     return;
                 DisplayContent dc = grid.PlayAudioDisplayContent;
                 if (dc != null && dc.GetSiteUid() == uid)
@@ -388,7 +388,9 @@ namespace VMS.CustomizeUtility.DisplayGrid
             {
                 TabItemPlayback.Instance.SetAudio(bEnable);
             }
-            EnableAudioStream(bEnable);
+            // The setter stores the value PlayAudio and the audio replies read, then switches the
+            // stream.
+            EnableAudio = bEnable;
         }
 
         private void resetRemoveBtn()
