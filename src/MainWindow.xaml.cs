@@ -86,8 +86,9 @@ namespace VMS
             foreach (string sFolder in new[] { sDeviceFolder, sUserAccountFolder, sRemoteJsonFilesFolder, sRemoteWebFolder + "\\conf" })
                 Directory.CreateDirectory(sFolder);
             Step("Loading language");
-            if (File.Exists(sLanguagePath) && LanguageDict.ContainsKey(File.ReadAllText(sLanguagePath)))
-                CurSelLanguage = File.ReadAllText(sLanguagePath);
+            string sSavedLanguage = File.Exists(sLanguagePath) ? File.ReadAllText(sLanguagePath) : null;
+            if (sSavedLanguage != null && LanguageDict.ContainsKey(sSavedLanguage))
+                CurSelLanguage = sSavedLanguage;
             MyEZLocalize.ChangeLanguage(LanguageDict[CurSelLanguage]);
 
             Step("Loading accounts");
