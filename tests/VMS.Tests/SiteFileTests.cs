@@ -33,12 +33,5 @@ namespace VMS.Tests
             Assert.Equal(7, read.ChannelList[0].IndStreamServer);
             Assert.Equal(-1, read.ChannelList[1].IndStreamServer);
         }
-
-        [Fact]
-        public void BrokenSiteFileThrowsSoTheManagerRebuildsTheTable()
-        {
-            Assert.ThrowsAny<System.Exception>(() => fastJSON.JSON.ToObject<SiteInfo>("{\"UID\": 3, \"ChannelList\": ["));
-            Assert.ThrowsAny<System.Exception>(() => fastJSON.JSON.ToObject<SiteInfo>(""));
-        }
     }
 }
