@@ -443,6 +443,34 @@ static char *csv(Site *s, int what) /* 0 titles, 1 dome protocols, 2 dome ids */
     }
     return r;
 }
+/* An IP camera's settings (stIPCamconfig: fixed ANSI strings in this order, then 10 motion
+   windows), given at its first login: current values, then the option lists ("a,b" choices,
+   "a~b" and "a-b" ranges, "main,dual..;" pairs). SetIPCamConfig keeps what the C# writes back. */
+#define IPCFG 4448
+static const struct { short n; const char *v; } ipcam[] = {
+    { 64, NULL }, { 8, "4096" }, { 8, "1024" }, { 8, "0" }, { 32, "1080p" }, { 32, "d1" }, { 16, "high" }, { 16, "main" },
+    { 16, "auto" }, { 8, "1/30" }, { 8, "36" }, { 8, "1/60" }, { 8, "0" }, { 16, "auto" }, { 8, "50" }, { 8, "50" },
+    { 8, "off" }, { 8, "50" }, { 8, "50" }, { 8, "50" }, { 8, "50" }, { 8, "50" }, { 8, "off" }, { 32, "low" },
+    { 32, "low" }, { 32, "low" }, { 32, "low" }, { 32, "ntsc" }, { 8, "cbr" }, { 8, "vbr" }, { 8, "30" }, { 8, "30" },
+    { 8, "off" }, { 8, "ceiling" }, /* the option lists */ { 16, "64~8192" }, { 16, "64~4096" },
+    { 64, "0,90,180,270" }, { 64, "1080p,720p,d1" }, { 64, "1080p,720p" }, { 1024, "1080p,d1,vga,cif;720p,720p,d1,vga,cif;" },
+    { 32, "baseline,main,high" }, { 32, "baseline,main,high" }, { 1024, "auto,manual" }, { 128, "1/30,1/60,1/120" },
+    { 8, "0-36" }, { 128, "1/30,1/60,1/120" }, { 8, "0-36" }, { 64, "auto,manual,fixed_indoor,fixed_outdoor" },
+    { 8, "0-100" }, { 8, "0-100" }, { 8, "on,off" }, { 8, "0-100" }, { 8, "0-100" }, { 8, "0-100" }, { 8, "0-100" },
+    { 8, "0-100" }, { 16, "off,1,2,3" }, { 128, "off,low,middle,high" }, { 128, "off,low,middle,high" },
+    { 128, "off,low,middle,high" }, { 128, "off,low,middle,high" }, { 128, "ntsc,pal" }, { 16, "cbr,vbr" },
+    { 16, "cbr,vbr" }, { 16, "1~30" }, { 16, "1~30" }, { 16, "on,off" }, { 16, "ceiling,wall,floor" },
+    /* motion: sampling interval, detection level, sensitivity, time interval */ { 8, "1" }, { 8, "50" }, { 8, "50" }, { 8, "10" } };
+static void ipcam_config(Site *s)
+{
+    for (int i = 0; i < nch(s) && (s->dev->type >= 4 || s->dev->hseries); i++) {
+        if (s->ipcfg[i])
+            continue;
+        char *p = (char *)(s->ipcfg[i] = calloc(1, IPCFG));
+        for (size_t k = 0; k < sizeof ipcam / sizeof *ipcam; p += ipcam[k++].n)
+            cpy(p, ipcam[k].v ? ipcam[k].v : s->dev->type == 5 ? "ONVIF" : "IPcam", ipcam[k].n);
+    }
+}
 API(void) Login(void *param, int uid, LOGIN_CB cb, BOOL blocking)
 {
     Job *j = job(J_LOGIN, cb, param, uid);
@@ -455,6 +483,7 @@ API(void) Login(void *param, int uid, LOGIN_CB cb, BOOL blocking)
         j->b = nch(s), j->c = d->type == 1 ? 0 : j->b;
         for (int i = 0; i < 3; i++)
             j->s[i] = csv(s, i);
+        ipcam_config(s);
         rec_update(s);
     }
     unlock();
@@ -1304,7 +1333,6 @@ static void nvr_channels(const char *ip, const char *name, const char *pwd, int 
 }
 API(void) GetNVRConnectionData(const char *ip, const char *name, const char *pwd, int port, int type, NVR_CB cb, void *var) { nvr_channels(ip, name, pwd, port, cb, var); }
 API(void) GetOldModelDeviceData(const char *ip, const char *name, const char *pwd, int port, NVR_CB cb, void *var) { nvr_channels(ip, name, pwd, port, cb, var); }
-#define IPCFG 4448 /* sizeof stIPCamconfig: fixed ANSI strings; stored as given */
 API(void *) GetIPCamConfig(int uid, int ch)
 {
     lock();
