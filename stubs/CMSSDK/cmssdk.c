@@ -810,7 +810,18 @@ API(int) SendCommand(void *param, int cmd, void *args, int size, int uid, CMD_CB
     return 0;
 }
 
-/* Live view, decoding and rendering: no video, so nothing is ever drawn. */
+/* Live view, decoding and rendering: no video, so nothing is ever drawn. The channel records
+   tick with the clock; motion and alarm are on while it is inside a device span marked M or A. */
+static void ci_tick(Site *s)
+{
+    i64 t = now();
+    for (int i = 0; i < nch(s); i++) {
+        s->ci[i].time = t, s->ci[i].motion = s->ci[i].alarm = FALSE;
+        for (int k = 0; k < s->dev->nspan; k++)
+            if (s->dev->span[k].s <= t && t < s->dev->span[k].e)
+                s->ci[i].motion |= s->dev->span[k].ev == 2, s->ci[i].alarm |= s->dev->span[k].ev == 4;
+    }
+}
 API(void *) GetChannelInfoPointer(int uid, int ch)
 {
     lock();
@@ -821,7 +832,7 @@ API(void *) GetChannelInfoPointer(int uid, int ch)
         cpy(c->name, s->dev->title[devch(s, ch) < s->dev->nch ? devch(s, ch) : 0], 64);
         snprintf(c->addr, 128, "%s:%d:%s", s->addr, s->sport, proto[s->proto >= 1 && s->proto <= 3 ? s->proto : 0]);
         snprintf(c->model, 64, "%s", (const char *[]){ "", "DVR", "VSS", "NVR", "IPcam", "ONVIF" }[s->dev->type]);
-        c->time = now();
+        ci_tick(s);
     }
     unlock();
     return c;
@@ -832,8 +843,7 @@ API(BOOL) GetChannelInfoLiveStreamServer(int uid, int ch, double *out)
     Site *s = on(uid);
     if (s && out) {
         memset(out, 0, 16 * sizeof(double));
-        for (int i = 0; i < MAXCH; i++)
-            s->ci[i].time = now();
+        ci_tick(s);
     }
     unlock();
     return s && out;
