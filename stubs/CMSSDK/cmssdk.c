@@ -84,7 +84,7 @@ typedef struct { int circ, ctype, cbytes, cpct, pre, dur, life; } RecCfg;
 typedef struct { BOOL tf, cf, yf; i64 s, e; int ch, type, dev, first, last; BOOL total; } EvFilter;
 typedef struct { int count; void *list; } LocalEvList;
 typedef struct { int cms, grp; i64 s, e, pos; int fwd; } LocalPb;
-typedef struct { int uid, type, ch, cms, grp; i64 s, e; int port, fwd; char *site, *ip; } LocalEv;
+typedef struct { int uid, type, ch, cms, grp; i64 s, e; int port, fwd; wchar_t *site, *ip; } LocalEv;
 typedef struct { int uid, nch, ch, type; char *title, *site; } EvStart;
 typedef struct { BOOL force; int type; } PbFinish;
 typedef struct { char *path; i64 now, s, e; int ch; } ArcParam;
@@ -249,6 +249,7 @@ static Site *site(int uid)
     return NULL;
 }
 static Site *on(int uid) { Site *s = site(uid); return s && s->in ? s : NULL; }
+static Dev *dev_of(Site *s) { return s->dev ? s->dev : dev_at(s->addr, s->port); }
 static int nch(Site *s)
 {
     int n = s->type <= 3 && s->nsel ? s->nsel : s->dev ? s->dev->nch : 0;
@@ -366,7 +367,13 @@ static DWORD WINAPI run(void *v)
     case J_NVR: ((NVR_CB)j->cb)(j->data, j->a, j->p); break;
     case J_DAYS: ((DAYS_CB)j->cb)(j->data, j->a, j->b, j->c); break;
     case J_DAILY: ((DAILY_CB)j->cb)(j->data); break;
-    case J_LEV: ((LEV_CB)j->cb)(j->data, j->a); break;
+    case J_LEV: /* a total request is answered with the total, then with the page */
+        if (j->a) {
+            LocalEvList total = { j->b, NULL };
+            ((LEV_CB)j->cb)(&total, TRUE);
+        }
+        ((LEV_CB)j->cb)(j->data, FALSE);
+        break;
     case J_PROG: /* b: 0 archive, 1 MP4 export or conversion, 2 AVI conversion; a: result, -1
                     running; each target (a site uid or a file name) runs in turn */
         for (k = 0, i = -1; k < j->ntgt && i; k++) {
@@ -1006,11 +1013,13 @@ API(void) StartPlayback(void *param, int type, const void *args, int size, LPB_C
         const LocalPb *a = args;
         lpb.s = a->s, lpb.e = a->e, lpb.pos = a->pos, lpb.dir = a->fwd ? 1 : -1;
     } else if (type == 2 && size >= (int)sizeof(LocalEv)) {
-        const LocalEv *a = args;
-        Site *s = site(a->uid);
-        const char *t = s && s->dev && a->ch >= 0 && devch(s, a->ch) < s->dev->nch ? s->dev->title[devch(s, a->ch)] : "";
+        const LocalEv *a = args; /* a local event: uid and channel are its slot */
+        int u, c = -1;
+        Site *s = stream_server_get_uidch_map_ind(a->uid, &u, &c) ? site(u) : NULL;
+        Dev *d = s ? dev_of(s) : NULL;
+        const char *t = d && c >= 0 && c < d->nch ? d->title[c] : "";
         EvStart *r = j->data = calloc(1, sizeof *r + strlen(t) + 66);
-        *r = (EvStart){ a->uid, 1, a->ch, s ? s->type : 0, strcpy((char *)(r + 1), t), NULL };
+        *r = (EvStart){ a->uid, 1, a->ch, d && d->type >= 4, strcpy((char *)(r + 1), t), NULL }; /* LocalPbDeviceType DVR, IPCAM */
         r->site = strcpy(r->title + strlen(t) + 1, s ? s->name : "");
         lpb.s = a->s, lpb.e = a->e, lpb.pos = a->s, lpb.dir = a->fwd ? 1 : -1;
     } /* type 0, recorded files: no video files can be read */
@@ -1109,12 +1118,53 @@ API(int) GetExportedChannelNum(i64 start, i64 end)
     return nexported;
 }
 API(void) GetExportedChannelList(int *list) { lock(); memcpy(list, exported, nexported * sizeof(int)); unlock(); }
-API(BOOL) GetLocalEventList(unsigned cms, EvFilter filter, LEV_CB cb)
+/* Local events: the parts of the spans recorded here that fall in a device span marked M, A or L,
+   each listed by its stream-server slot (a local channel, CH slot+1) as uid and channel. */
+static int local_events(LocalEv *out)
 {
-    /* Local events come from live events, and the stand-in's devices raise none. */
+    int n = 0, u, c;
+    for (int m = 0; m < nrecs; m++) {
+        Site *s = stream_server_get_uidch_map_ind(recs[m].slot, &u, &c) ? site(u) : NULL;
+        Dev *d = s ? dev_of(s) : NULL;
+        for (int k = 0; d && k < d->nspan; k++) {
+            i64 a = recs[m].s > d->span[k].s ? recs[m].s : d->span[k].s;
+            i64 b = recs[m].e ? recs[m].e : now();
+            b = b < d->span[k].e ? b : d->span[k].e;
+            if (d->span[k].ev && a < b) {
+                if (out)
+                    out[n] = (LocalEv){ recs[m].slot, d->span[k].ev == 2 ? 1 : d->span[k].ev == 8 ? 2 : 3, recs[m].slot, 0, 0, a, b, s->port, 1, NULL, NULL };
+                n++;
+            }
+        }
+    }
+    return n;
+}
+static int by_start(const void *a, const void *b) { i64 d = *(const i64 *)a - *(const i64 *)b; return d < 0 ? -1 : d > 0; }
+static int ev_by_start(const void *a, const void *b) { return by_start(&((const LocalEv *)a)->s, &((const LocalEv *)b)->s); }
+API(BOOL) GetLocalEventList(unsigned cms, EvFilter f, LEV_CB cb)
+{
     Job *j = job(J_LEV, cb, NULL, 0);
-    j->data = calloc(1, sizeof(LocalEvList));
-    j->a = filter.total;
+    int u, c, n = 0;
+    lock();
+    LocalEv *all = calloc(local_events(NULL) + 1, sizeof *all);
+    int na = local_events(all);
+    qsort(all, na, sizeof *all, ev_by_start);
+    for (int i = 0; i < na; i++) /* filters: time (overlap), local channel (1-based), EventType */
+        if ((!f.tf || (all[i].s < f.e && all[i].e > f.s)) && (!f.cf || all[i].ch + 1 == f.ch) && (!f.yf || all[i].type == f.type))
+            all[n++] = all[i];
+    int first = f.first > 0 ? (f.first < n ? f.first : n) : 0, last = f.last < n ? (f.last > first ? f.last : first) : n;
+    LocalEvList *r = j->data = calloc(1, sizeof *r + (last - first) * (sizeof(LocalEv) + 256));
+    LocalEv *ev = r->list = r + 1;
+    wchar_t *w = (wchar_t *)(ev + (last - first));
+    for (int i = first; i < last; i++, r->count++) {
+        Site *s = stream_server_get_uidch_map_ind(all[i].uid, &u, &c) ? site(u) : NULL;
+        ev[r->count] = all[i];
+        MultiByteToWideChar(CP_ACP, 0, s ? s->name : "", -1, ev[r->count].site = w, 64), w += 64;
+        MultiByteToWideChar(CP_ACP, 0, s ? s->addr : "", -1, ev[r->count].ip = w, 64), w += 64;
+    }
+    unlock();
+    free(all);
+    j->a = f.total, j->b = n;
     fire(j, FALSE);
     return TRUE;
 }
@@ -1130,35 +1180,54 @@ API(void) GetDataInInterval(unsigned cms, i64 start, i64 end, int year, int mont
     j->a = n, j->b = year, j->c = month;
     fire(j, FALSE);
 }
-static int by_start(const void *a, const void *b) { i64 d = *(const i64 *)a - *(const i64 *)b; return d < 0 ? -1 : d > 0; }
+/* A site's spans recorded in [d0, d1] (ev 0), or their parts in device spans marked ev, merged
+   over its channels, into it as start/end pairs; returns the pair count. */
+static int site_spans(Site *s, int ev, i64 d0, i64 d1, i64 *it)
+{
+    Dev *d = dev_of(s);
+    int k = 0, w = 0, u, c;
+    for (int m = 0; m < nrecs; m++)
+        for (int x = 0; x < (ev ? (d ? d->nspan : 0) : 1); x++) {
+            i64 a = recs[m].s, b = recs[m].e ? recs[m].e : now();
+            if (ev && d->span[x].ev != ev)
+                continue;
+            if (ev)
+                a = a > d->span[x].s ? a : d->span[x].s, b = b < d->span[x].e ? b : d->span[x].e;
+            if (stream_server_get_uidch_map_ind(recs[m].slot, &u, &c) && u == s->uid && a <= d1 && b >= d0 && a < b)
+                it[2 * k] = a > d0 ? a : d0, it[2 * k + 1] = b < d1 ? b : d1, k++;
+        }
+    if (!k)
+        return 0;
+    qsort(it, k, 16, by_start);
+    for (int m = 1; m < k; m++)
+        if (it[2 * m] <= it[2 * w + 1])
+            it[2 * w + 1] = it[2 * m + 1] > it[2 * w + 1] ? it[2 * m + 1] : it[2 * w + 1];
+        else
+            ++w, it[2 * w] = it[2 * m], it[2 * w + 1] = it[2 * m + 1];
+    return w + 1;
+}
 /* A day's recorded spans of each site that has any, merged over its channels and clipped to the
    day (end 23:59:59 at most), in one block: the header, the site records, then each site's spans,
-   name and address. No local events, so the event lists are empty. */
+   its motion, alarm and video-loss parts (as GetLocalEventList lists them), name and address. */
 API(void) GetDetailDailyPBTime(unsigned cms, int year, int month, int day, DAILY_CB cb)
 {
     Job *j = job(J_DAILY, cb, NULL, 0);
     i64 d0 = days(year, month, day) * 86400, d1 = d0 + 86399;
+    size_t size = sizeof(AllPb);
     lock();
-    AllPb *r = j->data = calloc(1, sizeof *r + nsites * (sizeof(SitePb) + 256) + nrecs * 16);
+    for (int i = 0; i < nsites; i++)
+        size += sizeof(SitePb) + 256 + nrecs * 16 * (1 + 3 * (dev_of(sites[i]) ? dev_of(sites[i])->nspan : 0));
+    AllPb *r = j->data = calloc(1, size);
     char *q = (char *)(r->p = (SitePb *)(r + 1)) + nsites * sizeof(SitePb);
     for (int i = 0; i < nsites; i++) {
         SitePb *sp = &r->p[r->n];
-        i64 *it = (i64 *)q, a, b;
-        int k = 0, w = 0, u, c;
-        for (int m = 0; m < nrecs; m++)
-            if (stream_server_get_uidch_map_ind(recs[m].slot, &u, &c) && u == sites[i]->uid
-                && (a = recs[m].s) <= d1 && (b = recs[m].e ? recs[m].e : now()) >= d0)
-                it[2 * k] = a > d0 ? a : d0, it[2 * k + 1] = b < d1 ? b : d1, k++;
-        if (!k)
+        if (!(sp->nn = site_spans(sites[i], 0, d0, d1, sp->norm = (i64 *)q)))
             continue;
-        qsort(it, k, 16, by_start);
-        for (int m = 1; m < k; m++)
-            if (it[2 * m] <= it[2 * w + 1])
-                it[2 * w + 1] = it[2 * m + 1] > it[2 * w + 1] ? it[2 * m + 1] : it[2 * w + 1];
-            else
-                ++w, it[2 * w] = it[2 * m], it[2 * w + 1] = it[2 * m + 1];
-        sp->uid = sites[i]->uid, sp->nn = w + 1, sp->norm = it;
         q += sp->nn * 16;
+        q += 16 * (sp->nm = site_spans(sites[i], 2, d0, d1, sp->mot = (i64 *)q));
+        q += 16 * (sp->na = site_spans(sites[i], 4, d0, d1, sp->alm = (i64 *)q));
+        q += 16 * (sp->nv = site_spans(sites[i], 8, d0, d1, sp->vl = (i64 *)q));
+        sp->uid = sites[i]->uid;
         MultiByteToWideChar(CP_ACP, 0, sites[i]->name, -1, sp->name = (wchar_t *)q, 64), q += 128;
         MultiByteToWideChar(CP_ACP, 0, sites[i]->addr, -1, sp->ip = (wchar_t *)q, 64), q += 128;
         r->n++;
