@@ -158,6 +158,13 @@ static i64 now(void)
     return days(t.wYear, t.wMonth, t.wDay) * 86400 + t.wHour * 3600 + t.wMinute * 60 + t.wSecond;
 }
 static i64 dayof(i64 t) { return (t >= 0 ? t : t - 86399) / 86400 * 86400; }
+static void ymdhms(i64 t, int *v) /* year, month, day, hour, minute, second */
+{
+    i64 day = dayof(t);
+    civil(day / 86400, &v[0], &v[1]);
+    v[2] = (int)(day / 86400 - days(v[0], v[1], 1)) + 1;
+    v[3] = (int)(t - day) / 3600, v[4] = (int)(t - day) / 60 % 60, v[5] = (int)(t - day) % 60;
+}
 
 /* devices.txt */
 static char *trim(char *s)
@@ -324,7 +331,56 @@ static BOOL has_bit(const u64 *st, int i) { return i >= 0 && i < SLOTS && (st[i 
 
 /* Callbacks: a job runs on the caller's thread or on a thread of its own. */
 enum { J_LOGIN, J_LOGOUT, J_LIVE, J_CMD, J_REC, J_SEARCH, J_SNAP, J_NVR, J_DAYS, J_DAILY, J_LEV, J_PROG, J_LPB, J_FIN, J_MAIL, J_TOFF, J_DDNS };
-typedef struct { int kind; void *cb, *p; int uid, a, b, c, ntgt; i64 t; void *data, **tgt; char *s[3]; volatile int *flag; } Job;
+typedef struct { int kind; void *cb, *p; int uid, a, b, c, ntgt, nout; i64 t; void *data, **tgt; char *s[3]; volatile int *flag; struct Out *out; } Job;
+
+/* Archive, export and conversion output: no video, so a file holds a text header naming what it
+   stands for (site, device type, span, channel titles), which file playback reads back. A .drv
+   gets a record in RecordDB beside it (736 bytes: UTF-16 path 520, site name 128, camera 64,
+   8 unused, start, end), as the file panel reads it. Written when its target succeeds. */
+typedef struct Out { wchar_t path[MAX_PATH]; char *text; unsigned char *rec; int tgt; } Out;
+static void out_write(Out *o)
+{
+    FILE *f = _wfopen(o->path, L"wb");
+    if (f)
+        fputs(o->text, f), fclose(f);
+    wchar_t db[MAX_PATH + 16], *p;
+    wcscpy(db, o->path);
+    wcscpy((p = wcsrchr(db, L'\\')) ? p + 1 : db, L"RecordDB");
+    if (o->rec && (f = _wfopen(db, L"ab")))
+        fwrite(o->rec, 736, 1, f), fclose(f);
+}
+static void out_drv(Out *o, const wchar_t *path, Site *s, int c, i64 a, i64 b, const char *cam)
+{
+    Dev *d = dev_of(s);
+    char *t = o->text = malloc(256 + 40 * MAXCH);
+    t += sprintf(t, "VMS SDK stand-in recording, no video\nsite=%s\ntype=%d\nstart=%lld\nend=%lld\n", s->name, d ? d->type : 0, a, b);
+    for (int i = 0; d && i < (c < 0 ? nch(s) : 1); i++)
+        t += sprintf(t, "ch=%s\n", d->title[c < 0 ? (devch(s, i) < d->nch ? devch(s, i) : 0) : c < d->nch ? c : 0]);
+    wcsncpy(o->path, path, MAX_PATH - 1);
+    unsigned char *r = o->rec = calloc(1, 736);
+    wcsncpy((wchar_t *)r, path, 259);
+    MultiByteToWideChar(CP_ACP, 0, s->name, -1, (wchar_t *)(r + 520), 63);
+    MultiByteToWideChar(CP_ACP, 0, cam, -1, (wchar_t *)(r + 648), 31);
+    memcpy(r + 720, &a, 8), memcpy(r + 728, &b, 8);
+}
+static void out_conv(Out *o, const char *src, const char *dir, const char *ext) /* src's text into dir\\<src name>ext, or into ext when no dir */
+{
+    char name[MAX_PATH * 2], *text = calloc(1, 8192);
+    const char *b = src ? strrchr(src, '\\') : NULL, *x;
+    FILE *f = src ? fopen(src, "rb") : NULL;
+    if (!f || !fread(text, 1, 8191, f))
+        snprintf(text, 8192, "VMS SDK stand-in conversion of %s, no video\n", src ? src : "");
+    if (f)
+        fclose(f);
+    b = b ? b + 1 : src ? src : "";
+    x = strrchr(b, '.');
+    if (dir)
+        snprintf(name, sizeof name, "%s\\%.*s%s", dir, x ? (int)(x - b) : (int)strlen(b), b, ext);
+    else
+        snprintf(name, sizeof name, "%s", ext);
+    MultiByteToWideChar(CP_ACP, 0, name, -1, o->path, MAX_PATH - 1);
+    o->text = text;
+}
 
 static Job *job(int kind, void *cb, void *p, int uid)
 {
@@ -382,6 +438,9 @@ static DWORD WINAPI run(void *v)
                 Sleep(100);
             }
             i = j->a >= 0 ? j->a : *j->flag == 2 ? (j->b ? 4 : 11) : (j->b ? 3 : 12);
+            for (int o = 0; (i == 3 || i == 12) && o < j->nout; o++)
+                if (j->out[o].tgt == k)
+                    out_write(&j->out[o]);
             progress(j, j->tgt[k], i == 3 || i == 12 ? 100 : 0, i);
             i = i == 3 || i == 12;
         }
@@ -421,6 +480,9 @@ static DWORD WINAPI run(void *v)
     }
     for (i = 0; j->kind == J_PROG && j->c && i < j->ntgt; i++)
         free(j->tgt[i]);
+    for (i = 0; i < j->nout; i++)
+        free(j->out[i].text), free(j->out[i].rec);
+    free(j->out);
     free(j->data), free(j->tgt), free(j->s[0]), free(j->s[1]), free(j->s[2]), free(j);
     return 0;
 }
@@ -984,20 +1046,46 @@ API(BOOL) GetRemoteNVRPlaybackChannelState(int uid, i64 start, i64 end, int n, u
     unlock();
     return s && s->dev;
 }
-static void archive(int uid, i64 s0, i64 e0, ARC_CB cb)
+/* The archive is path\\Arc_SiteNN_<yyyyMMddHmmss of t>.drv, as the C# names it, over the
+   recorded part of [s0, e0), with all the site's channels. */
+static void archive(int uid, i64 s0, i64 e0, ARC_CB cb, const char *path, i64 t)
 {
     Job *j = job(J_PROG, cb, NULL, uid);
     j->tgt = calloc(j->ntgt = 1, sizeof(void *));
     lock();
     Site *s = on(uid);
     j->a = !s || !span_in(s->dev, s0, e0, 0) ? 9 : s->arcing ? 8 : -1;
-    if (j->a < 0)
+    if (j->a < 0) {
+        i64 a = e0, b = s0;
+        int v[6], n = nch(s);
+        for (int i = 0; i < s->dev->nspan; i++)
+            if (s->dev->span[i].s < e0 && s->dev->span[i].e > s0)
+                a = s->dev->span[i].s < a ? s->dev->span[i].s : a, b = s->dev->span[i].e > b ? s->dev->span[i].e : b;
+        a = a > s0 ? a : s0, b = b < e0 ? b : e0;
+        char name[MAX_PATH + 64], cam[32];
+        wchar_t w[MAX_PATH];
+        ymdhms(t, v);
+        snprintf(name, sizeof name, "%sArc_Site%02d_%04d%02d%02d%d%02d%02d.drv", path ? path : "", uid, v[0], v[1], v[2], v[3], v[4], v[5]);
+        snprintf(cam, sizeof cam, n > 1 ? "CH1~CH%d" : "CH%d", n);
+        MultiByteToWideChar(CP_ACP, 0, name, -1, w, MAX_PATH - 1);
+        out_drv(j->out = calloc(j->nout = 1, sizeof(Out)), w, s, -1, a, b, cam);
         s->arcing = 1, j->flag = &s->arcing;
+    }
     unlock();
     fire(j, FALSE);
 }
-API(void) StartArchive(int uid, const ArcParam *a, ARC_CB cb) { archive(uid, a ? a->s : 0, a ? a->e : 0, cb); }
-API(void) StartEventArchive(int uid, const ArcEvParam *a, ARC_CB cb) { archive(uid, a ? a->t : 0, a ? a->t + 1 : 0, cb); }
+API(void) StartArchive(int uid, const ArcParam *a, ARC_CB cb) { archive(uid, a ? a->s : 0, a ? a->e : 0, cb, a ? a->path : NULL, a ? a->now : now()); }
+API(void) StartEventArchive(int uid, const ArcEvParam *a, ARC_CB cb) /* the event's device span */
+{
+    lock();
+    Site *s = on(uid);
+    i64 t = a ? a->t : 0, e = t + 1;
+    for (int i = 0; s && i < s->dev->nspan; i++)
+        if (s->dev->span[i].s <= t && t < s->dev->span[i].e && s->dev->span[i].ev)
+            e = s->dev->span[i].e;
+    unlock();
+    archive(uid, t, e, cb, a ? a->path : NULL, now());
+}
 API(void) cancelDownlodIPCFiles(int uid) { } /* downloads end at once: nothing left to cancel */
 API(void) CancelArchive(int uid) { lock(); Site *s = site(uid); if (s && s->arcing) s->arcing = 2; unlock(); }
 
@@ -1307,9 +1395,10 @@ API(void) SetRecordTemplateEditChCallback(void *cb) { hooks[6] = cb; }
 /* Export and conversion: progress, no files written */
 /* Targets: the site uid parsed from "SiteNN" in an archive's name, or each file's name. */
 static void *uid_of(const char *name) { const char *p = name ? strstr(name, "Site") : NULL; return (void *)(intptr_t)(p ? atoi(p + 4) : 0); }
-static void convert(int kind, BOOL ok, void *param, void *cb, const char *name, int n, void **tgt, BOOL owned)
+static void convert(int kind, BOOL ok, void *param, void *cb, const char *name, int n, void **tgt, BOOL owned, Out *out, int nout)
 {
     Job *j = job(J_PROG, cb, param, 0);
+    j->out = out, j->nout = nout;
     j->b = kind, j->s[0] = name ? dupstr(name) : NULL, j->ntgt = n > 0 ? n : 1, j->c = owned;
     j->tgt = memcpy(calloc(j->ntgt, sizeof(void *)), tgt, n > 0 ? n * sizeof(void *) : sizeof(void *));
     lock();
@@ -1326,33 +1415,71 @@ API(void) DestroyMP4Convert(void) { mp4conv = 0; }
 API(void) ConvertDRVToAVI(const char *drv, const char *avi, void *param, AVI_CB cb)
 {
     void *t = uid_of(drv);
-    convert(2, aviconv && drv && *drv, param, cb, avi, 1, &t, FALSE);
+    char name[MAX_PATH + 8];
+    Out *o = calloc(1, sizeof *o);
+    snprintf(name, sizeof name, "%s.avi", avi ? avi : "");
+    out_conv(o, drv, NULL, name);
+    convert(2, aviconv && drv && *drv, param, cb, avi, 1, &t, FALSE, o, 1);
 }
 API(void) ConvertDRVToMP4(char **drv, int n, const char *mp4, void *param, MP4_CB cb)
 {
     void *t = uid_of(n > 0 ? drv[0] : NULL);
-    convert(1, mp4conv && n > 0, param, cb, NULL, 1, &t, FALSE);
+    Out *o = calloc(n > 0 ? n : 1, sizeof *o);
+    for (int i = 0; i < n; i++)
+        out_conv(&o[i], drv[i], mp4 ? mp4 : "", ".mp4");
+    convert(1, mp4conv && n > 0, param, cb, NULL, 1, &t, FALSE, o, n > 0 ? n : 0);
 }
 API(void) ConvertMultiDRVToMP4s(void **drv, int n, const char *mp4, void *param, MP4_CB cb)
 {
     typedef struct { int uid; char *name; i64 s, e; } FileInfo; /* stFileInfo */
     void **t = calloc(n > 0 ? n : 1, sizeof(void *));
-    for (int i = 0; i < n; i++)
+    Out *o = calloc(n > 0 ? n : 1, sizeof *o);
+    for (int i = 0; i < n; i++) {
         t[i] = dupstr(drv[i] ? ((FileInfo *)drv[i])->name : NULL);
-    convert(1, mp4conv && n > 0, param, cb, NULL, n, t, TRUE);
+        out_conv(&o[i], t[i], mp4 ? mp4 : "", ".mp4"), o[i].tgt = i;
+    }
+    convert(1, mp4conv && n > 0, param, cb, NULL, n, t, TRUE, o, n > 0 ? n : 0);
     free(t);
 }
 API(void) ExportVideo(int uid, i64 start, i64 end, const wchar_t *path, void *param, MP4_CB cb, const int *idx, int n, int format)
 {
+    /* one file a chosen slot recorded in the range, over its recorded part, named for its site
+       and channel; a RAW (.drv) export has its RecordDB record */
+    static const wchar_t *ext[] = { L"drv", L"avi", L"mkv", L"mov", L"mp4" };
     u64 st[3];
+    int no = 0, u, c, v[6];
     lock();
     BOOL ok = rec_bits(start, end, st) > 0;
     if (ok && n > 0 && idx)
         for (int i = ok = 0; i < n; i++)
             ok |= has_bit(st, idx[i]);
+    Out *o = calloc(SLOTS, sizeof *o);
+    for (int sl = 0; ok && sl < SLOTS; sl++) {
+        BOOL chosen = n <= 0 || !idx;
+        for (int i = 0; !chosen && i < n; i++)
+            chosen = idx[i] == sl;
+        Site *s = chosen && has_bit(st, sl) && stream_server_get_uidch_map_ind(sl, &u, &c) ? site(u) : NULL;
+        i64 a = end, b = start;
+        for (int m = 0; s && m < nrecs; m++)
+            if (recs[m].slot == sl && recs[m].s < end && (recs[m].e ? recs[m].e : now()) > start)
+                a = recs[m].s < a ? recs[m].s : a, b = (recs[m].e ? recs[m].e : now()) > b ? (recs[m].e ? recs[m].e : now()) : b;
+        if (!s)
+            continue;
+        a = a > start ? a : start, b = b < end ? b : end;
+        wchar_t name[MAX_PATH] = { 0 };
+        char cam[16];
+        ymdhms(a, v);
+        _snwprintf(name, MAX_PATH - 1, L"%lsSite%02d_CH%02d_%04d%02d%02d%02d%02d%02d.%ls", path ? path : L"", u, sl + 1,
+                 v[0], v[1], v[2], v[3], v[4], v[5], ext[format >= 0 && format <= 4 ? format : 0]);
+        snprintf(cam, sizeof cam, "CH%d", sl + 1);
+        out_drv(&o[no], name, s, c, a, b, cam);
+        if (format != 0)
+            free(o[no].rec), o[no].rec = NULL;
+        no++;
+    }
     unlock();
     void *t = (void *)(intptr_t)uid;
-    convert(1, ok, param, cb, NULL, 1, &t, FALSE);
+    convert(1, ok, param, cb, NULL, 1, &t, FALSE, o, no);
 }
 API(void) StopExportVideo(void) { lock(); if (converting) converting = 2; unlock(); }
 
