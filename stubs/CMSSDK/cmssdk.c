@@ -87,6 +87,9 @@ typedef struct { int cms, grp; i64 s, e, pos; int fwd; } LocalPb;
 typedef struct { int uid, type, ch, cms, grp; i64 s, e; int port, fwd; wchar_t *site, *ip; } LocalEv;
 typedef struct { int uid, nch, ch, type; char *title, *site; } EvStart;
 typedef struct { BOOL force; int type; } PbFinish;
+typedef struct { i64 s, e; const char *name; } DrvFile; /* stPlayDRVFile */
+typedef struct { int n; const DrvFile *files; } DrvList; /* stPlayDRVFileList */
+typedef struct { int nch, type; wchar_t **title; } FileStart; /* stFilePbStartInfo */
 typedef struct { char *path; i64 now, s, e; int ch; } ArcParam;
 typedef struct { char *path; int ch, idx; i64 t; } ArcEvParam;
 typedef struct { wchar_t *subject, *msg, *port, *acct, *pwd, *server, *mail; BOOL ssl; } MailInfo;
@@ -98,6 +101,7 @@ _Static_assert(sizeof(PbTime) == 32 && sizeof(PbStart) == 32 && sizeof(EvFilter)
 _Static_assert(sizeof(LocalPb) == 40 && sizeof(LocalEv) == 56 && sizeof(ArcParam) == 40, "layout");
 _Static_assert(sizeof(ArcEvParam) == 24 && sizeof(Calendar) == 73852 && sizeof(EvStart) == 24, "layout");
 _Static_assert(sizeof(ExpList) == 204 && sizeof(ExpStart) == 68 && sizeof(SitePb) == 44, "layout");
+_Static_assert(sizeof(DrvFile) == 24 && sizeof(DrvList) == 8 && sizeof(FileStart) == 12, "layout");
 _Static_assert(sizeof(IpcFile) == 112 && sizeof(IpcList) == 8 && sizeof(Download) == 8, "layout");
 
 /* Devices, sites and the rest of the state, guarded by one lock never held during a callback. */
@@ -458,7 +462,7 @@ static DWORD WINAPI run(void *v)
             BOOL live = lpb.on && lpb.gen == j->b, pause = lpb.pause, end;
             if (live && !pause)
                 lpb.pos += lpb.dir * lpb.speed;
-            i64 pos = (i64)lpb.pos;
+            i64 pos = (i64)lpb.pos, sync = lpb.type ? pos : pos - lpb.s; /* a file syncs its offset */
             PbFinish fin = { FALSE, lpb.type == 2 };
             if ((end = live && (pos > lpb.e || pos < lpb.s)))
                 lpb.on = FALSE, lpb.gen++;
@@ -470,7 +474,7 @@ static DWORD WINAPI run(void *v)
                 break;
             }
             if (!pause)
-                ((LPB_CB)j->cb)(j->p, 2, &pos);
+                ((LPB_CB)j->cb)(j->p, 2, &sync);
         }
         break;
     case J_FIN: ((LPB_CB)j->cb)(j->p, 3, j->data); break;
@@ -1090,10 +1094,35 @@ API(void) cancelDownlodIPCFiles(int uid) { } /* downloads end at once: nothing l
 API(void) CancelArchive(int uid) { lock(); Site *s = site(uid); if (s && s->arcing) s->arcing = 2; unlock(); }
 
 /* Local playback, from the spans recorded here (recs); positions move by the speed each second */
+/* A file this stand-in wrote (out_drv): its channel titles and device type, as file playback's
+   start info; NULL when it is not one. */
+static FileStart *drv_read(const char *path)
+{
+    char line[256];
+    FILE *f = path ? fopen(path, "r") : NULL;
+    FileStart *r = calloc(1, sizeof *r + MAXCH * (sizeof(wchar_t *) + 64));
+    wchar_t *w = (wchar_t *)((char *)(r + 1) + MAXCH * sizeof(wchar_t *));
+    r->title = (wchar_t **)(r + 1);
+    if (f && fgets(line, sizeof line, f) && !strncmp(line, "VMS SDK stand-in recording", 26)) {
+        while (fgets(line, sizeof line, f))
+            if (!strncmp(line, "type=", 5))
+                r->type = atoi(line + 5) >= 4; /* LocalPbDeviceType DVR, IPCAM */
+            else if (!strncmp(line, "ch=", 3) && r->nch < MAXCH)
+                MultiByteToWideChar(CP_ACP, 0, trim(line + 3), -1, r->title[r->nch] = w + r->nch * 32, 31), r->nch++;
+    }
+    if (f)
+        fclose(f);
+    if (!r->nch)
+        free(r), r = NULL;
+    return r;
+}
 API(void) StartPlayback(void *param, int type, const void *args, int size, LPB_CB cb)
 {
     Job *j = job(J_LPB, cb, param, 0);
     u64 st[3];
+    const DrvList *fl = type == 0 && size >= (int)sizeof(DrvList) ? args : NULL;
+    if (fl && fl->n > 0 && fl->files)
+        j->data = drv_read(fl->files[0].name);
     lock();
     lpb.on = FALSE, lpb.gen++;
     j->a = -1;
@@ -1110,18 +1139,21 @@ API(void) StartPlayback(void *param, int type, const void *args, int size, LPB_C
         *r = (EvStart){ a->uid, 1, a->ch, d && d->type >= 4, strcpy((char *)(r + 1), t), NULL }; /* LocalPbDeviceType DVR, IPCAM */
         r->site = strcpy(r->title + strlen(t) + 1, s ? s->name : "");
         lpb.s = a->s, lpb.e = a->e, lpb.pos = a->s, lpb.dir = a->fwd ? 1 : -1;
-    } /* type 0, recorded files: no video files can be read */
+    } else if (j->data) /* type 0: a recorded file, played over its span */
+        lpb.s = fl->files[0].s, lpb.e = fl->files[0].e, lpb.pos = lpb.s, lpb.dir = 1;
     i64 first = nrecs ? recs[0].s : 0; /* day playback starts no earlier than the first recording */
     for (int i = 1; i < nrecs; i++)
         first = recs[i].s < first ? recs[i].s : first;
     if (type == 1 && first > lpb.s)
         lpb.s = first;
-    if (type && rec_bits(lpb.s, lpb.e, st)) {
+    if (type ? rec_bits(lpb.s, lpb.e, st) > 0 : j->data != NULL) {
         lpb.on = TRUE, lpb.pause = FALSE, lpb.type = type, lpb.speed = 1, lpb.cb = cb, lpb.p = param;
         if (lpb.e > now()) lpb.e = now();
         j->a = 0, j->b = lpb.gen;
     }
     unlock();
+    if (!j->data && j->a) /* the file panel drops a failure without info */
+        j->data = calloc(1, sizeof(PbFinish));
     fire(j, FALSE);
 }
 API(void) StopPlayback(BOOL closing)
