@@ -299,9 +299,38 @@ static int slot_of(int uid, int ch)
             return i;
     return -1;
 }
+/* The closed spans are kept in recs.txt in the first record path ("slot start end" a line), read
+   back when a record path is first set, so recordings outlast a restart. */
+static void rec_file(wchar_t *name) { _snwprintf(name, MAX_PATH + 15, L"%ls\\recs.txt", paths[0]), name[MAX_PATH + 15] = 0; }
+static void rec_save(void)
+{
+    wchar_t name[MAX_PATH + 16];
+    FILE *f = npaths ? (rec_file(name), _wfopen(name, L"w")) : NULL;
+    for (int i = 0; f && i < nrecs; i++)
+        if (recs[i].e)
+            fprintf(f, "%d %lld %lld\n", recs[i].slot, recs[i].s, recs[i].e);
+    if (f)
+        fclose(f);
+}
+static void rec_load(void)
+{
+    static BOOL loaded;
+    wchar_t name[MAX_PATH + 16];
+    Rec r;
+    FILE *f = npaths && !loaded ? (rec_file(name), _wfopen(name, L"r")) : NULL;
+    loaded |= npaths > 0;
+    while (f && fscanf(f, "%d %lld %lld", &r.slot, &r.s, &r.e) == 3)
+        if (r.slot >= 0 && r.slot < SLOTS && r.e > r.s) {
+            recs = realloc(recs, (nrecs + 1) * sizeof *recs);
+            recs[nrecs++] = r;
+        }
+    if (f)
+        fclose(f);
+}
 static void rec_update(Site *s)
 {
     i64 t = now();
+    BOOL closed = FALSE;
     for (int j = 0; j < MAXCH; j++) {
         BOOL want = s->in && npaths && j < nch(s) && (s->mode[j] == 2 || s->inst[j]);
         if (want && !s->open[j]) {
@@ -314,10 +343,12 @@ static void rec_update(Site *s)
             }
         } else if (!want && s->open[j]) {
             if (s->open[j] > 0)
-                recs[s->open[j] - 1].e = t;
+                recs[s->open[j] - 1].e = t, closed = TRUE;
             s->open[j] = 0;
         }
     }
+    if (closed)
+        rec_save();
 }
 static void rec_all(void) { for (int i = 0; i < nsites; i++) rec_update(sites[i]); }
 /* Slot bits of the spans recorded in [s, e) into state[0..2]; returns the slot count. */
@@ -1367,6 +1398,7 @@ API(void) SetRecordConfig(const RecCfg *cfg, REC_CB cb, int n, wchar_t **p)
     paths = realloc(paths, (n > 0 ? n : 1) * sizeof *paths);
     for (int i = 0; i < n; i++)
         paths[npaths++] = _wcsdup(p[i]);
+    rec_load();
     rec_all();
     DB_CB db = dbcb;
     unlock();
