@@ -835,8 +835,8 @@ static int command(Site *s, int cmd, void *args, int size, void **out)
         i = *(int *)args;
         if (i <= 1)
             s->pbpause = i == 0;
-        else if (i <= 3)
-            s->pbdir = i == 2 ? 1 : -1, s->pbrate = s->pbrate < 16 ? s->pbrate * 2 : 16, s->pbpause = FALSE;
+        else if (i <= 3) /* PB_FASTFORWARD, PB_FASTBACKFORWARD: the direction; the rate stays as CMD_PB_SET_SPEED set it */
+            s->pbdir = i == 2 ? 1 : -1, s->pbpause = FALSE;
         else
             s->pbpos += i == 4 ? 1 : -1;
         v = malloc(4);
