@@ -1195,10 +1195,9 @@ API(void) StopPlayback(BOOL closing)
     Job *j = job(J_FIN, lpb.cb, lpb.p, 0);
     j->data = memdup(&(PbFinish){ TRUE, lpb.type == 2 }, sizeof(PbFinish));
     unlock();
-    if (was && !closing)
-        fire(j, FALSE);
-    else
-        j->cb = NULL, run(j);
+    if (!was || closing) /* the finish comes before StopPlayback returns, so it can't reach a session started next */
+        j->cb = NULL;
+    run(j);
 }
 static BOOL pbset(int pause, int dir, double step)
 {
