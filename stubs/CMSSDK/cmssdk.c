@@ -1456,8 +1456,12 @@ API(void) SetRecordTemplateModifyCallback(void *cb) { hooks[5] = cb; }
 API(void) SetRecordTemplateEditChCallback(void *cb) { hooks[6] = cb; }
 
 /* Export and conversion: progress, no files written */
-/* Targets: the site uid parsed from "SiteNN" in an archive's name, or each file's name. */
-static void *uid_of(const char *name) { const char *p = name ? strstr(name, "Site") : NULL; return (void *)(intptr_t)(p ? atoi(p + 4) : 0); }
+/* Targets: the site uid parsed from "SiteNN" in an archive's file name (not its folders), or each file's name. */
+static void *uid_of(const char *name)
+{
+    const char *b = name ? strrchr(name, '\\') : NULL, *p = name ? strstr(b ? b + 1 : name, "Site") : NULL;
+    return (void *)(intptr_t)(p ? atoi(p + 4) : 0);
+}
 static void convert(int kind, BOOL ok, void *param, void *cb, const char *name, int n, void **tgt, BOOL owned, Out *out, int nout)
 {
     Job *j = job(J_PROG, cb, param, 0);
