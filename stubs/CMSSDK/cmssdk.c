@@ -111,7 +111,7 @@ typedef struct { char addr[64], acct[32], pwd[32]; int port, type, hseries, nch,
 typedef struct { int uid, port, sport, type, proto, hseries, nsel, sel[MAXCH];
                  char name[64], addr[64], user[32], pwd[32];
                  Dev *dev; BOOL in, live, audio, arcing; char *vch, *dec;
-                 BOOL pb, pbpause; int pbdir, evpage; double pbrate, pbpos; i64 pbt0;
+                 BOOL pb, pbpause; int pbdir, evpage, incb; /* incb: in its login callback */ double pbrate, pbpos; i64 pbt0;
                  int mode[MAXCH], open[MAXCH], recv[MAXCH], view[MAXCH], rst[MAXCH], rvt[MAXCH], rsz[MAXCH][2];
                  BOOL inst[MAXCH], bps[MAXCH], play[MAXCH], lplay[MAXCH], onoff[MAXCH], dewarp;
                  void *rcb[MAXCH]; unsigned char *ipcfg[MAXCH]; ChInfo ci[MAXCH];
@@ -437,12 +437,32 @@ static DWORD WINAPI run(void *v)
     Job *j = v;
     int i, k;
     if (j->cb) switch (j->kind) {
-    case J_LOGIN:
+    case J_LOGIN: { /* the site's live start answers only after this returns (it sets the channels) */
+        lock();
+        Site *s = site(j->uid);
+        if (s)
+            s->incb++;
+        unlock();
         ((LOGIN_CB)j->cb)(j->p, j->uid, j->a == 1455, j->a, j->b, j->c,
                           j->s[0] ? j->s[0] : "", j->s[1] ? j->s[1] : "", j->s[2] ? j->s[2] : "");
-        break;
+        lock();
+        if (s)
+            s->incb--;
+        unlock();
+        break; }
     case J_LOGOUT: ((LOGOUT_CB)j->cb)(j->p, j->uid, j->a == 1455, j->a); break;
-    case J_LIVE: ((LIVE_CB)j->cb)(j->uid, j->a); break;
+    case J_LIVE:
+        for (;;) {
+            lock();
+            Site *s = site(j->uid);
+            BOOL wait = s && s->incb > 0;
+            unlock();
+            if (!wait)
+                break;
+            Sleep(10);
+        }
+        ((LIVE_CB)j->cb)(j->uid, j->a);
+        break;
     case J_CMD: ((CMD_CB)j->cb)(j->p, j->uid, j->a, j->b, j->data, j->b ? 1455 : j->c); break;
     case J_REC: ((REC_CB)j->cb)(j->uid, j->a); break;
     case J_SEARCH: /* until EndDeviceSearch */
