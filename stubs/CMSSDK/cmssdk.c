@@ -1671,10 +1671,31 @@ static void ddns(const char *domain) /* the start-up replay passes "NOCALLBACK" 
 API(void) DDNSChangeIP(char *host, char *user, char *pwd, char *domain, int port) { ddns(domain); }
 API(void) DDNSNoIP(char *host, char *user, char *pwd, char *domain, int port) { ddns(domain); }
 API(void) CreateMailSender(void) { mailer = 1; }
-API(void) SendMail(const MailInfo *m, void *param, MAIL_CB cb) /* no mail is sent: 2 failed, 3 no server */
+/* No mail leaves the machine: with a server named, each message (server, to, subject, body; the
+   password is not kept) is added to mail.txt beside the DLL and reported sent (1); without a
+   server, or if the file can't be written, it fails (3 no server, 2 failed). */
+API(void) SendMail(const MailInfo *m, void *param, MAIL_CB cb)
 {
     Job *j = job(J_MAIL, cb, param, 0);
+    wchar_t name[MAX_PATH + 16];
+    FILE *f = NULL;
     j->a = mailer && m && m->server && *m->server ? 2 : 3;
+    MultiByteToWideChar(CP_ACP, 0, dir, -1, name, MAX_PATH), wcscat(name, L"mail.txt");
+    lock();
+    if (j->a == 2 && (f = _wfopen(name, L"ab"))) { /* UTF-8 */
+        const wchar_t *v[] = { m->server, m->port, m->mail, m->subject, m->msg };
+        static const char *tag[] = { "Server: ", ":", "\r\nTo: ", "\r\nSubject: ", "\r\n\r\n" };
+        for (int i = 0; i < 5; i++) {
+            int n = v[i] ? WideCharToMultiByte(CP_UTF8, 0, v[i], -1, NULL, 0, NULL, NULL) : 1;
+            char *u = calloc(1, n);
+            if (v[i])
+                WideCharToMultiByte(CP_UTF8, 0, v[i], -1, u, n, NULL, NULL);
+            fputs(tag[i], f), fputs(u, f), free(u);
+        }
+        fputs("\r\n--\r\n", f);
+        j->a = fclose(f) ? 2 : 1;
+    }
+    unlock();
     fire(j, FALSE);
 }
 
