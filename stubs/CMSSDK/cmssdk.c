@@ -1,13 +1,15 @@
 /* CMSSDK.dll stand-in: a plain stand-in for the device SDK behind VMS's [DllImport("CMSSDK.dll")],
    written from the C# callers (every called entry point, stdcall, undecorated). No video: render
-   and decode calls store what they are given and draw nothing; archives, exports and conversions
-   report progress, IP camera downloads their end, but none writes a file; no mail or DDNS is sent.
+   and decode calls store what they are given and draw nothing, and snapshot and preview calls
+   return no picture; archives, exports and conversions write files that hold a text header in
+   place of video; IP camera downloads report their end and write nothing; no mail leaves the
+   machine (it goes to mail.txt beside the DLL) and no DDNS is sent.
 
    It keeps the state the calls set and answers from it: the site table, who is logged in, live
-   streams, accounts, record settings and the channels recording (a log of recorded spans in
-   memory, which local playback plays back), playback position and speed. Callbacks run on the
-   caller's thread when the call says it blocks (and SetRecordConfig's database check), else on a
-   thread of their own.
+   streams, accounts, record settings and the channels recording (a log of recorded spans, kept in
+   recs.txt in the record path, which local playback plays back), IP camera settings, playback
+   position and speed. Callbacks run on the caller's thread when the call says it blocks (and
+   SetRecordConfig's database check, StopPlayback's finish), else on a thread of their own.
 
    The devices it stands for are read from devices.txt beside the DLL, one device a line, fields
    split by '|' ('#' starts a comment line):
@@ -16,7 +18,9 @@
    channel titles: comma-separated; a title ending in '*' is a PTZ dome.
    recorded spans: ';'-separated "DAY HH:MM-HH:MM [M|A|L]", DAY being YYYY-MM-DD or a day count
    from today (0 today, -1 yesterday); every channel recorded the span; M, A or L marks it as
-   recorded on a motion, alarm or video-loss event starting at the span's start.
+   recorded on a motion, alarm or video-loss event starting at the span's start. While the clock
+   is inside an M or A span, the device's channels report motion or alarm live; the parts of the
+   spans recorded here that fall in M, A or L spans are the local events.
    Times are local wall-clock seconds since 1970, as the C# reads them. */
 #include <windows.h>
 #include <stdio.h>
