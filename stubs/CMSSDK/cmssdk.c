@@ -592,9 +592,9 @@ static const struct { short n; const char *v; } ipcam[] = {
 static void ipcam_config(Site *s)
 {
     for (int i = 0; i < nch(s) && (s->dev->type >= 4 || s->dev->hseries); i++) {
-        if (s->ipcfg[i])
+        if (s->ipcfg[i] && s->ipcfg[i][0]) /* given before (ProductID set): kept as set */
             continue;
-        char *p = (char *)(s->ipcfg[i] = calloc(1, IPCFG));
+        char *p = (char *)(s->ipcfg[i] ? s->ipcfg[i] : (s->ipcfg[i] = calloc(1, IPCFG)));
         for (size_t k = 0; k < sizeof ipcam / sizeof *ipcam; p += ipcam[k++].n)
             cpy(p, ipcam[k].v ? ipcam[k].v : s->dev->type == 5 ? "ONVIF" : "IPcam", ipcam[k].n);
     }
@@ -1479,7 +1479,7 @@ API(void) SetRecordConfigModifyCallback(void *cb) { hooks[4] = cb; }
 API(void) SetRecordTemplateModifyCallback(void *cb) { hooks[5] = cb; }
 API(void) SetRecordTemplateEditChCallback(void *cb) { hooks[6] = cb; }
 
-/* Export and conversion: progress, no files written */
+/* Export and conversion: progress, then the output files (Out) */
 /* Targets: the site uid parsed from "SiteNN" in an archive's file name (not its folders), or each file's name. */
 static void *uid_of(const char *name)
 {
