@@ -496,10 +496,16 @@ static DWORD WINAPI run(void *v)
                 progress(j, j->tgt[k], i, j->b ? 2 : i ? 10 : 7);
                 Sleep(100);
             }
+            int done = i > 0 ? i - 10 : 0; /* an archive broken off keeps what it had, which the C# converts */
             i = j->a >= 0 ? j->a : *j->flag == 2 ? (j->b ? 4 : 11) : (j->b ? 3 : 12);
-            for (int o = 0; (i == 3 || i == 12) && o < j->nout; o++)
-                if (j->out[o].tgt == k)
+            for (int o = 0; (i == 3 || i == 12 || i == 11) && o < j->nout; o++)
+                if (j->out[o].tgt == k) {
+                    i64 a, b;
+                    if (i == 11 && j->out[o].rec) /* its span ends where it broke off */
+                        memcpy(&a, j->out[o].rec + 720, 8), memcpy(&b, j->out[o].rec + 728, 8),
+                        b = a + (b - a) * done / 100, memcpy(j->out[o].rec + 728, &b, 8);
                     out_write(&j->out[o]);
+                }
             progress(j, j->tgt[k], i == 3 || i == 12 ? 100 : 0, i);
             i = i == 3 || i == 12;
         }
