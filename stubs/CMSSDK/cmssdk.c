@@ -1,13 +1,15 @@
 /* CMSSDK.dll stand-in: a plain stand-in for the device SDK behind VMS's [DllImport("CMSSDK.dll")],
    written from the C# callers (every called entry point, stdcall, undecorated). No video: render
-   and decode calls store what they are given and draw nothing; archives, exports and conversions
-   report progress, IP camera downloads their end, but none writes a file; no mail or DDNS is sent.
+   and decode calls store what they are given and draw nothing, and snapshot and preview calls
+   return no picture; archives, exports and conversions write files that hold a text header in
+   place of video; IP camera downloads report their end and write nothing; no mail leaves the
+   machine (it goes to mail.txt beside the DLL) and no DDNS is sent.
 
    It keeps the state the calls set and answers from it: the site table, who is logged in, live
-   streams, accounts, record settings and the channels recording (a log of recorded spans in
-   memory, which local playback plays back), playback position and speed. Callbacks run on the
-   caller's thread when the call says it blocks (and SetRecordConfig's database check), else on a
-   thread of their own.
+   streams, accounts, record settings and the channels recording (a log of recorded spans, kept in
+   recs.txt in the record path, which local playback plays back), IP camera settings, playback
+   position and speed. Callbacks run on the caller's thread when the call says it blocks (and
+   SetRecordConfig's database check, StopPlayback's finish), else on a thread of their own.
 
    The devices it stands for are read from devices.txt beside the DLL, one device a line, fields
    split by '|' ('#' starts a comment line):
@@ -16,7 +18,9 @@
    channel titles: comma-separated; a title ending in '*' is a PTZ dome.
    recorded spans: ';'-separated "DAY HH:MM-HH:MM [M|A|L]", DAY being YYYY-MM-DD or a day count
    from today (0 today, -1 yesterday); every channel recorded the span; M, A or L marks it as
-   recorded on a motion, alarm or video-loss event starting at the span's start.
+   recorded on a motion, alarm or video-loss event starting at the span's start. While the clock
+   is inside an M or A span, the device's channels report motion or alarm live; the parts of the
+   spans recorded here that fall in M, A or L spans are the local events.
    Times are local wall-clock seconds since 1970, as the C# reads them. */
 #include <windows.h>
 #include <stdio.h>
@@ -84,9 +88,12 @@ typedef struct { int circ, ctype, cbytes, cpct, pre, dur, life; } RecCfg;
 typedef struct { BOOL tf, cf, yf; i64 s, e; int ch, type, dev, first, last; BOOL total; } EvFilter;
 typedef struct { int count; void *list; } LocalEvList;
 typedef struct { int cms, grp; i64 s, e, pos; int fwd; } LocalPb;
-typedef struct { int uid, type, ch, cms, grp; i64 s, e; int port, fwd; char *site, *ip; } LocalEv;
+typedef struct { int uid, type, ch, cms, grp; i64 s, e; int port, fwd; wchar_t *site, *ip; } LocalEv;
 typedef struct { int uid, nch, ch, type; char *title, *site; } EvStart;
 typedef struct { BOOL force; int type; } PbFinish;
+typedef struct { i64 s, e; const char *name; } DrvFile; /* stPlayDRVFile */
+typedef struct { int n; const DrvFile *files; } DrvList; /* stPlayDRVFileList */
+typedef struct { int nch, type; wchar_t **title; } FileStart; /* stFilePbStartInfo */
 typedef struct { char *path; i64 now, s, e; int ch; } ArcParam;
 typedef struct { char *path; int ch, idx; i64 t; } ArcEvParam;
 typedef struct { wchar_t *subject, *msg, *port, *acct, *pwd, *server, *mail; BOOL ssl; } MailInfo;
@@ -98,6 +105,7 @@ _Static_assert(sizeof(PbTime) == 32 && sizeof(PbStart) == 32 && sizeof(EvFilter)
 _Static_assert(sizeof(LocalPb) == 40 && sizeof(LocalEv) == 56 && sizeof(ArcParam) == 40, "layout");
 _Static_assert(sizeof(ArcEvParam) == 24 && sizeof(Calendar) == 73852 && sizeof(EvStart) == 24, "layout");
 _Static_assert(sizeof(ExpList) == 204 && sizeof(ExpStart) == 68 && sizeof(SitePb) == 44, "layout");
+_Static_assert(sizeof(DrvFile) == 24 && sizeof(DrvList) == 8 && sizeof(FileStart) == 12, "layout");
 _Static_assert(sizeof(IpcFile) == 112 && sizeof(IpcList) == 8 && sizeof(Download) == 8, "layout");
 
 /* Devices, sites and the rest of the state, guarded by one lock never held during a callback. */
@@ -107,7 +115,7 @@ typedef struct { char addr[64], acct[32], pwd[32]; int port, type, hseries, nch,
 typedef struct { int uid, port, sport, type, proto, hseries, nsel, sel[MAXCH];
                  char name[64], addr[64], user[32], pwd[32];
                  Dev *dev; BOOL in, live, audio, arcing; char *vch, *dec;
-                 BOOL pb, pbpause; int pbdir, evpage; double pbrate, pbpos; i64 pbt0;
+                 BOOL pb, pbpause; int pbdir, evpage, incb; /* incb: in its login callback */ double pbrate, pbpos; i64 pbt0;
                  int mode[MAXCH], open[MAXCH], recv[MAXCH], view[MAXCH], rst[MAXCH], rvt[MAXCH], rsz[MAXCH][2];
                  BOOL inst[MAXCH], bps[MAXCH], play[MAXCH], lplay[MAXCH], onoff[MAXCH], dewarp;
                  void *rcb[MAXCH]; unsigned char *ipcfg[MAXCH]; ChInfo ci[MAXCH];
@@ -158,6 +166,13 @@ static i64 now(void)
     return days(t.wYear, t.wMonth, t.wDay) * 86400 + t.wHour * 3600 + t.wMinute * 60 + t.wSecond;
 }
 static i64 dayof(i64 t) { return (t >= 0 ? t : t - 86399) / 86400 * 86400; }
+static void ymdhms(i64 t, int *v) /* year, month, day, hour, minute, second */
+{
+    i64 day = dayof(t);
+    civil(day / 86400, &v[0], &v[1]);
+    v[2] = (int)(day / 86400 - days(v[0], v[1], 1)) + 1;
+    v[3] = (int)(t - day) / 3600, v[4] = (int)(t - day) / 60 % 60, v[5] = (int)(t - day) % 60;
+}
 
 /* devices.txt */
 static char *trim(char *s)
@@ -249,6 +264,7 @@ static Site *site(int uid)
     return NULL;
 }
 static Site *on(int uid) { Site *s = site(uid); return s && s->in ? s : NULL; }
+static Dev *dev_of(Site *s) { return s->dev ? s->dev : dev_at(s->addr, s->port); }
 static int nch(Site *s)
 {
     int n = s->type <= 3 && s->nsel ? s->nsel : s->dev ? s->dev->nch : 0;
@@ -287,9 +303,38 @@ static int slot_of(int uid, int ch)
             return i;
     return -1;
 }
+/* The closed spans are kept in recs.txt in the first record path ("slot start end" a line), read
+   back when a record path is first set, so recordings outlast a restart. */
+static void rec_file(wchar_t *name) { _snwprintf(name, MAX_PATH + 15, L"%ls\\recs.txt", paths[0]), name[MAX_PATH + 15] = 0; }
+static void rec_save(void)
+{
+    wchar_t name[MAX_PATH + 16];
+    FILE *f = npaths ? (rec_file(name), _wfopen(name, L"w")) : NULL;
+    for (int i = 0; f && i < nrecs; i++)
+        if (recs[i].e)
+            fprintf(f, "%d %lld %lld\n", recs[i].slot, recs[i].s, recs[i].e);
+    if (f)
+        fclose(f);
+}
+static void rec_load(void)
+{
+    static BOOL loaded;
+    wchar_t name[MAX_PATH + 16];
+    Rec r;
+    FILE *f = npaths && !loaded ? (rec_file(name), _wfopen(name, L"r")) : NULL;
+    loaded |= npaths > 0;
+    while (f && fscanf(f, "%d %lld %lld", &r.slot, &r.s, &r.e) == 3)
+        if (r.slot >= 0 && r.slot < SLOTS && r.e > r.s) {
+            recs = realloc(recs, (nrecs + 1) * sizeof *recs);
+            recs[nrecs++] = r;
+        }
+    if (f)
+        fclose(f);
+}
 static void rec_update(Site *s)
 {
     i64 t = now();
+    BOOL closed = FALSE;
     for (int j = 0; j < MAXCH; j++) {
         BOOL want = s->in && npaths && j < nch(s) && (s->mode[j] == 2 || s->inst[j]);
         if (want && !s->open[j]) {
@@ -302,10 +347,12 @@ static void rec_update(Site *s)
             }
         } else if (!want && s->open[j]) {
             if (s->open[j] > 0)
-                recs[s->open[j] - 1].e = t;
+                recs[s->open[j] - 1].e = t, closed = TRUE;
             s->open[j] = 0;
         }
     }
+    if (closed)
+        rec_save();
 }
 static void rec_all(void) { for (int i = 0; i < nsites; i++) rec_update(sites[i]); }
 /* Slot bits of the spans recorded in [s, e) into state[0..2]; returns the slot count. */
@@ -323,7 +370,56 @@ static BOOL has_bit(const u64 *st, int i) { return i >= 0 && i < SLOTS && (st[i 
 
 /* Callbacks: a job runs on the caller's thread or on a thread of its own. */
 enum { J_LOGIN, J_LOGOUT, J_LIVE, J_CMD, J_REC, J_SEARCH, J_SNAP, J_NVR, J_DAYS, J_DAILY, J_LEV, J_PROG, J_LPB, J_FIN, J_MAIL, J_TOFF, J_DDNS };
-typedef struct { int kind; void *cb, *p; int uid, a, b, c, ntgt; i64 t; void *data, **tgt; char *s[3]; volatile int *flag; } Job;
+typedef struct { int kind; void *cb, *p; int uid, a, b, c, ntgt, nout; i64 t; void *data, **tgt; char *s[3]; volatile int *flag; struct Out *out; } Job;
+
+/* Archive, export and conversion output: no video, so a file holds a text header naming what it
+   stands for (site, device type, span, channel titles), which file playback reads back. A .drv
+   gets a record in RecordDB beside it (736 bytes: UTF-16 path 520, site name 128, camera 64,
+   8 unused, start, end), as the file panel reads it. Written when its target succeeds. */
+typedef struct Out { wchar_t path[MAX_PATH]; char *text; unsigned char *rec; int tgt; } Out;
+static void out_write(Out *o)
+{
+    FILE *f = _wfopen(o->path, L"wb");
+    if (f)
+        fputs(o->text, f), fclose(f);
+    wchar_t db[MAX_PATH + 16], *p;
+    wcscpy(db, o->path);
+    wcscpy((p = wcsrchr(db, L'\\')) ? p + 1 : db, L"RecordDB");
+    if (o->rec && (f = _wfopen(db, L"ab")))
+        fwrite(o->rec, 736, 1, f), fclose(f);
+}
+static void out_drv(Out *o, const wchar_t *path, Site *s, int c, i64 a, i64 b, const char *cam)
+{
+    Dev *d = dev_of(s);
+    char *t = o->text = malloc(256 + 40 * MAXCH);
+    t += sprintf(t, "VMS SDK stand-in recording, no video\nsite=%s\ntype=%d\nstart=%lld\nend=%lld\n", s->name, d ? d->type : 0, a, b);
+    for (int i = 0; d && i < (c < 0 ? nch(s) : 1); i++)
+        t += sprintf(t, "ch=%s\n", d->title[c < 0 ? (devch(s, i) < d->nch ? devch(s, i) : 0) : c < d->nch ? c : 0]);
+    wcsncpy(o->path, path, MAX_PATH - 1);
+    unsigned char *r = o->rec = calloc(1, 736);
+    wcsncpy((wchar_t *)r, path, 259);
+    MultiByteToWideChar(CP_ACP, 0, s->name, -1, (wchar_t *)(r + 520), 63);
+    MultiByteToWideChar(CP_ACP, 0, cam, -1, (wchar_t *)(r + 648), 31);
+    memcpy(r + 720, &a, 8), memcpy(r + 728, &b, 8);
+}
+static void out_conv(Out *o, const char *src, const char *dir, const char *ext) /* src's text into dir\\<src name>ext, or into ext when no dir */
+{
+    char name[MAX_PATH * 2], *text = calloc(1, 8192);
+    const char *b = src ? strrchr(src, '\\') : NULL, *x;
+    FILE *f = src ? fopen(src, "rb") : NULL;
+    if (!f || !fread(text, 1, 8191, f))
+        snprintf(text, 8192, "VMS SDK stand-in conversion of %s, no video\n", src ? src : "");
+    if (f)
+        fclose(f);
+    b = b ? b + 1 : src ? src : "";
+    x = strrchr(b, '.');
+    if (dir)
+        snprintf(name, sizeof name, "%s\\%.*s%s", dir, x ? (int)(x - b) : (int)strlen(b), b, ext);
+    else
+        snprintf(name, sizeof name, "%s", ext);
+    MultiByteToWideChar(CP_ACP, 0, name, -1, o->path, MAX_PATH - 1);
+    o->text = text;
+}
 
 static Job *job(int kind, void *cb, void *p, int uid)
 {
@@ -345,12 +441,32 @@ static DWORD WINAPI run(void *v)
     Job *j = v;
     int i, k;
     if (j->cb) switch (j->kind) {
-    case J_LOGIN:
+    case J_LOGIN: { /* the site's live start answers only after this returns (it sets the channels) */
+        lock();
+        Site *s = site(j->uid);
+        if (s)
+            s->incb++;
+        unlock();
         ((LOGIN_CB)j->cb)(j->p, j->uid, j->a == 1455, j->a, j->b, j->c,
                           j->s[0] ? j->s[0] : "", j->s[1] ? j->s[1] : "", j->s[2] ? j->s[2] : "");
-        break;
+        lock();
+        if (s)
+            s->incb--;
+        unlock();
+        break; }
     case J_LOGOUT: ((LOGOUT_CB)j->cb)(j->p, j->uid, j->a == 1455, j->a); break;
-    case J_LIVE: ((LIVE_CB)j->cb)(j->uid, j->a); break;
+    case J_LIVE:
+        for (;;) {
+            lock();
+            Site *s = site(j->uid);
+            BOOL wait = s && s->incb > 0;
+            unlock();
+            if (!wait)
+                break;
+            Sleep(10);
+        }
+        ((LIVE_CB)j->cb)(j->uid, j->a);
+        break;
     case J_CMD: ((CMD_CB)j->cb)(j->p, j->uid, j->a, j->b, j->data, j->b ? 1455 : j->c); break;
     case J_REC: ((REC_CB)j->cb)(j->uid, j->a); break;
     case J_SEARCH: /* until EndDeviceSearch */
@@ -366,7 +482,13 @@ static DWORD WINAPI run(void *v)
     case J_NVR: ((NVR_CB)j->cb)(j->data, j->a, j->p); break;
     case J_DAYS: ((DAYS_CB)j->cb)(j->data, j->a, j->b, j->c); break;
     case J_DAILY: ((DAILY_CB)j->cb)(j->data); break;
-    case J_LEV: ((LEV_CB)j->cb)(j->data, j->a); break;
+    case J_LEV: /* a total request is answered with the total, then with the page */
+        if (j->a) {
+            LocalEvList total = { j->b, NULL };
+            ((LEV_CB)j->cb)(&total, TRUE);
+        }
+        ((LEV_CB)j->cb)(j->data, FALSE);
+        break;
     case J_PROG: /* b: 0 archive, 1 MP4 export or conversion, 2 AVI conversion; a: result, -1
                     running; each target (a site uid or a file name) runs in turn */
         for (k = 0, i = -1; k < j->ntgt && i; k++) {
@@ -374,7 +496,16 @@ static DWORD WINAPI run(void *v)
                 progress(j, j->tgt[k], i, j->b ? 2 : i ? 10 : 7);
                 Sleep(100);
             }
+            int done = i > 0 ? i - 10 : 0; /* an archive broken off keeps what it had, which the C# converts */
             i = j->a >= 0 ? j->a : *j->flag == 2 ? (j->b ? 4 : 11) : (j->b ? 3 : 12);
+            for (int o = 0; (i == 3 || i == 12 || i == 11) && o < j->nout; o++)
+                if (j->out[o].tgt == k) {
+                    i64 a, b;
+                    if (i == 11 && j->out[o].rec) /* its span ends where it broke off */
+                        memcpy(&a, j->out[o].rec + 720, 8), memcpy(&b, j->out[o].rec + 728, 8),
+                        b = a + (b - a) * done / 100, memcpy(j->out[o].rec + 728, &b, 8);
+                    out_write(&j->out[o]);
+                }
             progress(j, j->tgt[k], i == 3 || i == 12 ? 100 : 0, i);
             i = i == 3 || i == 12;
         }
@@ -392,7 +523,7 @@ static DWORD WINAPI run(void *v)
             BOOL live = lpb.on && lpb.gen == j->b, pause = lpb.pause, end;
             if (live && !pause)
                 lpb.pos += lpb.dir * lpb.speed;
-            i64 pos = (i64)lpb.pos;
+            i64 pos = (i64)lpb.pos, sync = lpb.type ? pos : pos - lpb.s; /* a file syncs its offset */
             PbFinish fin = { FALSE, lpb.type == 2 };
             if ((end = live && (pos > lpb.e || pos < lpb.s)))
                 lpb.on = FALSE, lpb.gen++;
@@ -404,7 +535,7 @@ static DWORD WINAPI run(void *v)
                 break;
             }
             if (!pause)
-                ((LPB_CB)j->cb)(j->p, 2, &pos);
+                ((LPB_CB)j->cb)(j->p, 2, &sync);
         }
         break;
     case J_FIN: ((LPB_CB)j->cb)(j->p, 3, j->data); break;
@@ -414,6 +545,9 @@ static DWORD WINAPI run(void *v)
     }
     for (i = 0; j->kind == J_PROG && j->c && i < j->ntgt; i++)
         free(j->tgt[i]);
+    for (i = 0; i < j->nout; i++)
+        free(j->out[i].text), free(j->out[i].rec);
+    free(j->out);
     free(j->data), free(j->tgt), free(j->s[0]), free(j->s[1]), free(j->s[2]), free(j);
     return 0;
 }
@@ -443,6 +577,34 @@ static char *csv(Site *s, int what) /* 0 titles, 1 dome protocols, 2 dome ids */
     }
     return r;
 }
+/* An IP camera's settings (stIPCamconfig: fixed ANSI strings in this order, then 10 motion
+   windows), given at its first login: current values, then the option lists ("a,b" choices,
+   "a~b" and "a-b" ranges, "main,dual..;" pairs). SetIPCamConfig keeps what the C# writes back. */
+#define IPCFG 4448
+static const struct { short n; const char *v; } ipcam[] = {
+    { 64, NULL }, { 8, "4096" }, { 8, "1024" }, { 8, "0" }, { 32, "1080p" }, { 32, "d1" }, { 16, "high" }, { 16, "main" },
+    { 16, "auto" }, { 8, "1/30" }, { 8, "36" }, { 8, "1/60" }, { 8, "0" }, { 16, "auto" }, { 8, "50" }, { 8, "50" },
+    { 8, "off" }, { 8, "50" }, { 8, "50" }, { 8, "50" }, { 8, "50" }, { 8, "50" }, { 8, "off" }, { 32, "low" },
+    { 32, "low" }, { 32, "low" }, { 32, "low" }, { 32, "ntsc" }, { 8, "cbr" }, { 8, "vbr" }, { 8, "30" }, { 8, "30" },
+    { 8, "off" }, { 8, "ceiling" }, /* the option lists */ { 16, "64~8192" }, { 16, "64~4096" },
+    { 64, "0,90,180,270" }, { 64, "1080p,720p,d1" }, { 64, "1080p,720p" }, { 1024, "1080p,d1,vga,cif;720p,720p,d1,vga,cif;" },
+    { 32, "baseline,main,high" }, { 32, "baseline,main,high" }, { 1024, "auto,manual" }, { 128, "1/30,1/60,1/120" },
+    { 8, "0-36" }, { 128, "1/30,1/60,1/120" }, { 8, "0-36" }, { 64, "auto,manual,fixed_indoor,fixed_outdoor" },
+    { 8, "0-100" }, { 8, "0-100" }, { 8, "on,off" }, { 8, "0-100" }, { 8, "0-100" }, { 8, "0-100" }, { 8, "0-100" },
+    { 8, "0-100" }, { 16, "off,1,2,3" }, { 128, "off,low,middle,high" }, { 128, "off,low,middle,high" },
+    { 128, "off,low,middle,high" }, { 128, "off,low,middle,high" }, { 128, "ntsc,pal" }, { 16, "cbr,vbr" },
+    { 16, "cbr,vbr" }, { 16, "1~30" }, { 16, "1~30" }, { 16, "on,off" }, { 16, "ceiling,wall,floor" },
+    /* motion: sampling interval, detection level, sensitivity, time interval */ { 8, "1" }, { 8, "50" }, { 8, "50" }, { 8, "10" } };
+static void ipcam_config(Site *s)
+{
+    for (int i = 0; i < nch(s) && (s->dev->type >= 4 || s->dev->hseries); i++) {
+        if (s->ipcfg[i] && s->ipcfg[i][0]) /* given before (ProductID set): kept as set */
+            continue;
+        char *p = (char *)(s->ipcfg[i] ? s->ipcfg[i] : (s->ipcfg[i] = calloc(1, IPCFG)));
+        for (size_t k = 0; k < sizeof ipcam / sizeof *ipcam; p += ipcam[k++].n)
+            cpy(p, ipcam[k].v ? ipcam[k].v : s->dev->type == 5 ? "ONVIF" : "IPcam", ipcam[k].n);
+    }
+}
 API(void) Login(void *param, int uid, LOGIN_CB cb, BOOL blocking)
 {
     Job *j = job(J_LOGIN, cb, param, uid);
@@ -455,6 +617,7 @@ API(void) Login(void *param, int uid, LOGIN_CB cb, BOOL blocking)
         j->b = nch(s), j->c = d->type == 1 ? 0 : j->b;
         for (int i = 0; i < 3; i++)
             j->s[i] = csv(s, i);
+        ipcam_config(s);
         rec_update(s);
     }
     unlock();
@@ -702,8 +865,8 @@ static int command(Site *s, int cmd, void *args, int size, void **out)
         i = *(int *)args;
         if (i <= 1)
             s->pbpause = i == 0;
-        else if (i <= 3)
-            s->pbdir = i == 2 ? 1 : -1, s->pbrate = s->pbrate < 16 ? s->pbrate * 2 : 16, s->pbpause = FALSE;
+        else if (i <= 3) /* PB_FASTFORWARD, PB_FASTBACKFORWARD: the direction; the rate stays as CMD_PB_SET_SPEED set it */
+            s->pbdir = i == 2 ? 1 : -1, s->pbpause = FALSE;
         else
             s->pbpos += i == 4 ? 1 : -1;
         v = malloc(4);
@@ -781,7 +944,18 @@ API(int) SendCommand(void *param, int cmd, void *args, int size, int uid, CMD_CB
     return 0;
 }
 
-/* Live view, decoding and rendering: no video, so nothing is ever drawn. */
+/* Live view, decoding and rendering: no video, so nothing is ever drawn. The channel records
+   tick with the clock; motion and alarm are on while it is inside a device span marked M or A. */
+static void ci_tick(Site *s)
+{
+    i64 t = now();
+    for (int i = 0; i < nch(s); i++) {
+        s->ci[i].time = t, s->ci[i].motion = s->ci[i].alarm = FALSE;
+        for (int k = 0; k < s->dev->nspan; k++)
+            if (s->dev->span[k].s <= t && t < s->dev->span[k].e)
+                s->ci[i].motion |= s->dev->span[k].ev == 2, s->ci[i].alarm |= s->dev->span[k].ev == 4;
+    }
+}
 API(void *) GetChannelInfoPointer(int uid, int ch)
 {
     lock();
@@ -792,7 +966,7 @@ API(void *) GetChannelInfoPointer(int uid, int ch)
         cpy(c->name, s->dev->title[devch(s, ch) < s->dev->nch ? devch(s, ch) : 0], 64);
         snprintf(c->addr, 128, "%s:%d:%s", s->addr, s->sport, proto[s->proto >= 1 && s->proto <= 3 ? s->proto : 0]);
         snprintf(c->model, 64, "%s", (const char *[]){ "", "DVR", "VSS", "NVR", "IPcam", "ONVIF" }[s->dev->type]);
-        c->time = now();
+        ci_tick(s);
     }
     unlock();
     return c;
@@ -803,8 +977,7 @@ API(BOOL) GetChannelInfoLiveStreamServer(int uid, int ch, double *out)
     Site *s = on(uid);
     if (s && out) {
         memset(out, 0, 16 * sizeof(double));
-        for (int i = 0; i < MAXCH; i++)
-            s->ci[i].time = now();
+        ci_tick(s);
     }
     unlock();
     return s && out;
@@ -938,28 +1111,79 @@ API(BOOL) GetRemoteNVRPlaybackChannelState(int uid, i64 start, i64 end, int n, u
     unlock();
     return s && s->dev;
 }
-static void archive(int uid, i64 s0, i64 e0, ARC_CB cb)
+/* The archive is path\\Arc_SiteNN_<yyyyMMddHmmss of t>.drv, as the C# names it, over the
+   recorded part of [s0, e0), with all the site's channels. */
+static void archive(int uid, i64 s0, i64 e0, ARC_CB cb, const char *path, i64 t)
 {
     Job *j = job(J_PROG, cb, NULL, uid);
     j->tgt = calloc(j->ntgt = 1, sizeof(void *));
     lock();
     Site *s = on(uid);
     j->a = !s || !span_in(s->dev, s0, e0, 0) ? 9 : s->arcing ? 8 : -1;
-    if (j->a < 0)
+    if (j->a < 0) {
+        i64 a = e0, b = s0;
+        int v[6], n = nch(s);
+        for (int i = 0; i < s->dev->nspan; i++)
+            if (s->dev->span[i].s < e0 && s->dev->span[i].e > s0)
+                a = s->dev->span[i].s < a ? s->dev->span[i].s : a, b = s->dev->span[i].e > b ? s->dev->span[i].e : b;
+        a = a > s0 ? a : s0, b = b < e0 ? b : e0;
+        char name[MAX_PATH + 64], cam[32];
+        wchar_t w[MAX_PATH];
+        ymdhms(t, v);
+        snprintf(name, sizeof name, "%sArc_Site%02d_%04d%02d%02d%d%02d%02d.drv", path ? path : "", uid, v[0], v[1], v[2], v[3], v[4], v[5]);
+        snprintf(cam, sizeof cam, n > 1 ? "CH1~CH%d" : "CH%d", n);
+        MultiByteToWideChar(CP_ACP, 0, name, -1, w, MAX_PATH - 1);
+        out_drv(j->out = calloc(j->nout = 1, sizeof(Out)), w, s, -1, a, b, cam);
         s->arcing = 1, j->flag = &s->arcing;
+    }
     unlock();
     fire(j, FALSE);
 }
-API(void) StartArchive(int uid, const ArcParam *a, ARC_CB cb) { archive(uid, a ? a->s : 0, a ? a->e : 0, cb); }
-API(void) StartEventArchive(int uid, const ArcEvParam *a, ARC_CB cb) { archive(uid, a ? a->t : 0, a ? a->t + 1 : 0, cb); }
+API(void) StartArchive(int uid, const ArcParam *a, ARC_CB cb) { archive(uid, a ? a->s : 0, a ? a->e : 0, cb, a ? a->path : NULL, a ? a->now : now()); }
+API(void) StartEventArchive(int uid, const ArcEvParam *a, ARC_CB cb) /* the event's device span */
+{
+    lock();
+    Site *s = on(uid);
+    i64 t = a ? a->t : 0, e = t + 1;
+    for (int i = 0; s && i < s->dev->nspan; i++)
+        if (s->dev->span[i].s <= t && t < s->dev->span[i].e && s->dev->span[i].ev)
+            e = s->dev->span[i].e;
+    unlock();
+    archive(uid, t, e, cb, a ? a->path : NULL, now());
+}
 API(void) cancelDownlodIPCFiles(int uid) { } /* downloads end at once: nothing left to cancel */
 API(void) CancelArchive(int uid) { lock(); Site *s = site(uid); if (s && s->arcing) s->arcing = 2; unlock(); }
 
 /* Local playback, from the spans recorded here (recs); positions move by the speed each second */
+/* A file this stand-in wrote (out_drv): its channel titles and device type, as file playback's
+   start info; NULL when it is not one. */
+static FileStart *drv_read(const char *path)
+{
+    char line[256];
+    FILE *f = path ? fopen(path, "r") : NULL;
+    FileStart *r = calloc(1, sizeof *r + MAXCH * (sizeof(wchar_t *) + 64));
+    wchar_t *w = (wchar_t *)((char *)(r + 1) + MAXCH * sizeof(wchar_t *));
+    r->title = (wchar_t **)(r + 1);
+    if (f && fgets(line, sizeof line, f) && !strncmp(line, "VMS SDK stand-in recording", 26)) {
+        while (fgets(line, sizeof line, f))
+            if (!strncmp(line, "type=", 5))
+                r->type = atoi(line + 5) >= 4; /* LocalPbDeviceType DVR, IPCAM */
+            else if (!strncmp(line, "ch=", 3) && r->nch < MAXCH)
+                MultiByteToWideChar(CP_ACP, 0, trim(line + 3), -1, r->title[r->nch] = w + r->nch * 32, 31), r->nch++;
+    }
+    if (f)
+        fclose(f);
+    if (!r->nch)
+        free(r), r = NULL;
+    return r;
+}
 API(void) StartPlayback(void *param, int type, const void *args, int size, LPB_CB cb)
 {
     Job *j = job(J_LPB, cb, param, 0);
     u64 st[3];
+    const DrvList *fl = type == 0 && size >= (int)sizeof(DrvList) ? args : NULL;
+    if (fl && fl->n > 0 && fl->files)
+        j->data = drv_read(fl->files[0].name);
     lock();
     lpb.on = FALSE, lpb.gen++;
     j->a = -1;
@@ -967,25 +1191,30 @@ API(void) StartPlayback(void *param, int type, const void *args, int size, LPB_C
         const LocalPb *a = args;
         lpb.s = a->s, lpb.e = a->e, lpb.pos = a->pos, lpb.dir = a->fwd ? 1 : -1;
     } else if (type == 2 && size >= (int)sizeof(LocalEv)) {
-        const LocalEv *a = args;
-        Site *s = site(a->uid);
-        const char *t = s && s->dev && a->ch >= 0 && devch(s, a->ch) < s->dev->nch ? s->dev->title[devch(s, a->ch)] : "";
+        const LocalEv *a = args; /* a local event: uid and channel are its slot */
+        int u, c = -1;
+        Site *s = stream_server_get_uidch_map_ind(a->uid, &u, &c) ? site(u) : NULL;
+        Dev *d = s ? dev_of(s) : NULL;
+        const char *t = d && c >= 0 && c < d->nch ? d->title[c] : "";
         EvStart *r = j->data = calloc(1, sizeof *r + strlen(t) + 66);
-        *r = (EvStart){ a->uid, 1, a->ch, s ? s->type : 0, strcpy((char *)(r + 1), t), NULL };
+        *r = (EvStart){ a->uid, 1, a->ch, d && d->type >= 4, strcpy((char *)(r + 1), t), NULL }; /* LocalPbDeviceType DVR, IPCAM */
         r->site = strcpy(r->title + strlen(t) + 1, s ? s->name : "");
         lpb.s = a->s, lpb.e = a->e, lpb.pos = a->s, lpb.dir = a->fwd ? 1 : -1;
-    } /* type 0, recorded files: no video files can be read */
+    } else if (j->data) /* type 0: a recorded file, played over its span */
+        lpb.s = fl->files[0].s, lpb.e = fl->files[0].e, lpb.pos = lpb.s, lpb.dir = 1;
     i64 first = nrecs ? recs[0].s : 0; /* day playback starts no earlier than the first recording */
     for (int i = 1; i < nrecs; i++)
         first = recs[i].s < first ? recs[i].s : first;
     if (type == 1 && first > lpb.s)
         lpb.s = first;
-    if (type && rec_bits(lpb.s, lpb.e, st)) {
+    if (type ? rec_bits(lpb.s, lpb.e, st) > 0 : j->data != NULL) {
         lpb.on = TRUE, lpb.pause = FALSE, lpb.type = type, lpb.speed = 1, lpb.cb = cb, lpb.p = param;
         if (lpb.e > now()) lpb.e = now();
         j->a = 0, j->b = lpb.gen;
     }
     unlock();
+    if (!j->data && j->a) /* the file panel drops a failure without info */
+        j->data = calloc(1, sizeof(PbFinish));
     fire(j, FALSE);
 }
 API(void) StopPlayback(BOOL closing)
@@ -996,10 +1225,9 @@ API(void) StopPlayback(BOOL closing)
     Job *j = job(J_FIN, lpb.cb, lpb.p, 0);
     j->data = memdup(&(PbFinish){ TRUE, lpb.type == 2 }, sizeof(PbFinish));
     unlock();
-    if (was && !closing)
-        fire(j, FALSE);
-    else
-        j->cb = NULL, run(j);
+    if (!was || closing) /* the finish comes before StopPlayback returns, so it can't reach a session started next */
+        j->cb = NULL;
+    run(j);
 }
 static BOOL pbset(int pause, int dir, double step)
 {
@@ -1070,12 +1298,53 @@ API(int) GetExportedChannelNum(i64 start, i64 end)
     return nexported;
 }
 API(void) GetExportedChannelList(int *list) { lock(); memcpy(list, exported, nexported * sizeof(int)); unlock(); }
-API(BOOL) GetLocalEventList(unsigned cms, EvFilter filter, LEV_CB cb)
+/* Local events: the parts of the spans recorded here that fall in a device span marked M, A or L,
+   each listed by its stream-server slot (a local channel, CH slot+1) as uid and channel. */
+static int local_events(LocalEv *out)
 {
-    /* Local events come from live events, and the stand-in's devices raise none. */
+    int n = 0, u, c;
+    for (int m = 0; m < nrecs; m++) {
+        Site *s = stream_server_get_uidch_map_ind(recs[m].slot, &u, &c) ? site(u) : NULL;
+        Dev *d = s ? dev_of(s) : NULL;
+        for (int k = 0; d && k < d->nspan; k++) {
+            i64 a = recs[m].s > d->span[k].s ? recs[m].s : d->span[k].s;
+            i64 b = recs[m].e ? recs[m].e : now();
+            b = b < d->span[k].e ? b : d->span[k].e;
+            if (d->span[k].ev && a < b) {
+                if (out)
+                    out[n] = (LocalEv){ recs[m].slot, d->span[k].ev == 2 ? 1 : d->span[k].ev == 8 ? 2 : 3, recs[m].slot, 0, 0, a, b, s->port, 1, NULL, NULL };
+                n++;
+            }
+        }
+    }
+    return n;
+}
+static int by_start(const void *a, const void *b) { i64 d = *(const i64 *)a - *(const i64 *)b; return d < 0 ? -1 : d > 0; }
+static int ev_by_start(const void *a, const void *b) { return by_start(&((const LocalEv *)a)->s, &((const LocalEv *)b)->s); }
+API(BOOL) GetLocalEventList(unsigned cms, EvFilter f, LEV_CB cb)
+{
     Job *j = job(J_LEV, cb, NULL, 0);
-    j->data = calloc(1, sizeof(LocalEvList));
-    j->a = filter.total;
+    int u, c, n = 0;
+    lock();
+    LocalEv *all = calloc(local_events(NULL) + 1, sizeof *all);
+    int na = local_events(all);
+    qsort(all, na, sizeof *all, ev_by_start);
+    for (int i = 0; i < na; i++) /* filters: time (overlap), local channel (1-based), EventType */
+        if ((!f.tf || (all[i].s < f.e && all[i].e > f.s)) && (!f.cf || all[i].ch + 1 == f.ch) && (!f.yf || all[i].type == f.type))
+            all[n++] = all[i];
+    int first = f.first > 0 ? (f.first < n ? f.first : n) : 0, last = f.last < n ? (f.last > first ? f.last : first) : n;
+    LocalEvList *r = j->data = calloc(1, sizeof *r + (last - first) * (sizeof(LocalEv) + 256));
+    LocalEv *ev = r->list = r + 1;
+    wchar_t *w = (wchar_t *)(ev + (last - first));
+    for (int i = first; i < last; i++, r->count++) {
+        Site *s = stream_server_get_uidch_map_ind(all[i].uid, &u, &c) ? site(u) : NULL;
+        ev[r->count] = all[i];
+        MultiByteToWideChar(CP_ACP, 0, s ? s->name : "", -1, ev[r->count].site = w, 64), w += 64;
+        MultiByteToWideChar(CP_ACP, 0, s ? s->addr : "", -1, ev[r->count].ip = w, 64), w += 64;
+    }
+    unlock();
+    free(all);
+    j->a = f.total, j->b = n;
     fire(j, FALSE);
     return TRUE;
 }
@@ -1091,35 +1360,54 @@ API(void) GetDataInInterval(unsigned cms, i64 start, i64 end, int year, int mont
     j->a = n, j->b = year, j->c = month;
     fire(j, FALSE);
 }
-static int by_start(const void *a, const void *b) { i64 d = *(const i64 *)a - *(const i64 *)b; return d < 0 ? -1 : d > 0; }
+/* A site's spans recorded in [d0, d1] (ev 0), or their parts in device spans marked ev, merged
+   over its channels, into it as start/end pairs; returns the pair count. */
+static int site_spans(Site *s, int ev, i64 d0, i64 d1, i64 *it)
+{
+    Dev *d = dev_of(s);
+    int k = 0, w = 0, u, c;
+    for (int m = 0; m < nrecs; m++)
+        for (int x = 0; x < (ev ? (d ? d->nspan : 0) : 1); x++) {
+            i64 a = recs[m].s, b = recs[m].e ? recs[m].e : now();
+            if (ev && d->span[x].ev != ev)
+                continue;
+            if (ev)
+                a = a > d->span[x].s ? a : d->span[x].s, b = b < d->span[x].e ? b : d->span[x].e;
+            if (stream_server_get_uidch_map_ind(recs[m].slot, &u, &c) && u == s->uid && a <= d1 && b >= d0 && a < b)
+                it[2 * k] = a > d0 ? a : d0, it[2 * k + 1] = b < d1 ? b : d1, k++;
+        }
+    if (!k)
+        return 0;
+    qsort(it, k, 16, by_start);
+    for (int m = 1; m < k; m++)
+        if (it[2 * m] <= it[2 * w + 1])
+            it[2 * w + 1] = it[2 * m + 1] > it[2 * w + 1] ? it[2 * m + 1] : it[2 * w + 1];
+        else
+            ++w, it[2 * w] = it[2 * m], it[2 * w + 1] = it[2 * m + 1];
+    return w + 1;
+}
 /* A day's recorded spans of each site that has any, merged over its channels and clipped to the
    day (end 23:59:59 at most), in one block: the header, the site records, then each site's spans,
-   name and address. No local events, so the event lists are empty. */
+   its motion, alarm and video-loss parts (as GetLocalEventList lists them), name and address. */
 API(void) GetDetailDailyPBTime(unsigned cms, int year, int month, int day, DAILY_CB cb)
 {
     Job *j = job(J_DAILY, cb, NULL, 0);
     i64 d0 = days(year, month, day) * 86400, d1 = d0 + 86399;
+    size_t size = sizeof(AllPb);
     lock();
-    AllPb *r = j->data = calloc(1, sizeof *r + nsites * (sizeof(SitePb) + 256) + nrecs * 16);
+    for (int i = 0; i < nsites; i++)
+        size += sizeof(SitePb) + 256 + nrecs * 16 * (1 + 3 * (dev_of(sites[i]) ? dev_of(sites[i])->nspan : 0));
+    AllPb *r = j->data = calloc(1, size);
     char *q = (char *)(r->p = (SitePb *)(r + 1)) + nsites * sizeof(SitePb);
     for (int i = 0; i < nsites; i++) {
         SitePb *sp = &r->p[r->n];
-        i64 *it = (i64 *)q, a, b;
-        int k = 0, w = 0, u, c;
-        for (int m = 0; m < nrecs; m++)
-            if (stream_server_get_uidch_map_ind(recs[m].slot, &u, &c) && u == sites[i]->uid
-                && (a = recs[m].s) <= d1 && (b = recs[m].e ? recs[m].e : now()) >= d0)
-                it[2 * k] = a > d0 ? a : d0, it[2 * k + 1] = b < d1 ? b : d1, k++;
-        if (!k)
+        if (!(sp->nn = site_spans(sites[i], 0, d0, d1, sp->norm = (i64 *)q)))
             continue;
-        qsort(it, k, 16, by_start);
-        for (int m = 1; m < k; m++)
-            if (it[2 * m] <= it[2 * w + 1])
-                it[2 * w + 1] = it[2 * m + 1] > it[2 * w + 1] ? it[2 * m + 1] : it[2 * w + 1];
-            else
-                ++w, it[2 * w] = it[2 * m], it[2 * w + 1] = it[2 * m + 1];
-        sp->uid = sites[i]->uid, sp->nn = w + 1, sp->norm = it;
         q += sp->nn * 16;
+        q += 16 * (sp->nm = site_spans(sites[i], 2, d0, d1, sp->mot = (i64 *)q));
+        q += 16 * (sp->na = site_spans(sites[i], 4, d0, d1, sp->alm = (i64 *)q));
+        q += 16 * (sp->nv = site_spans(sites[i], 8, d0, d1, sp->vl = (i64 *)q));
+        sp->uid = sites[i]->uid;
         MultiByteToWideChar(CP_ACP, 0, sites[i]->name, -1, sp->name = (wchar_t *)q, 64), q += 128;
         MultiByteToWideChar(CP_ACP, 0, sites[i]->addr, -1, sp->ip = (wchar_t *)q, 64), q += 128;
         r->n++;
@@ -1139,6 +1427,7 @@ API(void) SetRecordConfig(const RecCfg *cfg, REC_CB cb, int n, wchar_t **p)
     paths = realloc(paths, (n > 0 ? n : 1) * sizeof *paths);
     for (int i = 0; i < n; i++)
         paths[npaths++] = _wcsdup(p[i]);
+    rec_load();
     rec_all();
     DB_CB db = dbcb;
     unlock();
@@ -1196,12 +1485,17 @@ API(void) SetRecordConfigModifyCallback(void *cb) { hooks[4] = cb; }
 API(void) SetRecordTemplateModifyCallback(void *cb) { hooks[5] = cb; }
 API(void) SetRecordTemplateEditChCallback(void *cb) { hooks[6] = cb; }
 
-/* Export and conversion: progress, no files written */
-/* Targets: the site uid parsed from "SiteNN" in an archive's name, or each file's name. */
-static void *uid_of(const char *name) { const char *p = name ? strstr(name, "Site") : NULL; return (void *)(intptr_t)(p ? atoi(p + 4) : 0); }
-static void convert(int kind, BOOL ok, void *param, void *cb, const char *name, int n, void **tgt, BOOL owned)
+/* Export and conversion: progress, then the output files (Out) */
+/* Targets: the site uid parsed from "SiteNN" in an archive's file name (not its folders), or each file's name. */
+static void *uid_of(const char *name)
+{
+    const char *b = name ? strrchr(name, '\\') : NULL, *p = name ? strstr(b ? b + 1 : name, "Site") : NULL;
+    return (void *)(intptr_t)(p ? atoi(p + 4) : 0);
+}
+static void convert(int kind, BOOL ok, void *param, void *cb, const char *name, int n, void **tgt, BOOL owned, Out *out, int nout)
 {
     Job *j = job(J_PROG, cb, param, 0);
+    j->out = out, j->nout = nout;
     j->b = kind, j->s[0] = name ? dupstr(name) : NULL, j->ntgt = n > 0 ? n : 1, j->c = owned;
     j->tgt = memcpy(calloc(j->ntgt, sizeof(void *)), tgt, n > 0 ? n * sizeof(void *) : sizeof(void *));
     lock();
@@ -1218,33 +1512,71 @@ API(void) DestroyMP4Convert(void) { mp4conv = 0; }
 API(void) ConvertDRVToAVI(const char *drv, const char *avi, void *param, AVI_CB cb)
 {
     void *t = uid_of(drv);
-    convert(2, aviconv && drv && *drv, param, cb, avi, 1, &t, FALSE);
+    char name[MAX_PATH + 8];
+    Out *o = calloc(1, sizeof *o);
+    snprintf(name, sizeof name, "%s.avi", avi ? avi : "");
+    out_conv(o, drv, NULL, name);
+    convert(2, aviconv && drv && *drv, param, cb, avi, 1, &t, FALSE, o, 1);
 }
 API(void) ConvertDRVToMP4(char **drv, int n, const char *mp4, void *param, MP4_CB cb)
 {
     void *t = uid_of(n > 0 ? drv[0] : NULL);
-    convert(1, mp4conv && n > 0, param, cb, NULL, 1, &t, FALSE);
+    Out *o = calloc(n > 0 ? n : 1, sizeof *o);
+    for (int i = 0; i < n; i++)
+        out_conv(&o[i], drv[i], mp4 ? mp4 : "", ".mp4");
+    convert(1, mp4conv && n > 0, param, cb, NULL, 1, &t, FALSE, o, n > 0 ? n : 0);
 }
 API(void) ConvertMultiDRVToMP4s(void **drv, int n, const char *mp4, void *param, MP4_CB cb)
 {
     typedef struct { int uid; char *name; i64 s, e; } FileInfo; /* stFileInfo */
     void **t = calloc(n > 0 ? n : 1, sizeof(void *));
-    for (int i = 0; i < n; i++)
+    Out *o = calloc(n > 0 ? n : 1, sizeof *o);
+    for (int i = 0; i < n; i++) {
         t[i] = dupstr(drv[i] ? ((FileInfo *)drv[i])->name : NULL);
-    convert(1, mp4conv && n > 0, param, cb, NULL, n, t, TRUE);
+        out_conv(&o[i], t[i], mp4 ? mp4 : "", ".mp4"), o[i].tgt = i;
+    }
+    convert(1, mp4conv && n > 0, param, cb, NULL, n, t, TRUE, o, n > 0 ? n : 0);
     free(t);
 }
 API(void) ExportVideo(int uid, i64 start, i64 end, const wchar_t *path, void *param, MP4_CB cb, const int *idx, int n, int format)
 {
+    /* one file a chosen slot recorded in the range, over its recorded part, named for its site
+       and channel; a RAW (.drv) export has its RecordDB record */
+    static const wchar_t *ext[] = { L"drv", L"avi", L"mkv", L"mov", L"mp4" };
     u64 st[3];
+    int no = 0, u, c, v[6];
     lock();
     BOOL ok = rec_bits(start, end, st) > 0;
     if (ok && n > 0 && idx)
         for (int i = ok = 0; i < n; i++)
             ok |= has_bit(st, idx[i]);
+    Out *o = calloc(SLOTS, sizeof *o);
+    for (int sl = 0; ok && sl < SLOTS; sl++) {
+        BOOL chosen = n <= 0 || !idx;
+        for (int i = 0; !chosen && i < n; i++)
+            chosen = idx[i] == sl;
+        Site *s = chosen && has_bit(st, sl) && stream_server_get_uidch_map_ind(sl, &u, &c) ? site(u) : NULL;
+        i64 a = end, b = start;
+        for (int m = 0; s && m < nrecs; m++)
+            if (recs[m].slot == sl && recs[m].s < end && (recs[m].e ? recs[m].e : now()) > start)
+                a = recs[m].s < a ? recs[m].s : a, b = (recs[m].e ? recs[m].e : now()) > b ? (recs[m].e ? recs[m].e : now()) : b;
+        if (!s)
+            continue;
+        a = a > start ? a : start, b = b < end ? b : end;
+        wchar_t name[MAX_PATH] = { 0 };
+        char cam[16];
+        ymdhms(a, v);
+        _snwprintf(name, MAX_PATH - 1, L"%lsSite%02d_CH%02d_%04d%02d%02d%02d%02d%02d.%ls", path ? path : L"", u, sl + 1,
+                 v[0], v[1], v[2], v[3], v[4], v[5], ext[format >= 0 && format <= 4 ? format : 0]);
+        snprintf(cam, sizeof cam, "CH%d", sl + 1);
+        out_drv(&o[no], name, s, c, a, b, cam);
+        if (format != 0)
+            free(o[no].rec), o[no].rec = NULL;
+        no++;
+    }
     unlock();
     void *t = (void *)(intptr_t)uid;
-    convert(1, ok, param, cb, NULL, 1, &t, FALSE);
+    convert(1, ok, param, cb, NULL, 1, &t, FALSE, o, no);
 }
 API(void) StopExportVideo(void) { lock(); if (converting) converting = 2; unlock(); }
 
@@ -1304,7 +1636,6 @@ static void nvr_channels(const char *ip, const char *name, const char *pwd, int 
 }
 API(void) GetNVRConnectionData(const char *ip, const char *name, const char *pwd, int port, int type, NVR_CB cb, void *var) { nvr_channels(ip, name, pwd, port, cb, var); }
 API(void) GetOldModelDeviceData(const char *ip, const char *name, const char *pwd, int port, NVR_CB cb, void *var) { nvr_channels(ip, name, pwd, port, cb, var); }
-#define IPCFG 4448 /* sizeof stIPCamconfig: fixed ANSI strings; stored as given */
 API(void *) GetIPCamConfig(int uid, int ch)
 {
     lock();
@@ -1350,10 +1681,31 @@ static void ddns(const char *domain) /* the start-up replay passes "NOCALLBACK" 
 API(void) DDNSChangeIP(char *host, char *user, char *pwd, char *domain, int port) { ddns(domain); }
 API(void) DDNSNoIP(char *host, char *user, char *pwd, char *domain, int port) { ddns(domain); }
 API(void) CreateMailSender(void) { mailer = 1; }
-API(void) SendMail(const MailInfo *m, void *param, MAIL_CB cb) /* no mail is sent: 2 failed, 3 no server */
+/* No mail leaves the machine: with a server named, each message (server, to, subject, body; the
+   password is not kept) is added to mail.txt beside the DLL and reported sent (1); without a
+   server, or if the file can't be written, it fails (3 no server, 2 failed). */
+API(void) SendMail(const MailInfo *m, void *param, MAIL_CB cb)
 {
     Job *j = job(J_MAIL, cb, param, 0);
+    wchar_t name[MAX_PATH + 16];
+    FILE *f = NULL;
     j->a = mailer && m && m->server && *m->server ? 2 : 3;
+    MultiByteToWideChar(CP_ACP, 0, dir, -1, name, MAX_PATH), wcscat(name, L"mail.txt");
+    lock();
+    if (j->a == 2 && (f = _wfopen(name, L"ab"))) { /* UTF-8 */
+        const wchar_t *v[] = { m->server, m->port, m->mail, m->subject, m->msg };
+        static const char *tag[] = { "Server: ", ":", "\r\nTo: ", "\r\nSubject: ", "\r\n\r\n" };
+        for (int i = 0; i < 5; i++) {
+            int n = v[i] ? WideCharToMultiByte(CP_UTF8, 0, v[i], -1, NULL, 0, NULL, NULL) : 1;
+            char *u = calloc(1, n);
+            if (v[i])
+                WideCharToMultiByte(CP_UTF8, 0, v[i], -1, u, n, NULL, NULL);
+            fputs(tag[i], f), fputs(u, f), free(u);
+        }
+        fputs("\r\n--\r\n", f);
+        j->a = fclose(f) ? 2 : 1;
+    }
+    unlock();
     fire(j, FALSE);
 }
 
