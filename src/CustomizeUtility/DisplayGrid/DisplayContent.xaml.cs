@@ -2579,7 +2579,8 @@ namespace VMS.CustomizeUtility.DisplayGrid
                         EventPopUp(channelList[current].IndStreamServer, true);
                     }
 
-                    if (GetEventData(channelList[current].IndStreamServer).Audio)
+                    if (VMS.TabItems.VMSConfig.EventSetupDataGrid.EventAudio_Enable &&
+                        GetEventData(channelList[current].IndStreamServer).Audio)
                     {
                         GetDisplayGrid().WarningAudioPlay(true, GetEventData(channelList[current].IndStreamServer).AudioFilePath);
                     }

@@ -287,6 +287,8 @@ namespace VMS.CustomizeUtility.DisplayGrid
         public System.Windows.Media.MediaPlayer mPlayer;
         public void WarningAudioPlay(bool play, string path = null)
         {
+            if (play && mPlayer == null)
+                mPlayer = new System.Windows.Media.MediaPlayer();
             if (mPlayer != null)
             {
                 if (play)
