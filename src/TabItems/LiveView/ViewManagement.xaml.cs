@@ -108,6 +108,8 @@ namespace VMS.TabItems.LiveView
                     {
                         ViewConfig.Instance.HybridView.RegisteSiteEvent(newSite);
                     }
+                    // The site is in the view tree now, so RecordManager records it.
+                    newSite.bInViewManagement = true;
                     // Channel fetching starts only after the events are registered, so the channel
                     // results reach the views.
                     newSite.ActiveGetChannelTask();
