@@ -1498,6 +1498,12 @@ namespace VMS.TabItems.DeviceSetting
             if (null != info && info.IsNeedToPrintToLog())
             {
                 PrintOperatorLog(info, (string)FindResource("ModifySiteNameStr"));
+                // A site's new name is written to its file, as the tree rename does.
+                if (info.IsSelected)
+                {
+                    info.GetSiteInfo().SetInfoChanged(true);
+                    SiteManager.WriteSiteInfoToFile(info.GetSiteInfo());
+                }
             }
         }
 
