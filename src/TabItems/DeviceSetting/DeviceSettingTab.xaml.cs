@@ -706,6 +706,15 @@ namespace VMS.TabItems.DeviceSetting
             }
         }
 
+        /// <summary>
+        /// Closing the tab stops its device search and snapshot timers.
+        /// </summary>
+        public override void Close()
+        {
+            base.Close();
+            CloseDeviceSearch();
+        }
+
         public void CloseDeviceSearch()
         {
             if (null != SnapshotTimer)
