@@ -610,7 +610,7 @@ namespace VMS.TabItems.VMSConfig
 
         private void SoftwareDecode_Checked(object sender, RoutedEventArgs e)
         {
-            if (MainWindow.IsStartedUp)
+            if (MainWindow.IsStartedUp && SoftwareDecode.IsLoaded)
             {
                 string sWarning = (string)Application.Current.FindResource("SoftwareDecodeWarning");
                 VMS.CustomizeUtility.UIFunctions.WarningWindow(sWarning);
@@ -619,7 +619,7 @@ namespace VMS.TabItems.VMSConfig
 
         private void SoftwareDecode_Unchecked(object sender, RoutedEventArgs e)
         {
-            if (MainWindow.IsStartedUp)
+            if (MainWindow.IsStartedUp && SoftwareDecode.IsLoaded)
             {
                 string sWarning = (string)Application.Current.FindResource("SoftwareDecodeWarning");
                 VMS.CustomizeUtility.UIFunctions.WarningWindow(sWarning);
