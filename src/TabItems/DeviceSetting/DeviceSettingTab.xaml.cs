@@ -706,6 +706,15 @@ namespace VMS.TabItems.DeviceSetting
             }
         }
 
+        /// <summary>
+        /// Closing the tab stops its device search and snapshot timers.
+        /// </summary>
+        public override void Close()
+        {
+            base.Close();
+            CloseDeviceSearch();
+        }
+
         public void CloseDeviceSearch()
         {
             if (null != SnapshotTimer)
@@ -1498,6 +1507,12 @@ namespace VMS.TabItems.DeviceSetting
             if (null != info && info.IsNeedToPrintToLog())
             {
                 PrintOperatorLog(info, (string)FindResource("ModifySiteNameStr"));
+                // A site's new name is written to its file, as the tree rename does.
+                if (info.IsSelected)
+                {
+                    info.GetSiteInfo().SetInfoChanged(true);
+                    SiteManager.WriteSiteInfoToFile(info.GetSiteInfo());
+                }
             }
         }
 
