@@ -83,7 +83,7 @@ namespace VMS
         public void LoadSetting(bool bReload)
         {
             Importing = true;
-            foreach (string sFolder in new[] { sDeviceFolder, sUserAccountFolder, sRemoteJsonFilesFolder, sRemoteWebFolder + "\\conf" })
+            foreach (string sFolder in new[] { sDeviceFolder, sUserAccountFolder, sEmapSettingFolder, sRemoteJsonFilesFolder, sRemoteWebFolder + "\\conf" })
                 Directory.CreateDirectory(sFolder);
             Step("Loading language");
             string sSavedLanguage = File.Exists(sLanguagePath) ? File.ReadAllText(sLanguagePath) : null;
