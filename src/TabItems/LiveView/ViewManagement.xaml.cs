@@ -1226,6 +1226,10 @@ namespace VMS.TabItems.LiveView
                             Attribute = mi2.child.TreeViewName;
                         }
                     }
+                    // On the Google map branch, icons are always stored on StartNode[0], so the
+                    // entry is looked up by name and picture path. It goes before DeleteMarker,
+                    // whose page registers the remaining icons again (AddMarkersFormJSON).
+                    this.StartNode[0].IconElements.Remove(this.StartNode[0].IconElements.FirstOrDefault(r => r.child.TreeViewName == mtemp.TreeViewName && r.child.PicPath == mtemp.PicPath));
                     var webbrowser = UIFunctions.FindVisualChild<WebBrowser>(ViewConfig.Instance.EmapControl);
                     try
                     {
@@ -1235,9 +1239,6 @@ namespace VMS.TabItems.LiveView
                     {
                         Console.WriteLine("DeleteMarker failed");
                     }
-                    // On the Google map branch, icons are always stored on StartNode[0], so the
-                    // entry is looked up by name and picture path.
-                    this.StartNode[0].IconElements.Remove(this.StartNode[0].IconElements.FirstOrDefault(r => r.child.TreeViewName == mtemp.TreeViewName && r.child.PicPath == mtemp.PicPath));
                 }
                 else
                 {
