@@ -1034,7 +1034,7 @@ namespace VMS.TabItems.LiveView
         /// <param name="TName">地图名称</param>
         public void AddMapToTreeView(string pPath, string TName)
         {
-            if (EmapTree.SelectedItem == null || (EmapTree.SelectedItem as MTree).IsGoogleMap)
+            if (!(EmapTree.SelectedItem is MTree) || (EmapTree.SelectedItem as MTree).IsGoogleMap)
             {
                 var webbrowser = UIFunctions.FindVisualChild<WebBrowser>(ViewConfig.Instance.EmapControl);
                 try
@@ -1127,7 +1127,7 @@ namespace VMS.TabItems.LiveView
                 case 2:
                     {
                         // Cameras can be added only to picture maps, not to the Google map root.
-                        if (null != EmapTree.SelectedItem && !(EmapTree.SelectedItem as MTree).IsGoogleMap)
+                        if (EmapTree.SelectedItem is MTree && !(EmapTree.SelectedItem as MTree).IsGoogleMap)
                             ShowAddCameraWindow(null, null);
                         break;
                     }
