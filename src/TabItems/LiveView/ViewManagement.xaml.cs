@@ -1245,7 +1245,7 @@ namespace VMS.TabItems.LiveView
                     // The deleted map's own thumb dictionary is dropped, and the icon that pointed
                     // to it is removed from the parent map.
                     this.DictTreeIconThumb.Remove(mtemp);
-                    (CurrentSelectedTreeElement as MTree).IconElements.Remove((CurrentSelectedTreeElement as MTree).IconElements.FirstOrDefault(r => r.child.TreeViewName == mtemp.TreeViewName && r.child.PicPath == mtemp.PicPath));
+                    (CurrentSelectedTreeElement as MTree).IconElements.Remove((CurrentSelectedTreeElement as MTree).IconElements.FirstOrDefault(r => r.child != null && r.child.TreeViewName == mtemp.TreeViewName && r.child.PicPath == mtemp.PicPath));
                 }
                 // Removing the node runs last, because the lookups above still need it to be in
                 // the tree.
@@ -1564,9 +1564,8 @@ namespace VMS.TabItems.LiveView
         }
 
         /// <summary>
-        /// Finds the direct parent of child. Under a Google map root, only the root's direct
-        /// children are checked. Otherwise the search recurses and stops on the first match,
-        /// leaving MTreeFlag set.
+        /// Finds the direct parent of child. A child directly under the Google map root gives the
+        /// root. Otherwise the search recurses and stops on the first match, leaving MTreeFlag set.
         /// </summary>
         public void GetEmapTreeViewItemParent(MTree Start, MTree child)
         {
@@ -1579,8 +1578,8 @@ namespace VMS.TabItems.LiveView
                 if (Start.TreeChildren.Contains(child))
                 {
                     CurrentSelectedTreeElement = Start;
+                    return;
                 }
-                return;
             }
             foreach (MTree treeChild in Start.TreeChildren.ToList())
             {
