@@ -125,9 +125,9 @@ namespace VMS.TabItems.LiveView.Emap
                 // CurrentSelectedTreeElement, which the next line reads back as MTree.
                 ViewConfig.Instance.GetViewManagement().GetCamParent(ViewConfig.Instance.GetViewManagement().StartNode[0], oldcam);
                 MTree selectedTree = ViewConfig.Instance.GetViewManagement().CurrentSelectedTreeElement as MTree;
-                // The old icon is matched by model name, so only the first icon with that model is
-                // replaced.
-                MapIcon mic = selectedTree.IconElements.Where(i => i.cam.CameraModelName == oldcam.CameraModelName).FirstOrDefault();
+                // The old icon is matched by model name, so only the first camera icon with that
+                // model is replaced; a sub-map's marker icon has no camera.
+                MapIcon mic = selectedTree.IconElements.Where(i => i.cam != null && i.cam.CameraModelName == oldcam.CameraModelName).FirstOrDefault();
                 selectedTree.IconElements.Remove(mic);
                 selectedTree.DisplayCamList.Remove(oldcam);
 
