@@ -124,6 +124,9 @@ namespace VMS.TabItems.LiveView.Emap
                 // GetCamParent is expected to leave the camera's parent map in
                 // CurrentSelectedTreeElement, which the next line reads back as MTree.
                 ViewConfig.Instance.GetViewManagement().GetCamParent(ViewConfig.Instance.GetViewManagement().StartNode[0], oldcam);
+                // GetCamParent leaves MTreeFlag set, and the next tree search or delete would stop
+                // at once, so it is cleared right after the lookup.
+                ViewConfig.Instance.GetViewManagement().MTreeFlag = false;
                 MTree selectedTree = ViewConfig.Instance.GetViewManagement().CurrentSelectedTreeElement as MTree;
                 // The old icon is matched by model name, so only the first camera icon with that
                 // model is replaced; a sub-map's marker icon has no camera.
