@@ -1317,10 +1317,9 @@ namespace VMS.TabItems.LiveView
                     {
                         temp.Add(o);
                     }
-                    // This indexer throws if Start has no dictionary or if a Thumb on the canvas
-                    // belongs to a different map. It relies on the canvas showing only Start's
-                    // icons.
-                    if (o is Thumb && this.DictTreeIconThumb[Start][o as Thumb] == Icon)
+                    // The canvas may show another map, whose Thumbs are not in Start's dictionary
+                    // (or Start has none yet): those are left alone.
+                    if (o is Thumb && this.DictTreeIconThumb.ContainsKey(Start) && this.DictTreeIconThumb[Start].ContainsKey(o as Thumb) && this.DictTreeIconThumb[Start][o as Thumb] == Icon)
                     {
                         temp.Add(o);
                         // Removing a key from the dictionary while looping over the canvas is
