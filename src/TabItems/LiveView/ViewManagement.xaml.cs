@@ -935,6 +935,7 @@ namespace VMS.TabItems.LiveView
                     foreach (MTree t in mt)
                     {
                         this.StartNode.Add(t);
+                        AddEmapCams(t);
                     }
 
                     // The root's last icon is pre-registered under a new Thumb. That Thumb is
