@@ -109,6 +109,13 @@ namespace VMS
             Step("Loading devices");
             SiteManager.InitialSiteList();
             ViewConfig.Instance.LoadSetting();
+            // An import replaces Emap.json: the e-map tree reads it again, at once if it is loaded.
+            if (bReload && ViewConfig.Instance.GetViewManagement() != null)
+            {
+                ViewConfig.Instance.GetViewManagement().EmapInitialed = false;
+                if (ViewConfig.Instance.GetViewManagement().IsLoaded)
+                    ViewConfig.Instance.GetViewManagement().EmapTreeView_Loaded(null, null);
+            }
 
             Step("Loading layout");
             RestoreLayout(bReload);

@@ -932,6 +932,9 @@ namespace VMS.TabItems.LiveView
                         Console.WriteLine(ex);
                     }
                     
+                    // After an import the tree and marker table read before are replaced.
+                    this.StartNode.Clear();
+                    this.DictTreeIconThumb.Clear();
                     foreach (MTree t in mt)
                     {
                         this.StartNode.Add(t);
@@ -983,6 +986,15 @@ namespace VMS.TabItems.LiveView
                 this.StartNode.Add(new MTree(true, null, "Google Map", Visibility.Visible));
                 EmapTree.ItemsSource = this.StartNode;
                 SaveTree();
+            }
+            // Icons shown on the canvas belong to the tree read before: they go. A page already
+            // loaded shows its markers: it loads again and registers the root's markers anew
+            // (AddMarkersFormJSON).
+            ViewConfig.Instance.EmapCanvas.Children.Clear();
+            var webbrowser = UIFunctions.FindVisualChild<WebBrowser>(ViewConfig.Instance.EmapControl);
+            if (null != webbrowser && null != webbrowser.Document)
+            {
+                webbrowser.Refresh();
             }
             EmapInitialed = true;
             System.Windows.Controls.VirtualizingStackPanel.SetIsVirtualizing(EmapTree, false);
