@@ -1227,7 +1227,7 @@ namespace VMS.TabItems.LiveView
                 if ((CurrentSelectedTreeElement as MTree).IsGoogleMap)
                 {
                     // When the parent is the root Google map, its thumb map is emptied, and the
-                    // marker is deleted in the page by name.
+                    // page deletes the marker and registers the remaining ones again.
                     this.DictTreeIconThumb[CurrentSelectedTreeElement as MTree].Clear();
                     // Attribute stays a plain object if no icon matches, and the script then
                     // receives that object instead of a name.
