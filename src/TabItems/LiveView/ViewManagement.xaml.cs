@@ -934,9 +934,13 @@ namespace VMS.TabItems.LiveView
                         Console.WriteLine(ex);
                     }
                     
+                    // After an import the tree and marker table read before are replaced.
+                    this.StartNode.Clear();
+                    this.DictTreeIconThumb.Clear();
                     foreach (MTree t in mt)
                     {
                         this.StartNode.Add(t);
+                        AddEmapCams(t);
                     }
 
                     // The root's last icon is pre-registered under a new Thumb. That Thumb is
@@ -984,6 +988,15 @@ namespace VMS.TabItems.LiveView
                 this.StartNode.Add(new MTree(true, null, "Google Map", Visibility.Visible));
                 EmapTree.ItemsSource = this.StartNode;
                 SaveTree();
+            }
+            // Icons shown on the canvas belong to the tree read before: they go. A page already
+            // loaded shows its markers: it loads again and registers the root's markers anew
+            // (AddMarkersFormJSON).
+            ViewConfig.Instance.EmapCanvas.Children.Clear();
+            var webbrowser = UIFunctions.FindVisualChild<WebBrowser>(ViewConfig.Instance.EmapControl);
+            if (null != webbrowser && null != webbrowser.Document)
+            {
+                webbrowser.Refresh();
             }
             EmapInitialed = true;
             System.Windows.Controls.VirtualizingStackPanel.SetIsVirtualizing(EmapTree, false);
@@ -1036,7 +1049,7 @@ namespace VMS.TabItems.LiveView
         /// <param name="TName">地图名称</param>
         public void AddMapToTreeView(string pPath, string TName)
         {
-            if (EmapTree.SelectedItem == null || (EmapTree.SelectedItem as MTree).IsGoogleMap)
+            if (!(EmapTree.SelectedItem is MTree) || (EmapTree.SelectedItem as MTree).IsGoogleMap)
             {
                 var webbrowser = UIFunctions.FindVisualChild<WebBrowser>(ViewConfig.Instance.EmapControl);
                 try
@@ -1129,7 +1142,7 @@ namespace VMS.TabItems.LiveView
                 case 2:
                     {
                         // Cameras can be added only to picture maps, not to the Google map root.
-                        if (null != EmapTree.SelectedItem && !(EmapTree.SelectedItem as MTree).IsGoogleMap)
+                        if (EmapTree.SelectedItem is MTree && !(EmapTree.SelectedItem as MTree).IsGoogleMap)
                             ShowAddCameraWindow(null, null);
                         break;
                     }
@@ -1216,7 +1229,7 @@ namespace VMS.TabItems.LiveView
                 if ((CurrentSelectedTreeElement as MTree).IsGoogleMap)
                 {
                     // When the parent is the root Google map, its thumb map is emptied, and the
-                    // marker is deleted in the page by name.
+                    // page deletes the marker and registers the remaining ones again.
                     this.DictTreeIconThumb[CurrentSelectedTreeElement as MTree].Clear();
                     // Attribute stays a plain object if no icon matches, and the script then
                     // receives that object instead of a name.
@@ -1228,6 +1241,10 @@ namespace VMS.TabItems.LiveView
                             Attribute = mi2.child.TreeViewName;
                         }
                     }
+                    // On the Google map branch, icons are always stored on StartNode[0], so the
+                    // entry is looked up by name and picture path. It goes before DeleteMarker,
+                    // whose page registers the remaining icons again (AddMarkersFormJSON).
+                    this.StartNode[0].IconElements.Remove(this.StartNode[0].IconElements.FirstOrDefault(r => r.child.TreeViewName == mtemp.TreeViewName && r.child.PicPath == mtemp.PicPath));
                     var webbrowser = UIFunctions.FindVisualChild<WebBrowser>(ViewConfig.Instance.EmapControl);
                     try
                     {
@@ -1237,16 +1254,13 @@ namespace VMS.TabItems.LiveView
                     {
                         Console.WriteLine("DeleteMarker failed");
                     }
-                    // On the Google map branch, icons are always stored on StartNode[0], so the
-                    // entry is looked up by name and picture path.
-                    this.StartNode[0].IconElements.Remove(this.StartNode[0].IconElements.FirstOrDefault(r => r.child.TreeViewName == mtemp.TreeViewName && r.child.PicPath == mtemp.PicPath));
                 }
                 else
                 {
                     // The deleted map's own thumb dictionary is dropped, and the icon that pointed
                     // to it is removed from the parent map.
                     this.DictTreeIconThumb.Remove(mtemp);
-                    (CurrentSelectedTreeElement as MTree).IconElements.Remove((CurrentSelectedTreeElement as MTree).IconElements.FirstOrDefault(r => r.child.TreeViewName == mtemp.TreeViewName && r.child.PicPath == mtemp.PicPath));
+                    (CurrentSelectedTreeElement as MTree).IconElements.Remove((CurrentSelectedTreeElement as MTree).IconElements.FirstOrDefault(r => r.child != null && r.child.TreeViewName == mtemp.TreeViewName && r.child.PicPath == mtemp.PicPath));
                 }
                 // Removing the node runs last, because the lookups above still need it to be in
                 // the tree.
@@ -1318,10 +1332,9 @@ namespace VMS.TabItems.LiveView
                     {
                         temp.Add(o);
                     }
-                    // This indexer throws if Start has no dictionary or if a Thumb on the canvas
-                    // belongs to a different map. It relies on the canvas showing only Start's
-                    // icons.
-                    if (o is Thumb && this.DictTreeIconThumb[Start][o as Thumb] == Icon)
+                    // The canvas may show another map, whose Thumbs are not in Start's dictionary
+                    // (or Start has none yet): those are left alone.
+                    if (o is Thumb && this.DictTreeIconThumb.ContainsKey(Start) && this.DictTreeIconThumb[Start].ContainsKey(o as Thumb) && this.DictTreeIconThumb[Start][o as Thumb] == Icon)
                     {
                         temp.Add(o);
                         // Removing a key from the dictionary while looping over the canvas is
@@ -1565,9 +1578,8 @@ namespace VMS.TabItems.LiveView
         }
 
         /// <summary>
-        /// Finds the direct parent of child. Under a Google map root, only the root's direct
-        /// children are checked. Otherwise the search recurses and stops on the first match,
-        /// leaving MTreeFlag set.
+        /// Finds the direct parent of child. A child directly under the Google map root gives the
+        /// root. Otherwise the search recurses and stops on the first match, leaving MTreeFlag set.
         /// </summary>
         public void GetEmapTreeViewItemParent(MTree Start, MTree child)
         {
@@ -1580,8 +1592,8 @@ namespace VMS.TabItems.LiveView
                 if (Start.TreeChildren.Contains(child))
                 {
                     CurrentSelectedTreeElement = Start;
+                    return;
                 }
-                return;
             }
             foreach (MTree treeChild in Start.TreeChildren.ToList())
             {
