@@ -299,7 +299,7 @@ namespace VMS.TabItems.Playback
             if (IsCurrentSiteNeedLogin(siteInfo)) return;
 
             // IP camera and ONVIF sites never take this path. DVR and NVR sites start from the
-            // month calendar; other types start from the recorded range.
+            // month calendar; every type asks for the recorded range (archive and filter limits).
             if (siteInfo.IsConnected && siteInfo.bInViewManagement && siteInfo.eType != CMSSDK.DeviceType.IPcam && siteInfo.eType != CMSSDK.DeviceType.ONVIF)
             {
                 oldSiteItem = item;
@@ -308,10 +308,7 @@ namespace VMS.TabItems.Playback
                 {
                     RemotePbCalendar_DisplayDateChanged(null, null);
                 }
-                else
-                {
-                    this.GetPbInfo();
-                }
+                this.GetPbInfo();
 
                 tabItemPlayback.EnableRemotePb(siteInfo.ChannelList.Count,true);
 

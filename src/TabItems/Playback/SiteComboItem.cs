@@ -93,11 +93,9 @@ namespace VMS.TabItems.Playback
                                 }
                                 else
                                 {
-                                    RemotePbExpanderContent.Instance.GetPbInfo();
-                                    _tabItemPlayback.EnableRemotePb(scItem.GetSiteInfo().ChannelList.Count, false);
-                                    RemotePbStackPanel.Instance.ResetStreamInfoList();
-                                   
-                                    _tabItemPlayback.InitRemoteChannelSelectWrapPanel();
+                                    // The login path sets the panel's site, asks for the month and the
+                                    // recorded range and enables the panel.
+                                    _tabItemPlayback.RemotePbExpanderContent.RemoteSiteLogin();
                                     
                                     // A bookmark replay starts only after the channel setup above
                                     // has been rebuilt.
