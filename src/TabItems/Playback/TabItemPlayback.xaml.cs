@@ -3211,15 +3211,15 @@ namespace VMS.TabItems.Playback
     }
 
     /// <summary>
-    /// Words of each OperatorLog entry, in the enum's order.
+    /// String keys of each OperatorLog entry's words, in the enum's order.
     /// </summary>
     private static readonly string[] operatorLogText =
     {
-      "Start remote playback", "Stop remote playback", "Start local playback", "Stop local playback",
-      "Start file playback", "Stop file playback", "Start IP camera download", "Stop IP camera download",
-      "IP camera download finished", "IP camera download failed", "Go to beginning", "Go to end",
-      "Backward", "Forward", "Add remote playback bookmark", "Add local playback bookmark",
-      "Add file playback bookmark"
+      "PbLogStartRemoteStr", "PbLogStopRemoteStr", "PbLogStartLocalStr", "PbLogStopLocalStr",
+      "PbLogStartFileStr", "PbLogStopFileStr", "PbLogStartIPCamDownloadStr", "PbLogStopIPCamDownloadStr",
+      "PbLogIPCamDownloadOkStr", "PbLogIPCamDownloadFailStr", "PbLogGoToBeginStr", "PbLogGoToEndStr",
+      "PbLogBackwardStr", "PbLogForwardStr", "PbLogBookmarkRemoteStr", "PbLogBookmarkLocalStr",
+      "PbLogBookmarkFileStr"
     };
 
     /// <summary>
@@ -3230,7 +3230,7 @@ namespace VMS.TabItems.Playback
     {
       List<string> listName = GetDeviceName(mode, type, bBookmark);
       List<string> listType = GetDeviceType(mode, type, bBookmark);
-      string sAction = string.Format("{0} ({1})", operatorLogText[(int)log], type);
+      string sAction = string.Format("{0} ({1})", (string)this.FindResource(operatorLogText[(int)log]), type);
       if (log == OperatorLog.START_PB_REMOTE || log == OperatorLog.START_PB_LOCAL || log == OperatorLog.START_PB_FILE)
       {
         sAction += GetPlayTime(mode);
