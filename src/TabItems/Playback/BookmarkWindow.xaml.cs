@@ -669,7 +669,7 @@ namespace VMS.TabItems.Playback {
             bool isDescOrder = true;
             long startTime = TabItemPlayback.Instance.ConvertToUnixTimestamp(this.CurItem.DateTime);
             long endTime = TabItemPlayback.Instance.ConvertToUnixTimestamp(this.CurItem.DateTime.AddSeconds(1));
-            CMSSDK.EVENT_TYPE eventType = (CMSSDK.EVENT_TYPE)this.eventItem.Type;
+            CMSSDK.EVENT_TYPE eventType = (CMSSDK.EVENT_TYPE)RemoteEventItem.ToDeviceEventType(this.eventItem.Type);
             int eventChannel = this.eventItem.Channel - 1;
             RemotePbExpanderContent.Instance.GetEventList(
                 page,
@@ -712,7 +712,7 @@ namespace VMS.TabItems.Playback {
             stPBRemoteStartEvent.triggerTime = this.eventItem.TriggerTime;
             stPBRemoteStartEvent.channel = this.eventItem.Channel;
             stPBRemoteStartEvent.playIndex = this.eventItem.PlayIndex;
-            stPBRemoteStartEvent.type = (int)this.eventItem.Type;
+            stPBRemoteStartEvent.type = RemoteEventItem.ToDeviceEventType(this.eventItem.Type);
 
             int cbCommandDataLen = Marshal.SizeOf(stPBRemoteStartEvent);
             IntPtr pCommandData = Marshal.AllocHGlobal(cbCommandDataLen);

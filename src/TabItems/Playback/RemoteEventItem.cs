@@ -46,15 +46,24 @@ namespace VMS.TabItems.Playback
 
         }
 
+        /// <summary>
+        /// The device's event number (CMSSDK.EVENT_TYPE) of an EventType, the reverse of the
+        /// mapping in the constructor.
+        /// </summary>
+        public static int ToDeviceEventType(EventType type)
+        {
+            return type == EventType.Alarm ? (int)CMSSDK.EVENT_TYPE.EVENT_TYPE_ALARM : (int)type;
+        }
+
         public RemoteEventItem(CMSSDK.stEvent item)
         {
             SerialNo = item.serialNo;
             TriggerTime = item.triggerTime;
             Channel = item.channel;
             PlayIndex = item.playIndex;
-            // Casts the int without a range check, so values with no EventType name are kept as
-            // plain numbers.
-            Type = (EventType)item.type;
+            // The device numbers events as CMSSDK.EVENT_TYPE (0 alarm, 1 motion, 2 video loss);
+            // only alarm differs from EventType. Other values are kept as plain numbers.
+            Type = item.type == (int)CMSSDK.EVENT_TYPE.EVENT_TYPE_ALARM ? EventType.Alarm : (EventType)item.type;
             // triggerTime counts seconds from this base with no time-zone conversion, so 90061
             // adds 1 day, 1 hour, 1 minute and 1 second. The "/" and ":" in the format take the
             // current culture's separators.

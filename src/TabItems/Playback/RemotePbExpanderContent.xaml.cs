@@ -2046,7 +2046,7 @@ namespace VMS.TabItems.Playback
 
                 // This relies on the type combo following CMSSDK.EVENT_TYPE order, the same
                 // mapping StartGetEventList casts back.
-                EventSearchByTypeCombo.SelectedIndex = (int)listEventItem.Type;
+                EventSearchByTypeCombo.SelectedIndex = RemoteEventItem.ToDeviceEventType(listEventItem.Type);
                 SearchByTypeCheckBox.IsChecked = true;
                 tabItemPlayback.bEventListFiltByType_remote = true;
             }

@@ -1344,8 +1344,8 @@ namespace VMS.TabItems.Playback
             playEvent.triggerTime = item.TriggerTime;
             playEvent.channel = item.Channel;
             playEvent.playIndex = item.PlayIndex;
-            // Type holds the SDK's number cast to EventType, so the cast back gives it unchanged.
-            playEvent.type = (int)item.Type;
+            // Type holds the EventType mapped from the SDK's number; it is mapped back here.
+            playEvent.type = RemoteEventItem.ToDeviceEventType(item.Type);
 
             int param_len = Marshal.SizeOf(playEvent);
             IntPtr param_arr = Marshal.AllocHGlobal(param_len);
