@@ -256,6 +256,7 @@ namespace VMS.TabItems.Playback {
                 return;
             }
 
+            this.DisableBookmarkEdit();
             this.listBookmarks = bookmarks;
             this.bkIndex = 0;
             this.pbMode = bookmarks[this.bkIndex].Mode;
@@ -418,7 +419,9 @@ namespace VMS.TabItems.Playback {
             }
 
             if (!RemotePbStackPanel.Instance.IsStop) {
+                // The replay goes on from OnReturnLive once the device is back to live.
                 RemotePbStackPanel.Instance.StopPlaying(false, true, false);
+                RemotePbStackPanel.Instance.DoReturnLive();
                 return;
             }
 
@@ -637,6 +640,9 @@ namespace VMS.TabItems.Playback {
             if (!this.bStartPlaying) {
                 RemotePbStackPanel.Instance.InitPlayParam();
                 RemotePbStackPanel.Instance.IsStartNormal = true;
+                // A bookmark plays forward, as the play button does; the slider follows that flag.
+                RemotePbStackPanel.Instance.bBackPlay = false;
+                RemotePbStackPanel.Instance.bForwardPlay = true;
                 var stPBRemoteStartNormal = new CMSSDK.stStartRemotePB();
                 stPBRemoteStartNormal.startTime = TabItemPlayback.Instance.ConvertToUnixTimestamp(this.CurItem.DateTime);
                 stPBRemoteStartNormal.endTime = 0;
