@@ -594,6 +594,11 @@ namespace VMS.TabItems.Playback
 
         public bool IsGettingMonthInfo = false;
         public bool IsGettingDailyInfo = false;
+        /// <summary>
+        /// Set when InitialLocalPbCalendar skips the month query because the daily chain runs; the
+        /// chain's end sends it.
+        /// </summary>
+        public bool bGetMonthAfterDaily = false;
 
         [DllImport("CMSSDK.dll")]
         public static extern void GetDataInInterval(uint uCMS, long tStartTime, long tEndTime, int year, int monoth, CMSSDK.LOCAL_PB_TIME_DETAILED callback);
@@ -611,6 +616,9 @@ namespace VMS.TabItems.Playback
         private DateTime oldSelectDate;
         public void LocalPbCalendar_SelectedDatesChanged(object sender, SelectionChangedEventArgs e)
         {
+            // Ctrl+click on the selected day clears the selection.
+            if (LocalPbCalendar.SelectedDate == null)
+                return;
             DateTime selectedDate = (DateTime)LocalPbCalendar.SelectedDate;
             DateTime localTime = VMS.CustomizeUtility.DigitalClock.Instance.CurTime;
             // SelectedDate is midnight, so only days after today compare greater than the current
@@ -898,6 +906,12 @@ namespace VMS.TabItems.Playback
 
             if (localPbStackPanel.IsReplayFromBk)
                 BookmarkWindow.Instance.OnGetDailyInfo_Local(listUid);
+
+            if (bGetMonthAfterDaily)
+            {
+                bGetMonthAfterDaily = false;
+                LocalPbCalendar_DisplayDateChanged(null, null);
+            }
         }
 
         private void OnGetPbDailyInfo_Today(IntPtr allSitePbTime)

@@ -2037,10 +2037,12 @@ namespace VMS.TabItems.Playback
           {
             RestorePreLocalPbSettings();
           }
-          // A query still running only shows the loading view, and no new one starts.
+          // A query still running only shows the loading view, and no new one starts; a month
+          // query skipped for the daily chain is sent when the chain ends.
           if (this.LocalPbExpanderContent.IsGettingMonthInfo || this.LocalPbExpanderContent.IsGettingDailyInfo)
           {
             this.LocalPbExpanderContent.ShowCanvasLoading();
+            this.LocalPbExpanderContent.bGetMonthAfterDaily = !this.LocalPbExpanderContent.IsGettingMonthInfo;
           }
           else
           {
