@@ -757,13 +757,8 @@ namespace VMS.TabItems.Playback
             bDragging = false;
         }
 
-        /// <summary>
-        /// The press is kept from the slider itself (no track jumps); it seeks to the slider's
-        /// time when that changed since the last seek.
-        /// </summary>
-        private void PbSlider_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        private void PbSlider_PreviewMouseDown(object sender, MouseEventArgs e)
         {
-            e.Handled = true;
             if (bStop) { return; }
 
             DateTime dt = localPbExpanderContent.LocalPbCalendar.SelectedDate.Value;
@@ -3308,6 +3303,11 @@ namespace VMS.TabItems.Playback
             SetPreviewImageVisibility(Visibility.Collapsed);
         }
 
+        private void PbSlider_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            e.Handled = true;
+        }
+
         private void StartImagePreview()
         {
             bShowingPreview = true;
@@ -3331,8 +3331,11 @@ namespace VMS.TabItems.Playback
             if (p == null) { return; }
             if (vState == Visibility.Visible)
             {
-                // The hovered x maps linearly onto the slider's range, as the slider itself does.
-                double sec = bDragging ? PbSlider.Value : (pbMouse_X - leftValidX) / (rightValidX - leftValidX) * PbSlider.Maximum;
+                // As on the ruler (and SliderPreByCanvas, DrawTimeSelectAdorner): its centre is the
+                // slider's time and its width (less 5 px each end) spans PB_SLIDER_DAYS days over the
+                // zoom. While dragging, the preview follows the centre.
+                double x = bDragging ? PbSliderBorder.Width / 2 : pbMouse_X;
+                double sec = PbSlider.Value + (x - PbSliderBorder.Width / 2) / (PbSlider.Width - 10) * (PB_SLIDER_SECONDS * tabItemPlayback.PB_SLIDER_DAYS / zoomRatio);
                 long Timestamp = tabItemPlayback.ConvertToUnixTimestamp(localPbExpanderContent.LocalPbCalendar.SelectedDate.Value.Date.AddSeconds(sec));
                 DisplayContent selDisplayContent = tabItemPlayback.PlaybackDisplayGrid.SelectedDisplayContent;
                 if (selDisplayContent == null) { return; }
@@ -3357,8 +3360,8 @@ namespace VMS.TabItems.Playback
                     Console.WriteLine("LocalPbStackPanel.GetPreviewImage Exception");
                 }
 
-                // Same placement as the file version: above the slider at the hovered time.
-                p.SetShowingPosition(new Point(p.PreviewWidth / 2 + 750.0 + leftValidX + sec / PbSlider.Maximum * PbSliderBorder.Width,
+                // Placed as in the file version, above the slider at the hovered x.
+                p.SetShowingPosition(new Point(p.PreviewWidth / 2 + PbSliderBorder.TranslatePoint(new Point(x, 0), tabItemPlayback.MainPlaybackGrid).X,
                     tabItemPlayback.PlaybackDisplayGrid.ActualHeight + 15));
                 p.SetShowingTime(Timestamp);
             }
