@@ -300,11 +300,12 @@ namespace VMS.TabItems.Playback
 
             // IP camera and ONVIF sites never take this path. DVR and NVR sites start from the
             // month calendar; every type asks for the recorded range (archive and filter limits).
+            // A bookmark replay asks for its own month once the range is checked (OnGetPbInfo).
             if (siteInfo.IsConnected && siteInfo.bInViewManagement && siteInfo.eType != CMSSDK.DeviceType.IPcam && siteInfo.eType != CMSSDK.DeviceType.ONVIF)
             {
                 oldSiteItem = item;
 
-                if (siteInfo.eType == CMSSDK.DeviceType.DVR || siteInfo.eType == CMSSDK.DeviceType.NVR)
+                if ((siteInfo.eType == CMSSDK.DeviceType.DVR || siteInfo.eType == CMSSDK.DeviceType.NVR) && !remotePbStackPanel.IsReplayFromBk)
                 {
                     RemotePbCalendar_DisplayDateChanged(null, null);
                 }
