@@ -256,6 +256,7 @@ namespace VMS.TabItems.Playback {
                 return;
             }
 
+            this.DisableBookmarkEdit();
             this.listBookmarks = bookmarks;
             this.bkIndex = 0;
             this.pbMode = bookmarks[this.bkIndex].Mode;
@@ -418,7 +419,9 @@ namespace VMS.TabItems.Playback {
             }
 
             if (!RemotePbStackPanel.Instance.IsStop) {
+                // The replay goes on from OnReturnLive once the device is back to live.
                 RemotePbStackPanel.Instance.StopPlaying(false, true, false);
+                RemotePbStackPanel.Instance.DoReturnLive();
                 return;
             }
 
@@ -637,6 +640,9 @@ namespace VMS.TabItems.Playback {
             if (!this.bStartPlaying) {
                 RemotePbStackPanel.Instance.InitPlayParam();
                 RemotePbStackPanel.Instance.IsStartNormal = true;
+                // A bookmark plays forward, as the play button does; the slider follows that flag.
+                RemotePbStackPanel.Instance.bBackPlay = false;
+                RemotePbStackPanel.Instance.bForwardPlay = true;
                 var stPBRemoteStartNormal = new CMSSDK.stStartRemotePB();
                 stPBRemoteStartNormal.startTime = TabItemPlayback.Instance.ConvertToUnixTimestamp(this.CurItem.DateTime);
                 stPBRemoteStartNormal.endTime = 0;
@@ -669,7 +675,7 @@ namespace VMS.TabItems.Playback {
             bool isDescOrder = true;
             long startTime = TabItemPlayback.Instance.ConvertToUnixTimestamp(this.CurItem.DateTime);
             long endTime = TabItemPlayback.Instance.ConvertToUnixTimestamp(this.CurItem.DateTime.AddSeconds(1));
-            CMSSDK.EVENT_TYPE eventType = (CMSSDK.EVENT_TYPE)this.eventItem.Type;
+            CMSSDK.EVENT_TYPE eventType = (CMSSDK.EVENT_TYPE)RemoteEventItem.ToDeviceEventType(this.eventItem.Type);
             int eventChannel = this.eventItem.Channel - 1;
             RemotePbExpanderContent.Instance.GetEventList(
                 page,
@@ -712,7 +718,7 @@ namespace VMS.TabItems.Playback {
             stPBRemoteStartEvent.triggerTime = this.eventItem.TriggerTime;
             stPBRemoteStartEvent.channel = this.eventItem.Channel;
             stPBRemoteStartEvent.playIndex = this.eventItem.PlayIndex;
-            stPBRemoteStartEvent.type = (int)this.eventItem.Type;
+            stPBRemoteStartEvent.type = RemoteEventItem.ToDeviceEventType(this.eventItem.Type);
 
             int cbCommandDataLen = Marshal.SizeOf(stPBRemoteStartEvent);
             IntPtr pCommandData = Marshal.AllocHGlobal(cbCommandDataLen);

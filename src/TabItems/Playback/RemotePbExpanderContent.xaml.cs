@@ -299,19 +299,17 @@ namespace VMS.TabItems.Playback
             if (IsCurrentSiteNeedLogin(siteInfo)) return;
 
             // IP camera and ONVIF sites never take this path. DVR and NVR sites start from the
-            // month calendar; other types start from the recorded range.
+            // month calendar; every type asks for the recorded range (archive and filter limits).
+            // A bookmark replay asks for its own month once the range is checked (OnGetPbInfo).
             if (siteInfo.IsConnected && siteInfo.bInViewManagement && siteInfo.eType != CMSSDK.DeviceType.IPcam && siteInfo.eType != CMSSDK.DeviceType.ONVIF)
             {
                 oldSiteItem = item;
 
-                if (siteInfo.eType == CMSSDK.DeviceType.DVR || siteInfo.eType == CMSSDK.DeviceType.NVR)
+                if ((siteInfo.eType == CMSSDK.DeviceType.DVR || siteInfo.eType == CMSSDK.DeviceType.NVR) && !remotePbStackPanel.IsReplayFromBk)
                 {
                     RemotePbCalendar_DisplayDateChanged(null, null);
                 }
-                else
-                {
-                    this.GetPbInfo();
-                }
+                this.GetPbInfo();
 
                 tabItemPlayback.EnableRemotePb(siteInfo.ChannelList.Count,true);
 
@@ -2049,7 +2047,7 @@ namespace VMS.TabItems.Playback
 
                 // This relies on the type combo following CMSSDK.EVENT_TYPE order, the same
                 // mapping StartGetEventList casts back.
-                EventSearchByTypeCombo.SelectedIndex = (int)listEventItem.Type;
+                EventSearchByTypeCombo.SelectedIndex = RemoteEventItem.ToDeviceEventType(listEventItem.Type);
                 SearchByTypeCheckBox.IsChecked = true;
                 tabItemPlayback.bEventListFiltByType_remote = true;
             }
