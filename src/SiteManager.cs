@@ -198,6 +198,7 @@ namespace VMS
                                 ch.CamType = CAMERA_TYPE.NULL;
                             }
 
+                            BindViewCameras(pSite);
                             WriteSiteInfoToFile(pSite);
                             ViewConfig.Instance.SaveSetting();
 
@@ -287,6 +288,7 @@ namespace VMS
                         }
                     }
                 }
+                BindViewCameras(pSite);
                 WriteSiteInfoToFile(pSite);
                 if (pSite.eType == DeviceType.IPcam || pSite.eType == DeviceType.ONVIF || (pSite.eType == DeviceType.NVR && pSite.nvrType == NVRType.NEW_NVR))
                 {
@@ -337,9 +339,26 @@ namespace VMS
                     ch.CamType = CAMERA_TYPE.NULL;
 
                 }
+                BindViewCameras(pSite);
                 WriteSiteInfoToFile(pSite);
             }
             pSite.IsConnecting = false;
+        }
+        /// <summary>
+        /// Binds the cameras of every view that still lack their channel (CameraData.SetReference
+        /// refuses a NoConnectCamera channel) to the channels the login has just typed, and shows
+        /// their titles on the tiles of the view on screen.
+        /// </summary>
+        private static void BindViewCameras(SiteInfo pSite)
+        {
+            foreach (View pView in ViewConfig.Instance.ViewList)
+                foreach (CameraData cam in pView.CameraList)
+                    if (cam.nSiteUID == pSite.UID && cam.ChannelInfo == null)
+                    {
+                        cam.SetReference(pSite);
+                        if (ViewConfig.Instance.ShowedView.CameraList.Contains(cam))
+                            cam.UpdateDisplayContent();
+                    }
         }
         private static int nLogOutFailCnt = 0;
         private static LOGOUT_CALLBACK logoutDelegate = LogoutCallback;
