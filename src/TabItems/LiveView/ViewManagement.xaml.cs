@@ -1075,7 +1075,7 @@ namespace VMS.TabItems.LiveView
 
         private void NormalRB_Checked(object sender, RoutedEventArgs e)
         {
-            if (ViewConfig.Instance.EmapControl == null)
+            if (ViewConfig.Instance.EmapControl == null || ViewConfig.Instance.pDisPlayGrid == null)
             {
                 return;
             }
