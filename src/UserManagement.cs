@@ -244,7 +244,8 @@ namespace VMS
                         }
                     }
 
-                    ViewConfig.Instance.pDisPlayGrid.splitToolbar.SetSplitButtonVisibility(System.Windows.Visibility.Visible, System.Windows.Visibility.Visible);
+                    if (ViewConfig.Instance.pDisPlayGrid != null)
+                        ViewConfig.Instance.pDisPlayGrid.splitToolbar.SetSplitButtonVisibility(System.Windows.Visibility.Visible, System.Windows.Visibility.Visible);
                     DeviceContent deviceSetting_admin = DeviceContent.Instance;
                     if(deviceSetting_admin != null)
                     {
@@ -297,7 +298,8 @@ namespace VMS
                         if (ViewConfig.Instance.GetViewManagement() != null)
                             ViewConfig.Instance.GetViewManagement().EnableEmapComponent(false);
                     }
-                    ViewConfig.Instance.pDisPlayGrid.splitToolbar.SetSplitButtonVisibility(System.Windows.Visibility.Collapsed, System.Windows.Visibility.Collapsed);
+                    if (ViewConfig.Instance.pDisPlayGrid != null)
+                        ViewConfig.Instance.pDisPlayGrid.splitToolbar.SetSplitButtonVisibility(System.Windows.Visibility.Collapsed, System.Windows.Visibility.Collapsed);
                     break;
                 // the permission of newly create account must be determined by data qureied from remote.
                 case UserType.NewCreated:
@@ -352,7 +354,8 @@ namespace VMS
                     {
                         deviceSetting2.DomeControlExp.IsHitTestVisible = false;
                     }
-                    ViewConfig.Instance.pDisPlayGrid.splitToolbar.splitToolBar_loaded(null, null);
+                    if (ViewConfig.Instance.pDisPlayGrid != null)
+                        ViewConfig.Instance.pDisPlayGrid.splitToolbar.splitToolBar_loaded(null, null);
                     break;
             }
             this.CurrentAccount = _user;
