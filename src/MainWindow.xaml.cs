@@ -104,11 +104,24 @@ namespace VMS
                 BaseConfig<VMSConfig>.Instance.LoadConfig();
                 BaseConfig<RecordConfig>.Instance.LoadConfig();
                 TabItemVMSConfig.Instance.ReloadSetting();
+                EventSetupDataGrid.Instance.ReloadEventPopUpSetting();
             }
 
             Step("Loading devices");
             SiteManager.InitialSiteList();
             ViewConfig.Instance.LoadSetting();
+            if (bReload && ViewConfig.Instance.pDisPlayGrid != null)
+            {
+                // The open Live View shows the imported views as its Loaded handler does at start:
+                // tree, split and tiles. Queued, so its logins run once the import flag is down.
+                DeviceContent.Instance.ViewManagement.ViewTree.ItemsSource = ViewConfig.Instance.ViewList;
+                Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    View view = ViewConfig.Instance.ShowedView;
+                    ViewConfig.Instance.pDisPlayGrid?.splitToolbar.SetSplit(view.GetLayoutSpans(view.ModeComboIdx), view.SpanPreviousIndex[view.ModeComboIdx], view.SplitMode, 0);
+                    ViewConfig.Instance.RefreshShowView();
+                }));
+            }
 
             Step("Loading layout");
             RestoreLayout(bReload);

@@ -196,6 +196,19 @@ namespace VMS.TabItems.VMSConfig
             }
         }
 
+        /// <summary>
+        /// Reads the pop-up settings again after an import and shows their first page; the enable
+        /// box is set from them when the Event page is next shown.
+        /// </summary>
+        public void ReloadEventPopUpSetting()
+        {
+            EventDataList.Clear();
+            LoadEventPopUpSetting();
+            EventDataGrid.ItemsSource = EventDataList.Count != 0 ? EventDataList[0] : null;
+            CurPageTB.Text = "1";
+            EventCB_initialized = false;
+        }
+
         public void SaveEventPopUp_Config()
         {
             EventPopUpConfig evConfig = new EventPopUpConfig();
