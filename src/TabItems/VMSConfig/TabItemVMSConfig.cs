@@ -162,10 +162,7 @@ namespace VMS.TabItems.VMSConfig
                     this._SelectItem = this.LanguageSelCombo.Items[LanguageSelCombo.Items.Count-1] as TextBlock;
             }         
 
-            if (!MainWindow.Importing)
-            {
-                this.LanguageSelCombo.SelectedItem = this._SelectItem;
-            }
+            this.LanguageSelCombo.SelectedItem = this._SelectItem;
 
             this.CalendarDate = DigitalClock.Instance.CurTime;
 
@@ -546,7 +543,9 @@ namespace VMS.TabItems.VMSConfig
         {
             EZLocalizeNS.EZLocalize ez = pMainWnd.MyEZLocalize;
 
-            if (ez == null)
+            // While settings load (a tab restored by RestoreLayout), the box only shows the
+            // language that LoadSetting has already applied.
+            if (ez == null || MainWindow.Importing)
                 return;
 
             string preSelLanguage = pMainWnd.CurSelLanguage;
