@@ -186,6 +186,11 @@ namespace VMS.ChromeTab
             {
                 item.IsEnabled = enabled;
                 item.Opacity = enabled ? 1.0 : 0.5;
+                // A selected tab's content sits in the control's content host, which disabling the
+                // tab does not reach: the selection moves to an enabled tab, or to none.
+                TabControl owner = ItemsControl.ItemsControlFromItemContainer(item) as TabControl;
+                if (!enabled && item.IsSelected && owner != null)
+                    owner.SelectedItem = owner.Items.OfType<ChromeTabItem>().FirstOrDefault(x => x.IsEnabled);
             }
         }
 
