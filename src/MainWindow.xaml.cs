@@ -202,8 +202,6 @@ namespace VMS
                 wnd.Height = wndLayout.dHeight;
                 foreach (eTabName tabName in wndLayout.TabList)
                     tabControl.AddTab(tabName, TabHeader(tabName), true, true);
-                if (i == 0 && !ChromeTabControl.GetItemList().OfType<TabItemLiveView>().Any())
-                    tabControl.AddTab(eTabName.LiveView, TabHeader(eTabName.LiveView), true, true);
                 tabControl.SelectedIndex = wndLayout.nSelectIdx;
                 if (i > 0)
                 {
@@ -216,6 +214,9 @@ namespace VMS
                 }
                 wnd.WindowState = wndLayout.eWindowState;
             }
+            // Checked once every window is back, so a Live View torn off into a SubWindow stays there.
+            if (!ChromeTabControl.GetItemList().OfType<TabItemLiveView>().Any())
+                ChromeTabControl.AddTab(eTabName.LiveView, TabHeader(eTabName.LiveView), ChromeTabControl.Items.Count == 0, false);
         }
 
         /// <summary>
