@@ -363,6 +363,7 @@ namespace VMS
             // change account name
             System.Windows.Controls.TextBlock tbAccount = CustomizeUtility.UIFunctions.FindAccountTB();
             tbAccount.Text = _user.Account;
+            TabItems.LoginPage.LoginControl.OnAccountLogined();
 
             // save the state of user account
             SaveUserAccounts();

@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -37,9 +38,29 @@ namespace VMS.TabItems.LoginPage
                 handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
+        /// <summary>
+        /// Raised by each login, so the login control of every window, not only the main
+        /// window's, shows the account.
+        /// </summary>
+        internal static event Action AccountLogined;
+
+        internal static void OnAccountLogined()
+        {
+            AccountLogined?.Invoke();
+        }
+
         public LoginControl()
         {
             InitializeComponent();
+            // A control on screen (a SubWindow's too, one opened after the login included) shows
+            // the current account and follows the next logins until its window closes.
+            Loaded += (s, e) => { ShowAccount(); AccountLogined -= ShowAccount; AccountLogined += ShowAccount; };
+            Unloaded += (s, e) => AccountLogined -= ShowAccount;
+        }
+
+        private void ShowAccount()
+        {
+            LoginedAccount = UserManagement.Instance.CurrentAccount.Account;
         }
 
         private void Login_Click(object sender, RoutedEventArgs e)
