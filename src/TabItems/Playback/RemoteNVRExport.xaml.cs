@@ -83,7 +83,10 @@ namespace VMS.TabItems.Playback
                 for (int i = 0; i < n; i++)
                     list.Add(Marshal.PtrToStructure<CMSSDK.stRemoteExportList>(retInfo + i * size));
             }
-            Instance.Dispatcher.BeginInvoke(new Action(() => Instance.ShowFileList(bResult, list)));
+            // A reply that comes after the window closed has nothing to show.
+            RemoteNVRExport wnd = instance;
+            if (wnd != null)
+                wnd.Dispatcher.BeginInvoke(new Action(() => wnd.ShowFileList(bResult, list)));
         }
 
         private void ShowFileList(bool bResult, List<CMSSDK.stRemoteExportList> list)
@@ -113,11 +116,11 @@ namespace VMS.TabItems.Playback
             Send(CMSSDK.COMMAND_TYPE.CMD_REMOTE_EXPORT_REMOVE, new CMSSDK.stRemoteExportRemove { sFileName = files[FileListView.SelectedIndex].sExportName });
         }
 
-        // The window is kept for the next export: closing only hides it.
+        // The window closes (a hidden one would pop up again when full screen ends, which shows
+        // every window); the next export opens a new one.
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            e.Cancel = true;
-            Hide();
+            instance = null;
         }
     }
 }
