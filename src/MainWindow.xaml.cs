@@ -104,17 +104,31 @@ namespace VMS
                 BaseConfig<VMSConfig>.Instance.LoadConfig();
                 BaseConfig<RecordConfig>.Instance.LoadConfig();
                 TabItemVMSConfig.Instance.ReloadSetting();
+                EventSetupDataGrid.Instance.ReloadEventPopUpSetting();
             }
 
             Step("Loading devices");
             SiteManager.InitialSiteList();
             ViewConfig.Instance.LoadSetting();
+
             // An import replaces Emap.json: the e-map tree reads it again, at once if it is loaded.
             if (bReload && ViewConfig.Instance.GetViewManagement() != null)
             {
                 ViewConfig.Instance.GetViewManagement().EmapInitialed = false;
                 if (ViewConfig.Instance.GetViewManagement().IsLoaded)
                     ViewConfig.Instance.GetViewManagement().EmapTreeView_Loaded(null, null);
+            }
+            if (bReload && ViewConfig.Instance.pDisPlayGrid != null)
+            {
+                // The open Live View shows the imported views as its Loaded handler does at start:
+                // tree, split and tiles. Queued, so its logins run once the import flag is down.
+                DeviceContent.Instance.ViewManagement.ViewTree.ItemsSource = ViewConfig.Instance.ViewList;
+                Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    View view = ViewConfig.Instance.ShowedView;
+                    ViewConfig.Instance.pDisPlayGrid?.splitToolbar.SetSplit(view.GetLayoutSpans(view.ModeComboIdx), view.SpanPreviousIndex[view.ModeComboIdx], view.SplitMode, 0);
+                    ViewConfig.Instance.RefreshShowView();
+                }));
             }
 
             Step("Loading layout");
@@ -196,8 +210,6 @@ namespace VMS
                 wnd.Height = wndLayout.dHeight;
                 foreach (eTabName tabName in wndLayout.TabList)
                     tabControl.AddTab(tabName, TabHeader(tabName), true, true);
-                if (i == 0 && !ChromeTabControl.GetItemList().OfType<TabItemLiveView>().Any())
-                    tabControl.AddTab(eTabName.LiveView, TabHeader(eTabName.LiveView), true, true);
                 tabControl.SelectedIndex = wndLayout.nSelectIdx;
                 if (i > 0)
                 {
@@ -210,6 +222,9 @@ namespace VMS
                 }
                 wnd.WindowState = wndLayout.eWindowState;
             }
+            // Checked once every window is back, so a Live View torn off into a SubWindow stays there.
+            if (!ChromeTabControl.GetItemList().OfType<TabItemLiveView>().Any())
+                ChromeTabControl.AddTab(eTabName.LiveView, TabHeader(eTabName.LiveView), ChromeTabControl.Items.Count == 0, false);
         }
 
         /// <summary>

@@ -1090,7 +1090,7 @@ namespace VMS.TabItems.LiveView
 
         private void NormalRB_Checked(object sender, RoutedEventArgs e)
         {
-            if (ViewConfig.Instance.EmapControl == null)
+            if (ViewConfig.Instance.EmapControl == null || ViewConfig.Instance.pDisPlayGrid == null)
             {
                 return;
             }
