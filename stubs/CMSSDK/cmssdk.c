@@ -593,7 +593,7 @@ static const struct { short n; const char *v; } ipcam[] = {
     { 8, "0-100" }, { 8, "0-100" }, { 8, "on,off" }, { 8, "0-100" }, { 8, "0-100" }, { 8, "0-100" }, { 8, "0-100" },
     { 8, "0-100" }, { 16, "off,1,2,3" }, { 128, "off,low,middle,high" }, { 128, "off,low,middle,high" },
     { 128, "off,low,middle,high" }, { 128, "off,low,middle,high" }, { 128, "ntsc,pal" }, { 16, "cbr,vbr" },
-    { 16, "cbr,vbr" }, { 16, "1~30" }, { 16, "1~30" }, { 16, "on,off" }, { 16, "ceiling,wall,floor" },
+    { 16, "cbr,vbr" }, { 16, "1~30" }, { 16, "1~30" }, { 16, "on,off" }, { 16, "ceiling,wall" },
     /* motion: sampling interval, detection level, sensitivity, time interval */ { 8, "1" }, { 8, "50" }, { 8, "50" }, { 8, "10" } };
 static void ipcam_config(Site *s)
 {
