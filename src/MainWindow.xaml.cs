@@ -128,6 +128,9 @@ namespace VMS
                     View view = ViewConfig.Instance.ShowedView;
                     ViewConfig.Instance.pDisPlayGrid?.splitToolbar.SetSplit(view.GetLayoutSpans(view.ModeComboIdx), view.SpanPreviousIndex[view.ModeComboIdx], view.SplitMode, 0);
                     ViewConfig.Instance.RefreshShowView();
+                    // The new list's Hybrid View entry is hidden, as the tree's Loaded handler does.
+                    DeviceContent.Instance.ViewManagement.ViewTree.UpdateLayout();
+                    DeviceContent.Instance.ViewManagement.ViewTree_Loaded(null, null);
                 }));
             }
 

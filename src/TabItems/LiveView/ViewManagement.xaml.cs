@@ -367,7 +367,7 @@ namespace VMS.TabItems.LiveView
             }
         }
 
-        private void ViewTree_Loaded(object sender, RoutedEventArgs e)
+        internal void ViewTree_Loaded(object sender, RoutedEventArgs e)
         {
             ViewConfig viewCfg = ViewConfig.Instance;
             var Views = ViewConfig.Instance.ViewList;
