@@ -913,6 +913,8 @@ namespace VMS.TabItems.LiveView
             {
                 return;
             }
+            // A map or camera picked in the tree read before (an import reads it again) is gone.
+            CurrentSelectedTreeElement = null;
             if (File.Exists(sEmapJSONPath))
             {
                 if (File.Exists(sEmapJSONPath) && !EmapInitialed)
