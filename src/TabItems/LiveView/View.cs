@@ -1764,7 +1764,9 @@ namespace VMS.TabItems.LiveView
             int layout = ViewConfig.Instance.ShowedView.CurrentLayout;
             if (layout == 0)
             {
-                var tmpCameraList = CameraList.ToList();
+                // A camera of a site whose login has not yet bound its channel (another site's
+                // live start comes first) has none to sort by: it is left out until then.
+                var tmpCameraList = CameraList.Where(c => c.ChannelInfo != null).ToList();
                 tmpCameraList.Sort((x, y) => {
                     return x.ChannelInfo.IndStreamServer.CompareTo(y.ChannelInfo.IndStreamServer);
                 });
