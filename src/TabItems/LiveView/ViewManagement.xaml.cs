@@ -367,7 +367,7 @@ namespace VMS.TabItems.LiveView
             }
         }
 
-        private void ViewTree_Loaded(object sender, RoutedEventArgs e)
+        internal void ViewTree_Loaded(object sender, RoutedEventArgs e)
         {
             ViewConfig viewCfg = ViewConfig.Instance;
             var Views = ViewConfig.Instance.ViewList;
@@ -913,6 +913,8 @@ namespace VMS.TabItems.LiveView
             {
                 return;
             }
+            // A map or camera picked in the tree read before (an import reads it again) is gone.
+            CurrentSelectedTreeElement = null;
             if (File.Exists(sEmapJSONPath))
             {
                 if (File.Exists(sEmapJSONPath) && !EmapInitialed)
