@@ -137,6 +137,9 @@ namespace fastJSON
                             serializer.ReferenceResolver.AddReference(serializer, (string)id, dict);
                         foreach (JProperty p in obj.Properties())
                             dict[p.Name] = Plain(p.Value, serializer);
+                        // The id is the reference's, not a value: kept, it would be written again
+                        // beside the next save's own id and read back in its place.
+                        dict.Remove("$id");
                         return dict;
                     case JArray arr:
                         var list = new List<object>();
