@@ -1038,6 +1038,9 @@ namespace VMS.TabItems.Playback {
                 switch (this.CurItem.Mode) {
                     case PbMode.RemotePbMode:
                         RemotePbStackPanel.Instance.IsReplayFromBk = false;
+                        // The month search a replay leaves to itself, so the side panel and
+                        // calendar come back from loading.
+                        RemotePbExpanderContent.Instance.RemotePbCalendar_DisplayDateChanged(null, null);
                         break;
                     case PbMode.LocalPbMode:
                         LocalPbStackPanel.Instance.IsReplayFromBk = false;
