@@ -341,6 +341,11 @@ namespace VMS.TabItems.Playback
         private DateTime getPbInfoTime = new DateTime();//2014/08/28
         private void OnGetPbInfo(IntPtr pParam, int index, bool bResult, IntPtr retInfo, int error_no)
         {
+            // A reply for a site no longer chosen (a bookmark replay moves the combo on after the
+            // expander's login asked) neither sets this site's range nor judges the replay.
+            if (index != GetSiteUid())
+                return;
+
             // Cleared before any early return, so a failed or empty reply does not block the next
             // GetPbInfo.
             bDoGetPbInfo = false;
