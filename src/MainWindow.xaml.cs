@@ -12,6 +12,7 @@ using VMS.ChromeWindow;
 using VMS.TabItems.DeviceSetting;
 using VMS.TabItems.LiveView;
 using VMS.TabItems.Record;
+using VMS.TabItems.UserSetting;
 using VMS.TabItems.VMSConfig;
 
 namespace VMS
@@ -104,6 +105,7 @@ namespace VMS
                 BaseConfig<VMSConfig>.Instance.LoadConfig();
                 BaseConfig<RecordConfig>.Instance.LoadConfig();
                 TabItemVMSConfig.Instance.ReloadSetting();
+                UserSettingConfig.Reload();
                 EventSetupDataGrid.Instance.ReloadEventPopUpSetting();
             }
 
@@ -131,6 +133,12 @@ namespace VMS
                     // The new list's Hybrid View entry is hidden, as the tree's Loaded handler does.
                     DeviceContent.Instance.ViewManagement.ViewTree.UpdateLayout();
                     DeviceContent.Instance.ViewManagement.ViewTree_Loaded(null, null);
+                    // In hybrid mode the new list's views are indexed and its Hybrid View filled.
+                    if (ViewConfig.Instance.bIsHybrid)
+                    {
+                        DeviceContent.Instance.ViewManagement.SaveCamViewIdx_NotHybrid();
+                        DeviceContent.Instance.ViewManagement.RefillHybridView();
+                    }
                 }));
             }
 
@@ -169,6 +177,9 @@ namespace VMS
             {
                 foreach (SubWindow wnd in Application.Current.Windows.OfType<SubWindow>().ToList())
                     wnd.Close();
+                // Built again below from the imported files: these tabs keep the lists they read.
+                foreach (ChromeTabItem tab in ChromeTabControl.GetItemList().Where(t => t is TabItemRecord || t is TabItemDeviceSetting).ToList())
+                    tab.Close();
             }
 
             LayoutSetting layout = null;

@@ -175,6 +175,8 @@ namespace VMS
             // Configure save file dialog box
             dlg.Filter = "zip files (*.zip)|*.zip|All files (*.*)|*.*";
             dlg.Title = FindResource("Export_ConfigStr") as string;
+            // As in ImportSetting: the manual path is relative to the current directory.
+            dlg.RestoreDirectory = true;
 
             try
             {

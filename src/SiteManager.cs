@@ -347,18 +347,23 @@ namespace VMS
         /// <summary>
         /// Binds the cameras of every view that still lack their channel (CameraData.SetReference
         /// refuses a NoConnectCamera channel) to the channels the login has just typed, and shows
-        /// their titles on the tiles of the view on screen.
+        /// their titles on the tiles of the view on screen. In hybrid mode the hybrid view, which
+        /// takes only bound cameras, is filled again with them.
         /// </summary>
         private static void BindViewCameras(SiteInfo pSite)
         {
+            bool bBound = false;
             foreach (View pView in ViewConfig.Instance.ViewList)
                 foreach (CameraData cam in pView.CameraList)
                     if (cam.nSiteUID == pSite.UID && cam.ChannelInfo == null)
                     {
                         cam.SetReference(pSite);
+                        bBound |= cam.ChannelInfo != null;
                         if (ViewConfig.Instance.ShowedView.CameraList.Contains(cam))
                             cam.UpdateDisplayContent();
                     }
+            if (bBound && ViewConfig.Instance.bIsHybrid && ViewConfig.Instance.GetViewManagement() != null)
+                Application.Current.Dispatcher.BeginInvoke(new Action(() => ViewConfig.Instance.GetViewManagement().RefillHybridView()));
         }
         private static int nLogOutFailCnt = 0;
         private static LOGOUT_CALLBACK logoutDelegate = LogoutCallback;

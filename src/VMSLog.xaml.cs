@@ -421,6 +421,7 @@ namespace VMS
             saveFileDialog.Filter = "csv file (*.csv)|*.csv|txt file (*.txt)|*.txt";
             saveFileDialog.Title = this.FindResource("SaveAsStr") as string;
             saveFileDialog.DefaultExt = "csv";
+            saveFileDialog.RestoreDirectory = true;
             saveFileDialog.InitialDirectory = BaseConfig<VMSConfig>.Instance.DefaultLogPath;
 
             if (saveFileDialog.ShowDialog() == true)

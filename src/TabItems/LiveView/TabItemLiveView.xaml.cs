@@ -120,6 +120,10 @@ namespace VMS.TabItems.LiveView
 
             ViewConfig.Instance.RefreshShowView();
             _isInitialed = true;
+            // The login limited the panel and grid that existed then; a tab built later (opened
+            // again after a Guest or limited login) takes the current account's limits too.
+            if (UserManagement.Instance.CurrentAccount != null)
+                UserManagement.Instance.Login_ThisAccount(UserManagement.Instance.CurrentAccount);
         }
 
         /// <summary>

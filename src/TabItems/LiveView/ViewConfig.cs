@@ -79,6 +79,9 @@ namespace VMS.TabItems.LiveView
                 _viewList = value;
                 _viewList.RaiseListChangedEvents = true;
                 _viewList.ListChanged += ViewList_ListChanged;    // *這一句會、要與 List 新增的那一項一起看，才會如預期地 event 被接往
+                // A list read again (an import) brings its own Hybrid View entry.
+                if (HybridView != null)
+                    HybridView = _viewList.FirstOrDefault(x => x.ViewName == "Hybrid View");
             }
         }
 

@@ -633,7 +633,9 @@ namespace VMS.TabItems.LiveView
             List<int> viewIdxList = new List<int>();
             foreach (var View in ViewConfig.Instance.ViewList)
             {
-                if (View.ViewName != sHybridViewStr && View.CameraList.Count != 0 && View.CameraList[0].ChannelInfo.IndStreamServer != -1)
+                // Cameras whose site's login has not yet bound their channel are left out until
+                // SiteManager.BindViewCameras binds them and fills the hybrid view again.
+                if (View.ViewName != sHybridViewStr && View.CameraList.Count != 0 && View.CameraList[0].ChannelInfo != null && View.CameraList[0].ChannelInfo.IndStreamServer != -1)
                 {
                     viewIdxList.Add(View.CameraList[0].ChannelInfo.IndStreamServer);
                 }
@@ -644,7 +646,7 @@ namespace VMS.TabItems.LiveView
             {
                 // If two views' first cameras share a server index, FirstOrDefault returns the
                 // same view for both, and its cameras are collected twice.
-                ChangingViewList.Add(ViewConfig.Instance.ViewList.FirstOrDefault(v => v.ViewName != sHybridViewStr && v.CameraList.Count != 0 && v.CameraList[0].ChannelInfo.IndStreamServer == i));
+                ChangingViewList.Add(ViewConfig.Instance.ViewList.FirstOrDefault(v => v.ViewName != sHybridViewStr && v.CameraList.Count != 0 && v.CameraList[0].ChannelInfo != null && v.CameraList[0].ChannelInfo.IndStreamServer == i));
             }
             int KeyIdx = 0;
             List<CameraData> AllCamList = new List<CameraData>();//before devices is sorted, then nViewIdx in every device is changed, and we can get right devices list in each time's sorting
@@ -652,7 +654,7 @@ namespace VMS.TabItems.LiveView
             {
                 foreach (var cam in View.CameraList)
                 {
-                    if (cam.ChannelInfo.IndStreamServer != -1)
+                    if (cam.ChannelInfo != null && cam.ChannelInfo.IndStreamServer != -1)
                     {
                         AllCamList.Add(cam);
                         KeyIdx++;
@@ -691,6 +693,25 @@ namespace VMS.TabItems.LiveView
             }
             this.SetSelected(ViewTree, ViewConfig.Instance.HybridView);
             ViewConfig.Instance.SelectedCamera = null;
+        }
+
+        /// <summary>
+        /// Fills the hybrid view again with the cameras a login has just bound (or an import has
+        /// brought), its index map entry made anew as DisplayGrid does after a span change.
+        /// SetHybridView's selection shows a hidden hybrid view; a shown one is laid out again.
+        /// </summary>
+        public void RefillHybridView()
+        {
+            lock (ViewModeChangedLock)
+            {
+                if (!ViewConfig.Instance.bIsHybrid || null == ViewConfig.Instance.HybridView || null == ViewConfig.Instance.pDisPlayGrid)
+                    return;
+                bool bShowed = ViewConfig.Instance.HybridView.IsShowed;
+                ViewConfig.Instance.DictViewCamIdx.Remove(ViewConfig.Instance.HybridView);
+                SetHybridView();
+                if (bShowed)
+                    ViewConfig.Instance.SetCurShowView(ViewConfig.Instance.HybridView);
+            }
         }
 
         /// <summary>
@@ -1323,7 +1344,9 @@ namespace VMS.TabItems.LiveView
             if (Start.DisplayCamList.Contains(delete))
             {
                 Start.DisplayCamList.Remove(delete);
-                var Icon = Start.IconElements.FirstOrDefault(x => x.cam == delete);
+                // A camera's pop-up points its icon at the view's camera of the same name
+                // (MapIcon.SetCam), so the icon is found by that name too.
+                var Icon = Start.IconElements.FirstOrDefault(x => x.cam == delete || (x.cam != null && x.cam.EmapShowingName == delete.EmapShowingName));
                 List<object> temp = new List<object>();
                 // Matches are first collected into temp and only then removed, because removing
                 // from Children while indexing over it would skip elements.

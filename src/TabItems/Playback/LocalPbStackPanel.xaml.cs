@@ -229,8 +229,6 @@ namespace VMS.TabItems.Playback
                 PlaybackBarStackPanel.Cursor = new System.Windows.Input.Cursor(Application.GetResourceStream(new System.Uri(@"/Resources/grab.cur", UriKind.RelativeOrAbsolute)).Stream);
                 PbSliderCanvasScroll.Cursor = new System.Windows.Input.Cursor(Application.GetResourceStream(new System.Uri(@"/Resources/grab.cur", UriKind.RelativeOrAbsolute)).Stream);
 
-                // If the cursor file cannot be read, the exception also skips the timer setup.
-                // imagePreviewTimer then stays null and the hover handlers do nothing.
                 imagePreviewTimer = new DispatcherTimer();		// 滑鼠在 PbSlider 上 hover 時啟用的預覽圖 timer
                 imagePreviewTimer.Tick += new EventHandler(ImagePreviewTimer_Tick);
                 imagePreviewTimer.Interval = new TimeSpan(0, 0, 0, 0, 1000);

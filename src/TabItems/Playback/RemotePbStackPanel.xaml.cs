@@ -2624,7 +2624,7 @@ namespace VMS.TabItems.Playback
             {
                 return;
             }
-            dialog = new Microsoft.Win32.SaveFileDialog { FileName = Path.GetFileName(item.FileName) };
+            dialog = new Microsoft.Win32.SaveFileDialog { FileName = Path.GetFileName(item.FileName), RestoreDirectory = true };
             SetFileExtension(dialog);
             if (dialog.ShowDialog() == true)
             {

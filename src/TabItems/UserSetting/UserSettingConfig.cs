@@ -168,6 +168,19 @@ namespace VMS.TabItems.UserSetting
             }
         }
 
+        /// <summary>
+        /// Reads UserSetting.json again after an import, into the list the User Setting tab shows.
+        /// </summary>
+        public static void Reload()
+        {
+            BindingList<UserConfigJson.User> users = Instance.Users;
+            _instance = new UserSettingConfig();
+            users.Clear();
+            foreach (UserConfigJson.User user in _instance.Users)
+                users.Add(user);
+            _instance._json.Users = users;
+        }
+
         private void SaveJson(string json)
         {
             MainWindow.WriteToFile(_jsonPath, json);

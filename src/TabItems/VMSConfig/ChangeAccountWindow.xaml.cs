@@ -50,7 +50,8 @@ namespace VMS.TabItems.VMSConfig
                 ChangeAccountUserNameTB.Text = "Admin";
             }
             // The SDK keys accounts by name, so a renamed account is added under the new name and,
-            // once the SDK has taken it, deleted under the old one.
+            // once the SDK has taken it, deleted under the old one; a name it refuses (taken) is
+            // not kept.
             string oldAccount = _user.Account;
             _user.Account = ChangeAccountUserNameTB.Text;
             _user.SetPassword(ChangeAccountPWDTB.Password);
@@ -58,6 +59,8 @@ namespace VMS.TabItems.VMSConfig
                 UserManagement.Instance.CMSSDK_EditAcount(UserManagement.Instance.TransferData(_user));
             else if (UserManagement.Instance.CMSSDK_AddAcount(UserManagement.Instance.TransferData(_user)))
                 UserManagement.Instance.CMSSDK_DeleteAcount(new CMSSDK_USER { Account = oldAccount });
+            else
+                _user.Account = oldAccount;
             UserManagement.Instance.SaveUserAccounts();
             UserManagement.Instance.UpdateRemoteConfig();
             MainWindow.ReloadRemoteWeb();

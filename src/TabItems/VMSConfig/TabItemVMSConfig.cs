@@ -252,6 +252,10 @@ namespace VMS.TabItems.VMSConfig
         /// </summary>
         public void ReloadSetting()
         {
+            // VMSConfig has no change notices: the General page's boxes read the imported values
+            // only when their DataContext is set anew.
+            this.GeneralConfig.DataContext = null;
+            this.GeneralConfig.DataContext = BaseConfig<VMSConfig>.Instance;
             if (ReadJasonSMTPLayoutConfig())
                 SMTPSettingsFromJSON();
             if (ReadJasonDDNSConfig())
@@ -609,7 +613,7 @@ namespace VMS.TabItems.VMSConfig
 
         private void SoftwareDecode_Checked(object sender, RoutedEventArgs e)
         {
-            if (MainWindow.IsStartedUp && SoftwareDecode.IsLoaded)
+            if (MainWindow.IsStartedUp && SoftwareDecode.IsLoaded && !MainWindow.Importing)
             {
                 string sWarning = (string)Application.Current.FindResource("SoftwareDecodeWarning");
                 VMS.CustomizeUtility.UIFunctions.WarningWindow(sWarning);
@@ -618,7 +622,7 @@ namespace VMS.TabItems.VMSConfig
 
         private void SoftwareDecode_Unchecked(object sender, RoutedEventArgs e)
         {
-            if (MainWindow.IsStartedUp && SoftwareDecode.IsLoaded)
+            if (MainWindow.IsStartedUp && SoftwareDecode.IsLoaded && !MainWindow.Importing)
             {
                 string sWarning = (string)Application.Current.FindResource("SoftwareDecodeWarning");
                 VMS.CustomizeUtility.UIFunctions.WarningWindow(sWarning);
@@ -685,6 +689,7 @@ namespace VMS.TabItems.VMSConfig
             {
                 sTestDialog.Filter = "zip files (*.zip)|*.zip|All files (*.*)|*.*";
                 sTestDialog.Title = this.FindResource("Export_ConfigStr") as string;
+                sTestDialog.RestoreDirectory = true;
                 if (System.Windows.Forms.DialogResult.OK == sTestDialog.ShowDialog())
                 {
                     if (string.IsNullOrEmpty(sTestDialog.FileName))

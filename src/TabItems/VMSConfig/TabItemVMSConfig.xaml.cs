@@ -1834,7 +1834,8 @@ namespace VMS.TabItems.VMSConfig
 
         private void ShowFunctionBar_checked(object sender, RoutedEventArgs e)
         {
-            if (ViewConfig.Instance == null)
+            // The Live View tab's Close sets the grid to null.
+            if (ViewConfig.Instance.pDisPlayGrid == null)
                 return;
 
             ReadOnlyCollection<UIElement> displayContent = ViewConfig.Instance.pDisPlayGrid.splitToolbar.GetDisplayContentList();
@@ -1848,7 +1849,8 @@ namespace VMS.TabItems.VMSConfig
         }
         private void ShowFunctionBar_Unchecked(object sender, RoutedEventArgs e)
         {
-            if (ViewConfig.Instance == null)
+            // The Live View tab's Close sets the grid to null.
+            if (ViewConfig.Instance.pDisPlayGrid == null)
                 return;
 
             ReadOnlyCollection<UIElement> displayContent = ViewConfig.Instance.pDisPlayGrid.splitToolbar.GetDisplayContentList();
@@ -1885,9 +1887,6 @@ namespace VMS.TabItems.VMSConfig
                 if (hasAudio == true)
                     break;
             }
-
-            if (hasAudio == true && ViewConfig.Instance.pDisPlayGrid.mPlayer == null)
-                ViewConfig.Instance.pDisPlayGrid.mPlayer = new System.Windows.Media.MediaPlayer();
 
             EventSetupDataGrid.EventAudio_Enable = hasAudio;
 
