@@ -905,6 +905,7 @@ namespace VMS.TabItems.Playback
         PlaybackDisplayGrid.ListView.SwitchListPagePanel.Visibility = Visibility.Collapsed;
         return;
       }
+      PlaybackDisplayGrid.ListView.SwitchListPagePanel.Visibility = Visibility.Visible;
 
       LocalPbStackPanel.EventListView.Items.Clear();
       PlaybackDisplayGrid.ListView.EventListView.Items.Clear();
