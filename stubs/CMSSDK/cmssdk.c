@@ -1191,7 +1191,7 @@ API(void) StartPlayback(void *param, int type, const void *args, int size, LPB_C
         const LocalPb *a = args;
         lpb.s = a->s, lpb.e = a->e, lpb.pos = a->pos, lpb.dir = a->fwd ? 1 : -1;
     } else if (type == 2 && size >= (int)sizeof(LocalEv)) {
-        const LocalEv *a = args; /* a local event: uid and channel are its slot */
+        const LocalEv *a = args; /* a local event: uid is its slot, channel its CH (slot + 1) */
         int u, c = -1;
         Site *s = stream_server_get_uidch_map_ind(a->uid, &u, &c) ? site(u) : NULL;
         Dev *d = s ? dev_of(s) : NULL;
@@ -1299,7 +1299,7 @@ API(int) GetExportedChannelNum(i64 start, i64 end)
 }
 API(void) GetExportedChannelList(int *list) { lock(); memcpy(list, exported, nexported * sizeof(int)); unlock(); }
 /* Local events: the parts of the spans recorded here that fall in a device span marked M, A or L,
-   each listed by its stream-server slot (a local channel, CH slot+1) as uid and channel. */
+   each listed by its stream-server slot as uid and by its local channel (CH slot+1) as channel. */
 static int local_events(LocalEv *out)
 {
     int n = 0, u, c;
@@ -1312,7 +1312,7 @@ static int local_events(LocalEv *out)
             b = b < d->span[k].e ? b : d->span[k].e;
             if (d->span[k].ev && a < b) {
                 if (out)
-                    out[n] = (LocalEv){ recs[m].slot, d->span[k].ev == 2 ? 1 : d->span[k].ev == 8 ? 2 : 3, recs[m].slot, 0, 0, a, b, s->port, 1, NULL, NULL };
+                    out[n] = (LocalEv){ recs[m].slot, d->span[k].ev == 2 ? 1 : d->span[k].ev == 8 ? 2 : 3, recs[m].slot + 1, 0, 0, a, b, s->port, 1, NULL, NULL };
                 n++;
             }
         }
@@ -1330,7 +1330,7 @@ API(BOOL) GetLocalEventList(unsigned cms, EvFilter f, LEV_CB cb)
     int na = local_events(all);
     qsort(all, na, sizeof *all, ev_by_start);
     for (int i = 0; i < na; i++) /* filters: time (overlap), local channel (1-based), EventType */
-        if ((!f.tf || (all[i].s < f.e && all[i].e > f.s)) && (!f.cf || all[i].ch + 1 == f.ch) && (!f.yf || all[i].type == f.type))
+        if ((!f.tf || (all[i].s < f.e && all[i].e > f.s)) && (!f.cf || all[i].ch == f.ch) && (!f.yf || all[i].type == f.type))
             all[n++] = all[i];
     int first = f.first > 0 ? (f.first < n ? f.first : n) : 0, last = f.last < n ? (f.last > first ? f.last : first) : n;
     LocalEvList *r = j->data = calloc(1, sizeof *r + (last - first) * (sizeof(LocalEv) + 256));
