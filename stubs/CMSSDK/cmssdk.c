@@ -19,8 +19,9 @@
    recorded spans: ';'-separated "DAY HH:MM-HH:MM [M|A|L]", DAY being YYYY-MM-DD or a day count
    from today (0 today, -1 yesterday); every channel recorded the span; M, A or L marks it as
    recorded on a motion, alarm or video-loss event starting at the span's start. While the clock
-   is inside an M or A span, the device's channels report motion or alarm live; the parts of the
-   spans recorded here that fall in M, A or L spans are the local events.
+   is inside an M or A span, the device's channels report motion or alarm live, and those on an
+   "Event only" record schedule record here (checked again as the live state is read); the parts
+   of the spans recorded here that fall in M, A or L spans are the local events.
    Times are local wall-clock seconds since 1970, as the C# reads them. */
 #include <windows.h>
 #include <stdio.h>
@@ -294,7 +295,8 @@ static void set_site(const SiteIn *in, int uid)
 }
 
 /* Local recording: a channel records while its site is logged in, a record path is set and its
-   schedule says normal recording (mode 2) or an instant recording runs; spans go to recs. */
+   schedule says normal recording (mode 2), or event only (mode 1) while the clock is inside one of
+   its device's M or A spans, or an instant recording runs; spans go to recs. */
 static int slot_of(int uid, int ch)
 {
     int u, c;
@@ -334,9 +336,11 @@ static void rec_load(void)
 static void rec_update(Site *s)
 {
     i64 t = now();
-    BOOL closed = FALSE;
+    BOOL closed = FALSE, ev = FALSE;
+    for (int k = 0; s->in && k < s->dev->nspan; k++)
+        ev |= s->dev->span[k].s <= t && t < s->dev->span[k].e && (s->dev->span[k].ev == 2 || s->dev->span[k].ev == 4);
     for (int j = 0; j < MAXCH; j++) {
-        BOOL want = s->in && npaths && j < nch(s) && (s->mode[j] == 2 || s->inst[j]);
+        BOOL want = s->in && npaths && j < nch(s) && (s->mode[j] == 2 || (s->mode[j] == 1 && ev) || s->inst[j]);
         if (want && !s->open[j]) {
             int slot = slot_of(s->uid, devch(s, j));
             s->open[j] = -1;
@@ -945,7 +949,8 @@ API(int) SendCommand(void *param, int cmd, void *args, int size, int uid, CMD_CB
 }
 
 /* Live view, decoding and rendering: no video, so nothing is ever drawn. The channel records
-   tick with the clock; motion and alarm are on while it is inside a device span marked M or A. */
+   tick with the clock; motion and alarm are on while it is inside a device span marked M or A,
+   and event-only recording follows them. */
 static void ci_tick(Site *s)
 {
     i64 t = now();
@@ -955,6 +960,7 @@ static void ci_tick(Site *s)
             if (s->dev->span[k].s <= t && t < s->dev->span[k].e)
                 s->ci[i].motion |= s->dev->span[k].ev == 2, s->ci[i].alarm |= s->dev->span[k].ev == 4;
     }
+    rec_update(s);
 }
 API(void *) GetChannelInfoPointer(int uid, int ch)
 {
