@@ -19,8 +19,9 @@
    recorded spans: ';'-separated "DAY HH:MM-HH:MM [M|A|L]", DAY being YYYY-MM-DD or a day count
    from today (0 today, -1 yesterday); every channel recorded the span; M, A or L marks it as
    recorded on a motion, alarm or video-loss event starting at the span's start. While the clock
-   is inside an M or A span, the device's channels report motion or alarm live; the parts of the
-   spans recorded here that fall in M, A or L spans are the local events.
+   is inside an M or A span, the device's channels report motion or alarm live, and those on an
+   "Event only" record schedule record here (checked again as the live state is read); the parts
+   of the spans recorded here that fall in M, A or L spans are the local events.
    Times are local wall-clock seconds since 1970, as the C# reads them. */
 #include <windows.h>
 #include <stdio.h>
@@ -294,7 +295,8 @@ static void set_site(const SiteIn *in, int uid)
 }
 
 /* Local recording: a channel records while its site is logged in, a record path is set and its
-   schedule says normal recording (mode 2) or an instant recording runs; spans go to recs. */
+   schedule says normal recording (mode 2), or event only (mode 1) while the clock is inside one of
+   its device's M or A spans, or an instant recording runs; spans go to recs. */
 static int slot_of(int uid, int ch)
 {
     int u, c;
@@ -334,9 +336,11 @@ static void rec_load(void)
 static void rec_update(Site *s)
 {
     i64 t = now();
-    BOOL closed = FALSE;
+    BOOL closed = FALSE, ev = FALSE;
+    for (int k = 0; s->in && k < s->dev->nspan; k++)
+        ev |= s->dev->span[k].s <= t && t < s->dev->span[k].e && (s->dev->span[k].ev == 2 || s->dev->span[k].ev == 4);
     for (int j = 0; j < MAXCH; j++) {
-        BOOL want = s->in && npaths && j < nch(s) && (s->mode[j] == 2 || s->inst[j]);
+        BOOL want = s->in && npaths && j < nch(s) && (s->mode[j] == 2 || (s->mode[j] == 1 && ev) || s->inst[j]);
         if (want && !s->open[j]) {
             int slot = slot_of(s->uid, devch(s, j));
             s->open[j] = -1;
@@ -945,7 +949,8 @@ API(int) SendCommand(void *param, int cmd, void *args, int size, int uid, CMD_CB
 }
 
 /* Live view, decoding and rendering: no video, so nothing is ever drawn. The channel records
-   tick with the clock; motion and alarm are on while it is inside a device span marked M or A. */
+   tick with the clock; motion and alarm are on while it is inside a device span marked M or A,
+   and event-only recording follows them. */
 static void ci_tick(Site *s)
 {
     i64 t = now();
@@ -955,6 +960,7 @@ static void ci_tick(Site *s)
             if (s->dev->span[k].s <= t && t < s->dev->span[k].e)
                 s->ci[i].motion |= s->dev->span[k].ev == 2, s->ci[i].alarm |= s->dev->span[k].ev == 4;
     }
+    rec_update(s);
 }
 API(void *) GetChannelInfoPointer(int uid, int ch)
 {
@@ -1191,7 +1197,7 @@ API(void) StartPlayback(void *param, int type, const void *args, int size, LPB_C
         const LocalPb *a = args;
         lpb.s = a->s, lpb.e = a->e, lpb.pos = a->pos, lpb.dir = a->fwd ? 1 : -1;
     } else if (type == 2 && size >= (int)sizeof(LocalEv)) {
-        const LocalEv *a = args; /* a local event: uid and channel are its slot */
+        const LocalEv *a = args; /* a local event: uid is its slot, channel its CH (slot + 1) */
         int u, c = -1;
         Site *s = stream_server_get_uidch_map_ind(a->uid, &u, &c) ? site(u) : NULL;
         Dev *d = s ? dev_of(s) : NULL;
@@ -1299,7 +1305,7 @@ API(int) GetExportedChannelNum(i64 start, i64 end)
 }
 API(void) GetExportedChannelList(int *list) { lock(); memcpy(list, exported, nexported * sizeof(int)); unlock(); }
 /* Local events: the parts of the spans recorded here that fall in a device span marked M, A or L,
-   each listed by its stream-server slot (a local channel, CH slot+1) as uid and channel. */
+   each listed by its stream-server slot as uid and by its local channel (CH slot+1) as channel. */
 static int local_events(LocalEv *out)
 {
     int n = 0, u, c;
@@ -1312,7 +1318,7 @@ static int local_events(LocalEv *out)
             b = b < d->span[k].e ? b : d->span[k].e;
             if (d->span[k].ev && a < b) {
                 if (out)
-                    out[n] = (LocalEv){ recs[m].slot, d->span[k].ev == 2 ? 1 : d->span[k].ev == 8 ? 2 : 3, recs[m].slot, 0, 0, a, b, s->port, 1, NULL, NULL };
+                    out[n] = (LocalEv){ recs[m].slot, d->span[k].ev == 2 ? 1 : d->span[k].ev == 8 ? 2 : 3, recs[m].slot + 1, 0, 0, a, b, s->port, 1, NULL, NULL };
                 n++;
             }
         }
@@ -1330,7 +1336,7 @@ API(BOOL) GetLocalEventList(unsigned cms, EvFilter f, LEV_CB cb)
     int na = local_events(all);
     qsort(all, na, sizeof *all, ev_by_start);
     for (int i = 0; i < na; i++) /* filters: time (overlap), local channel (1-based), EventType */
-        if ((!f.tf || (all[i].s < f.e && all[i].e > f.s)) && (!f.cf || all[i].ch + 1 == f.ch) && (!f.yf || all[i].type == f.type))
+        if ((!f.tf || (all[i].s < f.e && all[i].e > f.s)) && (!f.cf || all[i].ch == f.ch) && (!f.yf || all[i].type == f.type))
             all[n++] = all[i];
     int first = f.first > 0 ? (f.first < n ? f.first : n) : 0, last = f.last < n ? (f.last > first ? f.last : first) : n;
     LocalEvList *r = j->data = calloc(1, sizeof *r + (last - first) * (sizeof(LocalEv) + 256));
