@@ -698,7 +698,7 @@ namespace VMS.TabItems.LiveView
         /// <summary>
         /// Fills the hybrid view again with the cameras a login has just bound (or an import has
         /// brought), its index map entry made anew as DisplayGrid does after a span change.
-        /// SetHybridView's selection shows a hidden hybrid view; a shown one is laid out again.
+        /// SetHybridView's selection shows a hidden hybrid view; a shown one is laid out again here.
         /// </summary>
         public void RefillHybridView()
         {
@@ -710,7 +710,15 @@ namespace VMS.TabItems.LiveView
                 ViewConfig.Instance.DictViewCamIdx.Remove(ViewConfig.Instance.HybridView);
                 SetHybridView();
                 if (bShowed)
-                    ViewConfig.Instance.SetCurShowView(ViewConfig.Instance.HybridView);
+                {
+                    // As ViewTree_SelectedItemChanged and the split toolbar lay out a view shown anew.
+                    View view = ViewConfig.Instance.HybridView;
+                    view.SplitMode = view.PageSplitMode;
+                    view.curNumCamInOnePage = Math.Min((int)view.PageSplitMode, MainWindow.UIViewNum);
+                    ViewConfig.Instance.SetCurShowView(view);
+                    ViewConfig.Instance.pDisPlayGrid.splitToolbar.SetSplit(view.GetLayoutSpans(view.ModeComboIdx), view.SpanPreviousIndex[view.ModeComboIdx], view.SplitMode, view.SplitFirstIndex);
+                    ViewConfig.Instance.pDisPlayGrid.splitToolbar.PageCombo_Loaded(null, null);
+                }
             }
         }
 
