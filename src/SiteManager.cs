@@ -353,7 +353,9 @@ namespace VMS
         private static void BindViewCameras(SiteInfo pSite)
         {
             bool bBound = false;
-            foreach (View pView in ViewConfig.Instance.ViewList)
+            // The hybrid view holds other views' cameras, and the refill below rebuilds its list
+            // on the UI thread while other logins bind here.
+            foreach (View pView in ViewConfig.Instance.ViewList.Where(v => v != ViewConfig.Instance.HybridView))
                 foreach (CameraData cam in pView.CameraList)
                     if (cam.nSiteUID == pSite.UID && cam.ChannelInfo == null)
                     {
