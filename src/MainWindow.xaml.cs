@@ -100,6 +100,9 @@ namespace VMS
                     UserManagement.Instance.CMSSDK_DeleteAcount(UserManagement.Instance.TransferData(u));
             UserManagement.Instance.LoadUserAccount();
 
+            // Read before the configs: RecordConfig matches its rows against these sites.
+            Step("Loading devices");
+            SiteManager.InitialSiteList();
             if (bReload)
             {
                 BaseConfig<VMSConfig>.Instance.LoadConfig();
@@ -109,8 +112,6 @@ namespace VMS
                 EventSetupDataGrid.Instance.ReloadEventPopUpSetting();
             }
 
-            Step("Loading devices");
-            SiteManager.InitialSiteList();
             ViewConfig.Instance.LoadSetting();
 
             // An import replaces Emap.json: the e-map tree reads it again, at once if it is loaded.
@@ -125,6 +126,10 @@ namespace VMS
                 // The open Live View shows the imported views as its Loaded handler does at start:
                 // tree, split and tiles. Queued, so its logins run once the import flag is down.
                 DeviceContent.Instance.ViewManagement.ViewTree.ItemsSource = ViewConfig.Instance.ViewList;
+                // In hybrid mode the new list's views are indexed at once: RestoreLayout may leave
+                // the tab, which restores their indexes, before the queued part runs.
+                if (ViewConfig.Instance.bIsHybrid)
+                    DeviceContent.Instance.ViewManagement.SaveCamViewIdx_NotHybrid();
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
                     View view = ViewConfig.Instance.ShowedView;
@@ -133,12 +138,9 @@ namespace VMS
                     // The new list's Hybrid View entry is hidden, as the tree's Loaded handler does.
                     DeviceContent.Instance.ViewManagement.ViewTree.UpdateLayout();
                     DeviceContent.Instance.ViewManagement.ViewTree_Loaded(null, null);
-                    // In hybrid mode the new list's views are indexed and its Hybrid View filled.
+                    // In hybrid mode the new list's Hybrid View is filled.
                     if (ViewConfig.Instance.bIsHybrid)
-                    {
-                        DeviceContent.Instance.ViewManagement.SaveCamViewIdx_NotHybrid();
                         DeviceContent.Instance.ViewManagement.RefillHybridView();
-                    }
                 }));
             }
 

@@ -2605,6 +2605,13 @@ namespace VMS.TabItems.LiveView
             //Connect success call OnStartLiveReturn(uid , iRet = 1);
             //Connect fail OnStartLiveReturn(uid , iRet = -1);
             //Disconnect OnStartLiveReturn(uid , iRet = 0);
+            // In hybrid mode the hybrid view's camera list is rewritten on the UI thread
+            // (ViewManagement.RefillHybridView), so the readers below run there too.
+            if (ViewConfig.Instance.bIsHybrid && !Application.Current.Dispatcher.CheckAccess())
+            {
+                Application.Current.Dispatcher.BeginInvoke(new Action(() => OnStartLiveReturn(uid, iRet)));
+                return;
+            }
             SiteInfo si = SiteManager.GetSitefromUID(uid);
             if (si != null)
             {
