@@ -140,6 +140,9 @@ namespace VMS.CustomizeUtility.DisplayGrid
             {
                 DisplayContent viewBox = new DisplayContent(displayGrid);
                 viewBox.nViewOrder = i;
+                // The live tiles take the saved "Show function bar", as its box's handlers set it.
+                if (displayGrid == ViewConfig.Instance.pDisPlayGrid && !BaseConfig<VMS.TabItems.VMSConfig.VMSConfig>.Instance.IsShowFunctionBar)
+                    viewBox.bottomGrid.Visibility = Visibility.Collapsed;
                 _back.Add(viewBox); 
             }
             // Paging and the layout limits stay within the pool.

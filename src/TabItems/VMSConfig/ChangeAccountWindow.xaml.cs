@@ -51,8 +51,9 @@ namespace VMS.TabItems.VMSConfig
             }
             // The SDK keys accounts by name, so a renamed account is added under the new name and,
             // once the SDK has taken it, deleted under the old one; a name it refuses (taken) is
-            // not kept.
+            // not kept, nor the password typed with it.
             string oldAccount = _user.Account;
+            string oldPassword = _user.GetPassword();
             _user.Account = ChangeAccountUserNameTB.Text;
             _user.SetPassword(ChangeAccountPWDTB.Password);
             if (oldAccount == _user.Account)
@@ -60,7 +61,10 @@ namespace VMS.TabItems.VMSConfig
             else if (UserManagement.Instance.CMSSDK_AddAcount(UserManagement.Instance.TransferData(_user)))
                 UserManagement.Instance.CMSSDK_DeleteAcount(new CMSSDK_USER { Account = oldAccount });
             else
+            {
                 _user.Account = oldAccount;
+                _user.SetPassword(oldPassword);
+            }
             UserManagement.Instance.SaveUserAccounts();
             UserManagement.Instance.UpdateRemoteConfig();
             MainWindow.ReloadRemoteWeb();

@@ -457,6 +457,7 @@ namespace VMS.TabItems.VMSConfig
             OpenFileDialog f = new OpenFileDialog();
             f.Title = (string)System.Windows.Application.Current.FindResource("SelectAudioTitle");
             f.Multiselect = false;
+            f.RestoreDirectory = true;
             f.InitialDirectory = "" + (Environment.SpecialFolder.Desktop);
             f.Filter = "Audio (*.mp3)|*.mp3";
             f.Tag = "Selecting an audio file";
@@ -494,6 +495,7 @@ namespace VMS.TabItems.VMSConfig
             OpenFileDialog f = new OpenFileDialog();
             f.Title = (string)System.Windows.Application.Current.FindResource("SelectAudioTitle");
             f.Multiselect = false;
+            f.RestoreDirectory = true;
             f.InitialDirectory = "" + (Environment.SpecialFolder.Desktop);
             f.Filter = "Audio (*.mp3)|*.mp3";
             f.Tag = "Selecting an audio file";

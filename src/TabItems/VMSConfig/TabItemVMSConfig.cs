@@ -569,11 +569,16 @@ namespace VMS.TabItems.VMSConfig
             bool bSpaceLanguage = UIFunctions.SpaceLanguage(Lang);
 
             ViewConfig.Instance.ViewList[0].ViewTreeShowingViewName = (string)Application.Current.TryFindResource("CameraStr") + (bSpaceLanguage ? " " : "") + (string)Application.Current.TryFindResource("ViewStr");
-            System.Windows.Controls.ComboBox cb = ViewConfig.Instance.pDisPlayGrid.SplitSpanModeCombo;
-            int preIndex = cb.SelectedIndex;
-            UIFunctions.CreateComboboxItems(cb, vc.ViewList[0].IsShowed, vc.ViewList[1].IsShowed, Lang);      //video groups
-            cb.SelectedIndex = preIndex;
-            UIFunctions.ChangeAddSplitpanelChildrenName();
+            // With the Live View closed there is no grid: one opened later builds its combo in
+            // the current language (DisplayGrid Loaded).
+            if (vc.pDisPlayGrid != null)
+            {
+                System.Windows.Controls.ComboBox cb = ViewConfig.Instance.pDisPlayGrid.SplitSpanModeCombo;
+                int preIndex = cb.SelectedIndex;
+                UIFunctions.CreateComboboxItems(cb, vc.ViewList[0].IsShowed, vc.ViewList[1].IsShowed, Lang);      //video groups
+                cb.SelectedIndex = preIndex;
+                UIFunctions.ChangeAddSplitpanelChildrenName();
+            }
             LocalPbExpanderContent.Instance.EventSearchByTypeCombo.ItemsSource = null;
             var eventtype = Enum.GetNames(typeof(VMS.TabItems.Playback.EventType));
             List<ComboBoxItem> items = new List<ComboBoxItem>();

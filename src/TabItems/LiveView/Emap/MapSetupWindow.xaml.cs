@@ -88,6 +88,7 @@ namespace VMS.TabItems.LiveView.Emap
             Microsoft.Win32.OpenFileDialog openDialog = new Microsoft.Win32.OpenFileDialog();
 
             openDialog.Multiselect = false;
+            openDialog.RestoreDirectory = true;
             openDialog.InitialDirectory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
             openDialog.Filter = "Picture (*.jpeg, *.jpg, *.bmp, *.png)|*.jpeg;*.bmp;*.jpg;*.png|All files (*.*)|*.*";
             openDialog.Tag = "Selecting a Picture";
