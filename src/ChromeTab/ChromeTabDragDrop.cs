@@ -510,8 +510,11 @@ namespace VMS.ChromeTab
         /// </summary>
         private void RemoveDraggedAdorner()
         {
-            _draggedAdorner.Close();
-            _draggedAdorner = null;
+            if (_draggedAdorner != null)
+            {
+                _draggedAdorner.Close();
+                _draggedAdorner = null;
+            }
         }
 
         /// <summary>
