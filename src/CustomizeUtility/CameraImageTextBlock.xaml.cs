@@ -30,7 +30,7 @@ namespace VMS.CustomizeUtility
 
         private static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as ImageTextBlock).Text = e.NewValue.ToString();
+            (d as ImageTextBlock).Text = (string)e.NewValue;
         } 
 
         public string Text
