@@ -22,6 +22,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
         {
             this.adornerLayer = adornerLayer;
             contentPresenter = new ContentPresenter();
+            AddVisualChild(contentPresenter);
 
             contentPresenter.Content = new Ellipse()
             {
