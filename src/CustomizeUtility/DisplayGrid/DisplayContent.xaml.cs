@@ -885,8 +885,8 @@ namespace VMS.CustomizeUtility.DisplayGrid
             // The pan is rescaled in proportion to the new size, so the same region stays in view.
             // For example, pan X -100 at 400 px becomes -150 at 600 px.
             DoPan(this._scaleTransform.ScaleX, new Point(
-                this._currentPanPoint.X * e.NewSize.Width / e.PreviousSize.Width,
-                this._currentPanPoint.Y * e.NewSize.Height / e.PreviousSize.Height), false
+                e.PreviousSize.Width != 0 ? this._currentPanPoint.X * e.NewSize.Width / e.PreviousSize.Width : this._currentPanPoint.X,
+                e.PreviousSize.Height != 0 ? this._currentPanPoint.Y * e.NewSize.Height / e.PreviousSize.Height : this._currentPanPoint.Y), false
             );
 
             // The motion windows are remapped only when both the old and new sizes are non-zero,
@@ -1672,12 +1672,18 @@ namespace VMS.CustomizeUtility.DisplayGrid
 
             // This second lock serialises the SDK call and the _previousOffset update across
             // threads.
+            int quadrant = 0;
+            double width = 0.0;
+            double height = 0.0;
+            this.Dispatcher.Invoke((Action)(() =>
+            {
+                quadrant = this.GetQuadrantOnRenderImage(this._panStartPoint);
+                width = this.renderImage.ActualWidth;
+                height = this.renderImage.ActualHeight;
+            }));
+
             lock (this._previousOffsetLock)
             {
-                int quadrant = this.GetQuadrantOnRenderImage(this._panStartPoint);
-
-                double width = this.renderImage.ActualWidth;
-                double height = this.renderImage.ActualHeight;
 
                 // In quad and wall-PTZ modes each quadrant is half the image, so width and height
                 // are halved. For example, a 640 x 480 image gives 320 x 240 per quadrant.
@@ -2344,7 +2350,15 @@ namespace VMS.CustomizeUtility.DisplayGrid
                 // The stride is the bitmap's own Pbgra32 stride, so the source buffer must be at
                 // least stride times height bytes.
                 bitmap.WritePixels(new Int32Rect(0, 0, bitmap.PixelWidth, bitmap.PixelHeight), pImage, bitmap.BackBufferStride * imageSize.cy, bitmap.BackBufferStride);
-                UnlockDecodedImage(_siteUid, _channelIdx, (int)_currentType);
+                if (this._currentType == CMSSDK.VIEW_PLAY_TYPE.VIEW_LIVE ||
+                    this._chSetStreamType == CMSSDK.STREAM_TYPE.STREAM_SUB)
+                {
+                    UnlockDecodedImage(_siteUid, _channelIdx, (int)_currentType);
+                }
+                else
+                {
+                    UnlockHDDecodedImage(_siteUid, _channelIdx, (int)_currentType);
+                }
 
                 // Device time is in Unix seconds. Zero means none, and the local clock is used
                 // instead.
