@@ -51,6 +51,10 @@ namespace VMS.CustomizeUtility.DisplayGrid
 
             // The angle is truncated to int and only 0, 90, 180, 270 and 360 are handled; any
             // other angle resizes nothing.
+            if (dc == null && ViewConfig.Instance.SelectedCamera != null)
+                dc = ViewConfig.Instance.SelectedCamera.GetDisplayContent();
+            if (dc == null)
+                return;
             int angle = (int)dc.GetThisRotateTransform().Angle;
             double diMarginLeft = 0;
             double diMarginTop = 0;
@@ -366,6 +370,11 @@ namespace VMS.CustomizeUtility.DisplayGrid
             Grid mainGrid = VisualTreeHelper.GetParent(folderCanvas) as Grid;
             System.Windows.Controls.Image img = (((mainGrid.Children[1] as Border).Child) as System.Windows.Controls.Image);
 
+            if (dc == null && ViewConfig.Instance.SelectedCamera != null)
+                dc = ViewConfig.Instance.SelectedCamera.GetDisplayContent();
+            if (dc == null)
+                return;
+
             // Size of one grid cell in screen units. A 640x480 image with MotionW 32 and MotionH
             // 24 gives cells 20 wide and 20 tall. A zero MotionW or MotionH gives an infinite cell
             // size.
@@ -440,11 +449,10 @@ namespace VMS.CustomizeUtility.DisplayGrid
                             designerItem.Height = tempDiHeight;
                     }
 
-                    // The saved position uses tmpLeft and tmpTop read before any clamping, so it
-                    // is the position at release, not the moved one.
+                    // The saved position is read after clamping, so it is the moved position.
                     SaveGridNumber(designerItem,
-                        (int)Math.Round((tmpLeft - diMarginLeft) / per_width, MidpointRounding.AwayFromZero),
-                        (int)Math.Round((tmpTop - diMarginTop) / per_height, MidpointRounding.AwayFromZero),
+                        (int)Math.Round((Canvas.GetLeft(designerItem) - diMarginLeft) / per_width, MidpointRounding.AwayFromZero),
+                        (int)Math.Round((Canvas.GetTop(designerItem) - diMarginTop) / per_height, MidpointRounding.AwayFromZero),
                         (int)Math.Round(designerItem.Width / per_width, MidpointRounding.AwayFromZero),
                         (int)Math.Round(designerItem.Height / per_height, MidpointRounding.AwayFromZero));
                     break;
@@ -500,12 +508,12 @@ namespace VMS.CustomizeUtility.DisplayGrid
                             designerItem.Width = tempDiWidth;
                     }
                     // The grid width is taken from Height and the grid height from Width, each
-                    // divided by the other axis' cell size than the one used to snap it above.
+                    // divided by the same cell size used to snap it above.
                     SaveGridNumber(designerItem,
-                        (int)Math.Round((tmpLeft - diMarginLeft) / per_width, MidpointRounding.AwayFromZero),
-                        (int)Math.Round((tmpTop - diMarginTop) / per_height, MidpointRounding.AwayFromZero),
-                        (int)Math.Round(designerItem.Height / per_height, MidpointRounding.AwayFromZero),
-                        (int)Math.Round(designerItem.Width / per_width, MidpointRounding.AwayFromZero));
+                        (int)Math.Round((Canvas.GetLeft(designerItem) - diMarginLeft) / per_width, MidpointRounding.AwayFromZero),
+                        (int)Math.Round((Canvas.GetTop(designerItem) - diMarginTop) / per_height, MidpointRounding.AwayFromZero),
+                        (int)Math.Round(designerItem.Height / per_width, MidpointRounding.AwayFromZero),
+                        (int)Math.Round(designerItem.Width / per_height, MidpointRounding.AwayFromZero));
                     break;
             }
 
