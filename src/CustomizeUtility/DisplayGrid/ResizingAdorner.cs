@@ -208,8 +208,8 @@ namespace VMS.CustomizeUtility.DisplayGrid
 
         protected override Size ArrangeOverride(Size finalSize)
         {
-            double left = AdornedElement.DesiredSize.Width - _leftOffset;
-            double top = AdornedElement.DesiredSize.Height - _topOffset;
+            double left = -_leftOffset;
+            double top = -_topOffset;
             // Width is the pane width plus both side offsets, floored at 0. Example: 200 wide,
             // left +30, right -50 gives 180.
             double width = Math.Max(0, DesiredSize.Width + _leftOffset + _rightOffset);
