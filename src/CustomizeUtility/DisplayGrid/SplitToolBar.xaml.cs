@@ -980,15 +980,15 @@ namespace VMS.CustomizeUtility.DisplayGrid
             }
             customizeMode(sPair);
 
-            // In combo mode 2, the grid is left unchanged when one of the first displays checked
+            // In combo mode 2, the grid is left unchanged when one of the displays to be removed
             // is a browse display.
             if (displayGrid.SplitSpanModeCombo.SelectedIndex == 2)
             {
                 //check if will remove browse display;
                 ReadOnlyCollection<UIElement> list = GetDisplayContentList();
-                for (int i = 0; i < _removeSpans.Count; i++)
+                foreach (int removeIdx in _removeSpans)
                 {
-                    if ((list[i] as DisplayContent).isBrowse())
+                    if ((list[_currentFirstIndex + removeIdx] as DisplayContent).isBrowse())
                     {
                         return;          
                     }
