@@ -38,13 +38,14 @@ namespace VMS.CustomizeUtility
         }
         private Stopwatch stopwatch = new Stopwatch();
         /// <summary>
-        /// Each Start attaches the tick handler once and each Stop detaches it once, so Start and
-        /// Stop are expected to alternate.
+        /// Start leaves exactly one tick handler attached however often it is called, and Stop
+        /// detaches it.
         /// </summary>
         private void Start()
         {
             if (IsDeviceSearch == true)
             { stopwatch.Restart(); }
+            this.animationTimer.Tick -= this.HandleAnimationTick;
             this.animationTimer.Tick += this.HandleAnimationTick;
             this.animationTimer.Start();
         }
