@@ -63,8 +63,8 @@ namespace VMS.CustomizeUtility
         {
             ControlTemplate toolbartemplate = ViewConfig.Instance.pDisPlayGrid.splitToolbar.Template;
             ToolBarPanel toolBarPanel = (ToolBarPanel)toolbartemplate.FindName("PART_ToolBarPanel", ViewConfig.Instance.pDisPlayGrid.splitToolbar);
-            // Null when the template has not been applied or the panel has no children.
-            if (toolBarPanel == null || toolBarPanel.Children.Count == 0)
+            // Null when the template has not been applied or the panel has no child at position 18.
+            if (toolBarPanel == null || toolBarPanel.Children.Count <= 18)
             { return null; }
             // The combo is found by position 18 in the toolbar template's panel, so adding or
             // reordering toolbar items changes what comes back. A non-ComboBox at that index
