@@ -79,8 +79,11 @@ namespace VMS.Dialogs.Snapshot
                 filename += _snapshotTime.ToString("yyyy.MM.dd_HH.mm.ss") + ".bmp";
                 string filepath = BaseConfig<VMSConfig>.Instance.DefaultSnapshotPath + "\\" + filename;
                 // CreateNew throws if the file already exists, e.g. after two exports within the
-                // same second. This happens before the try.
-                using (var stream = new FileStream(filepath, FileMode.CreateNew, FileAccess.ReadWrite))
+                // same second. That case ends the export as failed.
+                FileStream fileStream;
+                try { fileStream = new FileStream(filepath, FileMode.CreateNew, FileAccess.ReadWrite); }
+                catch (IOException) { this.DialogResult = false; return; }
+                using (var stream = fileStream)
                 {
                     // Saves the displayed image, so any captions drawn by Overlays_Check are
                     // included.
