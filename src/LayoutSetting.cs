@@ -56,10 +56,11 @@ namespace VMS
                 }
                 else
                 {
-                    wndLayout.dTop = wndWindow.Top;
-                    wndLayout.dLeft = wndWindow.Left;
-                    wndLayout.dWidth = wndWindow.Width;
-                    wndLayout.dHeight = wndWindow.Height;
+                    bool bMinimized = wndWindow.WindowState == WindowState.Minimized;
+                    wndLayout.dTop = bMinimized ? wndWindow.RestoreBounds.Top : wndWindow.Top;
+                    wndLayout.dLeft = bMinimized ? wndWindow.RestoreBounds.Left : wndWindow.Left;
+                    wndLayout.dWidth = bMinimized ? wndWindow.RestoreBounds.Width : wndWindow.Width;
+                    wndLayout.dHeight = bMinimized ? wndWindow.RestoreBounds.Height : wndWindow.Height;
                     // Minimized windows are saved as Normal, so no window reopens minimized.
                     wndLayout.eWindowState = WindowState.Normal;
                 }
