@@ -453,7 +453,7 @@ namespace VMS
                 }
             }
             this.ShowDatabaseStatusInfo();
-            VMSLog.Instance.AddOperatorLogItem(eTabName.Record, ViewConfig.Instance.ShowedView.ViewName, "--", FindResource("ApplyScheduleRecordSettingStr").ToString(), false, "--", false);
+            VMSLog.Instance.AddOperatorLogItem(eTabName.Record, ViewConfig.Instance.ShowedView != null ? ViewConfig.Instance.ShowedView.ViewName : "--", "--", FindResource("ApplyScheduleRecordSettingStr").ToString(), false, "--", false);
             // Applies the new templates to every connected site right away instead of waiting for
             // the next half-hour mark.
             this.StartScheduleRecordCallback(null);
@@ -561,9 +561,7 @@ namespace VMS
                     sSelectedListNVR.Add((int)ob);
                 }
 
-                for (int i = 0; i < ViewConfig.Instance.ViewList.Count; i++)
                 {
-                    sSelectedListNVR = ViewConfig.Instance.ViewList[i].GetSiteUIDList();
                     foreach (int num in sSelectedListNVR)
                     {
                         SiteInfo sitefromUID = SiteManager.GetSitefromUID(num);
@@ -867,9 +865,9 @@ namespace VMS
                 }
                 else
                 {
-                    // Re-enabling an existing channel only sets it on. The isRecord, template and
+                    // An existing channel only takes the requested on/off state. The template and
                     // stream type passed in are ignored for channels already listed.
-                    this.EnableChannelRecordList[Index] = true;
+                    this.EnableChannelRecordList[Index] = isRecord;
                 }
             }
 

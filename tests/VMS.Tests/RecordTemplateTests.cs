@@ -70,5 +70,15 @@ namespace VMS.Tests
             Assert.Equal(RecordType.EventOnly, read.GetTemplate(10, Day));
             Assert.Equal(RecordType.Off, read.GetTemplate(48, Day));
         }
+
+        [Fact]
+        public void ChannelListedAgainTakesTheRequestedRecordState()
+        {
+            // Applying the schedule adds each channel entry of Record.json to its site's record
+            // info; an entry met again for a channel already listed sets its on/off state.
+            var site = new RecordManager.RecordSiteInfo(3, true, "1", StreamType.Main, new SiteInfo());
+            site.EnableChannel(3, false, "1", StreamType.Main);
+            Assert.Equal(new[] { false }, site.EnableChannelRecordList);
+        }
     }
 }
