@@ -598,6 +598,8 @@ namespace VMS
                     // For NVR, DVR and VSS devices, the map stores the device channel picked
                     // through sSelectedListNVR, while the branch above stores the list index. The
                     // two can differ for the same channel.
+                    if ((sInfo.eType == DeviceType.NVR || sInfo.eType == DeviceType.DVR || sInfo.eType == DeviceType.VSS) && ch.GetChIdx() >= sInfo.sSelectedListNVR.Count)
+                        break;
                     if (sInfo.eType == DeviceType.NVR || sInfo.eType == DeviceType.DVR || sInfo.eType == DeviceType.VSS)
                         chInfoMapToIndx.Add(i, new Vector(sInfo.UID, sInfo.sSelectedListNVR[ch.GetChIdx()]));
                     else
@@ -1265,8 +1267,10 @@ namespace VMS
                     Console.WriteLine("StreamWriter error: {0}.", ex.Message);
                 }
                 List<VMS.TabItems.LiveView.View> ViewList = new List<VMS.TabItems.LiveView.View>();
-                // If the read failed, tempText is null. The parse failure then lands in the outer
-                // catch and returns false without deleting anything.
+                // If the read failed, tempText is null and there is no layout to check against
+                // the table.
+                if (tempText == null)
+                    return true;
                 ViewList = JSON.ToObject<List<VMS.TabItems.LiveView.View>>(tempText);
                 foreach (var view in ViewList)
                 {
@@ -1397,12 +1401,13 @@ namespace VMS
             {
                 foreach (CameraData c in v.CameraList)
                 {
-                    ++n;
+                    if (GetSitefromUID(c.nSiteUID) == null)
+                        ++n;
                 }
             }
-            // This compares the number of sites with the number of cameras across all views, not
-            // per site. Any mismatch clears every layout.
-            if (m_SiteList.Count != n)
+            // This counts the cameras whose site no longer exists. Any such camera clears every
+            // layout.
+            if (n != 0)
             {
                 foreach (View v in ViewConfig.Instance.ViewList)
                 {
