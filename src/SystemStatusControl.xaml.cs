@@ -54,9 +54,9 @@ namespace VMS
         }
 
         /// <summary>
-        /// Adds one counter per network interface the first time that interface is seen and never
-        /// removes any. It then sums the byte rate of all known interfaces and scales the total to
-        /// the largest unit that fits.
+        /// Adds one counter per network interface the first time that interface is seen and drops
+        /// counters for interfaces that are gone. It then sums the byte rate of all known
+        /// interfaces and scales the total to the largest unit that fits.
         /// </summary>
         private void GetNetWorkStatus(object sender, EventArgs e)
         {
@@ -93,6 +93,15 @@ namespace VMS
                 }
 
             }
+            ltNetWordkPerformance.RemoveAll(counter =>
+            {
+                if (Array.IndexOf(instanceNames, counter.InstanceName) >= 0)
+                {
+                    return false;
+                }
+                counter.Dispose();
+                return true;
+            });
             double flow = 0;
             foreach (var item in ltNetWordkPerformance)
             {
