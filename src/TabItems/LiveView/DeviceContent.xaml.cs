@@ -374,6 +374,16 @@ namespace VMS.TabItems.LiveView
         /// UID of the site whose motion graph is running; -1 means none.
         /// </summary>
         public int tempDisplayContentUID = -1;
+        /// <summary>
+        /// Channel index of the camera whose motion graph is running; -1 means none.
+        /// </summary>
+        private int tempDisplayContentChIdx = -1;
+
+        private static bool IsInRange(string text, int min, int max)
+        {
+            int v;
+            return int.TryParse(text, out v) && v >= min && v <= max;
+        }
 
         public DeviceContent()
         {
@@ -937,11 +947,12 @@ namespace VMS.TabItems.LiveView
             int siteUID = ViewConfig.Instance.SelectedCamera.nSiteUID;
             if (exp == this.MotionSetupExp)
             {
-                // The graph is rebuilt only when the selected site changes, so reopening the same
-                // camera keeps its history.
-                if (tempDisplayContentUID != siteUID)
+                // The graph is rebuilt only when the selected site or channel changes, so reopening
+                // the same camera keeps its history.
+                if (tempDisplayContentUID != siteUID || tempDisplayContentChIdx != ViewConfig.Instance.SelectedCamera.nChannelIdxInSite)
                 {
                     tempDisplayContentUID = siteUID;
+                    tempDisplayContentChIdx = ViewConfig.Instance.SelectedCamera.nChannelIdxInSite;
                     DisplayContent _displayContent = ViewConfig.Instance.SelectedCamera.GetDisplayContent();
                     if (motionTimer != null)
                     {
@@ -1203,7 +1214,7 @@ namespace VMS.TabItems.LiveView
             // Example: option "0-100", display 12, system range 0~25 gives (12 - 0) * 100 / 25 =
             // 48. The option string must contain a '-' separator; a leading '-' is treated as a
             // negative minimum, not as the separator.
-            value = String.Format("{0}", Math.Round((double.Parse(value) - minValue) * (camMax - camMin) / (maxValue - minValue), MidpointRounding.ToEven));
+            value = String.Format("{0}", Math.Round((double.Parse(value) - minValue) * (camMax - camMin) / (maxValue - minValue) + camMin, MidpointRounding.ToEven));
             return value;
         }
 
@@ -1233,7 +1244,7 @@ namespace VMS.TabItems.LiveView
             // Rounds to the nearest half step first, then rounds that half step to even. Example:
             // option "0-100", camera value 50, system range 0~25 gives 50 * 25 / 100 * 2 = 25,
             // halved to 12.5, rounded to even 12, plus minValue 0, so "12".
-            double origValue = Math.Round((double.Parse(value) * (maxValue - minValue)) / (double)(camMax - camMin) * 2, MidpointRounding.ToEven);
+            double origValue = Math.Round(((double.Parse(value) - camMin) * (maxValue - minValue)) / (double)(camMax - camMin) * 2, MidpointRounding.ToEven);
             origValue = origValue / 2;
             String rounded_value = String.Format("{0}", Math.Round(origValue, MidpointRounding.ToEven) + minValue);
 
@@ -2502,9 +2513,9 @@ namespace VMS.TabItems.LiveView
                 displayDict.Remove(tuple);
                 displayDict.Add(tuple, _displayConfig);
 
-                // Non-ONVIF devices convert all five values back to camera scale only when every
-                // field and its option list are present; otherwise the display values are sent as
-                // they are.
+                // All five values are converted back to camera scale when every field and its
+                // option list are present; otherwise brightness, sharpness and contrast are
+                // converted when theirs are present.
                 if (new_ipcfg.L_Brightness != "" && new_ipcfg.Brightness != "" && new_ipcfg.L_Sharpness != "" && new_ipcfg.Sharpness != "" && new_ipcfg.L_Contrast != "" && new_ipcfg.Contrast != "" && new_ipcfg.L_ColorLevel != "" && new_ipcfg.ColorLevel != "" && new_ipcfg.L_Hue != "" && new_ipcfg.Hue != "")
                 {
                     // Get real value of config.
@@ -2514,7 +2525,7 @@ namespace VMS.TabItems.LiveView
                     new_ipcfg.ColorLevel = mappingToRealValue(new_ipcfg.L_ColorLevel, new_ipcfg.ColorLevel, minSaturation, maxSaturation);
                     new_ipcfg.Hue = mappingToRealValue(new_ipcfg.L_Hue, new_ipcfg.Hue, minHue, maxHue);
                 }
-                else if (pSite.eType == CMSSDK.DeviceType.ONVIF && new_ipcfg.L_Brightness != "" && new_ipcfg.Brightness != "" && new_ipcfg.L_Sharpness != "" && new_ipcfg.Sharpness != "" && new_ipcfg.L_Contrast != "" && new_ipcfg.Contrast != "")
+                else if (new_ipcfg.L_Brightness != "" && new_ipcfg.Brightness != "" && new_ipcfg.L_Sharpness != "" && new_ipcfg.Sharpness != "" && new_ipcfg.L_Contrast != "" && new_ipcfg.Contrast != "")
                 {
                     // Get real value of config.
                     new_ipcfg.Brightness = mappingToRealValue(new_ipcfg.L_Brightness, new_ipcfg.Brightness, minBrightness, maxBrightness);
@@ -2534,13 +2545,13 @@ namespace VMS.TabItems.LiveView
                     VideoFormatPlace.H264_1_ResolutionCBox.SelectedItem.ToString() !=
                     "Not Supported")
                 {
-                    SetIPConfig_Property(VideoFormatPlace.H264_1_ResolutionCBox, ref new_ipcfg.MainResolution, false);
+                    SetIPConfig_Property(VideoFormatPlace.H264_1_ResolutionCBox, ref new_ipcfg.MainResolution, isPAL);
                 }
                 if (VideoFormatPlace.H264_2_ResolutionCBox.SelectedItem != null &&
                     VideoFormatPlace.H264_2_ResolutionCBox.SelectedItem.ToString() !=
                     "Not Supported")
                 {
-                    SetIPConfig_Property(VideoFormatPlace.H264_2_ResolutionCBox, ref new_ipcfg.DualResolution, false);
+                    SetIPConfig_Property(VideoFormatPlace.H264_2_ResolutionCBox, ref new_ipcfg.DualResolution, isPAL);
                     // In single-stream mode the second stream is always sent as "disable".
                     if (VideoFormatPlace.StreamModeCBox.SelectedItem.ToString() == "H264")
                         new_ipcfg.DualResolution = "disable";
@@ -2645,8 +2656,8 @@ namespace VMS.TabItems.LiveView
 
                 // A motion value is accepted only if it changed and lies within its range.
                 // Otherwise the old value is restored in both the config and the text box.
-                // Non-numeric text makes Convert.ToInt32 throw.
-                if (temp_ipcfg.SamplingInterval != new_ipcfg.SamplingInterval && Convert.ToInt32(new_ipcfg.SamplingInterval) >= minSamplingInterval && Convert.ToInt32(new_ipcfg.SamplingInterval) <= maxSamplingInterval)
+                // Non-numeric text counts as out of range.
+                if (temp_ipcfg.SamplingInterval != new_ipcfg.SamplingInterval && IsInRange(new_ipcfg.SamplingInterval, minSamplingInterval, maxSamplingInterval))
                 {
                     this.motionSetupPlace.SamplingIntervalTBox.IsEnabled = false;
                     this.motionSetupPlace.SamplingIntervalTBox.Foreground = Brushes.Gray;
@@ -2658,7 +2669,7 @@ namespace VMS.TabItems.LiveView
                     this.motionSetupPlace.SamplingIntervalTBox.Text = new_ipcfg.SamplingInterval;
                 }
 
-                if (temp_ipcfg.DetectionLevel != new_ipcfg.DetectionLevel && Convert.ToInt32(new_ipcfg.DetectionLevel) >= minDetectionLevel && Convert.ToInt32(new_ipcfg.DetectionLevel) <= maxDetectionLevel)
+                if (temp_ipcfg.DetectionLevel != new_ipcfg.DetectionLevel && IsInRange(new_ipcfg.DetectionLevel, minDetectionLevel, maxDetectionLevel))
                 {
                     this.motionSetupPlace.DetectionLevelTBox.IsEnabled = false;
                     this.motionSetupPlace.DetectionLevelTBox.Foreground = Brushes.Gray;
@@ -2670,7 +2681,7 @@ namespace VMS.TabItems.LiveView
                     this.motionSetupPlace.DetectionLevelTBox.Text = new_ipcfg.DetectionLevel;
                 }
 
-                if (temp_ipcfg.Sensitivity != new_ipcfg.Sensitivity && Convert.ToInt32(new_ipcfg.Sensitivity) >= minSensitivity && Convert.ToInt32(new_ipcfg.Sensitivity) <= maxSensitivity)
+                if (temp_ipcfg.Sensitivity != new_ipcfg.Sensitivity && IsInRange(new_ipcfg.Sensitivity, minSensitivity, maxSensitivity))
                 {
                     this.motionSetupPlace.SensitivityTBox.IsEnabled = false;
                     this.motionSetupPlace.SensitivityTBox.Foreground = Brushes.Gray;
@@ -2682,7 +2693,7 @@ namespace VMS.TabItems.LiveView
                     this.motionSetupPlace.SensitivityTBox.Text = new_ipcfg.Sensitivity;
                 }
 
-                if (temp_ipcfg.TimeInterval != new_ipcfg.TimeInterval && Convert.ToInt32(new_ipcfg.TimeInterval) >= minTimeInterval && Convert.ToInt32(new_ipcfg.TimeInterval) <= maxTimeInterval)
+                if (temp_ipcfg.TimeInterval != new_ipcfg.TimeInterval && IsInRange(new_ipcfg.TimeInterval, minTimeInterval, maxTimeInterval))
                 {
                     this.motionSetupPlace.TimeIntervalTBox.IsEnabled = false;
                     this.motionSetupPlace.TimeIntervalTBox.Foreground = Brushes.Gray;
