@@ -70,8 +70,8 @@ namespace VMS.TabItems.LiveView.Emap
 
             if (result == true)
             {
-                // A file name without "." makes LastIndexOf return -1 and Substring throw.
-                string ext = openDialog.FileName.Substring(openDialog.FileName.LastIndexOf("."));
+                // A file name without "." gives an empty extension and is rejected below.
+                string ext = Path.GetExtension(openDialog.FileName);
                 if (string.Compare(".jpeg", ext, true) != 0 && string.Compare(".bmp", ext, true) != 0 && string.Compare(".jpg", ext, true) != 0 && string.Compare(".png", ext, true) != 0)
                 {
                     MessageBox.Show(new Window(), "Please Select a .jpeg or .bmp or .jpg or .png File.");

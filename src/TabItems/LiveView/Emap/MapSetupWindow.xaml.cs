@@ -49,18 +49,19 @@ namespace VMS.TabItems.LiveView.Emap
 
             // The copy keeps the picked extension and takes the typed map name as its file name.
             string ext = this.MapFileName.Substring(this.MapFileName.LastIndexOf("."));
-            // An empty map name gives a file named only by its extension, e.g. "\.png", while the
+            // An empty map name gives a file with a generated unique name, while the
             // shown name falls back to "MapN".
-            string NewPath = MainWindow.sEmapSettingFolder + "\\" + MapNameTextBox.Text + ext;
+            string NewPath = MainWindow.sEmapSettingFolder + "\\" + (string.IsNullOrEmpty(MapNameTextBox.Text) ? Guid.NewGuid().ToString() : MapNameTextBox.Text) + ext;
             try
             {
-                // Overwrites an existing file; on failure the map is still added to the tree with
-                // NewPath.
+                // Overwrites an existing file; on failure the map is not added to the tree.
                 File.Copy(MapFileName, NewPath, true);
             }
             catch
             {
                 System.Console.WriteLine("Upload picture failed!");
+                UIFunctions.WarningWindow(Application.Current.FindResource("UploadPictureFailStr") as string);
+                return;
             }
             if (!string.IsNullOrEmpty(MapNameTextBox.Text))
                 MapShowingName = MapNameTextBox.Text;
@@ -98,8 +99,8 @@ namespace VMS.TabItems.LiveView.Emap
 
             if (result == true)
             {
-                // A file name without "." makes LastIndexOf return -1 and Substring throw.
-                string ext = openDialog.FileName.Substring(openDialog.FileName.LastIndexOf("."));
+                // A file name without "." gives an empty extension and is rejected below.
+                string ext = Path.GetExtension(openDialog.FileName);
                 if (string.Compare(".jpeg", ext, true) != 0 && string.Compare(".bmp", ext, true) != 0 && string.Compare(".jpg", ext, true) != 0 && string.Compare(".png", ext, true) != 0)
                 {
                     MessageBox.Show(new Window(), "Please Select a .jpeg or .bmp or .jpg or .png File.");
