@@ -171,9 +171,9 @@ namespace VMS.TabItems.LiveView
             if (e.ListChangedType == ListChangedType.Reset)//Clear All ChannelList
             {
 
-                // A reset empties the camera list and then drops it on the UI thread. The call is
+                // A reset empties the camera list on the UI thread. The call is
                 // posted, so it can finish after this handler returns.
-                Dispatcher.BeginInvoke((Action)(() => { Cameras.Clear(); Cameras = null; }), null);
+                Dispatcher.BeginInvoke((Action)(() => { Cameras.Clear(); }), null);
                 return;
             }
             // Only adds and deletes change how many cameras there are. Edits within one channel
@@ -185,10 +185,19 @@ namespace VMS.TabItems.LiveView
             BindingList<ChannelInfo> nNewList = m_SiteInfo.ChannelList;
             if (Cameras.Count > nNewList.Count)
             {
-                // Only the counts are compared, so cameras are dropped from the tail. For example,
-                // 8 cameras and 6 channels removes indices 7 and 6. The removal is posted at Send
+                // A deleted channel removes the camera at its index and renumbers the cameras after
+                // it. Any remaining excess is dropped from the tail. The removal is posted at Send
                 // priority and is not waited for.
-                Dispatcher.BeginInvoke((Action)(() => { for (int i = Cameras.Count - 1; i >= nNewList.Count; i--)Cameras.RemoveAt(i); }), System.Windows.Threading.DispatcherPriority.Send, null);
+                int nDelIdx = e.ListChangedType == ListChangedType.ItemDeleted ? e.NewIndex : -1;
+                Dispatcher.BeginInvoke((Action)(() =>
+                {
+                    if (nDelIdx >= 0 && nDelIdx < Cameras.Count && Cameras.Count > nNewList.Count)
+                    {
+                        Cameras.RemoveAt(nDelIdx);
+                        for (int i = nDelIdx; i < Cameras.Count; i++) Cameras[i].nChIdx = i;
+                    }
+                    for (int i = Cameras.Count - 1; i >= nNewList.Count; i--)Cameras.RemoveAt(i);
+                }), System.Windows.Threading.DispatcherPriority.Send, null);
             }
             if (Cameras.Count < nNewList.Count)
             {
