@@ -58,9 +58,10 @@ namespace VMS.TabItems.LiveView
                     ComboBox cb = uelement as ComboBox;
                     cb.ItemsSource = list;
                     // The selection is the offset from the lower bound. With "5-30" and Value "10"
-                    // the index is 5. A Value outside the range gives an index that selects
+                    // the index is 5. A Value outside the range, or not a number, selects
                     // nothing.
-                    cb.SelectedIndex = Convert.ToInt32(Value) - num;
+                    int cur;
+                    cb.SelectedIndex = int.TryParse(Value, out cur) && cur >= num && cur <= num2 ? cur - num : -1;
                 }
                 if (uelement is TextBox)
                 {
