@@ -2478,7 +2478,7 @@ namespace VMS.TabItems.LiveView
             }
             if (dc.GetSiteInfo() != null)
             {
-                DisplayContent nowMDC = dgList[nMainStreamNo.Value] as DisplayContent;
+                DisplayContent nowMDC = nMainStreamNo != null ? dgList[nMainStreamNo.Value] as DisplayContent : null;
 
                 if (nSubStreamNo != null)
                 {
@@ -2503,8 +2503,11 @@ namespace VMS.TabItems.LiveView
                     ViewConfig.Instance.ShowedView.SetStreamDecoder(dc.SiteUid, dc.ChannelIdx, STREAM_TYPE.STREAM_BOTH);
                 }
                 // Move camera dc to Principal_DC view
-                dc.ReleaseRenderTarget(STREAM_TYPE.STREAM_MAIN);
-                nowMDC.Play(dc.GetSiteInfo().UID, dc.GetChannlIdx(), STREAM_TYPE.STREAM_MAIN);
+                if (nowMDC != null)
+                {
+                    dc.ReleaseRenderTarget(STREAM_TYPE.STREAM_MAIN);
+                    nowMDC.Play(dc.GetSiteInfo().UID, dc.GetChannlIdx(), STREAM_TYPE.STREAM_MAIN);
+                }
                 slsp.preBrowseIdx = dc.nViewOrder;
                 return;
             }
