@@ -172,7 +172,7 @@ namespace VMS.TabItems.LiveView
                     // View". The substring keeps what comes before the character just ahead of
                     // "View".
                     if (viewList[e.NewIndex].ViewName.Contains("View"))
-                        newView = viewList[e.NewIndex].ViewName.Substring(0, viewList[e.NewIndex].ViewName.IndexOf("View") - 1);
+                        newView = viewList[e.NewIndex].ViewName.Substring(0, Math.Max(0, viewList[e.NewIndex].ViewName.IndexOf("View") - 1));
                     else
                         newView = viewList[e.NewIndex].ViewName;
 
@@ -730,7 +730,7 @@ namespace VMS.TabItems.LiveView
                         // The hybrid view is never made the shown view here. In the example, the
                         // index moves from Hybrid to A, so A becomes shown. That change itself
                         // fires ViewList_ListChanged.
-                        if (ViewList[index].ViewName == "Hybrid View") index--;
+                        if (ViewList[index].ViewName == "Hybrid View") index = (index > 0) ? index - 1 : index + 1;
                         ViewList[index].IsShowed = true;
                     }
 
@@ -880,7 +880,7 @@ namespace VMS.TabItems.LiveView
             // The camera on the larger tile gets the smaller tile number and moves to the first
             // index. The +1 skips past the copy just inserted. Continuing the example, the result
             // is [0,5→2,2→5].
-            if (bLargeIsIn)
+            if (bLargeIsIn && nFirstInsertIdx != -1)
             {
                 viewCameraList[nSecondInsertIdx].nViewIdx = (nSourceIdx > nTargetIdx) ? nTargetIdx : nSourceIdx;
                 viewCameraList.Insert(nFirstInsertIdx, viewCameraList[nSecondInsertIdx]);
