@@ -65,6 +65,11 @@ namespace VMS.TabItems.Playback
       }
       catch (Exception)
       {
+        if (_json == null)
+        {
+          _json = new BookmarkConfigJson();
+          _jsonString = JSON.ToJSON(_json);
+        }
       }
     }
 
