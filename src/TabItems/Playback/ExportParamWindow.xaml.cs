@@ -133,13 +133,12 @@ namespace VMS.TabItems.Playback
                 // PathText 값변경
                 if (!IsRemote)
                 {
-                    // The label is reset to the folder only, so a typed file name drops out until
-                    // the name box changes again.
-                    PathText.Text = string.Format("{0}\\", ViewModel.SelectedFolder);
+                    // The label is rebuilt from the selected folder and the typed file name.
+                    PathText.Text = string.Format("{0}\\{1}", ViewModel.SelectedFolder, FilenameText.Text);
                 }
                 else
                 {
-                    PathText.Text = string.Format("{0}\\", ViewModel.SelectedFolder);
+                    PathText.Text = string.Format("{0}\\{1}", ViewModel.SelectedFolder, FilenameText.Text);
                 }
 
                 // 원격으로 받을 때는.. 별도의 아무런 처리를 해줄필요가 없음
