@@ -157,10 +157,10 @@ namespace VMS.TabItems.Playback
 		{
 			if (tabItemPlayback == null) return;
 			{
-				// The direction must be read before the speed slider is set to 0 below. A positive
-				// speed means move to the next file; zero or negative means move to the previous
+				// The direction must be read before the speed slider is set to 0 below. A speed of
+				// zero or more means move to the next file; negative means move to the previous
 				// one.
-				if (LocalFilePbSpeedSlider.Value > 0)
+				if (LocalFilePbSpeedSlider.Value >= 0)
 					bChangeToNext = true;
 				else
 					bChangeToNext = false;
