@@ -1071,7 +1071,7 @@ namespace VMS.TabItems.Playback
                 {
                     // While an export is running, the selection is put back on the row that was
                     // just left.
-                    EventListView.SelectedItem = e.RemovedItems[0];
+                    EventListView.SelectedItem = e.RemovedItems.Count > 0 ? e.RemovedItems[0] : null;
                 }
             }
 
@@ -1422,7 +1422,7 @@ namespace VMS.TabItems.Playback
 
         /// <summary>
         /// When a different row is selected during playback, the current event is stopped and the
-        /// new one starts once the native stop has finished.
+        /// new one starts once the native stop has finished. The same row resumes where it paused.
         /// </summary>
         private void Resume_Event()
         {
@@ -1445,6 +1445,10 @@ namespace VMS.TabItems.Playback
                         Play_Event();
                     }));
                 });
+            }
+            else if (bStop == false)
+            {
+                Play_Event();
             }
         }
 
@@ -1837,7 +1841,7 @@ namespace VMS.TabItems.Playback
                 if (bIsNormalPb)
                 {
                     // In day mode the direction is sent before resume. Event mode goes through
-                    // Resume_Event, which restarts only when a different row is selected.
+                    // Resume_Event, which restarts when a different row is selected.
                     playbackStepBackward();
                     playbackResume();
                 }
