@@ -423,7 +423,7 @@ namespace VMS.TabItems.Playback
                         {
                             DateTime d = new DateTime(StartDate.Year, StartDate.Month, StartDate.Day);
                             // updating of extended dates (ahead & before)
-                            TimeSpan its = EndDate - global_eventHighlight.GetDayAhead();
+                            TimeSpan its = StartDate - global_eventHighlight.GetDayBefore();
                             int t = (int)Math.Floor(Math.Abs(its.TotalDays));
                             global_eventHighlight.SetDayBefore(d.AddDays(-1 * t));
                             global_eventHighlight.SetDayAhead(global_eventHighlight.GetDayBefore().AddDays(4));
