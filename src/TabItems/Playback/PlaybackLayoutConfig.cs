@@ -223,7 +223,14 @@ namespace VMS.TabItems.Playback
                 {
                     // A missing file leaves _json as it was, and the null check below then
                     // supplies full defaults.
-                    _json = fastJSON.JSON.ToObject<PlaybackLayoutConfigJson>(File.ReadAllText(_jsonPath));
+                    try
+                    {
+                        _json = fastJSON.JSON.ToObject<PlaybackLayoutConfigJson>(File.ReadAllText(_jsonPath));
+                    }
+                    catch (Exception)
+                    {
+                        _json = null;
+                    }
                 }
 
                 if (_json == null)
