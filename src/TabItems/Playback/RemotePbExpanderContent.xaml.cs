@@ -1060,6 +1060,10 @@ namespace VMS.TabItems.Playback
             {
                 filterStart = tabItemPlayback.ConvertToUnixTimestamp(EventSearchByStartDatePicker.Value.Value);
                 filterEnd = tabItemPlayback.ConvertToUnixTimestamp(EventSearchByEndDatePicker.Value.Value);
+                if (filterStart == filterEnd)
+                {
+                    filterEnd++;
+                }
             }
             int filterCH = -1;
             if (SearchByChannelCheckBox.IsChecked == true)
@@ -1946,12 +1950,12 @@ namespace VMS.TabItems.Playback
             bool bToUnix0 = false;
             bool bToUnix59 = false;
             // bToUnix0 is set when the start lies before 00:00 of the selected date, and bToUnix59
-            // when the end lies after 00:00 of the selected date.
+            // when the end lies on a day after the selected date.
             if (RemotePbCalendar.SelectedDate.Value.Date.CompareTo(startDateTime) > 0)
             {
                 bToUnix0 = true;
             }
-            if (RemotePbCalendar.SelectedDate.Value.Date.CompareTo(endDateTime) < 0)
+            if (RemotePbCalendar.SelectedDate.Value.Date.CompareTo(endDateTime.Date) < 0)
             {
                 bToUnix59 = true;
             }
