@@ -905,7 +905,7 @@ namespace VMS.TabItems.Record
                             {
                                 res = REMOTE_CONTROL_RESULT.REMOTE_CONTROL_RESULT_FAILED;
                             }
-                            else if (_templates.Count == 1)
+                            else if (templateToDelete.Count() >= _templates.Count)
                             {
                                 res = REMOTE_CONTROL_RESULT.REMOTE_CONTROL_RESULT_FAILED;
                             }   
