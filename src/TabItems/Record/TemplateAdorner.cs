@@ -81,7 +81,7 @@ namespace VMS.TabItems.Record
             double y = (_drawIndex - startIndex) * _itemHeight - sliderHeight % _itemHeight + 1.5;
 
             // 偏差补正.
-            if ((sliderHeight / _itemHeight) != 0)
+            if ((sliderHeight % _itemHeight) != 0)
             {
                 y += _itemHeight;
             }
