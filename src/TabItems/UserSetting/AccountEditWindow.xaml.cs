@@ -499,14 +499,14 @@ namespace VMS.TabItems.UserSetting
                 bIsValid = false;
             }
 
-            // The emptiness checks read .Text, while the comparison below reads .Password.
-            if (string.IsNullOrEmpty(PwText.Text))
+            // The emptiness checks and the comparison below all read .Password.
+            if (string.IsNullOrEmpty(PwText.Password))
             {
                 PwEmptyText.Visibility = Visibility.Visible;
                 bIsValid = false;
             }
 
-            if (string.IsNullOrEmpty(ConfirmPwText.Text))
+            if (string.IsNullOrEmpty(ConfirmPwText.Password))
             {
                 ConfirmPwEmptyText.Visibility = Visibility.Visible;
                 bIsValid = false;
