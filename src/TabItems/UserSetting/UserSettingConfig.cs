@@ -165,6 +165,10 @@ namespace VMS.TabItems.UserSetting
 
             catch (Exception)
             {
+                if (_json == null)
+                {
+                    _json = new UserConfigJson();
+                }
             }
         }
 
