@@ -543,7 +543,7 @@ namespace VMS.TabItems.VMSConfig
                 for (int i = GetTotalEventDataListCount() + 1; i <= MaxCamNum; i++)
                 {
                     // The last page is filled up to the page size before a new page is started.
-                    if (EventDataList[EventDataList.Count - 1].Count != CamInEventSetupPage)
+                    if (EventDataList.Count != 0 && EventDataList[EventDataList.Count - 1].Count != CamInEventSetupPage)
                     {
                         int idx1 = EventDataList.Count - 1;
                         EventDataList[idx1].Add(new EventPopUpData(i >= 10 ? "CH" + i.ToString() : "CH0" + i.ToString(), true, false, false, false, false, false, ""));
