@@ -796,10 +796,33 @@ namespace VMS.TabItems.VMSConfig
                             return -1;
                     }
 
+                    string sBackup = MainWindow.sSettingFolder.TrimEnd('\\') + ".bak";
+                    if (Directory.Exists(sBackup))
+                        Directory.Delete(sBackup, true);
                     if (Directory.Exists(MainWindow.sSettingFolder))
-                        Directory.Delete(MainWindow.sSettingFolder, true);
+                        Directory.Move(MainWindow.sSettingFolder, sBackup);
 
-                    zip.ExtractAll(MainWindow.sInstallPath, ExtractExistingFileAction.OverwriteSilently);
+                    try
+                    {
+                        zip.ExtractAll(MainWindow.sInstallPath, ExtractExistingFileAction.OverwriteSilently);
+                        if (!Directory.Exists(MainWindow.sSettingFolder))
+                            throw new DirectoryNotFoundException(MainWindow.sSettingFolder);
+                    }
+                    catch
+                    {
+                        if (Directory.Exists(MainWindow.sSettingFolder))
+                            Directory.Delete(MainWindow.sSettingFolder, true);
+                        if (Directory.Exists(sBackup))
+                            Directory.Move(sBackup, MainWindow.sSettingFolder);
+                        throw;
+                    }
+
+                    try
+                    {
+                        if (Directory.Exists(sBackup))
+                            Directory.Delete(sBackup, true);
+                    }
+                    catch (Exception) { }
 
                     // show notification in eventlogexpander
                     VMS.VMSLog.Instance.AddOperatorLogItem(eTabName.MainWindow, "--", "--", string.Format((string)this.FindResource("ImportSettingFromX0Str"), dir), bRemote, "--", false);
