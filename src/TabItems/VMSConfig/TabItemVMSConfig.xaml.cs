@@ -126,6 +126,9 @@ namespace VMS.TabItems.VMSConfig
             {
             }
 
+            if (output == null)
+                return 1;
+
             output = ParseTimeZone(output);
 
             bool bFound = false;
@@ -1118,7 +1121,7 @@ namespace VMS.TabItems.VMSConfig
             if (totalcamcount > MainWindow.UIViewNum && totalcamcount > EmailBox.EmailStatus_List.Count)//add
             {
                 Array.Resize(ref this.EmailChannelChecked, totalcamcount);
-                for (int i = MainWindow.UIViewNum + 1; i <= totalcamcount; i++)
+                for (int i = EmailBox.EmailStatus_List.Count + 1; i <= totalcamcount; i++)
                 {
                     EmailBox.EmailStatus_List.Add(new EmailBoxStaus("CH" + (i).ToString(), false));
                     this.EmailChannelChecked[i - 1] = false;
@@ -1126,10 +1129,10 @@ namespace VMS.TabItems.VMSConfig
             }
             else if (EmailBox.EmailStatus_List.Count > totalcamcount && EmailBox.EmailStatus_List.Count > MainWindow.UIViewNum)//remove
             {
-                int totalcount = EmailBox.EmailStatus_List.Count - MainWindow.UIViewNum;
+                int totalcount = EmailBox.EmailStatus_List.Count - Math.Max(totalcamcount, MainWindow.UIViewNum);
                 for (int i = 0; i < totalcount; i++)
                     EmailBox.EmailStatus_List.RemoveAt(EmailBox.EmailStatus_List.Count - 1);
-                Array.Resize(ref this.EmailChannelChecked, MainWindow.UIViewNum);
+                Array.Resize(ref this.EmailChannelChecked, Math.Max(totalcamcount, MainWindow.UIViewNum));
             }
             else if (EmailBox.EmailStatus_List.Count == MainWindow.UIViewNum)       //only modify checked status
             {
