@@ -326,10 +326,13 @@ namespace VMS
                         chromeTabControl.RecoverTab(eTabName.VMSConfig);
                         chromeTabControl.RecoverTab(eTabName.VMSLog);
 
-                        deviceSetting2.VideoFormatExp.IsHitTestVisible = true;
-                        deviceSetting2.FisheyeSettingExp.IsHitTestVisible = true;
-                        deviceSetting2.MotionSetupExp.IsHitTestVisible = true;
-                        deviceSetting2.ImageSetupExp.IsHitTestVisible = true;
+                        if (deviceSetting2 != null)
+                        {
+                            deviceSetting2.VideoFormatExp.IsHitTestVisible = true;
+                            deviceSetting2.FisheyeSettingExp.IsHitTestVisible = true;
+                            deviceSetting2.MotionSetupExp.IsHitTestVisible = true;
+                            deviceSetting2.ImageSetupExp.IsHitTestVisible = true;
+                        }
                         if (ViewConfig.Instance.GetViewManagement() != null)
                             ViewConfig.Instance.GetViewManagement().EnableEmapComponent(true);
                     }
@@ -339,20 +342,23 @@ namespace VMS
                         chromeTabControl.LightGreyTab(eTabName.VMSConfig);
                         chromeTabControl.LightGreyTab(eTabName.VMSLog);
 
-                        deviceSetting2.VideoFormatExp.IsHitTestVisible = false;
-                        deviceSetting2.FisheyeSettingExp.IsHitTestVisible = false;
-                        deviceSetting2.MotionSetupExp.IsHitTestVisible = false;
-                        deviceSetting2.ImageSetupExp.IsHitTestVisible = false;
+                        if (deviceSetting2 != null)
+                        {
+                            deviceSetting2.VideoFormatExp.IsHitTestVisible = false;
+                            deviceSetting2.FisheyeSettingExp.IsHitTestVisible = false;
+                            deviceSetting2.MotionSetupExp.IsHitTestVisible = false;
+                            deviceSetting2.ImageSetupExp.IsHitTestVisible = false;
+                        }
                         if (ViewConfig.Instance.GetViewManagement() != null)
                             ViewConfig.Instance.GetViewManagement().EnableEmapComponent(false);
                     }
                     if (UserManagement.GetAccountPTZPermission(_user.Account))
                     {
-                        deviceSetting2.DomeControlExp.IsHitTestVisible = true;
+                        if (deviceSetting2 != null) deviceSetting2.DomeControlExp.IsHitTestVisible = true;
                     }
                     else
                     {
-                        deviceSetting2.DomeControlExp.IsHitTestVisible = false;
+                        if (deviceSetting2 != null) deviceSetting2.DomeControlExp.IsHitTestVisible = false;
                     }
                     if (ViewConfig.Instance.pDisPlayGrid != null)
                         ViewConfig.Instance.pDisPlayGrid.splitToolbar.splitToolBar_loaded(null, null);
