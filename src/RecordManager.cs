@@ -122,15 +122,14 @@ namespace VMS
                 // constructing it.
                 if (_instance == null)
                 {
-                    object obj2;
-                    Monitor.Enter(obj2 = LockObject);
+                    Monitor.Enter(LockObject);
                     try
                     {
                         _instance = _instance ?? new RecordManager();
                     }
                     finally
                     {
-                        Monitor.Exit(obj2);
+                        Monitor.Exit(LockObject);
                     }
                 }
                 return _instance;
@@ -294,7 +293,7 @@ namespace VMS
             // shown skips the check.
             if (((ViewConfig.Instance.ShowedView != null) && (timeOfDay.Minutes % 30 == 0)) && (timeOfDay.Minutes != this.LastTime.Minutes))
             {
-                bool flag2 = true;
+                bool bCheckNow = true;
                 List<TaskItem> taskList = this.TaskList;
                 bool lockTaken = false;
                 try
@@ -303,7 +302,7 @@ namespace VMS
                     this.TaskList.RemoveAll(x => x.Type == WorkingType.CheckSchedule);
                     // If a SetParam is queued, the direct check is skipped because that task runs
                     // the schedule itself once the new settings are applied.
-                    flag2 = this.TaskList.FirstOrDefault(t => t.Type == WorkingType.SetParam) == null;
+                    bCheckNow = this.TaskList.FirstOrDefault(t => t.Type == WorkingType.SetParam) == null;
                 }
                 finally
                 {
@@ -312,7 +311,7 @@ namespace VMS
                         Monitor.Exit(taskList);
                     }
                 }
-                if (flag2)
+                if (bCheckNow)
                 {
                     this.StartScheduleRecordCallback(null);
                 }
@@ -359,7 +358,7 @@ namespace VMS
 
         private void SetSchedultRecordParamCallback(object ob)
         {
-            bool flag = false;
+            bool bHasDefault = false;
             RecordConfig instance = BaseConfig<RecordConfig>.Instance;
             // Site state is rebuilt from scratch. The first entry seen for a SiteUID creates the
             // site record, and later entries add or re-enable channels.
@@ -397,10 +396,10 @@ namespace VMS
                 this.RecordTemplates[key] = template.ToRecordTemplate();
                 // The first template in the config becomes the default for sites that have no
                 // record entry.
-                if (!flag)
+                if (!bHasDefault)
                 {
                     this.DefaultTemplateID = key;
-                    flag = true;
+                    bHasDefault = true;
                 }
             }
             // The native struct takes the circular-overwrite switch as 1 or 0.
@@ -471,9 +470,9 @@ namespace VMS
             for (int i = 0; i < ViewConfig.Instance.ViewList.Count; i++)
             {
                 sSelectedListNVR = ViewConfig.Instance.ViewList[i].GetSiteUIDList();
-                foreach (int num4 in sSelectedListNVR)
+                foreach (int uid in sSelectedListNVR)
                 {
-                    SiteInfo sitefromUID = SiteManager.GetSitefromUID(num4);
+                    SiteInfo sitefromUID = SiteManager.GetSitefromUID(uid);
                     if ((sitefromUID != null) && sitefromUID.IsConnected && (sitefromUID.bInViewManagement))
                     {
                         // Multi-channel devices get one StartScheduleRecord per selected channel.
@@ -485,7 +484,7 @@ namespace VMS
                                 // j is a position in the site's selected list and is used as the
                                 // index into the RecordSites lists. This assumes both lists hold
                                 // the channels in the same order.
-                                BigInteger templateID = this.RecordSites.ContainsKey(num4) ? this.RecordSites[num4].TemplateID[j] : this.DefaultTemplateID;
+                                BigInteger templateID = this.RecordSites.ContainsKey(uid) ? this.RecordSites[uid].TemplateID[j] : this.DefaultTemplateID;
                                 RecordTemplate template = this.RecordTemplates[templateID];
                                 RecordType type = template.GetTemplate(nOffset, DateTime.Today);
                                 // With no storage path configured, recording is always forced off,
@@ -494,14 +493,14 @@ namespace VMS
                                 {
                                     type = RecordType.Off;
                                 }
-                                if (this.RecordSites.ContainsKey(num4) && this.RecordSites.Count != 0 && !this.RecordSites[num4].EnableChannelRecordList[j])
+                                if (this.RecordSites.ContainsKey(uid) && this.RecordSites.Count != 0 && !this.RecordSites[uid].EnableChannelRecordList[j])
                                 {
                                     type = RecordType.Off;
                                 }
-                                bool flag = this.IsRecordStreamTypeChanged(num4, j);
+                                bool bChannelStreamTypeChanged = this.IsRecordStreamTypeChanged(uid, j);
                                 try
                                 {
-                                    StartScheduleRecord(num4, template.IsRecordOnlyIFrame, (int)type, this.GetRecordStreamType(num4, j), j);
+                                    StartScheduleRecord(uid, template.IsRecordOnlyIFrame, (int)type, this.GetRecordStreamType(uid, j), j);
                                 }
                                 catch (Exception)
                                 {
@@ -512,32 +511,32 @@ namespace VMS
                                 }
                                 // Records the stream type just sent, so IsRecordStreamTypeChanged
                                 // reports false until the next change.
-                                this.SetOriginStreamType(num4, j);
+                                this.SetOriginStreamType(uid, j);
                             }
                             continue;
                         }
-                        BigInteger key = this.RecordSites.ContainsKey(num4) ? this.RecordSites[num4].TemplateID[0] : this.DefaultTemplateID;
+                        BigInteger key = this.RecordSites.ContainsKey(uid) ? this.RecordSites[uid].TemplateID[0] : this.DefaultTemplateID;
                         RecordTemplate template2 = this.RecordTemplates[key];
                         RecordType type2 = template2.GetTemplate(nOffset, DateTime.Today);
                         if (BaseConfig<RecordConfig>.Instance.Paths.Count == 0)
                         {
                             type2 = RecordType.Off;
                         }
-                        if (this.RecordSites.ContainsKey(num4) && this.RecordSites.Count != 0 && !this.RecordSites[num4].EnableChannelRecordList[0])
+                        if (this.RecordSites.ContainsKey(uid) && this.RecordSites.Count != 0 && !this.RecordSites[uid].EnableChannelRecordList[0])
                         {
                             type2 = RecordType.Off;
                         }
-                        bool flag2 = this.IsRecordStreamTypeChanged(num4, 0);
+                        bool bStreamTypeChanged = this.IsRecordStreamTypeChanged(uid, 0);
                         try
                         {
-                            StartScheduleRecord(num4, template2.IsRecordOnlyIFrame, (int)type2, this.GetRecordStreamType(num4, 0), 0);
+                            StartScheduleRecord(uid, template2.IsRecordOnlyIFrame, (int)type2, this.GetRecordStreamType(uid, 0), 0);
                         }
                         catch (Exception)
                         {
                             Console.WriteLine("StartScheduleRecord Exception");
                         }
 
-                        this.SetOriginStreamType(num4, 0);
+                        this.SetOriginStreamType(uid, 0);
                     }
                 }
             }
@@ -562,9 +561,9 @@ namespace VMS
                 }
 
                 {
-                    foreach (int num in sSelectedListNVR)
+                    foreach (int uid in sSelectedListNVR)
                     {
-                        SiteInfo sitefromUID = SiteManager.GetSitefromUID(num);
+                        SiteInfo sitefromUID = SiteManager.GetSitefromUID(uid);
                         if ((sitefromUID != null) && sitefromUID.IsConnected && (sitefromUID.bInViewManagement))
                         {
                             if (((sitefromUID.eType == CMSSDK.DeviceType.DVR) || (sitefromUID.eType == CMSSDK.DeviceType.NVR)) || (sitefromUID.eType == CMSSDK.DeviceType.VSS))
@@ -575,11 +574,11 @@ namespace VMS
                                     // instant recording. Sites without an entry are skipped here,
                                     // unlike the schedule path, which falls back to the default
                                     // template.
-                                    if ((this.RecordSites.ContainsKey(num) && this.RecordSites[num].EnableChannelRecordList[j]) && (this.RecordSites.Count != 0))
+                                    if ((this.RecordSites.ContainsKey(uid) && this.RecordSites[uid].EnableChannelRecordList[j]) && (this.RecordSites.Count != 0))
                                     {
                                         try
                                         {
-                                            StartInstantRecord(num, j);
+                                            StartInstantRecord(uid, j);
                                         }
                                         catch (Exception)
                                         {
@@ -589,11 +588,11 @@ namespace VMS
                                 }
                                 continue;
                             }
-                            if ((this.RecordSites.ContainsKey(num) && this.RecordSites.Count != 0) && this.RecordSites[num].EnableChannelRecordList[0])
+                            if ((this.RecordSites.ContainsKey(uid) && this.RecordSites.Count != 0) && this.RecordSites[uid].EnableChannelRecordList[0])
                             {
                                 try
                                 {
-                                    StartInstantRecord(num, 0);
+                                    StartInstantRecord(uid, 0);
                                 }
                                 catch (Exception)
                                 {
@@ -635,11 +634,10 @@ namespace VMS
             // the header falls back to the numeric id.
             string msg = string.Format("Site {0} :\n", uid);
             string recordAlert = "";
-            bool flag = true;
-            string str3 = "--";
-            string sModel = str3;
-            string str5 = str3;
-            string sIP = str3;
+            bool bShowDialog = true;
+            string sModel = "--";
+            string sSiteName = "--";
+            string sIP = "--";
             if (uid == -1)
             {
                 msg = FindResource("AllSiteInShowViewStr").ToString();
@@ -650,8 +648,8 @@ namespace VMS
                 if (site != null)
                 {
                     sIP = site.sIP;
-                    str5 = site.SiteName;
-                    msg = string.Format("{0}( {1} ) :\n\n", str5, site.sIP);
+                    sSiteName = site.SiteName;
+                    msg = string.Format("{0}( {1} ) :\n\n", sSiteName, site.sIP);
                     sModel = site.eType.ToString();
                 }
             }
@@ -669,16 +667,16 @@ namespace VMS
                 // since recordAlert stays empty.
                 case RECORD_CALLBACK_RESULT.RECORD_FAILED_SET_AUDIO_ON:
                     recordAlert = FindResource("CannotGetAudioForRecordStr").ToString();
-                    flag = false;
+                    bShowDialog = false;
                     break;
 
                 default:
-                    flag = false;
+                    bShowDialog = false;
                     break;
             }
             // TryEnter lets error callbacks that arrive together skip the dialog instead of
             // blocking. The IsClose check keeps at most one box open.
-            if (flag && Monitor.TryEnter(this))
+            if (bShowDialog && Monitor.TryEnter(this))
             {
                 if ((MsgBox == null) || MsgBox.IsClose())
                 {
@@ -694,13 +692,13 @@ namespace VMS
             }
             if (recordAlert.Length != 0)
             {
-                VMSLog.Instance.AddOperatorLogItem(eTabName.Record, str5, sModel, recordAlert, false, sIP, true);
+                VMSLog.Instance.AddOperatorLogItem(eTabName.Record, sSiteName, sModel, recordAlert, false, sIP, true);
             }
         }
 
         public bool IsRecordingSelected(int uid, int SiterealCh)
         {
-            bool flag = false;
+            bool bSelected = false;
             bool lockTaken = false;
             object recordConnfigLock = null;
             try
@@ -712,7 +710,7 @@ namespace VMS
                 {
                     if ((site.SiteUID == uid) && (site.RealChannelIndex == SiterealCh))
                     {
-                        flag = site.IsSelected;
+                        bSelected = site.IsSelected;
                         break;
                     }
                 }
@@ -724,7 +722,7 @@ namespace VMS
                     Monitor.Exit(recordConnfigLock);
                 }
             }
-            return flag;
+            return bSelected;
         }
 
         /// <summary>
