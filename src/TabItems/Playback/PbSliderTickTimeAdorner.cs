@@ -157,10 +157,10 @@ namespace VMS.TabItems.Playback
         {
             double wnd = 0;
 
-            Size num = AdornedElement.DesiredSize;
+            Size desiredSize = AdornedElement.DesiredSize;
             // The reference width only ever grows. This keeps the ticks from rescaling when the
             // slider shrinks, for example after leaving full screen.
-            if (num.Width > EventHighlight.Instance.SliderWidth_Reference)
+            if (desiredSize.Width > EventHighlight.Instance.SliderWidth_Reference)
             {
                 EventHighlight.Instance.SliderWidth_Reference = AdornedElement.DesiredSize.Width;
             }
@@ -188,14 +188,14 @@ namespace VMS.TabItems.Playback
                 start_X -= 1.2;
             }
 
-            double num2 = wnd / 2.0;
-            double num3 = start_X - num2 + 5;
-            double num4 = start_X + num2 - 5;
-            double num5 = num3;
-            pbSliderLength = num4 - num3;
-            double num6 = adornedElementRect.Top + 10;
-            Point point = new Point(num3, num6);
-            Point point2 = new Point(num3, num6 + timeTick_Length);
+            double halfWidth = wnd / 2.0;
+            double rulerLeftX = start_X - halfWidth + 5;
+            double rulerRightX = start_X + halfWidth - 5;
+            double lastDividerX = rulerLeftX;
+            pbSliderLength = rulerRightX - rulerLeftX;
+            double tickTopY = adornedElementRect.Top + 10;
+            Point lineStart = new Point(rulerLeftX, tickTopY);
+            Point lineEnd = new Point(rulerLeftX, tickTopY + timeTick_Length);
             LeftDone = false;
             LeftIntervalsCount = 0;
             RightIntervalsCount = 0;
@@ -210,38 +210,38 @@ namespace VMS.TabItems.Playback
             // Offset in seconds from the left edge to the first major tick, so that ticks fall on
             // whole multiples of splitInterval. With thumb 5000 and interval 3600, the offset is
             // 2200.
-            double num8 = (this.splitInterval - (this.thumbTime % this.splitInterval)) % this.splitInterval;
+            double firstTickOffset = (this.splitInterval - (this.thumbTime % this.splitInterval)) % this.splitInterval;
             if (this._zoomRatio == 128)
             {
                 // Zoom 128 shifts both the ticks and their labels by 22 s per day. Keep this in
                 // step with the label shift below and with the shift in DrawHighlightBar.
-                num8 -= 22 * PB_SLIDER_DAYS;
+                firstTickOffset -= 22 * PB_SLIDER_DAYS;
             }
-            int num9 = this.thumbTime / this.splitInterval;
+            int intervalsToThumb = this.thumbTime / this.splitInterval;
             if ((this.thumbTime % this.splitInterval) != 0)
             {
-                num9++;
+                intervalsToThumb++;
             }
 
             // The loop runs one interval past count, so the minor ticks to the left of the last
             // major tick are still drawn.
             for (int i = 0; i <= count + this.splitInterval; i += this.splitInterval)
             {
-                double num11 = (pbSliderLength / ((double)count)) * (i + num8);
-                double num12 = 0.0;
+                double majorTickOffsetX = (pbSliderLength / ((double)count)) * (i + firstTickOffset);
+                double subTickBackX = 0.0;
 
-                int num13 = this.splitSubInterval;
-                while (num13 < this.splitInterval)
+                int subTickSeconds = this.splitSubInterval;
+                while (subTickSeconds < this.splitInterval)
                 {
                     // Minor ticks are drawn leftward from each major tick. LeftIntervalsCount
                     // counts those before the first visible major tick, and RightIntervalsCount
                     // those after the last one.
-                    num12 = (pbSliderLength / ((double)count)) * num13;
-                    if ((!(num3 + num11 - num12 < 0.0)) && !(num3 + num11 - num12 > num4))
+                    subTickBackX = (pbSliderLength / ((double)count)) * subTickSeconds;
+                    if ((!(rulerLeftX + majorTickOffsetX - subTickBackX < 0.0)) && !(rulerLeftX + majorTickOffsetX - subTickBackX > rulerRightX))
                     {
-                        point = new Point((num3 + num11) - num12, (num6 + timeTick_Length) - timeSubTick_Length);
-                        point2 = new Point((num3 + num11) - num12, num6 + timeTick_Length);
-                        dc.DrawLine(renderPen, point, point2);
+                        lineStart = new Point((rulerLeftX + majorTickOffsetX) - subTickBackX, (tickTopY + timeTick_Length) - timeSubTick_Length);
+                        lineEnd = new Point((rulerLeftX + majorTickOffsetX) - subTickBackX, tickTopY + timeTick_Length);
+                        dc.DrawLine(renderPen, lineStart, lineEnd);
                         TotalIntervalsCount += 1;
                         RightIntervalsCount += 1;
 
@@ -250,13 +250,13 @@ namespace VMS.TabItems.Playback
                             LeftIntervalsCount += 1;
                         }
                     }
-                    num13 += this.splitSubInterval;
+                    subTickSeconds += this.splitSubInterval;
                 }
-                if (!(num3 + num11 < 0.0) && !(num3 + num11 > num4))
+                if (!(rulerLeftX + majorTickOffsetX < 0.0) && !(rulerLeftX + majorTickOffsetX > rulerRightX))
                 {
-                    point = new Point(num3 + num11, num6);
-                    point2 = new Point(num3 + num11, num6 + timeTick_Length);
-                    dc.DrawLine(renderPen, point, point2);
+                    lineStart = new Point(rulerLeftX + majorTickOffsetX, tickTopY);
+                    lineEnd = new Point(rulerLeftX + majorTickOffsetX, tickTopY + timeTick_Length);
+                    dc.DrawLine(renderPen, lineStart, lineEnd);
                     LeftDone = true;
                     // Reset at each major tick, so that after the loop it holds only the minor
                     // ticks right of the last major tick.
@@ -265,30 +265,30 @@ namespace VMS.TabItems.Playback
 
                     // Absolute seconds for this tick: the loop offset plus the start of the zoomed
                     // window centred in the day, plus the whole intervals up to the thumb.
-                    int num14 = (i + (((this.PB_SLIDER_SECONDS) - (this.PB_SLIDER_SECONDS / this._zoomRatio)) / 2) * PB_SLIDER_DAYS);
-                    num14 += num9 * this.splitInterval;
+                    int tickTime = (i + (((this.PB_SLIDER_SECONDS) - (this.PB_SLIDER_SECONDS / this._zoomRatio)) / 2) * PB_SLIDER_DAYS);
+                    tickTime += intervalsToThumb * this.splitInterval;
                     if(this._zoomRatio == 128){
-                        num14 -= 22 * PB_SLIDER_DAYS;
+                        tickTime -= 22 * PB_SLIDER_DAYS;
                     }
-                    formattedText = new FormattedText(GetRenderTickTime(num14), CultureInfo.GetCultureInfo("en-us"), FlowDirection.LeftToRight,
+                    formattedText = new FormattedText(GetRenderTickTime(tickTime), CultureInfo.GetCultureInfo("en-us"), FlowDirection.LeftToRight,
                             new Typeface(new TextBlock().FontFamily,
                                 FontStyles.Normal,
                                 FontWeights.Light,
                                 FontStretches.Normal), 12, renderTextBrush);
-                    dc.DrawText(formattedText, new Point((num3 + num11) - (formattedText.Width / 2), num6 - 16));
+                    dc.DrawText(formattedText, new Point((rulerLeftX + majorTickOffsetX) - (formattedText.Width / 2), tickTopY - 16));
                     // BoundaryTime is a field and is never cleared, so its first entry stays from
                     // the first render.
-                    BoundaryTime.Add(GetRenderTickTime(num14));
+                    BoundaryTime.Add(GetRenderTickTime(tickTime));
 
                     // A label at a multiple of a day marks midnight. A date divider is drawn
                     // there, and the date is centred between this divider and the previous one.
-                    if (num14 % this.PB_SLIDER_SECONDS == 0)
+                    if (tickTime % this.PB_SLIDER_SECONDS == 0)
                     {
-                        point = new Point(num3 + num11, (double)(adornedElementRect.Top - 5));
-                        point2 = new Point(num3 + num11, (double)(adornedElementRect.Top - 24));
-                        dc.DrawLine(datePen, point, point2);
+                        lineStart = new Point(rulerLeftX + majorTickOffsetX, (double)(adornedElementRect.Top - 5));
+                        lineEnd = new Point(rulerLeftX + majorTickOffsetX, (double)(adornedElementRect.Top - 24));
+                        dc.DrawLine(datePen, lineStart, lineEnd);
 
-                        var dateStr = GetRenderDateTime(num5, num3 + num11, count);
+                        var dateStr = GetRenderDateTime(lastDividerX, rulerLeftX + majorTickOffsetX, count);
                         if (dateStr != null)
                         {
                             formattedText = new FormattedText(dateStr, CultureInfo.GetCultureInfo("en-us"), FlowDirection.LeftToRight,
@@ -297,21 +297,21 @@ namespace VMS.TabItems.Playback
                                     FontWeights.Light,
                                     FontStretches.Normal), 12, new SolidColorBrush(Colors.White));
                             // The date label is drawn only if it fits between the two dividers.
-                            if ((num3 + num11) - num5 > formattedText.Width)
+                            if ((rulerLeftX + majorTickOffsetX) - lastDividerX > formattedText.Width)
                             {
-                                dc.DrawText(formattedText, new Point((double)((((num3 + num11) + num5) / 2) - (formattedText.Width / 2)), adornedElementRect.Top - 24));
+                                dc.DrawText(formattedText, new Point((double)((((rulerLeftX + majorTickOffsetX) + lastDividerX) / 2) - (formattedText.Width / 2)), adornedElementRect.Top - 24));
                                 if(!strDateTexts.Contains(dateStr))
                                     strDateTexts.Add(dateStr);
                             }
                         }
 
-                        num5 = num3 + num11;
+                        lastDividerX = rulerLeftX + majorTickOffsetX;
                     }
                 }
             }
             // Labels the last span, from the last divider to the right edge. Its date is also used
             // as EndDate.
-            string str = GetRenderDateTime(num5, num4, count);
+            string str = GetRenderDateTime(lastDividerX, rulerRightX, count);
             if (str != null)
             {
                 formattedText = new FormattedText(str, CultureInfo.GetCultureInfo("en-us"), FlowDirection.LeftToRight,
@@ -319,10 +319,10 @@ namespace VMS.TabItems.Playback
                         FontStyles.Normal, 
                         FontWeights.Light, 
                         FontStretches.Normal), 12, new SolidColorBrush(Colors.White));
-                if (num4 - num5 > formattedText.Width)
+                if (rulerRightX - lastDividerX > formattedText.Width)
                 {
-                    double num15 = (double)((((num4 + num5) / 2) - (formattedText.Width / 2)));
-                    dc.DrawText(formattedText, new Point(num15, adornedElementRect.Top - 24));
+                    double dateLabelX = (double)((((rulerRightX + lastDividerX) / 2) - (formattedText.Width / 2)));
+                    dc.DrawText(formattedText, new Point(dateLabelX, adornedElementRect.Top - 24));
                     if (!strDateTexts.Contains(str))
                         strDateTexts.Add(str);
                 }
@@ -596,8 +596,8 @@ namespace VMS.TabItems.Playback
             int m = 0;
             double wnd = 0;
 
-            Size num = AdornedElement.DesiredSize;
-            if (num.Width > EventHighlight.Instance.SliderWidth_Reference)
+            Size desiredSize = AdornedElement.DesiredSize;
+            if (desiredSize.Width > EventHighlight.Instance.SliderWidth_Reference)
             {
                 EventHighlight.Instance.SliderWidth_Reference = AdornedElement.DesiredSize.Width;
             }
@@ -623,35 +623,35 @@ namespace VMS.TabItems.Playback
                 start_X -= 1.2;
             }
 
-            double num2 = wnd / 2.0;
-            double num3 = start_X - num2 + 5;
-            double num4 = start_X + num2 - 5;
-            pbSliderLength = num4 - num3;
-            double num6 = adornedElementRect.Top + 10;
+            double halfWidth = wnd / 2.0;
+            double rulerLeftX = start_X - halfWidth + 5;
+            double rulerRightX = start_X + halfWidth - 5;
+            pbSliderLength = rulerRightX - rulerLeftX;
+            double tickTopY = adornedElementRect.Top + 10;
 
             double margin = 7; // margin for highlight bar - up and bottom
-            Point point = new Point(num3, num6);
-            Point point2 = new Point(num3, num6 + timeTick_Length);
+            Point lineStart = new Point(rulerLeftX, tickTopY);
+            Point lineEnd = new Point(rulerLeftX, tickTopY + timeTick_Length);
             double range = 1;
 
             int count = (((int)this._drawingRange.GetEndTime() - (int)this._drawingRange.GetStartTime()) / this._zoomRatio) * PB_SLIDER_DAYS;
-            double num8 = (this.splitInterval - (this.thumbTime % this.splitInterval)) % this.splitInterval;
+            double firstTickOffset = (this.splitInterval - (this.thumbTime % this.splitInterval)) % this.splitInterval;
             if (this._zoomRatio == 128)
             {
-                num8 -= 22 * PB_SLIDER_DAYS;
+                firstTickOffset -= 22 * PB_SLIDER_DAYS;
             }
-            int num9 = this.thumbTime / this.splitInterval;
+            int intervalsToThumb = this.thumbTime / this.splitInterval;
             if ((this.thumbTime % this.splitInterval) != 0)
             {
-                num9++;
+                intervalsToThumb++;
             }
 
             j = 0;
             int zoomSides = 0;
             for (int i = 0; i <= (count + this.splitInterval); i += this.splitInterval)
             {
-                double num11 = (pbSliderLength / ((double)count)) * (i + num8);
-                double num12 = 0.0;
+                double majorTickOffsetX = (pbSliderLength / ((double)count)) * (i + firstTickOffset);
+                double subTickBackX = 0.0;
                 int tempCounts;
 
                 if (i == 0)
@@ -661,29 +661,29 @@ namespace VMS.TabItems.Playback
                 m = tempCounts;
                 int midCounter = 0;
 
-                int num13 = this.splitSubInterval;
+                int subTickSeconds = this.splitSubInterval;
                 // Uses <= where the tick loop uses <, so the slot that ends on a major tick gets a
                 // bar as well.
-                while (num13 <= this.splitInterval)
+                while (subTickSeconds <= this.splitInterval)
                 {
-                    num12 = (pbSliderLength / ((double)count)) * num13;
+                    subTickBackX = (pbSliderLength / ((double)count)) * subTickSeconds;
 
-                    if ((!(num3 + num11 - num12 < 0.0)) && !(num3 + num11 - num12 > num4))
+                    if ((!(rulerLeftX + majorTickOffsetX - subTickBackX < 0.0)) && !(rulerLeftX + majorTickOffsetX - subTickBackX > rulerRightX))
                     {
-                        if (num13 == this.splitSubInterval)
+                        if (subTickSeconds == this.splitSubInterval)
                         {
-                            _startPoint = new Point((num3 + num11) - range, num6 + margin);
+                            _startPoint = new Point((rulerLeftX + majorTickOffsetX) - range, tickTopY + margin);
                         }
                         else
                         {
-                            _startPoint = new Point((_endPoint.X - range - 0.5), num6 + margin);
+                            _startPoint = new Point((_endPoint.X - range - 0.5), tickTopY + margin);
                         }
                         
                         if (i == 0)
                         {
                             j = tempCounts - midCounter;
                             midCounter++;
-                            _endPoint = new Point((num3 + num11 - num12) + range, num6 + margin);
+                            _endPoint = new Point((rulerLeftX + majorTickOffsetX - subTickBackX) + range, tickTopY + margin);
                         }
                         if (i > 0 && i < (count + this.splitInterval))
                         {
@@ -691,15 +691,15 @@ namespace VMS.TabItems.Playback
                             // slots plus the full intervals drawn so far, less the slots still
                             // left in this interval.
                             j = LeftIntervalsCount + zoomSides * tempCounts - (tempCounts - m);
-                            _endPoint = new Point((num3 + num11 - num12) + range, num6 + margin);
+                            _endPoint = new Point((rulerLeftX + majorTickOffsetX - subTickBackX) + range, tickTopY + margin);
                         }
                         if (i >= count)
                         {
-                            double num17 = (pbSliderLength / ((double)count)) * ((i - splitInterval) + num8); // start from
-                            double num16 = (pbSliderLength / ((double)count)) * splitSubInterval;    // interval
+                            double prevMajorTickOffsetX = (pbSliderLength / ((double)count)) * ((i - splitInterval) + firstTickOffset); // start from
+                            double subTickWidth = (pbSliderLength / ((double)count)) * splitSubInterval;    // interval
                             j = LeftIntervalsCount + (zoomSides - 1) * tempCounts + midCounter;
-                            _startPoint = new Point(num3 + num17 + (num16 * midCounter) + range, num6 + margin);
-                            _endPoint = new Point(num3 + num17 + (num16 * (midCounter + 1)) - range, num6 + margin);
+                            _startPoint = new Point(rulerLeftX + prevMajorTickOffsetX + (subTickWidth * midCounter) + range, tickTopY + margin);
+                            _endPoint = new Point(rulerLeftX + prevMajorTickOffsetX + (subTickWidth * (midCounter + 1)) - range, tickTopY + margin);
                             midCounter++;
                         }
 
@@ -736,7 +736,7 @@ namespace VMS.TabItems.Playback
 
                                             }
 
-                                            if (!(_movePoint.X < 0 || _movePoint.X > num4 || _movePoint2.X < 0 || _movePoint2.X > num4))
+                                            if (!(_movePoint.X < 0 || _movePoint.X > rulerRightX || _movePoint2.X < 0 || _movePoint2.X > rulerRightX))
                                             {
                                                 dc.DrawLine(HasRecordPen, _movePoint, _movePoint2);
                                             }
@@ -748,9 +748,9 @@ namespace VMS.TabItems.Playback
                         }
                     }
 
-                    num13 += this.splitSubInterval;
+                    subTickSeconds += this.splitSubInterval;
                 }
-                if (!(num3 + num11 < 0.0) && !(num3 + num11 > num4))
+                if (!(rulerLeftX + majorTickOffsetX < 0.0) && !(rulerLeftX + majorTickOffsetX > rulerRightX))
                 {
                     zoomSides++;
                 }
@@ -792,17 +792,17 @@ namespace VMS.TabItems.Playback
                     }
                     // The label must be in "HH : mm : ss" form, as GetRenderTickTime produces. Any
                     // other form throws in Convert.
-                    string[] temp = Regex.Split(str, " : ");
-                    ret = ret.AddHours(Convert.ToInt32(temp[0]));
-                    ret = ret.AddMinutes(Convert.ToInt32(temp[1]));
-                    ret = ret.AddSeconds(Convert.ToInt32(temp[2]));
+                    string[] leftTimeParts = Regex.Split(str, " : ");
+                    ret = ret.AddHours(Convert.ToInt32(leftTimeParts[0]));
+                    ret = ret.AddMinutes(Convert.ToInt32(leftTimeParts[1]));
+                    ret = ret.AddSeconds(Convert.ToInt32(leftTimeParts[2]));
                     ret = ret.AddSeconds(-1 * (this.splitSubInterval * IntervalCounts));
                     break;
                 case "Right":
-                    string[] temp2 = Regex.Split(str, " : ");
-                    ret = ret.AddHours(Convert.ToInt32(temp2[0]));
-                    ret = ret.AddMinutes(Convert.ToInt32(temp2[1]));
-                    ret = ret.AddSeconds(Convert.ToInt32(temp2[2]));
+                    string[] rightTimeParts = Regex.Split(str, " : ");
+                    ret = ret.AddHours(Convert.ToInt32(rightTimeParts[0]));
+                    ret = ret.AddMinutes(Convert.ToInt32(rightTimeParts[1]));
+                    ret = ret.AddSeconds(Convert.ToInt32(rightTimeParts[2]));
                     ret = ret.AddSeconds((this.splitSubInterval * IntervalCounts));
                     break;
             }
@@ -811,10 +811,10 @@ namespace VMS.TabItems.Playback
 
         private string GetRenderTickTime(int t)
         {
-            int num = t % PB_SLIDER_SECONDS;
+            int secondsOfDay = t % PB_SLIDER_SECONDS;
             // Only the time of day is used. The date part of this base value never appears in the
             // output.
-            DateTime time = new DateTime(1988, 9, 13).AddSeconds(num);
+            DateTime time = new DateTime(1988, 9, 13).AddSeconds(secondsOfDay);
             return time.ToString("HH : mm : ss");
         }
 
