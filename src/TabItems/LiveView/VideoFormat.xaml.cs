@@ -43,25 +43,25 @@ namespace VMS.TabItems.LiveView
             // "1-30" gives the items 1 through 30.
             if (LValue.Contains("-"))//如果區間
             {
-                List<string> list = new List<string>();
+                List<string> rangeList = new List<string>();
                 int index = LValue.IndexOf("-");
-                int num = Convert.ToInt32(LValue.Substring(0, index));
-                int num2 = Convert.ToInt32(LValue.Substring(index + 1, LValue.Length - index - 1));
-                int i = num;
-                while (i <= num2)//把區間的字符串轉換為列表並且添加到列表中
+                int rangeMin = Convert.ToInt32(LValue.Substring(0, index));
+                int rangeMax = Convert.ToInt32(LValue.Substring(index + 1, LValue.Length - index - 1));
+                int i = rangeMin;
+                while (i <= rangeMax)//把區間的字符串轉換為列表並且添加到列表中
                 {
-                    list.Add(i.ToString());
+                    rangeList.Add(i.ToString());
                     i++;
                 }
                 if (uelement is ComboBox)
                 {
                     ComboBox cb = uelement as ComboBox;
-                    cb.ItemsSource = list;
+                    cb.ItemsSource = rangeList;
                     // The selection is the offset from the lower bound. With "5-30" and Value "10"
                     // the index is 5. A Value outside the range, or not a number, selects
                     // nothing.
                     int cur;
-                    cb.SelectedIndex = int.TryParse(Value, out cur) && cur >= num && cur <= num2 ? cur - num : -1;
+                    cb.SelectedIndex = int.TryParse(Value, out cur) && cur >= rangeMin && cur <= rangeMax ? cur - rangeMin : -1;
                 }
                 if (uelement is TextBox)
                 {
@@ -70,69 +70,69 @@ namespace VMS.TabItems.LiveView
                 }
                 return;
             }
-            bool flag = true;
+            bool isNotInGroup = true;
             // This format is grouped by key. Each group starts with a key followed by its options,
             // for example "1920x1080,1280x720,640x360;1280x720,640x360;".
             if (LValue.Contains(",") && LValue.Contains(";"))
             {
-                int num3 = 0;
-                int num4 = 0;
-                int num5 = 0;
-                List<string> list2 = new List<string>();
-                List<string> list3 = new List<string>();
-                char c = ';';
-                char length = ',';
-                string[] array = LValue.Split(c);
+                int selectedIndex = 0;
+                int groupCount = 0;
+                int nonMatchCount = 0;
+                List<string> groupList = new List<string>();
+                List<string> optionList = new List<string>();
+                char groupSeparator = ';';
+                char optionSeparator = ',';
+                string[] rawGroups = LValue.Split(groupSeparator);
 
-                foreach(string s in array)
+                foreach(string groupStr in rawGroups)
                 {
-                    if(s != null && s != "")
+                    if(groupStr != null && groupStr != "")
                     {
-                        list2.Add(s);
-                        num4++;
+                        groupList.Add(groupStr);
+                        groupCount++;
                     }
                 }
 
-                for (int j = 0; j < num4; j++)
+                for (int j = 0; j < groupCount; j++)
                 {
-                    int num6 = 0;
-                    string[] array2 = list2[j].Split(length);
-                    foreach(string s2 in array2)
+                    int tokenIndex = 0;
+                    string[] groupTokens = groupList[j].Split(optionSeparator);
+                    foreach(string token in groupTokens)
                     {
                         // The first token must equal additionValue, otherwise the group is
-                        // skipped. Each option after the key is collected, and num5 counts the
+                        // skipped. Each option after the key is collected, and nonMatchCount counts the
                         // non-matching options before the match.
-                        if(s2 == null || s2 == "" || num6 == 0 && s2 != additionValue)
+                        if(token == null || token == "" || tokenIndex == 0 && token != additionValue)
                         {
                             break;
                         }
-                        if (num6 != 0)
+                        if (tokenIndex != 0)
                         {
-                            list3.Add(s2);
-                            if (Value == s2)
+                            optionList.Add(token);
+                            if (Value == token)
                             {
-                                num3 = num5;
-                                flag = false;
+                                selectedIndex = nonMatchCount;
+                                isNotInGroup = false;
                             }
                             else
                             {
-                                num5++;
+                                nonMatchCount++;
                             }
                         }
-                        num6++;
+                        tokenIndex++;
                     }
                     // Only the first group with a matching key is used. A skipped group breaks on
-                    // its first token and leaves num6 at 0, so the scan moves on to the next
+                    // its first token and leaves tokenIndex at 0, so the scan moves on to the next
                     // group.
-                    if (num6 > 0)
+                    if (tokenIndex > 0)
                     {
                         break;
                     }
                 }
-                if (flag)
+                if (isNotInGroup)
                 {
-                    list3.Add("Not Supported");
-                    num3 = list3.Count - 1;
+                    optionList.Add("Not Supported");
+                    selectedIndex = optionList.Count - 1;
                 }
                 if (uelement is ComboBox)
                 {
@@ -142,28 +142,28 @@ namespace VMS.TabItems.LiveView
                     // PAL or NTSC tables, so the three arrays must stay aligned.
                     if (cb2 == H264_2_ResolutionCBox)
                     {
-                        for (int k = 0; k < list3.Count; k++)
+                        for (int k = 0; k < optionList.Count; k++)
                         {
                             for (int l = 0; l < DeviceContent.realResolution.Count(); l++)
                             {
-                                if (list3[k] == DeviceContent.realResolution[l])
+                                if (optionList[k] == DeviceContent.realResolution[l])
                                 {
                                     if (isPAL)
                                     {
-                                        list3[k] = DeviceContent.displayResolutionPAL[l];
+                                        optionList[k] = DeviceContent.displayResolutionPAL[l];
                                         break;
                                     }
                                     else
                                     {
-                                        list3[k] = DeviceContent.displayResolutionNTSC[l];
+                                        optionList[k] = DeviceContent.displayResolutionNTSC[l];
                                         break;
                                     }
                                 }
                             }
                         }
                     }
-                    cb2.ItemsSource = list3;
-                    cb2.SelectedIndex = num3;
+                    cb2.ItemsSource = optionList;
+                    cb2.SelectedIndex = selectedIndex;
                 }
                 if (uelement is TextBox)
                 {
@@ -172,44 +172,44 @@ namespace VMS.TabItems.LiveView
                 }
                 return;
             }
-            bool flag3 = true;
+            bool isNotInList = true;
             if (LValue.Contains(",") || LValue.Contains("&"))
             {
-                int num7 = 0;
-                int num8 = 0;
-                List<string> list4 = new List<string>();
-                char c2;
+                int selectedIndex = 0;
+                int nonMatchCount = 0;
+                List<string> optionList = new List<string>();
+                char separator;
                 // When both separators are present, '&' wins, and any ',' stays inside the items.
                 if (LValue.Contains(",") && LValue.Contains("&"))
                 {
-                    c2 = '&';
+                    separator = '&';
                 }
                 else
                 {
-                    c2 = LValue.Contains(",") ? ',' : '&';
+                    separator = LValue.Contains(",") ? ',' : '&';
                 }
-                string[] array3 = LValue.Split(c2);
+                string[] rawOptions = LValue.Split(separator);
 
-                foreach(string s3 in array3)
+                foreach(string option in rawOptions)
                 {
-                    if (s3 != null && s3 != "")
+                    if (option != null && option != "")
                     {
-                        list4.Add(s3);
-                        if (Value == s3)
+                        optionList.Add(option);
+                        if (Value == option)
                         {
-                            num7 = num8;
-                            flag3 = false;
+                            selectedIndex = nonMatchCount;
+                            isNotInList = false;
                         }
                         else
                         {
-                            num8++;
+                            nonMatchCount++;
                         }
                     }
                 }
-                if (flag3)
+                if (isNotInList)
                 {
-                    list4.Add("Not Supported");
-                    num7 = list4.Count - 1;
+                    optionList.Add("Not Supported");
+                    selectedIndex = optionList.Count - 1;
                 }
                 if (uelement is ComboBox)
                 {
@@ -235,28 +235,28 @@ namespace VMS.TabItems.LiveView
                     }
                     if (cb3 == H264_1_ResolutionCBox || cb3 == H264_2_ResolutionCBox)
                     {
-                        for (int m = 0; m < list4.Count; m++)
+                        for (int m = 0; m < optionList.Count; m++)
                         {
                             for (int n = 0; n < DeviceContent.realResolution.Count(); n++)
                             {
-                                if (list4[m] == DeviceContent.realResolution[n])
+                                if (optionList[m] == DeviceContent.realResolution[n])
                                 {
                                     if (isPAL)
                                     {
-                                        list4[m] = DeviceContent.displayResolutionPAL[n];
+                                        optionList[m] = DeviceContent.displayResolutionPAL[n];
                                         break;
                                     }
                                     else
                                     {
-                                        list4[m] = DeviceContent.displayResolutionNTSC[n];
+                                        optionList[m] = DeviceContent.displayResolutionNTSC[n];
                                         break;
                                     }
                                 }
                             }
                         }
                     }
-                    cb3.ItemsSource = list4;
-                    cb3.SelectedIndex = num7;
+                    cb3.ItemsSource = optionList;
+                    cb3.SelectedIndex = selectedIndex;
                 }
                 if (uelement is TextBox)
                 {
@@ -267,29 +267,29 @@ namespace VMS.TabItems.LiveView
             }
             // The remaining case is a single allowed value. This path casts to ComboBox with no
             // type check, so a TextBox reaching it would throw a NullReferenceException.
-            List<string> list5 = new List<string>();
-            list5.Add(LValue);
+            List<string> singleValueList = new List<string>();
+            singleValueList.Add(LValue);
             ComboBox combobox = uelement as ComboBox;
             if(combobox == H264_1_ResolutionCBox || combobox == H264_2_ResolutionCBox)
             {
                 for(int i = 0; i < DeviceContent.realResolution.Count(); i++)
                 {
-                    if (list5[0] == DeviceContent.realResolution[i])
+                    if (singleValueList[0] == DeviceContent.realResolution[i])
                     {
                         if (isPAL)
                         {
-                            list5[0] = DeviceContent.displayResolutionPAL[i];
+                            singleValueList[0] = DeviceContent.displayResolutionPAL[i];
                             break;
                         }
                         else
                         {
-                            list5[0] = DeviceContent.displayResolutionNTSC[i];
+                            singleValueList[0] = DeviceContent.displayResolutionNTSC[i];
                             break;
                         }
                     }
                 }
             }
-            (uelement as ComboBox).ItemsSource = list5;
+            (uelement as ComboBox).ItemsSource = singleValueList;
             // A single value that matches is selected. For the main resolution, a mismatch shows
             // "Not Supported" and the box stays enabled. Any other box is left empty and disabled.
             if (Value == LValue)
@@ -301,7 +301,7 @@ namespace VMS.TabItems.LiveView
                 // The item is added after ItemsSource is set. A plain List raises no change
                 // notice, so whether index 1 can be shown depends on the ComboBox reading the list
                 // again.
-                list5.Add("Not Supported");
+                singleValueList.Add("Not Supported");
                 (uelement as ComboBox).SelectedIndex = 1;
                 uelement.IsEnabled = true;
             }
@@ -342,43 +342,43 @@ namespace VMS.TabItems.LiveView
                     isPAL = true;
                 }
 
-                bool flag = true;
+                bool isNotInList = true;
                 if (value.Contains(",") || value.Contains("&"))
                 {
                     int intIndex = 0;
-                    int intIndex2 = 0;
-                    List<string> list4 = new List<string>();
-                    char c2;
+                    int nonMatchCount = 0;
+                    List<string> modeList = new List<string>();
+                    char separator;
                     if (value.Contains(",") && value.Contains("&"))
                     {
-                        c2 = '&';
+                        separator = '&';
                     }
                     else
                     {
-                        c2 = value.Contains(",") ? ',' : '&';
+                        separator = value.Contains(",") ? ',' : '&';
                     }
-                    string[] array3 = value.Split(c2);
+                    string[] rawModes = value.Split(separator);
 
-                    foreach (string s3 in array3)
+                    foreach (string mode in rawModes)
                     {
-                        if (s3 != null && s3 != "")
+                        if (mode != null && mode != "")
                         {
-                            list4.Add(s3);
-                            if (selectedItemStr == s3)
+                            modeList.Add(mode);
+                            if (selectedItemStr == mode)
                             {
-                                intIndex = intIndex2;
-                                flag = false;
+                                intIndex = nonMatchCount;
+                                isNotInList = false;
                             }
                             else
                             {
-                                intIndex2++;
+                                nonMatchCount++;
                             }
                         }
                     }
-                    if (flag)
+                    if (isNotInList)
                     {
-                        list4.Add("Not Supported");
-                        intIndex = list4.Count - 1;
+                        modeList.Add("Not Supported");
+                        intIndex = modeList.Count - 1;
                     }
                     if (uelement is ComboBox)
                     {
@@ -406,7 +406,7 @@ namespace VMS.TabItems.LiveView
                         // Replacing ItemsSource and SelectedIndex here changes the selection again
                         // and re-enters this handler. That call finds the same item, so it refills
                         // the same lists rather than looping indefinitely.
-                        cb3.ItemsSource = list4;
+                        cb3.ItemsSource = modeList;
                         cb3.SelectedIndex = intIndex;
                     }
                     if (uelement is TextBox)
@@ -434,7 +434,7 @@ namespace VMS.TabItems.LiveView
 				UIElement uelement = H264_2_ResolutionCBox;
 
 				string value = DeviceContent.Instance.DeviceConfig.L_MainDualResolution;
-                string value2 = DeviceContent.Instance.DeviceConfig.DualResolution;
+                string dualResolution = DeviceContent.Instance.DeviceConfig.DualResolution;
 
                 if(H264_1_ResolutionCBox.SelectedItem == null)
                 {
@@ -458,33 +458,33 @@ namespace VMS.TabItems.LiveView
 
                 if (value.Contains(",") && value.Contains(";"))
                 {
-                    int num5 = 0;
-                    int num6 = 0;
-                    int num7 = 0;
-                    List<string> list2 = new List<string>();
-                    List<string> list5 = new List<string>();
-                    char c = ';';
-                    char length = ',';
-                    string[] array = value.Split(c);
-                    foreach (string s in array)
+                    int selectedIndex = 0;
+                    int groupCount = 0;
+                    int nonMatchCount = 0;
+                    List<string> groupList = new List<string>();
+                    List<string> optionList = new List<string>();
+                    char groupSeparator = ';';
+                    char optionSeparator = ',';
+                    string[] rawGroups = value.Split(groupSeparator);
+                    foreach (string groupStr in rawGroups)
                     {
-                        if (s != null && s != "")
+                        if (groupStr != null && groupStr != "")
                         {
-                            list2.Add(s);
-                            num6++;
+                            groupList.Add(groupStr);
+                            groupCount++;
                         }
                     }
-                    for (int j = 0; j < num6; j++)
+                    for (int j = 0; j < groupCount; j++)
                     {
-                        int num8 = 0;
-                        string[] array2 = list2[j].Split(length);
-                        foreach (string s2 in array2)
+                        int tokenIndex = 0;
+                        string[] groupTokens = groupList[j].Split(optionSeparator);
+                        foreach (string token in groupTokens)
                         {
-                            if (s2 == null || s2 == "")
+                            if (token == null || token == "")
                             {
                                 break;
                             }
-                            if (num8 == 0)
+                            if (tokenIndex == 0)
                             {
                                 // The box shows display labels, but the group keys are raw
                                 // resolutions. The label is mapped back to its raw value through
@@ -513,29 +513,29 @@ namespace VMS.TabItems.LiveView
                                     }
                                 }
 
-                                if (s2 != temp)
+                                if (token != temp)
                                 {
                                     break;
                                 }
                             }
-                            if (num8 != 0)
+                            if (tokenIndex != 0)
                             {
-                                list5.Add(s2);
-                                if (value2 == s2)
+                                optionList.Add(token);
+                                if (dualResolution == token)
                                 {
                                     // Unlike SetIPconfig_UIElement, no "Not Supported" entry is
-                                    // added here. When the current sub resolution is missing, num5
+                                    // added here. When the current sub resolution is missing, selectedIndex
                                     // stays 0 and the first option is selected.
-                                    num5 = num7;
+                                    selectedIndex = nonMatchCount;
                                 }
                                 else
                                 {
-                                    num7++;
+                                    nonMatchCount++;
                                 }
                             }
-                            num8++;
+                            tokenIndex++;
                         }
-                        if (num8 > 0)
+                        if (tokenIndex > 0)
                         {
                             break;
                         }
@@ -545,15 +545,15 @@ namespace VMS.TabItems.LiveView
                         ComboBox cb2 = uelement as ComboBox;
                         if (cb2 == H264_2_ResolutionCBox)
                         {
-                            for (int m = 0; m < list5.Count; m++)
+                            for (int m = 0; m < optionList.Count; m++)
                             {
                                 if (isPAL)
                                 {
                                     for (int n = 0; n < DeviceContent.realResolution.Count(); n++)
                                     {
-                                        if (list5[m] == DeviceContent.realResolution[n])
+                                        if (optionList[m] == DeviceContent.realResolution[n])
                                         {
-                                            list5[m] = DeviceContent.displayResolutionPAL[n];
+                                            optionList[m] = DeviceContent.displayResolutionPAL[n];
                                             break;
                                         }
                                     }
@@ -562,22 +562,22 @@ namespace VMS.TabItems.LiveView
                                 {
                                     for (int n = 0; n < DeviceContent.realResolution.Count(); n++)
                                     {
-                                        if (list5[m] == DeviceContent.realResolution[n])
+                                        if (optionList[m] == DeviceContent.realResolution[n])
                                         {
-                                            list5[m] = DeviceContent.displayResolutionNTSC[n];
+                                            optionList[m] = DeviceContent.displayResolutionNTSC[n];
                                             break;
                                         }
                                     }
                                 }
                             }
                         }
-                        cb2.ItemsSource = list5;
-                        cb2.SelectedIndex = num5;
+                        cb2.ItemsSource = optionList;
+                        cb2.SelectedIndex = selectedIndex;
                     }
                     if (uelement is TextBox)
                     {
                         TextBox tb2 = uelement as TextBox;
-                        tb2.Text = value2;
+                        tb2.Text = dualResolution;
                     }
                 }
             }
