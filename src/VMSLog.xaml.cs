@@ -162,10 +162,10 @@ namespace VMS
             {
                 // Add methods can run off the UI thread, so the new page is added through the
                 // dispatcher because it touches the combo box and the grids.
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     this.AddLatestDateLogPage(currentPcTime.Date);
-                }));
+                });
             }
         }
 
@@ -288,7 +288,7 @@ namespace VMS
             {
                 // BeginInvoke at Send priority queues the add without blocking the caller, unlike
                 // the other Add methods, which use Invoke.
-                Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+                Application.Current.Dispatcher.BeginInvoke(() =>
                 {
                     // The index is taken inside the dispatched call, so numbering follows the
                     // order in which the UI thread runs the calls.
@@ -304,7 +304,7 @@ namespace VMS
                         this.LogPageCombo.SelectedIndex = this.LogPageCombo.Items.Count - 1;
                         this.OperatorLogGrid.ScrollIntoView(item);
                     }
-                }), DispatcherPriority.Send);
+                }, DispatcherPriority.Send);
             }
         }
 
@@ -315,34 +315,34 @@ namespace VMS
             this.OnFirstLogCome();
             if (Application.Current != null)
             {
-                Application.Current.Dispatcher.Invoke((Action)(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
-                        VMSLogConfig.EventLogItem item = new VMSLogConfig.EventLogItem(this.currentIndex, currentPcTime.ToString(timeStringFormat), time,
-                            name, channel, ip, type.ToString(), description);
-                        this.currentIndex++;
-                        // IP cameras and ONVIF devices go to the event tab. Every other device
-                        // type goes to the recorder tab.
-                        if (CMSSDK.DeviceType.IPcam == type || CMSSDK.DeviceType.ONVIF == type)
+                    VMSLogConfig.EventLogItem item = new VMSLogConfig.EventLogItem(this.currentIndex, currentPcTime.ToString(timeStringFormat), time,
+                        name, channel, ip, type.ToString(), description);
+                    this.currentIndex++;
+                    // IP cameras and ONVIF devices go to the event tab. Every other device
+                    // type goes to the recorder tab.
+                    if (CMSSDK.DeviceType.IPcam == type || CMSSDK.DeviceType.ONVIF == type)
+                    {
+                        this.EventItems.Add(item);
+                        BaseConfig<VMSLogConfig>.Instance.EventLogList.Add(item);
+                        if (this.bAutoScroll)
                         {
-                            this.EventItems.Add(item);
-                            BaseConfig<VMSLogConfig>.Instance.EventLogList.Add(item);
-                            if (this.bAutoScroll)
-                            {
-                                this.LogPageCombo.SelectedIndex = this.LogPageCombo.Items.Count - 1;
-                                this.EventLogGrid.ScrollIntoView(item);
-                            }
+                            this.LogPageCombo.SelectedIndex = this.LogPageCombo.Items.Count - 1;
+                            this.EventLogGrid.ScrollIntoView(item);
                         }
-                        else
+                    }
+                    else
+                    {
+                        this.NvrEventItems.Add(item);
+                        BaseConfig<VMSLogConfig>.Instance.NvrEventLogList.Add(item);
+                        if (this.bAutoScroll)
                         {
-                            this.NvrEventItems.Add(item);
-                            BaseConfig<VMSLogConfig>.Instance.NvrEventLogList.Add(item);
-                            if (this.bAutoScroll)
-                            {
-                                this.LogPageCombo.SelectedIndex = this.LogPageCombo.Items.Count - 1;
-                                this.NvrEventLogGrid.ScrollIntoView(item);
-                            }
+                            this.LogPageCombo.SelectedIndex = this.LogPageCombo.Items.Count - 1;
+                            this.NvrEventLogGrid.ScrollIntoView(item);
                         }
-                }));
+                    }
+                });
             }
         }
         public void AddAlertLogItem(string index, string dateTimePC, string time, string siteName,
@@ -353,7 +353,7 @@ namespace VMS
             this.OnFirstLogCome();
             if (Application.Current != null)
             {
-                Application.Current.Dispatcher.Invoke((Action)(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
                     VMSLogConfig.AlertLogItem item = new VMSLogConfig.AlertLogItem(this.currentIndex, currentPcTime.ToString(timeStringFormat), time,
                             siteName, unitName, ch, state, ip);
@@ -365,7 +365,7 @@ namespace VMS
                         this.LogPageCombo.SelectedIndex = this.LogPageCombo.Items.Count - 1;
                         this.AlertLogGrid.ScrollIntoView(item);
                     }
-                }));
+                });
             }
 
         }
@@ -377,7 +377,7 @@ namespace VMS
             this.OnFirstLogCome();
             if (Application.Current != null)
             {
-                Application.Current.Dispatcher.Invoke((Action)(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
                     VMSLogConfig.EventLogItem item = new VMSLogConfig.EventLogItem(this.currentIndex, currentPcTime.ToString(timeStringFormat), time,
                         name, channel, ip, type.ToString(), description);
@@ -404,7 +404,7 @@ namespace VMS
                             this.NvrEventLogGrid.ScrollIntoView(item);
                         }
                     }
-                }));
+                });
             }
         }
 
@@ -441,7 +441,7 @@ namespace VMS
                 {
                     // Grids, the combo and the live collections belong to the UI thread, so all
                     // writing is marshalled back to it.
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                    {
                        switch (this.currentLogTab)
                        {
@@ -460,7 +460,7 @@ namespace VMS
                        }
                        writer.Flush();
                        writer.Close();
-                   }));
+                   });
                 }
             }
             catch (Exception exp)

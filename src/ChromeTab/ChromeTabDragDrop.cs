@@ -150,7 +150,7 @@ namespace VMS.ChromeTab
             _draggedItem = e.Source as ChromeTabItem;
 
             // Get the topmost parent of the dragged item for the adorner
-            _topWindow = Window.GetWindow((DependencyObject)_sourceTabControl);
+            _topWindow = Window.GetWindow(_sourceTabControl);
 
             // Get the mouse position and check if the drag operation should begin (only when moving at least a few pixels in some direction)
             _initialMousePosition = e.GetPosition(_topWindow);
@@ -175,7 +175,7 @@ namespace VMS.ChromeTab
 
             // The main window must keep at least one tab, so a drag never starts from it when only
             // one tab is left. Other windows may drag their last tab away.
-            if (Application.Current.MainWindow == Window.GetWindow((DependencyObject)_sourceTabControl) &&
+            if (Application.Current.MainWindow == Window.GetWindow(_sourceTabControl) &&
                 _sourceTabControl.Items.Count <= 1)
             {
                 return;
@@ -217,7 +217,7 @@ namespace VMS.ChromeTab
             // item is then selected and focused in its new control.
             if (_sourceTabControl.Items.Count == 0)
             {
-                Window.GetWindow((DependencyObject)_sourceTabControl).Close();
+                Window.GetWindow(_sourceTabControl).Close();
                 _draggedItem.IsSelected = true;
                 _draggedItem.Focus();
 

@@ -102,7 +102,7 @@ namespace VMS.CustomizeUtility
             if (E == DisplayGrid.eSpiltMode.split_132)
             { splitS.row = 11; splitS.column = 12; }
             else
-            { splitS.row = (int)Math.Sqrt((double)(int)E); splitS.column = (int)Math.Sqrt((double)(int)E); }
+            { splitS.row = (int)Math.Sqrt((int)E); splitS.column = (int)Math.Sqrt((int)E); }
             for (int row = 0; row < splitS.row; row++)
             {
                 for (int col = 0; col < splitS.column; col++)

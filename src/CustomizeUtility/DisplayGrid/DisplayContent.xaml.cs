@@ -1014,7 +1014,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
         {
             if (System.Threading.Thread.CurrentThread.ManagedThreadId != MainWindow.MainThreadID)
             {
-                this.Dispatcher.BeginInvoke((Action)(() =>
+                this.Dispatcher.BeginInvoke(() =>
                 {
                     this.siteNameText.Text = siteName;
                     if (_currentType == CMSSDK.VIEW_PLAY_TYPE.VIEW_LIVE)
@@ -1043,7 +1043,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
                     {
                         this._status = DisplayContentStatus.NO_VIDEO;
                     }
-                }), System.Windows.Threading.DispatcherPriority.Send);
+                }, System.Windows.Threading.DispatcherPriority.Send);
             }
             else
             {
@@ -1079,7 +1079,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
         {
             if (System.Threading.Thread.CurrentThread.ManagedThreadId != MainWindow.MainThreadID)
             {
-                this.Dispatcher.BeginInvoke((Action)(() =>
+                this.Dispatcher.BeginInvoke(() =>
                 {
                     this.siteNameText.Text = String.Empty;
                     this.cameraTitleMiddleText.Text = String.Empty;
@@ -1089,7 +1089,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
 
                     this._status = DisplayContentStatus.STOP_STREAM;
                     this.ResetDewarp();
-                }), System.Windows.Threading.DispatcherPriority.Send);
+                }, System.Windows.Threading.DispatcherPriority.Send);
             }
             else
             {
@@ -1156,12 +1156,12 @@ namespace VMS.CustomizeUtility.DisplayGrid
         {
             if (System.Threading.Thread.CurrentThread.ManagedThreadId != MainWindow.MainThreadID)
             {
-                this.Dispatcher.BeginInvoke((Action)(() =>
+                this.Dispatcher.BeginInvoke(() =>
                 {
                     this.SetContent(status);
                     this.SetControl(status);
                     this.SetInfo(status);
-                }), System.Windows.Threading.DispatcherPriority.Send);
+                }, System.Windows.Threading.DispatcherPriority.Send);
             }
             else
             {
@@ -1675,12 +1675,12 @@ namespace VMS.CustomizeUtility.DisplayGrid
             int quadrant = 0;
             double width = 0.0;
             double height = 0.0;
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 quadrant = this.GetQuadrantOnRenderImage(this._panStartPoint);
                 width = this.renderImage.ActualWidth;
                 height = this.renderImage.ActualHeight;
-            }));
+            });
 
             lock (this._previousOffsetLock)
             {
@@ -1954,12 +1954,12 @@ namespace VMS.CustomizeUtility.DisplayGrid
         /// </summary>
         public void Stop(bool ResetParam = true)
         {
-            this.Dispatcher.BeginInvoke((Action)(() =>
+            this.Dispatcher.BeginInvoke(() =>
             {
                 DoZoom(1.0, new Point(0, 0), false, false);
-            }));
+            });
 
-            this.Dispatcher.BeginInvoke((Action)(() =>
+            this.Dispatcher.BeginInvoke(() =>
             {
                 DisplayGrid liveDisplayGrid = VMS.ChromeTab.ChromeTabControl.GetItemList()
                     .OfType<VMS.TabItems.LiveView.TabItemLiveView>().FirstOrDefault().displayGrid;
@@ -1970,7 +1970,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
                     liveDisplayGrid.PlayAudioDisplayContent.IsPlayAudio = false;
                     liveDisplayGrid.PlayAudioDisplayContent = null;
                 }
-            }));
+            });
 
             Pause();
 
@@ -3269,7 +3269,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
         public void FitImage(Control designerItem)
         {
             Canvas fCanvas = this.MotionWindowCanvas;
-            Image fDInputer = (this.renderImage as Image);
+            Image fDInputer = renderImage;
             // Cell size in pixels, for example a 390 x 290 image gives 10 x 10 px per cell.
             double rectHeight = fDInputer.ActualHeight / MotionH;
             double rectWidth = fDInputer.ActualWidth / MotionW;
@@ -3415,7 +3415,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
                             System.Drawing.Rectangle rect = mwGridNumber[i];
                             rect = new System.Drawing.Rectangle()
                             {
-                                X = (int)Math.Round(MotionW - (double)(rect.Y + rect.Height) * (double)MotionW / MotionH, 0, MidpointRounding.AwayFromZero),
+                                X = (int)Math.Round(MotionW - (rect.Y + rect.Height) * (double)MotionW / MotionH, 0, MidpointRounding.AwayFromZero),
                                 Y = (int)Math.Round(((double)rect.X * MotionH / MotionW), 0, MidpointRounding.AwayFromZero),
                                 Width = (int)Math.Round(((double)rect.Height * MotionW / MotionH), 0, MidpointRounding.AwayFromZero),
                                 Height = (int)Math.Round(((double)rect.Width * MotionH / MotionW), 0, MidpointRounding.AwayFromZero)
@@ -3446,7 +3446,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
                             rect = new System.Drawing.Rectangle()
                             {
                                 X = (int)Math.Round(((double)rect.Y * MotionW / MotionH), 0, MidpointRounding.AwayFromZero),
-                                Y = (int)Math.Round(MotionH - (double)(rect.X + rect.Width) * (double)MotionH / MotionW, 0, MidpointRounding.AwayFromZero),
+                                Y = (int)Math.Round(MotionH - (rect.X + rect.Width) * (double)MotionH / MotionW, 0, MidpointRounding.AwayFromZero),
                                 Width = (int)Math.Round(((double)rect.Height * MotionW / MotionH), 0, MidpointRounding.AwayFromZero),
                                 Height = (int)Math.Round(((double)rect.Width * MotionH / MotionW), 0, MidpointRounding.AwayFromZero)
                             };
@@ -3611,7 +3611,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
             }
 
             Canvas fCanvas = this.MotionWindowCanvas;
-            Image fDInputer = (this.renderImage as Image);
+            Image fDInputer = renderImage;
 
             double rectWidth = fDInputer.ActualWidth / MotionW;
             double rectHeight = fDInputer.ActualHeight / MotionH;

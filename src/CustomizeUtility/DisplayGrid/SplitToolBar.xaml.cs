@@ -1917,15 +1917,15 @@ namespace VMS.CustomizeUtility.DisplayGrid
             int num = 0;
             if (ShowedView.CameraList.Count <= MainWindow.UIViewNum && splitIdx <= MainWindow.UIViewNum)
             {
-                num = (int)(Math.Ceiling((float)ShowedView.CameraList.Count / (int)splitIdx));
+                num = (int)(Math.Ceiling((float)ShowedView.CameraList.Count / splitIdx));
             }
             else if (ShowedView.CameraList.Count <= MainWindow.UIViewNum && splitIdx > MainWindow.UIViewNum)
             {
-                num = (int)(Math.Ceiling((float)ShowedView.CameraList.Count / (int)splitIdx));
+                num = (int)(Math.Ceiling((float)ShowedView.CameraList.Count / splitIdx));
             }
             else if (ShowedView.CameraList.Count > MainWindow.UIViewNum && splitIdx <= MainWindow.UIViewNum)
             {
-                num = (int)(Math.Ceiling((float)ShowedView.CameraList.Count / (int)splitIdx));
+                num = (int)(Math.Ceiling((float)ShowedView.CameraList.Count / splitIdx));
             }
             else if (ShowedView.CameraList.Count > MainWindow.UIViewNum && splitIdx > MainWindow.UIViewNum)
             {

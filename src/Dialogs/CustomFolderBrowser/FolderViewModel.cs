@@ -54,14 +54,14 @@ namespace VMS.Dialogs.CustomFolderBrowser
         public void CheckWithLoadFolders()
         {
             Application.Current
-            .Dispatcher.Invoke((Action)delegate
+            .Dispatcher.Invoke(delegate
             {
                 Mouse.SetCursor(System.Windows.Input.Cursors.Wait);
             });
             CheckFolders();
             LoadFoldersOfFolders();
             Application.Current
-              .Dispatcher.Invoke((Action)delegate
+              .Dispatcher.Invoke(delegate
               {
                   Mouse.SetCursor(System.Windows.Input.Cursors.Arrow);
               });
@@ -130,7 +130,7 @@ namespace VMS.Dialogs.CustomFolderBrowser
             {
                 // The bound collection is changed only on the UI thread, in one dispatched batch;
                 // icons are then refreshed for every child.
-                Application.Current.Dispatcher.Invoke((Action)delegate
+                Application.Current.Dispatcher.Invoke(delegate
                 {
                     foreach (FolderViewModel vm in removedFolders)
                     {
@@ -167,7 +167,7 @@ namespace VMS.Dialogs.CustomFolderBrowser
                 String dirPath = this.FolderPath;
                 directories = Directory.GetDirectories(dirPath);
 
-                Application.Current.Dispatcher.Invoke((Action)delegate
+                Application.Current.Dispatcher.Invoke(delegate
                 {
                     this.Folders.Clear();
                 });
@@ -189,7 +189,7 @@ namespace VMS.Dialogs.CustomFolderBrowser
                         di.FullName.Contains("Program File")
                         )
                     {
-                        Application.Current.Dispatcher.Invoke((Action)delegate
+                        Application.Current.Dispatcher.Invoke(delegate
                         {
                             this.Folders.Add(new FolderViewModel()
                             {

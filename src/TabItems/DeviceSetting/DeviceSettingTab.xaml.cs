@@ -989,7 +989,7 @@ namespace VMS.TabItems.DeviceSetting
         private void ProjectFilterCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
 
-            PrintOperatorLog(null, (string)string.Format(FindResource("FilterDeviceWithX0Str") as string, (((sender as ComboBox).SelectedItem).ToString())));
+            PrintOperatorLog(null, string.Format(FindResource("FilterDeviceWithX0Str") as string, (((sender as ComboBox).SelectedItem).ToString())));
             DeviceSearch(null, null);
             bDeviceLayoutModify = true;
         }
@@ -1346,7 +1346,7 @@ namespace VMS.TabItems.DeviceSetting
             var sAccount = DefaultDeviceAccountList[idx - 1].sUsername;
             // The logged type is row index + 1, which matches the 1-based type values.
             CMSSDK.DeviceType type = (CMSSDK.DeviceType)(DefaultAccountGrid.SelectedIndex + 1);
-            VMSLog.Instance.AddOperatorLogItem(VMS.ChromeTab.eTabName.DeviceSetting, (string)"--", type.ToString(), (string)string.Format(FindResource("ModifyDefaultAccountToX0Str") as string, sAccount), false, "--", false);
+            VMSLog.Instance.AddOperatorLogItem(VMS.ChromeTab.eTabName.DeviceSetting, "--", type.ToString(), string.Format(FindResource("ModifyDefaultAccountToX0Str") as string, sAccount), false, "--", false);
             m_bPrintDefaultInfoChangedToLog = false;
         }
 
@@ -1359,7 +1359,7 @@ namespace VMS.TabItems.DeviceSetting
 
             var sPassword = DefaultDeviceAccountList[idx - 1].sPassword;
             CMSSDK.DeviceType type = (CMSSDK.DeviceType)(DefaultAccountGrid.SelectedIndex + 1);
-            VMSLog.Instance.AddOperatorLogItem(VMS.ChromeTab.eTabName.DeviceSetting, (string)"--", type.ToString(), (string)FindResource("ModifyDefaultPasswordStr"), false, "--", false);
+            VMSLog.Instance.AddOperatorLogItem(VMS.ChromeTab.eTabName.DeviceSetting, "--", type.ToString(), (string)FindResource("ModifyDefaultPasswordStr"), false, "--", false);
             m_bPrintDefaultInfoChangedToLog = false;
         }
 

@@ -259,7 +259,7 @@ namespace VMS.TabItems.DeviceSetting
             {
                 if(item.IsSelected)
                 {
-                    SelectedNVRList.Add(item as NVRInfo);
+                    SelectedNVRList.Add(item);
                 }
             }
             this.Close();
@@ -275,7 +275,7 @@ namespace VMS.TabItems.DeviceSetting
             {
                 if (item.IsSelected)
                 {
-                    SelectedNVRList.Add(item as NVRInfo);
+                    SelectedNVRList.Add(item);
                 }
             }
             this.Close();

@@ -494,13 +494,13 @@ namespace VMS.TabItems.DeviceSetting
             bShowLoadingAgain = (this.IsIPcam);
 
             System.Windows.Application.Current.Dispatcher.BeginInvoke(
-                   (Action)(() =>
+                   () =>
                    {
                        if (IsIPcam)
                            this.snapshotImage = new BitmapImage(new Uri("/Images/NoSnapshot.png", UriKind.RelativeOrAbsolute));
                        else
                            this.snapshotImage = new BitmapImage(new Uri("/Images/NotSupportedSnapShot.png", UriKind.RelativeOrAbsolute));
-                   })
+                   }
                 );
         }
 
@@ -574,7 +574,7 @@ namespace VMS.TabItems.DeviceSetting
                 firmware_header = "\"AP_Version\" : \"";
                 firmware_tailer = "\"";
             }
-            else if (m_stSiteInfo.eType == DeviceType.NVR && ((int)nvrType == 0) || m_stSiteInfo.eType == DeviceType.DVR || m_stSiteInfo.eType == DeviceType.VSS)
+            else if (m_stSiteInfo.eType == DeviceType.NVR && (nvrType == 0) || m_stSiteInfo.eType == DeviceType.DVR || m_stSiteInfo.eType == DeviceType.VSS)
             {
                 url += "/info.get?SW_VER";
             }

@@ -138,7 +138,7 @@ namespace VMS.TabItems.LiveView
                 else
                 {
                     if (nChannelIdxInSite < pParent.sSelectedListNVR.Count && nChannelIdxInSite >= 0)
-                        return pParent.sSelectedListNVR[(int)nChannelIdxInSite];
+                        return pParent.sSelectedListNVR[nChannelIdxInSite];
                 }
                 return -1;
             }

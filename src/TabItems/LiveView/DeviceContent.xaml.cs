@@ -1244,7 +1244,7 @@ namespace VMS.TabItems.LiveView
             // Rounds to the nearest half step first, then rounds that half step to even. Example:
             // option "0-100", camera value 50, system range 0~25 gives 50 * 25 / 100 * 2 = 25,
             // halved to 12.5, rounded to even 12, plus minValue 0, so "12".
-            double origValue = Math.Round(((double.Parse(value) - camMin) * (maxValue - minValue)) / (double)(camMax - camMin) * 2, MidpointRounding.ToEven);
+            double origValue = Math.Round(((double.Parse(value) - camMin) * (maxValue - minValue)) / (camMax - camMin) * 2, MidpointRounding.ToEven);
             origValue = origValue / 2;
             String rounded_value = String.Format("{0}", Math.Round(origValue, MidpointRounding.ToEven) + minValue);
 

@@ -234,7 +234,7 @@ namespace VMS.TabItems.LiveView
 
             // A failed result goes on only for a set-preset command, and only when the site is not
             // an IPcam.
-            if (false == bResult && ((int)cmdType != (int)CMSSDK.COMMAND_TYPE.CMD_DOME_SET_PRESET || SelCam.GetDeviceType() == CMSSDK.DeviceType.IPcam))
+            if (false == bResult && (cmdType != (int)CMSSDK.COMMAND_TYPE.CMD_DOME_SET_PRESET || SelCam.GetDeviceType() == CMSSDK.DeviceType.IPcam))
                 return;
 
             if (retInfo == IntPtr.Zero)
@@ -333,10 +333,10 @@ namespace VMS.TabItems.LiveView
                     break;
 
                 // Element i sits at pPresetName plus i times the size of stPresetName.
-                if ((IntPtr)stPresetNameList.pPresetName + (i * Marshal.SizeOf(typeof(CMSSDK.stPresetName))) == IntPtr.Zero)
+                if (stPresetNameList.pPresetName + (i * Marshal.SizeOf(typeof(CMSSDK.stPresetName))) == IntPtr.Zero)
                     continue;
 
-                CMSSDK.stPresetName stPresetName = (CMSSDK.stPresetName)Marshal.PtrToStructure((IntPtr)stPresetNameList.pPresetName + (i * Marshal.SizeOf(typeof(CMSSDK.stPresetName))), typeof(CMSSDK.stPresetName));
+                CMSSDK.stPresetName stPresetName = (CMSSDK.stPresetName)Marshal.PtrToStructure(stPresetNameList.pPresetName + (i * Marshal.SizeOf(typeof(CMSSDK.stPresetName))), typeof(CMSSDK.stPresetName));
                 if(stPresetName.sPresetName == IntPtr.Zero)
                     continue;
 

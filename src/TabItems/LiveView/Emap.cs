@@ -165,7 +165,7 @@ namespace VMS.TabItems.LiveView
         {
             if (Lat != null)
             {
-                return (double?)Lat;
+                return Lat;
             }
             return null;
         }
@@ -179,7 +179,7 @@ namespace VMS.TabItems.LiveView
         {
             if (Lng != null)
             {
-                return (double?)Lng;
+                return Lng;
             }
             return null;
         }

@@ -91,7 +91,7 @@ namespace VMS.TabItems.LiveView
             //Bind Selected Property of EditableTextItem and This treeViewItem
             pHeader.SetBinding(EditableTextItem.IsSelectedProperty, new Binding("IsSelected") { Source = this, Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
 
-            pHeader.ContextMenu = pDevContent.FindResource((object)"SiteMenu") as ContextMenu;
+            pHeader.ContextMenu = pDevContent.FindResource("SiteMenu") as ContextMenu;
             pHeader.ContextMenuOpening += SiteMenu_Opening;
             pHeader.EditModeChanged += pDevContent.SitenameChanged;
             Header = pHeader;
@@ -173,7 +173,7 @@ namespace VMS.TabItems.LiveView
 
                 // A reset empties the camera list on the UI thread. The call is
                 // posted, so it can finish after this handler returns.
-                Dispatcher.BeginInvoke((Action)(() => { Cameras.Clear(); }), null);
+                Dispatcher.BeginInvoke(() => { Cameras.Clear(); }, null);
                 return;
             }
             // Only adds and deletes change how many cameras there are. Edits within one channel
@@ -189,32 +189,32 @@ namespace VMS.TabItems.LiveView
                 // it. Any remaining excess is dropped from the tail. The removal is posted at Send
                 // priority and is not waited for.
                 int nDelIdx = e.ListChangedType == ListChangedType.ItemDeleted ? e.NewIndex : -1;
-                Dispatcher.BeginInvoke((Action)(() =>
+                Dispatcher.BeginInvoke(() =>
                 {
                     if (nDelIdx >= 0 && nDelIdx < Cameras.Count && Cameras.Count > nNewList.Count)
                     {
                         Cameras.RemoveAt(nDelIdx);
                         for (int i = nDelIdx; i < Cameras.Count; i++) Cameras[i].nChIdx = i;
                     }
-                    for (int i = Cameras.Count - 1; i >= nNewList.Count; i--)Cameras.RemoveAt(i);
-                }), System.Windows.Threading.DispatcherPriority.Send, null);
+                    for (int i = Cameras.Count - 1; i >= nNewList.Count; i--) Cameras.RemoveAt(i);
+                }, System.Windows.Threading.DispatcherPriority.Send, null);
             }
             if (Cameras.Count < nNewList.Count)
             {
                 // Invoke blocks until the new cameras exist. Each gets nChIdx equal to its
                 // position and binds to the channel at that index. ElementAtOrDefault leaves the
                 // binding source null if the list has shrunk in the meantime.
-                Dispatcher.Invoke((Action)(() =>
+                Dispatcher.Invoke(() =>
                 {
                     for (int i = Cameras.Count; i < nNewList.Count; i++)
                     {
-                        ImageTextBlock newCamera = new ImageTextBlock { pParent = m_SiteInfo, nChIdx = i};
+                        ImageTextBlock newCamera = new ImageTextBlock { pParent = m_SiteInfo, nChIdx = i };
                         newCamera.SetBinding(ImageTextBlock.TextProperty, new Binding("ChannelName") { Source = m_SiteInfo.ChannelList.ElementAtOrDefault(i), Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
                         newCamera.SetBinding(ImageTextBlock.CamTypeProperty, new Binding("CamType") { Source = m_SiteInfo.ChannelList.ElementAtOrDefault(i), Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
                         Cameras.Add(newCamera);
                     }
 
-                }), null);
+                }, null);
             }
         }
 
@@ -231,8 +231,8 @@ namespace VMS.TabItems.LiveView
                 case "SiteName":
                     OnPropertyChanged("sToolTip");
                     OnPropertyChanged(e.PropertyName);
-                    ((Header as EditableTextItem).ReadPart as TextBlock).Inlines.Clear();
-                    ((Header as EditableTextItem).ReadPart as TextBlock).Inlines.Add(m_SiteInfo.SiteName);
+                    (Header as EditableTextItem).ReadPart.Inlines.Clear();
+                    (Header as EditableTextItem).ReadPart.Inlines.Add(m_SiteInfo.SiteName);
                     // Filtering runs again after a rename, so the owner's filter is applied to the
                     // new name.
                     pParent.FilterText(this);

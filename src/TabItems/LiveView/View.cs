@@ -1109,7 +1109,7 @@ namespace VMS.TabItems.LiveView
             View SelectedView = ViewConfig.Instance.ShowedView;
             int nIdxinOldMode = SelectedView.SpanPreviousIndex[(int)layout];
 
-            switch ((DisplayGrid.LayoutMode)layout)
+            switch (layout)
             {
                 case DisplayGrid.LayoutMode.Browse:
                     int browseIdx = SelectedView.BrowseStartCamInterval[nIdxinOldMode];
@@ -1186,7 +1186,7 @@ namespace VMS.TabItems.LiveView
             nCnt = 0;
             ReadOnlyCollection<UIElement> dgList = ViewConfig.Instance.pDisPlayGrid.splitToolbar.GetDisplayContentList();
             View SelectedView = ViewConfig.Instance.ShowedView;
-            int nIdxinOldMode = SelectedView.SpanPreviousIndex[(int)SelectedView.CurrentLayout];
+            int nIdxinOldMode = SelectedView.SpanPreviousIndex[SelectedView.CurrentLayout];
             Dictionary<String, int> UIdxIndexMapOld = SelectedView.GetUidMap()[nIdxinOldMode];
 
             // An empty saved map for this page is filled in place from CameraList order, with keys
@@ -1616,7 +1616,7 @@ namespace VMS.TabItems.LiveView
                                         {
                                             if (strm_tp == STREAM_TYPE.STREAM_MAIN)
                                                 strm_tp = STREAM_TYPE.STREAM_BOTH;///because new nvr 
-                                            vcmd += String.Format("ch{0}={1}&", (int)(channelIdx + 1), (int)(strm_tp));
+                                            vcmd += String.Format("ch{0}={1}&", channelIdx + 1, (int)(strm_tp));
                                         }
                                         else
                                         {
@@ -1632,14 +1632,14 @@ namespace VMS.TabItems.LiveView
                                                     if (CAMERA_TYPE.Camera == camera.CamType)
                                                     {//no ch idx
                                                         strm_tp = STREAM_TYPE.STREAM_MAIN;
-                                                        vcmd += String.Format("ch{0}={1}&", (int)(camera.getSiteRealChannel + 1), (int)(strm_tp));
+                                                        vcmd += String.Format("ch{0}={1}&", camera.getSiteRealChannel + 1, (int)(strm_tp));
                                                     }
                                                     else
                                                     {
                                                         if (CAMERA_TYPE.IPCamera == camera.CamType)
                                                         {
                                                             strm_tp = STREAM_TYPE.STREAM_BOTH;
-                                                            vcmd += String.Format("ch{0}={1}&", (int)(camera.getSiteRealChannel + 1), (int)(strm_tp));
+                                                            vcmd += String.Format("ch{0}={1}&", camera.getSiteRealChannel + 1, (int)(strm_tp));
                                                         }
                                                     }
                                                 }
@@ -1650,14 +1650,14 @@ namespace VMS.TabItems.LiveView
                                                         if (CAMERA_TYPE.Camera == camera.CamType)
                                                         {
                                                             strm_tp = STREAM_TYPE.STREAM_MAIN;
-                                                            vcmd += String.Format("ch{0}={1}&", (int)(camera.getSiteRealChannel + 1), (int)(strm_tp)); 
+                                                            vcmd += String.Format("ch{0}={1}&", camera.getSiteRealChannel + 1, (int)(strm_tp)); 
                                                         }
                                                         else
                                                         {
                                                             if (CAMERA_TYPE.IPCamera == camera.CamType)
                                                             {
                                                                 strm_tp = STREAM_TYPE.STREAM_SUB;
-                                                                vcmd += String.Format("ch{0}={1}&", (int)(camera.getSiteRealChannel + 1), (int)(strm_tp));
+                                                                vcmd += String.Format("ch{0}={1}&", camera.getSiteRealChannel + 1, (int)(strm_tp));
                                                             }
                                                         }
                                                     }
@@ -1671,14 +1671,14 @@ namespace VMS.TabItems.LiveView
                                                     if (CAMERA_TYPE.Camera == camera.CamType)
                                                     {//no ch idx
                                                         strm_tp = STREAM_TYPE.STREAM_MAIN;
-                                                        vcmd += String.Format("ch{0}={1}&", (int)(camera.getSiteRealChannel + 1), (int)(strm_tp));
+                                                        vcmd += String.Format("ch{0}={1}&", camera.getSiteRealChannel + 1, (int)(strm_tp));
                                                     }
                                                     else
                                                     {
                                                         if (CAMERA_TYPE.IPCamera == camera.CamType)
                                                         {
                                                             strm_tp = STREAM_TYPE.STREAM_SUB;
-                                                            vcmd += String.Format("ch{0}={1}&", (int)(camera.getSiteRealChannel + 1), (int)(strm_tp));
+                                                            vcmd += String.Format("ch{0}={1}&", camera.getSiteRealChannel + 1, (int)(strm_tp));
                                                         }
                                                     }
                                                 }
@@ -1689,12 +1689,12 @@ namespace VMS.TabItems.LiveView
                                                         if (CAMERA_TYPE.Camera == camera.CamType)
                                                         {
                                                             strm_tp = STREAM_TYPE.STREAM_MAIN;
-                                                            vcmd += String.Format("ch{0}={1}&", (int)(camera.getSiteRealChannel + 1), (int)(strm_tp));
+                                                            vcmd += String.Format("ch{0}={1}&", camera.getSiteRealChannel + 1, (int)(strm_tp));
                                                         }
                                                         else if (CAMERA_TYPE.IPCamera == camera.CamType)
                                                         {
                                                             strm_tp = STREAM_TYPE.STREAM_SUB;
-                                                            vcmd += String.Format("ch{0}={1}&", (int)(camera.getSiteRealChannel + 1), (int)(strm_tp));
+                                                            vcmd += String.Format("ch{0}={1}&", camera.getSiteRealChannel + 1, (int)(strm_tp));
                                                         }
                                                     }
 
@@ -1832,7 +1832,7 @@ namespace VMS.TabItems.LiveView
                                 send_strm_tp = STREAM_TYPE.STREAM_NONE;
                             }
                         }
-                        vcmd += String.Format("ch{0}={1}&", (int)(si.sSelectedListNVR[chIdx] + 1), (int)(send_strm_tp));
+                        vcmd += String.Format("ch{0}={1}&", si.sSelectedListNVR[chIdx] + 1, (int)(send_strm_tp));
                     }
                     else if (si.eType == DeviceType.NVR && si.nvrType == NVRType.NEW_NVR)
                     {
@@ -1843,7 +1843,7 @@ namespace VMS.TabItems.LiveView
                         {
                             send_strm_tp = STREAM_TYPE.STREAM_NONE;
                         }
-                        vcmd += String.Format("ch{0}={1}&", (int)(chIdx + 1), (int)(send_strm_tp));
+                        vcmd += String.Format("ch{0}={1}&", chIdx + 1, (int)(send_strm_tp));
                     }
                     else
                     {
@@ -1871,7 +1871,7 @@ namespace VMS.TabItems.LiveView
                         {
                             send_strm_tp = STREAM_TYPE.STREAM_NONE;
                         }
-                        vcmd += String.Format("ch{0}={1}&", (int)(chIdx + 1), (int)(send_strm_tp));
+                        vcmd += String.Format("ch{0}={1}&", chIdx + 1, (int)(send_strm_tp));
                     }
                 }
             }
@@ -1891,12 +1891,12 @@ namespace VMS.TabItems.LiveView
                 {
                     // Old NVR
                     if(nch != -1)
-                        vcmd += String.Format("ch{0}={1}&", (int)(si.sSelectedListNVR[nch] + 1), 0);
+                        vcmd += String.Format("ch{0}={1}&", si.sSelectedListNVR[nch] + 1, 0);
                     else
                     {
                         for (int i = 0; i < si.sSelectedListNVR.Count; ++i)
                         {
-                            vcmd += String.Format("ch{0}={1}&", (int)(si.sSelectedListNVR[i] + 1), 0);
+                            vcmd += String.Format("ch{0}={1}&", si.sSelectedListNVR[i] + 1, 0);
                         }
                     }
                 }
@@ -2116,11 +2116,11 @@ namespace VMS.TabItems.LiveView
             //Lock prevent 2 or more change decoder at once this will cause lib crash.
             lock (SetDecoderlock)
             {
-                if ((int)setType == 0)
-                    decode = string.Format("ch{0}={1}&", (int)(channelIdx + 1), (int)(-1));
+                if (setType == 0)
+                    decode = string.Format("ch{0}={1}&", channelIdx + 1, -1);
                 else
                 {
-                    decode = string.Format("ch{0}={1}&", (int)(channelIdx + 1), (int)(setType - 1));
+                    decode = string.Format("ch{0}={1}&", channelIdx + 1, (int)(setType - 1));
                     bOpen = 1;
                 }
 
@@ -2258,7 +2258,7 @@ namespace VMS.TabItems.LiveView
                 return false;
             // Tiles whose _currentType casts to 0 use the mode combo index; all others use slot 0
             // of SpanPreviousIndex.
-            int nIndexMode = ((int)dc._currentType == 0) ? this.ModeComboIdx : 0;
+            int nIndexMode = (dc._currentType == 0) ? this.ModeComboIdx : 0;
            
             if(!isMinimized && dc.nViewOrder >= this.SplitFirstIndex)
                 return (dc.nViewOrder - this.SplitFirstIndex < (eSpiltMode.split_1 == this.SplitMode ? 1 : ssp[SpanPreviousIndex[nIndexMode]].span.Count));
@@ -2364,9 +2364,9 @@ namespace VMS.TabItems.LiveView
             switch (layout)
             {
                 case 2:
-                    return (int)(this.BrowseStartCamInterval[idx]);
+                    return this.BrowseStartCamInterval[idx];
                 case 1:
-                    return (int)(this.CustomStartCamInterval[idx]);
+                    return this.CustomStartCamInterval[idx];
                 default:
                     return 0;
             }

@@ -1143,7 +1143,7 @@ namespace VMS.TabItems.LiveView
             if (null != EmapTree && EmapTree.SelectedItem is MTree)
             {
                 var object_data = EmapTree.SelectedItem as MTree;
-                if (!(object_data as MTree).IsGoogleMap)
+                if (!object_data.IsGoogleMap)
                 {
                     ViewConfig.Instance.EmapControl.Visibility = System.Windows.Visibility.Collapsed;
                     ViewConfig.Instance.EmapPicView.Visibility = System.Windows.Visibility.Visible;
@@ -1206,7 +1206,7 @@ namespace VMS.TabItems.LiveView
             {
                 var object_data = EmapTree.SelectedItem as MTree;
 
-                if ((object_data as MTree).IsGoogleMap)
+                if (object_data.IsGoogleMap)
                 {
                     if (ViewConfig.Instance.EmapControl.Visibility == System.Windows.Visibility.Collapsed)
                     {
@@ -1224,7 +1224,7 @@ namespace VMS.TabItems.LiveView
                     BitmapImage img = new BitmapImage();
                     img.BeginInit();
                     img.CacheOption = BitmapCacheOption.OnLoad;
-                    img.UriSource = new Uri((object_data as MTree).PicPath, UriKind.RelativeOrAbsolute);
+                    img.UriSource = new Uri(object_data.PicPath, UriKind.RelativeOrAbsolute);
                     img.EndInit();
                     Image temp = new Image();
                     temp.Source = img;
@@ -1235,7 +1235,7 @@ namespace VMS.TabItems.LiveView
                     ViewConfig.Instance.EmapPicView.Visibility = System.Windows.Visibility.Visible;
                     ViewConfig.Instance.EmapControl.Visibility = System.Windows.Visibility.Collapsed;
                     ViewConfig.Instance.EmapCanvas.Children.Clear();
-                    ShowIcons(object_data as MTree);
+                    ShowIcons(object_data);
                     this.EnableEmapComponent(UserManagement.Instance.CurrentAccount.Setup);
                 }
             }
@@ -1656,7 +1656,7 @@ namespace VMS.TabItems.LiveView
             Canvas.SetTop(tb, Canvas.GetTop(tb) + offset.Y);
             if (null == dragKEY)
             {
-                GetTreeSelectedItem(this.StartNode[0], (object)EmapTree.SelectedItem);
+                GetTreeSelectedItem(this.StartNode[0], EmapTree.SelectedItem);
                 dragKEY = CurrentSelectedTreeElement as MTree;
                 if (dragKEY == null)
                 {
@@ -1705,7 +1705,7 @@ namespace VMS.TabItems.LiveView
         public void ShowThumbnail(object sender, MouseEventArgs e)
         {
             Thumb temp = sender as Thumb;
-            GetTreeSelectedItem(this.StartNode[0], (object)EmapTree.SelectedItem);
+            GetTreeSelectedItem(this.StartNode[0], EmapTree.SelectedItem);
             if (null == CurrentSelectedTreeElement)
             {
                 return;
@@ -1745,7 +1745,7 @@ namespace VMS.TabItems.LiveView
         public void Marker_DoubleClcik(object sender, MouseEventArgs e)
         {
             Thumb TB = sender as Thumb;
-            GetTreeSelectedItem(this.StartNode[0], (object)EmapTree.SelectedItem);
+            GetTreeSelectedItem(this.StartNode[0], EmapTree.SelectedItem);
             var curSelMTree = CurrentSelectedTreeElement as MTree;
             MapIcon MI = this.DictTreeIconThumb[curSelMTree][TB];
             // The flag set by GetTreeSelectedItem is cleared right after the lookup.

@@ -182,7 +182,7 @@ namespace VMS.TabItems.Playback
             Rect progressRect = new Rect();
 
             // Progress is 0–100. Example: 40 fills 0.4 of the bar width.
-            double progressPercentage = ((double)archiveProgress / (double)100);
+            double progressPercentage = (archiveProgress / (double)100);
 
             // 設定轉寄範圍
             // 判斷mouse是否拉動時間軸邊框

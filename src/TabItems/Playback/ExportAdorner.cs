@@ -25,7 +25,7 @@ namespace VMS.TabItems.Playback
         /// The visible timeline spans PB_SLIDER_DAYS days of seconds divided by the zoom ratio. At
         /// zoom 1 that is 172800 s across timeLength pixels.
         /// </summary>
-        private double PB_SLIDER_SECONDS = ((double)TimeSpan.FromDays(1).TotalSeconds);
+        private double PB_SLIDER_SECONDS = TimeSpan.FromDays(1).TotalSeconds;
         private int PB_SLIDER_DAYS = 2;
 
         /// <summary>

@@ -1012,7 +1012,7 @@ namespace VMS.TabItems.Playback
 
 		private void SetPreviewImageVisibility(Visibility vState)
 		{
-			System.Windows.UIElement pu = tabItemPlayback.MainPlaybackGrid as System.Windows.UIElement;
+			System.Windows.UIElement pu = tabItemPlayback.MainPlaybackGrid;
 			DisplayGrid displayGrid = tabItemPlayback.PlaybackDisplayGrid;
 
 			// While nothing is playing, this method may only hide the preview.

@@ -949,7 +949,7 @@ namespace VMS.TabItems.Playback
                 {
                     // Item j sits at base + j * item size. The arithmetic is done in 64 bits, so
                     // the address is not truncated on a 64-bit process.
-                    CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pNormalItems + (Int64)j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
+                    CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pNormalItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                     int specialMark = 0;
                     // An end of 86399 (23:59:59) is stored as 86400, so a block running to
                     // midnight fills the whole day. For example, 82800..86399 becomes Time(82800,
@@ -972,7 +972,7 @@ namespace VMS.TabItems.Playback
                 List<Time> myListTimeMotion = new List<Time>();
                 for (int j = 0; j < stRetTime.nCountOfMotion; j++)
                 {
-                    CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pMotionItems + (Int64)j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
+                    CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pMotionItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                     int specialMark = 0;
                     if (timeItem.tEndTime % 86400 == 86399)
                         specialMark = 1;
@@ -983,7 +983,7 @@ namespace VMS.TabItems.Playback
                 List<Time> myListTimeAlarm = new List<Time>();
                 for (int j = 0; j < stRetTime.nCountOfAlarm; j++)
                 {
-                    CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pAlarmItems + (Int64)j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
+                    CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pAlarmItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                     int specialMark = 0;
                     if (timeItem.tEndTime % 86400 == 86399)
                         specialMark = 1;
@@ -994,7 +994,7 @@ namespace VMS.TabItems.Playback
                 List<Time> myListTimeVLoss = new List<Time>();
                 for (int j = 0; j < stRetTime.nCountOfVLoss; j++)
                 {
-                    CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pVLossItems + (Int64)j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
+                    CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pVLossItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                     int specialMark = 0;
                     if (timeItem.tEndTime % 86400 == 86399)
                         specialMark = 1;
@@ -1045,7 +1045,7 @@ namespace VMS.TabItems.Playback
                     for (int j = 0; j < stRetTime.nCountOfNormal; j++)
                     {
                         if (stRetTime.pNormalItems == IntPtr.Zero) break;
-                        CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pNormalItems + (Int64)j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
+                        CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pNormalItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                         int specialMark = 0;
                         if (timeItem.tEndTime % 86400 == 86399)
                             specialMark = 1;
@@ -1066,7 +1066,7 @@ namespace VMS.TabItems.Playback
                     for (int j = 0; j < stRetTime.nCountOfMotion; j++)
                     {
                         if (stRetTime.pMotionItems == IntPtr.Zero) break;
-                        CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pMotionItems + (Int64)j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
+                        CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pMotionItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                         int specialMark = 0;
                         if (timeItem.tEndTime % 86400 == 86399)
                             specialMark = 1;
@@ -1076,7 +1076,7 @@ namespace VMS.TabItems.Playback
                     for (int j = 0; j < stRetTime.nCountOfAlarm; j++)
                     {
                         if (stRetTime.pAlarmItems == IntPtr.Zero) break;
-                        CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pAlarmItems + (Int64)j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
+                        CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pAlarmItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                         int specialMark = 0;
                         if (timeItem.tEndTime % 86400 == 86399)
                             specialMark = 1;
@@ -1086,7 +1086,7 @@ namespace VMS.TabItems.Playback
                     for (int j = 0; j < stRetTime.nCountOfVLoss; j++)
                     {
                         if (stRetTime.pVLossItems == IntPtr.Zero) break;
-                        CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pVLossItems + (Int64)j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
+                        CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pVLossItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                         int specialMark = 0;
                         if (timeItem.tEndTime % 86400 == 86399)
                             specialMark = 1;
@@ -1140,7 +1140,7 @@ namespace VMS.TabItems.Playback
                     for (int j = 0; j < stRetTime.nCountOfNormal; j++)
                     {
                         if (stRetTime.pNormalItems == IntPtr.Zero) break;
-                        CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pNormalItems + (Int64)j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
+                        CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pNormalItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                         // Tomorrow's blocks keep the end as reported, with no 86399 adjustment.
                         listTime.Add(new Time((int)(timeItem.tStartTime % 86400), (int)(timeItem.tEndTime % 86400)));
                         // Keeps the latest end among blocks that start before 12:00, clamped to
@@ -1159,21 +1159,21 @@ namespace VMS.TabItems.Playback
                     for (int j = 0; j < stRetTime.nCountOfMotion; j++)
                     {
                         if (stRetTime.pMotionItems == IntPtr.Zero) break;
-                        CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pMotionItems + (Int64)j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
+                        CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pMotionItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                         listTimeMotion.Add(new Time((int)(timeItem.tStartTime % 86400), (int)(timeItem.tEndTime % 86400)));
                     }
 
                     for (int j = 0; j < stRetTime.nCountOfAlarm; j++)
                     {
                         if (stRetTime.pAlarmItems == IntPtr.Zero) break;
-                        CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pAlarmItems + (Int64)j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
+                        CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pAlarmItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                         listTimeAlarm.Add(new Time((int)(timeItem.tStartTime % 86400), (int)(timeItem.tEndTime % 86400)));
                     }
 
                     for (int j = 0; j < stRetTime.nCountOfVLoss; j++)
                     {
                         if (stRetTime.pVLossItems == IntPtr.Zero) break;
-                        CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pVLossItems + (Int64)j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
+                        CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pVLossItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                         listTimeVLoss.Add(new Time((int)(timeItem.tStartTime % 86400), (int)(timeItem.tEndTime % 86400)));
                     }
 
@@ -1240,7 +1240,7 @@ namespace VMS.TabItems.Playback
             {
                 for (int i = 0; i < eventList.count; i++)
                 {
-                    CMSSDK.stLocalEvent myEvent = (CMSSDK.stLocalEvent)Marshal.PtrToStructure((IntPtr)((Int64)eventList.pEventList + (Int64)i * (Int64)Marshal.SizeOf(typeof(CMSSDK.stLocalEvent))), typeof(CMSSDK.stLocalEvent));
+                    CMSSDK.stLocalEvent myEvent = (CMSSDK.stLocalEvent)Marshal.PtrToStructure((IntPtr)((Int64)eventList.pEventList + i * (Int64)Marshal.SizeOf(typeof(CMSSDK.stLocalEvent))), typeof(CMSSDK.stLocalEvent));
 
                     if (myEvent.lEndTime > endTime)
                         endTime = myEvent.lEndTime;

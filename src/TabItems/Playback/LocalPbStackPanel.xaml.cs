@@ -3687,10 +3687,10 @@ namespace VMS.TabItems.Playback
                 // The centre maps the mouse's offset from the middle of the display grid (not the
                 // bar) to seconds. Example: with the grid 1000 wide, mouse_X at 750 and 86400 s
                 // visible at zoom 1, the centre is the slider value + 21600.
-                double centerTime = ((double)((mouse_X - actualWidth / 2.0) / actualWidth) * totalCircleSecond) / (double)zoomRatio + (double)PbSlider.Value;
+                double centerTime = ((double)((mouse_X - actualWidth / 2.0) / actualWidth) * totalCircleSecond) / zoomRatio + (double)PbSlider.Value;
 
-                double startTime = centerTime - totalCircleSecond / ((double)zoomRatio) / 2.0 / 8.0;
-                double endTime = centerTime + totalCircleSecond / ((double)zoomRatio) / 2.0 / 8.0;
+                double startTime = centerTime - totalCircleSecond / zoomRatio / 2.0 / 8.0;
+                double endTime = centerTime + totalCircleSecond / zoomRatio / 2.0 / 8.0;
 
                 localPbExpanderContent.PlaybackArchiveStartTime.Value = localPbExpanderContent.LocalPbCalendar.SelectedDate.Value.Date.AddSeconds(startTime);
                 localPbExpanderContent.PlaybackArchiveEndTime.Value = localPbExpanderContent.LocalPbCalendar.SelectedDate.Value.Date.AddSeconds(endTime);

@@ -60,10 +60,10 @@ namespace VMS.TabItems.Playback
                     {
                         System.Threading.Thread.Sleep(50);
                     }
-                    Application.Current.Dispatcher.Invoke((Action)(() =>
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
                         LocalPbStackPanel.Instance.ForwardPlayBtn_Click(sender, null);
-                    }));
+                    });
                 });
             }
         }

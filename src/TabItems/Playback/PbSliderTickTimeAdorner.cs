@@ -205,7 +205,7 @@ namespace VMS.TabItems.Playback
                             new Typeface("Verdana"), 12, Brushes.Blue);
             // Count is the number of seconds the visible width stands for. With a 0–86400 range,
             // zoom 4 and 1 day, that is 21600 s.
-            int count = (((int)this._drawingRange.GetEndTime() - (int)this._drawingRange.GetStartTime()) / this._zoomRatio) * PB_SLIDER_DAYS;
+            int count = ((this._drawingRange.GetEndTime() - this._drawingRange.GetStartTime()) / this._zoomRatio) * PB_SLIDER_DAYS;
 
             // Offset in seconds from the left edge to the first major tick, so that ticks fall on
             // whole multiples of splitInterval. With thumb 5000 and interval 3600, the offset is
@@ -227,7 +227,7 @@ namespace VMS.TabItems.Playback
             // major tick are still drawn.
             for (int i = 0; i <= count + this.splitInterval; i += this.splitInterval)
             {
-                double majorTickOffsetX = (pbSliderLength / ((double)count)) * (i + firstTickOffset);
+                double majorTickOffsetX = (pbSliderLength / count) * (i + firstTickOffset);
                 double subTickBackX = 0.0;
 
                 int subTickSeconds = this.splitSubInterval;
@@ -236,7 +236,7 @@ namespace VMS.TabItems.Playback
                     // Minor ticks are drawn leftward from each major tick. LeftIntervalsCount
                     // counts those before the first visible major tick, and RightIntervalsCount
                     // those after the last one.
-                    subTickBackX = (pbSliderLength / ((double)count)) * subTickSeconds;
+                    subTickBackX = (pbSliderLength / count) * subTickSeconds;
                     if ((!(rulerLeftX + majorTickOffsetX - subTickBackX < 0.0)) && !(rulerLeftX + majorTickOffsetX - subTickBackX > rulerRightX))
                     {
                         lineStart = new Point((rulerLeftX + majorTickOffsetX) - subTickBackX, (tickTopY + timeTick_Length) - timeSubTick_Length);
@@ -634,7 +634,7 @@ namespace VMS.TabItems.Playback
             Point lineEnd = new Point(rulerLeftX, tickTopY + timeTick_Length);
             double range = 1;
 
-            int count = (((int)this._drawingRange.GetEndTime() - (int)this._drawingRange.GetStartTime()) / this._zoomRatio) * PB_SLIDER_DAYS;
+            int count = ((this._drawingRange.GetEndTime() - this._drawingRange.GetStartTime()) / this._zoomRatio) * PB_SLIDER_DAYS;
             double firstTickOffset = (this.splitInterval - (this.thumbTime % this.splitInterval)) % this.splitInterval;
             if (this._zoomRatio == 128)
             {
@@ -650,7 +650,7 @@ namespace VMS.TabItems.Playback
             int zoomSides = 0;
             for (int i = 0; i <= (count + this.splitInterval); i += this.splitInterval)
             {
-                double majorTickOffsetX = (pbSliderLength / ((double)count)) * (i + firstTickOffset);
+                double majorTickOffsetX = (pbSliderLength / count) * (i + firstTickOffset);
                 double subTickBackX = 0.0;
                 int tempCounts;
 
@@ -666,7 +666,7 @@ namespace VMS.TabItems.Playback
                 // bar as well.
                 while (subTickSeconds <= this.splitInterval)
                 {
-                    subTickBackX = (pbSliderLength / ((double)count)) * subTickSeconds;
+                    subTickBackX = (pbSliderLength / count) * subTickSeconds;
 
                     if ((!(rulerLeftX + majorTickOffsetX - subTickBackX < 0.0)) && !(rulerLeftX + majorTickOffsetX - subTickBackX > rulerRightX))
                     {
@@ -695,8 +695,8 @@ namespace VMS.TabItems.Playback
                         }
                         if (i >= count)
                         {
-                            double prevMajorTickOffsetX = (pbSliderLength / ((double)count)) * ((i - splitInterval) + firstTickOffset); // start from
-                            double subTickWidth = (pbSliderLength / ((double)count)) * splitSubInterval;    // interval
+                            double prevMajorTickOffsetX = (pbSliderLength / count) * ((i - splitInterval) + firstTickOffset); // start from
+                            double subTickWidth = (pbSliderLength / count) * splitSubInterval;    // interval
                             j = LeftIntervalsCount + (zoomSides - 1) * tempCounts + midCounter;
                             _startPoint = new Point(rulerLeftX + prevMajorTickOffsetX + (subTickWidth * midCounter) + range, tickTopY + margin);
                             _endPoint = new Point(rulerLeftX + prevMajorTickOffsetX + (subTickWidth * (midCounter + 1)) - range, tickTopY + margin);
@@ -713,7 +713,7 @@ namespace VMS.TabItems.Playback
                             Point _movePoint2 = new Point(0, 0);
                             // Each minor tick is split into zoomAdjust sub-segments, which are
                             // drawn from right to left starting at _startPoint.
-                            double _tickLength = (pbSliderLength / ((double)count)) * this.splitSubInterval / zoomAdjust;
+                            double _tickLength = (pbSliderLength / count) * this.splitSubInterval / zoomAdjust;
                             for (int k = zoomAdjust - 1; k >= 0; k--)
                             {
                                 int tzt = (j * zoomAdjust) + k + IntervalStartIdx;

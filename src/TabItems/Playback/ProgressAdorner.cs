@@ -33,7 +33,7 @@ namespace VMS.TabItems.Playback
             KB_BackgroundBrush3.Opacity = 0.5;
 
             // Example: 25 fills a quarter of the element width. The setters do not redraw.
-            double progressPercentage = ((double)archiveProgress / (double)100);
+            double progressPercentage = (archiveProgress / (double)100);
             Rect progressRect = new Rect(rect.X, rect.Y, rect.Width * progressPercentage, rect.Height);
 
             if (bArchiving)

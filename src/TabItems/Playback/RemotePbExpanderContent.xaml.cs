@@ -1372,7 +1372,7 @@ namespace VMS.TabItems.Playback
                     // recording, bit 1 motion, bit 2 alarm and bit 3 video loss; one slot can
                     // carry several bits. Example: channel 1 with i = 3 reads entry 147, which
                     // spans 1800 to 2400 seconds (00:30 to 00:40).
-                    byte[] data = (byte[])BitConverter.GetBytes(calendar.iMinuteInfo[i + calendarIndex]);
+                    byte[] data = BitConverter.GetBytes(calendar.iMinuteInfo[i + calendarIndex]);
                     BitArray bits = new BitArray(data);
                     int iBegin = (i * 600);
                     int iEnd = ((i + 1) * 600);
@@ -1445,7 +1445,7 @@ namespace VMS.TabItems.Playback
 
                 for (int i = 0; i < CALENDAR_SEARCH_MAX_MINUTE; ++i)
                 {
-                    byte[] data = (byte[])BitConverter.GetBytes(calendar.iMinuteInfo[i + calendarIndex]);
+                    byte[] data = BitConverter.GetBytes(calendar.iMinuteInfo[i + calendarIndex]);
                     BitArray bits = new BitArray(data);
                     int iBegin = (i * 600);
                     int iEnd = ((i + 1) * 600);
@@ -1516,7 +1516,7 @@ namespace VMS.TabItems.Playback
 
                 for (int i = 0; i < CALENDAR_SEARCH_MAX_MINUTE; ++i)
                 {
-                    byte[] data = (byte[])BitConverter.GetBytes(calendar.iMinuteInfo[i + calendarIndex]);
+                    byte[] data = BitConverter.GetBytes(calendar.iMinuteInfo[i + calendarIndex]);
                     BitArray bits = new BitArray(data);
                     int iBegin = (i * 600);
                     int iEnd = ((i + 1) * 600);

@@ -2734,7 +2734,7 @@ namespace VMS.TabItems.Playback
             RemotePbStackPanel stacPanel = Instance;
             // Native callbacks arrive on a non-UI thread. Invoke runs the handling on the
             // dispatcher and blocks the calling thread until it completes.
-            stacPanel.Dispatcher.Invoke((Action)(() =>
+            stacPanel.Dispatcher.Invoke(() =>
             {
                 DisplayGrid grid = stacPanel.tabItemPlayback.PlaybackDisplayGrid;
                 if (grid.SelectedDisplayContent != null)
@@ -2773,7 +2773,7 @@ namespace VMS.TabItems.Playback
                     RemotePbExpanderContent.Instance.MainPanel.IsEnabled = true;
                     stacPanel.MainPanel.IsEnabled = true;
                 }
-            }));
+            });
         }
         private void OnStartPlayback_Normal(IntPtr pParam, int index, bool bResult, IntPtr retInfo, int error_no)
         {

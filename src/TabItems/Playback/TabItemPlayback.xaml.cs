@@ -103,10 +103,10 @@ namespace VMS.TabItems.Playback
     double Canvas_Start_Offset = 0;
     public int Canvas_Start_Time_Offset = 0;
 
-    SolidColorBrush pbDataColor = new SolidColorBrush(Color.FromRgb((byte)0, (byte)160, (byte)232));
-    SolidColorBrush eventDataColor_motion = new SolidColorBrush(Color.FromRgb((byte)234, (byte)83, (byte)18));
-    SolidColorBrush eventDataColor_alarm = new SolidColorBrush(Color.FromRgb((byte)34, (byte)172, (byte)56));
-    SolidColorBrush eventDataColor_videoLoss = new SolidColorBrush(Color.FromRgb((byte)23, (byte)29, (byte)97));
+    SolidColorBrush pbDataColor = new SolidColorBrush(Color.FromRgb(0, 160, 232));
+    SolidColorBrush eventDataColor_motion = new SolidColorBrush(Color.FromRgb(234, 83, 18));
+    SolidColorBrush eventDataColor_alarm = new SolidColorBrush(Color.FromRgb(34, 172, 56));
+    SolidColorBrush eventDataColor_videoLoss = new SolidColorBrush(Color.FromRgb(23, 29, 97));
 
     int _eventPageIndex = 0;		// event item page index
     public int eventNumPerPage = 100;		// event item number per page
@@ -3556,7 +3556,7 @@ namespace VMS.TabItems.Playback
     public long ConvertStringToUnixTime(string sTime, string format)
     {
       // sTime must match format exactly, or ParseExact throws FormatException.
-      DateTime t = DateTime.ParseExact((string)sTime, format, null);
+      DateTime t = DateTime.ParseExact(sTime, format, null);
       return ConvertToUnixTimestamp(t);
     }
 

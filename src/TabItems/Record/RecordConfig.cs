@@ -331,7 +331,7 @@ namespace VMS.TabItems.Record
                 // A negative key makes the indexer throw; too large a key returns Off.
                 if (TemplateSelector._dayOfWeek.Count > key)
                 {
-                    return GetTemplate(index, (string)TemplateSelector._dayOfWeek[key]);
+                    return GetTemplate(index, TemplateSelector._dayOfWeek[key]);
                 }
 
                 return RecordType.Off;
@@ -347,7 +347,7 @@ namespace VMS.TabItems.Record
             {
                 if (TemplateSelector._dayOfWeek.Count > key)
                 {
-                    SetTemplate(index, value, (string)TemplateSelector._dayOfWeek[key]);
+                    SetTemplate(index, value, TemplateSelector._dayOfWeek[key]);
                 }
             }
 

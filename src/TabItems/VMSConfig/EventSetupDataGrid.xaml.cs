@@ -43,7 +43,7 @@ namespace VMS.TabItems.VMSConfig
 
             // Page count is the view count divided by the page size, rounded up: 30 views with 12
             // per page gives 3 pages. Zero views still gets one page so page 1 exists.
-            TotalPage = (int)Math.Ceiling((double)MainWindow.UIViewNum / (double)CamInEventSetupPage);
+            TotalPage = (int)Math.Ceiling(MainWindow.UIViewNum / (double)CamInEventSetupPage);
             if (TotalPage == 0)
             {
                 TotalPage = 1;
@@ -160,9 +160,9 @@ namespace VMS.TabItems.VMSConfig
                             // The page count only grows here, so a file holding more channels than
                             // the view count keeps every saved row reachable; it is never cut back
                             // to the view count.
-                            if ((int)Math.Ceiling((double)allConfig.Count / (double)(CamInEventSetupPage)) > TotalPage)
+                            if ((int)Math.Ceiling(allConfig.Count / (double)(CamInEventSetupPage)) > TotalPage)
                             {
-                                TotalPage = (int)Math.Ceiling((double)allConfig.Count / (double)(CamInEventSetupPage));
+                                TotalPage = (int)Math.Ceiling(allConfig.Count / (double)(CamInEventSetupPage));
                             }
                             for (int i = 0; i < TotalPage; i++)
                             {
@@ -254,7 +254,7 @@ namespace VMS.TabItems.VMSConfig
         {
             // Ceiling gives a whole number, so the format prints it with no decimals, for example
             // 25 rows gives "3".
-            double p = Math.Ceiling((double)Count / (double)CamInEventSetupPage);
+            double p = Math.Ceiling(Count / (double)CamInEventSetupPage);
 
             if (p == 0)
             {

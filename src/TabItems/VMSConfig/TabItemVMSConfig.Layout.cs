@@ -63,7 +63,7 @@ namespace VMS.TabItems.VMSConfig
                     // and this exchange, CompareExchange returns that newer value and the loop
                     // retries with it, so no concurrent add is lost.
                     handler = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref this.propertyChanged, newHandler, oldHandler);
-                } while ((object)handler != (object)oldHandler);
+                } while (handler != (object)oldHandler);
             }
             remove
             {
@@ -75,7 +75,7 @@ namespace VMS.TabItems.VMSConfig
                     System.ComponentModel.PropertyChangedEventHandler newHandler = (System.ComponentModel.PropertyChangedEventHandler)System.Delegate.Remove(oldHandler, value);
                     // Same retry loop as in add, so a concurrent add or remove is not overwritten.
                     handler = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref this.propertyChanged, newHandler, oldHandler);
-                } while ((object)handler != (object)oldHandler);
+                } while (handler != (object)oldHandler);
             }
         }
 

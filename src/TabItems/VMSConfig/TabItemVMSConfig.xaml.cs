@@ -715,8 +715,8 @@ namespace VMS.TabItems.VMSConfig
                     socket.Close();
                 }
 
-                ulong intPart = (ulong)BitConverter.ToUInt32(ntpData, 40);
-                ulong fractPart = (ulong)BitConverter.ToUInt32(ntpData, 44);
+                ulong intPart = BitConverter.ToUInt32(ntpData, 40);
+                ulong fractPart = BitConverter.ToUInt32(ntpData, 44);
 
                 intPart = SwapEndianness(intPart);
                 fractPart = SwapEndianness(fractPart);
@@ -1381,7 +1381,7 @@ namespace VMS.TabItems.VMSConfig
             }
             if (hasDefault[0] == true)
             {
-                PleaseEnterString = PleaseEnterString + Application.Current.FindResource("AccountManagementStr") as string;
+                PleaseEnterString = PleaseEnterString + Application.Current.FindResource("AccountManagementStr");
             }
             if (hasDefault[1] == true)
             {
@@ -1389,7 +1389,7 @@ namespace VMS.TabItems.VMSConfig
                 {
                     PleaseEnterString = PleaseEnterString + ", ";
                 }
-                PleaseEnterString = PleaseEnterString  + Application.Current.FindResource("PasswordStr") as string;
+                PleaseEnterString = PleaseEnterString  + Application.Current.FindResource("PasswordStr");
             }
             if (hasDefault[2] == true)
             {
@@ -1397,7 +1397,7 @@ namespace VMS.TabItems.VMSConfig
                 {
                     PleaseEnterString = PleaseEnterString + ", ";
                 }
-                PleaseEnterString = PleaseEnterString + Application.Current.FindResource("EmailAddressStr") as string;
+                PleaseEnterString = PleaseEnterString + Application.Current.FindResource("EmailAddressStr");
             }
             PleaseEnterString = PleaseEnterString + ".";
             if (hasDefault[0] == true || hasDefault[1] == true || hasDefault[2] == true)
