@@ -424,8 +424,8 @@ namespace VMS.TabItems.Playback
                 // 50400 gives SelectedDate - 36000 s, which is the day before at 14:00. The start
                 // picker above was set from the earlier minimum. Only the text and
                 // archiveMinDateTime_local take this value.
-                ArchiveValidStartTimeText.Text = LocalPbCalendar.SelectedDate.Value.Date.AddSeconds(list_Interval_Y[idx] - 86400).ToString("yyyy/MM/dd-HH:mm:ss");
-                tabItemPlayback.archiveMinDateTime_local = LocalPbCalendar.SelectedDate.Value.Date.AddSeconds(list_Interval_Y[idx] - 86400);
+                ArchiveValidStartTimeText.Text = LocalPbCalendar.SelectedDate.Value.Date.AddSeconds(list_Interval_Y[idx] - PB_SLIDER_SECONDS).ToString("yyyy/MM/dd-HH:mm:ss");
+                tabItemPlayback.archiveMinDateTime_local = LocalPbCalendar.SelectedDate.Value.Date.AddSeconds(list_Interval_Y[idx] - PB_SLIDER_SECONDS);
             }
 
             if (list_Interval_T[idx] == -1)
@@ -434,8 +434,8 @@ namespace VMS.TabItems.Playback
             {
                 // A tomorrow offset is placed on the next day. For example, T = 7200 gives
                 // SelectedDate + 93600 s, which is the day after at 02:00.
-                ArchiveValidEndTimeText.Text = LocalPbCalendar.SelectedDate.Value.Date.AddSeconds(list_Interval_T[idx] + 86400).ToString("yyyy/MM/dd-HH:mm:ss");
-                tabItemPlayback.archiveMaxDateTime_local = LocalPbCalendar.SelectedDate.Value.Date.AddSeconds(list_Interval_T[idx] + 86400);
+                ArchiveValidEndTimeText.Text = LocalPbCalendar.SelectedDate.Value.Date.AddSeconds(list_Interval_T[idx] + PB_SLIDER_SECONDS).ToString("yyyy/MM/dd-HH:mm:ss");
+                tabItemPlayback.archiveMaxDateTime_local = LocalPbCalendar.SelectedDate.Value.Date.AddSeconds(list_Interval_T[idx] + PB_SLIDER_SECONDS);
             }
         }
 
@@ -954,17 +954,17 @@ namespace VMS.TabItems.Playback
                     // An end of 86399 (23:59:59) is stored as 86400, so a block running to
                     // midnight fills the whole day. For example, 82800..86399 becomes Time(82800,
                     // 86400).
-                    if (timeItem.tEndTime % 86400 == 86399)
+                    if (timeItem.tEndTime % PB_SLIDER_SECONDS == 86399)
                         specialMark = 1;
                     // % 86400 turns a timestamp into seconds of the day, 0..86399. For example,
                     // 90061 becomes 3661 (01:01:01).
-                    myListTime.Add(new Time((int)(timeItem.tStartTime % 86400), (int)(timeItem.tEndTime % 86400 + specialMark)));
+                    myListTime.Add(new Time((int)(timeItem.tStartTime % PB_SLIDER_SECONDS), (int)(timeItem.tEndTime % PB_SLIDER_SECONDS + specialMark)));
                     // The overall interval is the first block's start and the last block's raw
                     // end, without the +1 above. A site with no blocks gets (0, 0).
                     if (j == 0)
-                        firstTime = (int)(timeItem.tStartTime % 86400);
+                        firstTime = (int)(timeItem.tStartTime % PB_SLIDER_SECONDS);
                     if (j == stRetTime.nCountOfNormal - 1)
-                        lastTime = (int)(timeItem.tEndTime % 86400);
+                        lastTime = (int)(timeItem.tEndTime % PB_SLIDER_SECONDS);
                 }
                 listIntervalTime.Add(new Time(firstTime, lastTime));
                 LListPbTime.Add(new ListTime(myListTime));
@@ -974,9 +974,9 @@ namespace VMS.TabItems.Playback
                 {
                     CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pMotionItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                     int specialMark = 0;
-                    if (timeItem.tEndTime % 86400 == 86399)
+                    if (timeItem.tEndTime % PB_SLIDER_SECONDS == 86399)
                         specialMark = 1;
-                    myListTimeMotion.Add(new Time((int)(timeItem.tStartTime % 86400), (int)(timeItem.tEndTime % 86400 + specialMark)));
+                    myListTimeMotion.Add(new Time((int)(timeItem.tStartTime % PB_SLIDER_SECONDS), (int)(timeItem.tEndTime % PB_SLIDER_SECONDS + specialMark)));
                 }
                 LListEventTime_motion.Add(new ListTime(myListTimeMotion));
 
@@ -985,9 +985,9 @@ namespace VMS.TabItems.Playback
                 {
                     CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pAlarmItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                     int specialMark = 0;
-                    if (timeItem.tEndTime % 86400 == 86399)
+                    if (timeItem.tEndTime % PB_SLIDER_SECONDS == 86399)
                         specialMark = 1;
-                    myListTimeAlarm.Add(new Time((int)(timeItem.tStartTime % 86400), (int)(timeItem.tEndTime % 86400 + specialMark)));
+                    myListTimeAlarm.Add(new Time((int)(timeItem.tStartTime % PB_SLIDER_SECONDS), (int)(timeItem.tEndTime % PB_SLIDER_SECONDS + specialMark)));
                 }
                 LListEventTime_alarm.Add(new ListTime(myListTimeAlarm));
 
@@ -996,9 +996,9 @@ namespace VMS.TabItems.Playback
                 {
                     CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pVLossItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                     int specialMark = 0;
-                    if (timeItem.tEndTime % 86400 == 86399)
+                    if (timeItem.tEndTime % PB_SLIDER_SECONDS == 86399)
                         specialMark = 1;
-                    myListTimeVLoss.Add(new Time((int)(timeItem.tStartTime % 86400), (int)(timeItem.tEndTime % 86400 + specialMark)));
+                    myListTimeVLoss.Add(new Time((int)(timeItem.tStartTime % PB_SLIDER_SECONDS), (int)(timeItem.tEndTime % PB_SLIDER_SECONDS + specialMark)));
                 }
                 LListEventTime_videoLoss.Add(new ListTime(myListTimeVLoss));
 
@@ -1047,16 +1047,16 @@ namespace VMS.TabItems.Playback
                         if (stRetTime.pNormalItems == IntPtr.Zero) break;
                         CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pNormalItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                         int specialMark = 0;
-                        if (timeItem.tEndTime % 86400 == 86399)
+                        if (timeItem.tEndTime % PB_SLIDER_SECONDS == 86399)
                             specialMark = 1;
-                        listTime.Add(new Time((int)(timeItem.tStartTime % 86400), (int)(timeItem.tEndTime % 86400 + specialMark)));
+                        listTime.Add(new Time((int)(timeItem.tStartTime % PB_SLIDER_SECONDS), (int)(timeItem.tEndTime % PB_SLIDER_SECONDS + specialMark)));
                         // Looks for the first recording block that ends after 12:00 and takes its
                         // start, clamped to no earlier than 12:00. For example, a block
                         // 10:00-15:00 gives 43200 and a block 14:00-18:00 gives 50400. The value
                         // stays -1 when no block ends after noon.
-                        if (biggestStartTimeItem == -1 && timeItem.tEndTime % 86400 > 43200) // 12:00
+                        if (biggestStartTimeItem == -1 && timeItem.tEndTime % PB_SLIDER_SECONDS > 43200) // 12:00
                         {
-                            biggestStartTimeItem = (int)(timeItem.tStartTime % 86400);
+                            biggestStartTimeItem = (int)(timeItem.tStartTime % PB_SLIDER_SECONDS);
                             if (biggestStartTimeItem < 43200)
                                 biggestStartTimeItem = 43200; // 12:00
                         }
@@ -1068,9 +1068,9 @@ namespace VMS.TabItems.Playback
                         if (stRetTime.pMotionItems == IntPtr.Zero) break;
                         CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pMotionItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                         int specialMark = 0;
-                        if (timeItem.tEndTime % 86400 == 86399)
+                        if (timeItem.tEndTime % PB_SLIDER_SECONDS == 86399)
                             specialMark = 1;
-                        listTimeMotion.Add(new Time((int)(timeItem.tStartTime % 86400), (int)(timeItem.tEndTime % 86400 + specialMark)));
+                        listTimeMotion.Add(new Time((int)(timeItem.tStartTime % PB_SLIDER_SECONDS), (int)(timeItem.tEndTime % PB_SLIDER_SECONDS + specialMark)));
                     }
 
                     for (int j = 0; j < stRetTime.nCountOfAlarm; j++)
@@ -1078,9 +1078,9 @@ namespace VMS.TabItems.Playback
                         if (stRetTime.pAlarmItems == IntPtr.Zero) break;
                         CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pAlarmItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                         int specialMark = 0;
-                        if (timeItem.tEndTime % 86400 == 86399)
+                        if (timeItem.tEndTime % PB_SLIDER_SECONDS == 86399)
                             specialMark = 1;
-                        listTimeAlarm.Add(new Time((int)(timeItem.tStartTime % 86400), (int)(timeItem.tEndTime % 86400 + specialMark)));
+                        listTimeAlarm.Add(new Time((int)(timeItem.tStartTime % PB_SLIDER_SECONDS), (int)(timeItem.tEndTime % PB_SLIDER_SECONDS + specialMark)));
                     }
 
                     for (int j = 0; j < stRetTime.nCountOfVLoss; j++)
@@ -1088,9 +1088,9 @@ namespace VMS.TabItems.Playback
                         if (stRetTime.pVLossItems == IntPtr.Zero) break;
                         CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pVLossItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                         int specialMark = 0;
-                        if (timeItem.tEndTime % 86400 == 86399)
+                        if (timeItem.tEndTime % PB_SLIDER_SECONDS == 86399)
                             specialMark = 1;
-                        listTimeVLoss.Add(new Time((int)(timeItem.tStartTime % 86400), (int)(timeItem.tEndTime % 86400 + specialMark)));
+                        listTimeVLoss.Add(new Time((int)(timeItem.tStartTime % PB_SLIDER_SECONDS), (int)(timeItem.tEndTime % PB_SLIDER_SECONDS + specialMark)));
                     }
 
                     LListPbTime_Y[idx] = new ListTime(listTime);
@@ -1142,14 +1142,14 @@ namespace VMS.TabItems.Playback
                         if (stRetTime.pNormalItems == IntPtr.Zero) break;
                         CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pNormalItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
                         // Tomorrow's blocks keep the end as reported, with no 86399 adjustment.
-                        listTime.Add(new Time((int)(timeItem.tStartTime % 86400), (int)(timeItem.tEndTime % 86400)));
+                        listTime.Add(new Time((int)(timeItem.tStartTime % PB_SLIDER_SECONDS), (int)(timeItem.tEndTime % PB_SLIDER_SECONDS)));
                         // Keeps the latest end among blocks that start before 12:00, clamped to
                         // 12:00. For example, blocks 01:00-02:00 and 03:00-05:00 give 18000, and a
                         // block 11:00-13:00 gives 43200. The value stays -1 when no block starts
                         // before noon.
-                        if (timeItem.tStartTime % 86400 < 43200 && timeItem.tEndTime % 86400 > smallestEndTimeItem)
+                        if (timeItem.tStartTime % PB_SLIDER_SECONDS < 43200 && timeItem.tEndTime % PB_SLIDER_SECONDS > smallestEndTimeItem)
                         {
-                            smallestEndTimeItem = (int)(timeItem.tEndTime % 86400);
+                            smallestEndTimeItem = (int)(timeItem.tEndTime % PB_SLIDER_SECONDS);
                             if (smallestEndTimeItem > 43200)
                                 smallestEndTimeItem = 43200; // 12:00
                         }
@@ -1160,21 +1160,21 @@ namespace VMS.TabItems.Playback
                     {
                         if (stRetTime.pMotionItems == IntPtr.Zero) break;
                         CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pMotionItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
-                        listTimeMotion.Add(new Time((int)(timeItem.tStartTime % 86400), (int)(timeItem.tEndTime % 86400)));
+                        listTimeMotion.Add(new Time((int)(timeItem.tStartTime % PB_SLIDER_SECONDS), (int)(timeItem.tEndTime % PB_SLIDER_SECONDS)));
                     }
 
                     for (int j = 0; j < stRetTime.nCountOfAlarm; j++)
                     {
                         if (stRetTime.pAlarmItems == IntPtr.Zero) break;
                         CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pAlarmItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
-                        listTimeAlarm.Add(new Time((int)(timeItem.tStartTime % 86400), (int)(timeItem.tEndTime % 86400)));
+                        listTimeAlarm.Add(new Time((int)(timeItem.tStartTime % PB_SLIDER_SECONDS), (int)(timeItem.tEndTime % PB_SLIDER_SECONDS)));
                     }
 
                     for (int j = 0; j < stRetTime.nCountOfVLoss; j++)
                     {
                         if (stRetTime.pVLossItems == IntPtr.Zero) break;
                         CMSSDK.stPBTimeItem timeItem = (CMSSDK.stPBTimeItem)Marshal.PtrToStructure((IntPtr)((Int64)stRetTime.pVLossItems + j * (Int64)Marshal.SizeOf(typeof(CMSSDK.stPBTimeItem))), typeof(CMSSDK.stPBTimeItem));
-                        listTimeVLoss.Add(new Time((int)(timeItem.tStartTime % 86400), (int)(timeItem.tEndTime % 86400)));
+                        listTimeVLoss.Add(new Time((int)(timeItem.tStartTime % PB_SLIDER_SECONDS), (int)(timeItem.tEndTime % PB_SLIDER_SECONDS)));
                     }
 
                     LListPbTime_T[idx] = new ListTime(listTime);
@@ -1315,7 +1315,7 @@ namespace VMS.TabItems.Playback
         /// </summary>
         public int GetPbMinStartTime()
         {
-            int min = 86400;
+            int min = PB_SLIDER_SECONDS;
             List<int> listPbSiteIdx = tabItemPlayback.GetListLocalPbSiteIndex();
             foreach (int index in listPbSiteIdx)
             {

@@ -2874,8 +2874,8 @@ namespace VMS.TabItems.Playback
                 
                 // These are seconds of day; for example, a start of 90061 gives 3661, which is
                 // 01:01:01.
-                OnEventStart = (int)(lvItem.lStartTime % 86400);
-                OnEventEnd = (int)(lvItem.lEndTime % 86400);
+                OnEventStart = (int)(lvItem.lStartTime % PB_SLIDER_SECONDS);
+                OnEventEnd = (int)(lvItem.lEndTime % PB_SLIDER_SECONDS);
                 
                 PlayAudio();
                 PrintOperatorLog(OperatorLog.START_PB_LOCAL, PbType.Event);

@@ -1312,7 +1312,7 @@ namespace VMS.TabItems.Playback
             drawStartDateTime = RemotePbCalendar.SelectedDate.Value.Date.AddSeconds(drawStartTime);
             // drawEndTime is 86400 when the day's last slot is recorded. Reducing it to 86399
             // keeps drawEndDateTime at 23:59:59 of the selected date instead of the next midnight.
-            if (drawEndTime == 86400)
+            if (drawEndTime == PB_SLIDER_SECONDS)
             {
                 drawEndTime = drawEndTime - 1;
             }

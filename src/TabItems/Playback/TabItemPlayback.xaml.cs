@@ -1813,7 +1813,7 @@ namespace VMS.TabItems.Playback
       }
 
       // Tick drawing covers the full day, 0 to 86400 seconds.
-      drawingRange = new Time(0, 86400);  		// For playback time bar  
+      drawingRange = new Time(0, PB_SLIDER_SECONDS);  		// For playback time bar  
       for (int i = 0; i < MaxChannelNum; i++)
       {
         CheckBox selectCameraBox = new CheckBox();
@@ -1991,7 +1991,7 @@ namespace VMS.TabItems.Playback
       // Remote pb calendar initial
       if (this.RemotePbExpanderContent.PbTypeToggleSwitch.IsChecked == true)
       {
-        drawingRange = new Time(0, 86400);  		// For playback time bar  
+        drawingRange = new Time(0, PB_SLIDER_SECONDS);  		// For playback time bar  
         // The function toggle picks which saved set comes back: archive zoom only, or full slider
         // and zoom.
         if (this.RemotePbExpanderContent.PbFunctionToggleSwitch.IsChecked == false)
@@ -2026,7 +2026,7 @@ namespace VMS.TabItems.Playback
       // Local pb calendar initial
       if (this.LocalPbExpanderContent.PbTypeToggleSwitch.IsChecked == true)
       {
-        drawingRange = new Time(0, 86400);  		// For playback time bar 
+        drawingRange = new Time(0, PB_SLIDER_SECONDS);  		// For playback time bar 
         // A bookmark replay keeps its own position, so saved settings are not restored over it.
         if (!this.LocalPbStackPanel.IsReplayFromBk)
         {
