@@ -111,7 +111,6 @@ namespace VMS
                     // Matches ".zip" anywhere in the path, so a name like "a.zip.bak" also passes.
                     if (dlg.FileName.Contains(".zip"))
                     {
-                        string backupFolder = null;
                         try
                         {                            
                             Ionic.Zip.ZipFile z = Ionic.Zip.ZipFile.Read(dlg.FileName);
@@ -122,25 +121,9 @@ namespace VMS
                                 if (!IsEntryInsideFolder(MainWindow.sInstallPath, entry.FileName))
                                     throw new InvalidDataException("Invalid entry path in archive: " + entry.FileName);
                             }
-                            // Moving the old folder aside first means files missing from the archive
-                            // do not survive the import, and it can be put back if extraction fails.
-                            if (Directory.Exists(MainWindow.sSettingFolder))
-                            {
-                                backupFolder = MainWindow.sSettingFolder.TrimEnd('\\', '/') + ".bak";
-                                if (Directory.Exists(backupFolder))
-                                    Directory.Delete(backupFolder, true);
-                                Directory.Move(MainWindow.sSettingFolder, backupFolder);
-                            }
-                            z.ExtractAll(MainWindow.sInstallPath, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
-                            if (!Directory.Exists(MainWindow.sSettingFolder))
-                                throw new DirectoryNotFoundException(MainWindow.sSettingFolder);
-                            if (backupFolder != null)
-                            {
-                                string oldFolder = backupFolder;
-                                backupFolder = null;
-                                try { Directory.Delete(oldFolder, true); }
-                                catch (Exception delEx) { System.Diagnostics.Trace.WriteLine(delEx.Message); }
-                            }
+                            // The old folder is moved aside first, so files missing from the archive
+                            // do not survive the import, and put back if extraction fails.
+                            VMS.TabItems.VMSConfig.TabItemVMSConfig.ExtractSettings(z);
                             VMS.VMSLog.Instance.AddOperatorLogItem(VMS.ChromeTab.eTabName.VMSConfig, "--", "--", string.Format((string)FindResource("ImportSettingFromX0Str"), dlg.FileName), false, "--");
                             (System.Windows.Application.Current.MainWindow as MainWindow).LoadSetting(true);
                             // Only a complete import leaves the loop here.
@@ -149,19 +132,6 @@ namespace VMS
                         catch (Exception ex)
                         {
                             System.Diagnostics.Trace.WriteLine(ex.Message);
-                            if (backupFolder != null && Directory.Exists(backupFolder))
-                            {
-                                try
-                                {
-                                    if (Directory.Exists(MainWindow.sSettingFolder))
-                                        Directory.Delete(MainWindow.sSettingFolder, true);
-                                    Directory.Move(backupFolder, MainWindow.sSettingFolder);
-                                }
-                                catch (Exception restoreEx)
-                                {
-                                    System.Diagnostics.Trace.WriteLine(restoreEx.Message);
-                                }
-                            }
                         }
                     }
                     {// fail                    

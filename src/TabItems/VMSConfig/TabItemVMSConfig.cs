@@ -796,33 +796,7 @@ namespace VMS.TabItems.VMSConfig
                             return -1;
                     }
 
-                    string sBackup = MainWindow.sSettingFolder.TrimEnd('\\') + ".bak";
-                    if (Directory.Exists(sBackup))
-                        Directory.Delete(sBackup, true);
-                    if (Directory.Exists(MainWindow.sSettingFolder))
-                        Directory.Move(MainWindow.sSettingFolder, sBackup);
-
-                    try
-                    {
-                        zip.ExtractAll(MainWindow.sInstallPath, ExtractExistingFileAction.OverwriteSilently);
-                        if (!Directory.Exists(MainWindow.sSettingFolder))
-                            throw new DirectoryNotFoundException(MainWindow.sSettingFolder);
-                    }
-                    catch
-                    {
-                        if (Directory.Exists(MainWindow.sSettingFolder))
-                            Directory.Delete(MainWindow.sSettingFolder, true);
-                        if (Directory.Exists(sBackup))
-                            Directory.Move(sBackup, MainWindow.sSettingFolder);
-                        throw;
-                    }
-
-                    try
-                    {
-                        if (Directory.Exists(sBackup))
-                            Directory.Delete(sBackup, true);
-                    }
-                    catch (Exception) { }
+                    ExtractSettings(zip);
 
                     // show notification in eventlogexpander
                     VMS.VMSLog.Instance.AddOperatorLogItem(eTabName.MainWindow, "--", "--", string.Format((string)this.FindResource("ImportSettingFromX0Str"), dir), bRemote, "--", false);
@@ -839,6 +813,42 @@ namespace VMS.TabItems.VMSConfig
             {
                 return -1;
             }
+        }
+
+        /// <summary>
+        /// Extracts a settings archive into the install folder. The old Settings folder is moved
+        /// aside first, so files missing from the archive do not survive the import. It is put
+        /// back, and the error rethrown, when extraction fails or leaves no Settings folder.
+        /// </summary>
+        public static void ExtractSettings(ZipFile zip)
+        {
+            string sBackup = MainWindow.sSettingFolder.TrimEnd('\\') + ".bak";
+            if (Directory.Exists(sBackup))
+                Directory.Delete(sBackup, true);
+            if (Directory.Exists(MainWindow.sSettingFolder))
+                Directory.Move(MainWindow.sSettingFolder, sBackup);
+
+            try
+            {
+                zip.ExtractAll(MainWindow.sInstallPath, ExtractExistingFileAction.OverwriteSilently);
+                if (!Directory.Exists(MainWindow.sSettingFolder))
+                    throw new DirectoryNotFoundException(MainWindow.sSettingFolder);
+            }
+            catch
+            {
+                if (Directory.Exists(MainWindow.sSettingFolder))
+                    Directory.Delete(MainWindow.sSettingFolder, true);
+                if (Directory.Exists(sBackup))
+                    Directory.Move(sBackup, MainWindow.sSettingFolder);
+                throw;
+            }
+
+            try
+            {
+                if (Directory.Exists(sBackup))
+                    Directory.Delete(sBackup, true);
+            }
+            catch (Exception) { }
         }
 
         private static bool IsEntryInsideFolder(string baseFolder, string entryName)
