@@ -285,11 +285,10 @@ namespace VMS.CustomizeUtility.DisplayGrid
                     Rectangle rect = (o as ContentControl).Content as Rectangle;
                     rect.Stroke = new SolidColorBrush(Colors.White);
                     rect.Opacity = 0.6;
-                    // Zones marked NO stay NO and an activated one is not demoted; only the others
-                    // become YES_NonActivated.
+                    // Zones marked NO stay NO; every other zone, including one activated before,
+                    // becomes YES_NonActivated, so only the zone under the pointer stays activated.
                     if ((int)rect.Tag != (int)DisplayContent.MotionWindowStatus.NO_Activated
-                     && (int)rect.Tag != (int)DisplayContent.MotionWindowStatus.NO_NonActivated
-                     && (int)rect.Tag != (int)DisplayContent.MotionWindowStatus.YES_Activated)
+                     && (int)rect.Tag != (int)DisplayContent.MotionWindowStatus.NO_NonActivated)
                     {
                         rect.Tag = DisplayContent.MotionWindowStatus.YES_NonActivated;
                     }
