@@ -538,6 +538,7 @@ namespace VMS.TabItems.DeviceSetting
             string firmware_tailer = "]";
 
             HttpWebRequest WebRequester = null;
+            WebResponse response = null;
 
             // An unrecognised device has no default-account row; a throw here would end the process.
             if (m_stSiteInfo.eType == DeviceType.UNKNOWN)
@@ -601,7 +602,7 @@ namespace VMS.TabItems.DeviceSetting
                 WebRequester.PreAuthenticate = true;
                 WebRequester.Credentials = new NetworkCredential(strUsername, strPassword);
                 
-                WebResponse response = WebRequester.GetResponse();
+                response = WebRequester.GetResponse();
 
                 Stream stream = response.GetResponseStream();
                 StreamReader reader = new StreamReader(stream);
@@ -621,10 +622,12 @@ namespace VMS.TabItems.DeviceSetting
                     myHttpWebRequest2.Timeout = 5000;
                     myHttpWebRequest2.CookieContainer = cookieContainer;
                     HttpWebResponse myHttpWebResponse2 = (HttpWebResponse)myHttpWebRequest2.GetResponse();
+                    myHttpWebResponse2.Close();
 
                     HttpWebRequest WebRequester2 = (HttpWebRequest)WebRequest.Create(url);
                     WebRequester2.Timeout = 5000;
                     WebRequester2.CookieContainer = cookieContainer;
+                    response.Close();
                     response = WebRequester2.GetResponse();
 
                     Stream stream2 = response.GetResponseStream();
@@ -653,6 +656,9 @@ namespace VMS.TabItems.DeviceSetting
             finally
             {
                 WebRequester = null;
+                // Closing the response also closes its stream, which releases the connection.
+                if (response != null)
+                    response.Close();
             }
 
             int pos_header = web_cotent.IndexOf(firmware_header) + firmware_header.Length;
@@ -790,14 +796,14 @@ namespace VMS.TabItems.DeviceSetting
             //Check whether the object is null
             if (Object.ReferenceEquals(Info, null)) return 0;
 
-            //Get hash code for the IP field if it is not null.
-            int hashIP = Info.IP == null ? 0 : Info.IP.GetHashCode();
+            //Get hash code for the MAC field if it is not null.
+            int hashMAC = Info.MAC == null ? 0 : Info.MAC.GetHashCode();
 
-            //Get hash code for the Port field.
-            int hashPort = Info.Port.GetHashCode();
+            //Get hash code for the Type field.
+            int hashType = Info.Type.GetHashCode();
 
-            //Calculate the hash code for the device.
-            return hashIP ^ hashPort;
+            //Calculate the hash code for the device from the fields Equals compares.
+            return hashMAC ^ hashType;
         }
         #endregion
     }
