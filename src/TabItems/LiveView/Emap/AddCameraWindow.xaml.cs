@@ -44,7 +44,8 @@ namespace VMS.TabItems.LiveView.Emap
             if (ViewConfig.Instance.GetViewManagement().CurrentSelectedTreeElement is CameraData)
             {
                 CameraData oldcam = ViewConfig.Instance.GetViewManagement().CurrentSelectedTreeElement as CameraData;
-                EmapCamNameTB.Text = oldcam.EmapShowingName.Substring(0, oldcam.EmapShowingName.IndexOf("-"));
+                // OK_Click stores the name as "<name> - <IP>", so the name ends at the last " - ".
+                EmapCamNameTB.Text = oldcam.EmapShowingName.Substring(0, oldcam.EmapShowingName.LastIndexOf(" - "));
                 // If no listed camera has the same model name, FirstOrDefault yields null, IndexOf
                 // returns -1 and nothing stays selected.
                 this.CameraSelectionCB.SelectedIndex = camList.IndexOf(camList.Where(c => c.CameraModelName == oldcam.CameraModelName).FirstOrDefault());
