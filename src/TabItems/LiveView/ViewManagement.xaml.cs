@@ -541,10 +541,11 @@ namespace VMS.TabItems.LiveView
                 BaseConfig<VMS.TabItems.VMSConfig.VMSConfig>.Instance.InitialAsHybrid = false;
                 BaseConfig<VMS.TabItems.VMSConfig.VMSConfig>.Instance.SaveConfig();//先保存后删除颜色
 
-                // Without a HybridView the method returns early. In that case hybrid hit testing
-                // stays disabled and the split combo is not updated.
+                // Without a HybridView the method returns early, with hybrid hit testing enabled
+                // again; the split combo is not updated.
                 if (null == ViewConfig.Instance.HybridView)
                 {
+                    hybridCB.IsHitTestVisible = true;
                     return;
                 }
                 else if(!MainWindow.bIsVMSClosing)
@@ -1442,9 +1443,7 @@ namespace VMS.TabItems.LiveView
         }
 
         /// <summary>
-        /// Scales every icon in the subtree in place. On a node with children, the icons of that
-        /// node are scaled once for each child, so they are multiplied by the factor several times.
-        /// A leaf's icons are scaled once.
+        /// Scales every icon in the subtree in place, each node's icons once.
         /// </summary>
         public void ChangeIconPosition(MTree Start, double Xportion, double Yportion)
         {
@@ -1459,13 +1458,13 @@ namespace VMS.TabItems.LiveView
             }
             else
             {
+                foreach (var icon in Start.IconElements)
+                {
+                    icon.X = icon.X * Xportion;
+                    icon.Y = icon.Y * Yportion;
+                }
                 foreach (var treeChild in Start.TreeChildren.ToList())
                 {
-                    foreach (var icon in Start.IconElements)
-                    {
-                        icon.X = icon.X * Xportion;
-                        icon.Y = icon.Y * Yportion;
-                    }
                     ChangeIconPosition(treeChild, Xportion, Yportion);
                 }
             }
