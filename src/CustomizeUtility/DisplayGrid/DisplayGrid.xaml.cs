@@ -210,7 +210,7 @@ namespace VMS.CustomizeUtility.DisplayGrid
                             this.splitToolbar.SetSplit(Spans, SV.SplitSpanIndexBefore1, SV.SplitModeBefore1, SV.SplitFirstIndexBefore1);
                             if (DeviceContent.Instance.MotionSetupExp.IsExpanded)
                             {
-                                if (dc.DewarpMode != CMSSDK.DEWARP_MODE.DEWARP_MODE_NONE || dc.IsDewarping)
+                                if (dc != null && (dc.DewarpMode != CMSSDK.DEWARP_MODE.DEWARP_MODE_NONE || dc.IsDewarping))
                                 {
                                     dc.MotionWindowCanvas.Children.Clear();
                                 }
