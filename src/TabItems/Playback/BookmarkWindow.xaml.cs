@@ -165,7 +165,7 @@ namespace VMS.TabItems.Playback {
         private void BookmarkCancelBtn_Click(object sender, RoutedEventArgs e) {
             this.bkIndex++;
             if (this.listBookmarks != null && this.listBookmarks.ElementAtOrDefault(this.bkIndex) != null) {
-                this.UpdateBkInfoToUI(this.listBookmarks[this.bkIndex]);
+                this.AddNewBookmark(this.listBookmarks.Skip(this.bkIndex).ToList());
                 return;
             }
 
@@ -224,7 +224,7 @@ namespace VMS.TabItems.Playback {
 
             this.bkIndex++;
             if (this.listBookmarks != null && this.listBookmarks.ElementAtOrDefault(this.bkIndex) != null) {
-                this.UpdateBkInfoToUI(this.listBookmarks[this.bkIndex]);
+                this.AddNewBookmark(this.listBookmarks.Skip(this.bkIndex).ToList());
                 return;
             }
 
@@ -349,6 +349,7 @@ namespace VMS.TabItems.Playback {
             this.bIsEvent = item.IsEvent;
             this.strChannel = item.Channel;
             this.pbMode = item.Mode;
+            this.BookmarkDescriptionText.Text = "";
         }
 
         public void EnableBookmarkEdit() {
