@@ -761,7 +761,7 @@ namespace VMS.TabItems.Playback
                 dailyInfo += 4;
 
                 if (hasPbForThatDay == 1)
-                    highlightDate[i] = Instance.FindResource("DataAvailableStr") as string;
+                    highlightDate[i] = Instance.Dispatcher.Invoke(() => Instance.FindResource("DataAvailableStr") as string);
             }
 
             LocalPbExpanderContent LocalPb = LocalPbExpanderContent.Instance;
