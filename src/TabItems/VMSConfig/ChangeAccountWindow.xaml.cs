@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using VMS.CustomizeUtility;
 
 namespace VMS.TabItems.VMSConfig
 {
@@ -48,6 +49,14 @@ namespace VMS.TabItems.VMSConfig
             if (_user._Type == UserType.Admin)
             {
                 ChangeAccountUserNameTB.Text = "Admin";
+            }
+            // A changed name must pass the rules CreateAccountWindow applies to a new one.
+            string newAccount = ChangeAccountUserNameTB.Text;
+            if (newAccount != _user.Account && (newAccount.Length <= 2 || newAccount[0] == '_' || newAccount.Length > 31
+                || UserManagement.Instance.userList.Exists(u => u.Account == newAccount)))
+            {
+                UIFunctions.WarningWindow((string)Application.Current.FindResource("UserNameInvalidStr"));
+                return;
             }
             // The SDK keys accounts by name, so a renamed account is added under the new name and,
             // once the SDK has taken it, deleted under the old one; a name it refuses (taken) is
