@@ -153,7 +153,9 @@ namespace VMS.TabItems.DeviceSetting
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
                 var SiteInfoList = DeviceSearchListGrid.Items.OfType<Object>().ToList();
-                bool bExist = false;
+                // A device already among the sites (same MAC and type, as DeviceInfoComparer
+                // matches) is not added again.
+                bool bExist = SiteList.Any(d => d.MAC != null && d.MAC.Equals(connectSite.sMAC) && d.Type == (CMSSDK.DeviceType)connectSite.iDeviceType);
                 if (!bExist)
                 {
                     SiteInfo sinfo = new SiteInfo
