@@ -451,7 +451,9 @@ namespace VMS.TabItems.LiveView
             if(MousePos.Equals(ptOriginal)==true)
             {
                 SendDomeControlPanTilt(0, 0, 0);
-                PrintOperatorLog(FindResource("StopPanTiltStr") as string);
+                // A stop is logged only after a pan/tilt was logged for this drag.
+                if (bPrintPanTiltLog)
+                    PrintOperatorLog(FindResource("StopPanTiltStr") as string);
             }
             else
             {
@@ -730,10 +732,6 @@ namespace VMS.TabItems.LiveView
 
         private void PrintOperatorLog(string sAction)
         {
-            // Every action passes through this gate, so nothing is logged while bPrintPanTiltLog
-            // is false.
-            if (bPrintPanTiltLog == false)
-                return;
             VMSLog.Instance.AddOperatorLogItem(ChromeTab.eTabName.LiveView, pSiteInfo.SiteName + "_" + SelectedCamera.ChannelName, pSiteInfo.eType.ToString(), sAction, false, pSiteInfo.sIP, false);
         }
 
@@ -761,11 +759,17 @@ namespace VMS.TabItems.LiveView
             }
             else
             {
-                // P_T_cam and Z_F_cam only disable controls. Controls enabled by an earlier call
-                // stay as they were, apart from those this call disables.
+                // P_T_cam and Z_F_cam enable their own controls and disable the others'. Tour
+                // setting and iris keep their state there; the full dome enables every control.
                 switch (type)
                 {
                     case CMSSDK.DomeType.P_T_cam:
+                        GoTourNoCombobox.IsEnabled = true;
+                        EllipseContainer.IsEnabled = true;
+                        GoTourBtn.IsEnabled = true;
+                        PresetNoCombobox.IsEnabled = true;
+                        SetPrestBtn.IsEnabled = true;
+                        GoPresetBtn.IsEnabled = true;
                         AutoFocusBtn.IsEnabled = false;
                         ZoomOutBtn.IsEnabled = false;
                         ZoomInBtn.IsEnabled = false;
@@ -779,6 +783,11 @@ namespace VMS.TabItems.LiveView
                             PresetNoCombobox.IsEnabled = false;
                             SetPrestBtn.IsEnabled = false;
                             GoPresetBtn.IsEnabled = false;
+                        AutoFocusBtn.IsEnabled = true;
+                        ZoomOutBtn.IsEnabled = true;
+                        ZoomInBtn.IsEnabled = true;
+                        FocusNearBtn.IsEnabled = true;
+                        FocusFarBtn.IsEnabled = true;
                         break;
                     default:
                         GoTourNoCombobox.IsEnabled = true;
@@ -792,6 +801,9 @@ namespace VMS.TabItems.LiveView
                         ZoomInBtn.IsEnabled = true;
                         FocusNearBtn.IsEnabled = true;
                         FocusFarBtn.IsEnabled = true;
+                        SetCruiseBtn.IsEnabled = true;
+                        IrisCloseBtn.IsEnabled = true;
+                        IrisOpenBtn.IsEnabled = true;
                         break;
                 }
             }
