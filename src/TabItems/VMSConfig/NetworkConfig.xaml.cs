@@ -204,8 +204,8 @@ namespace VMS.TabItems.VMSConfig
         }
 
         /// <summary>
-        /// Starts netsh hidden with the "runas" verb so Windows asks for elevation. The process is
-        /// not waited on, so the commands from one click may overlap and their results are never
+        /// Starts netsh hidden with the "runas" verb so Windows asks for elevation. Each command is
+        /// waited on, so the commands from one click run in order; their results are never
         /// checked. A refused elevation or failed start is swallowed.
         /// </summary>
         private void SetNetworkProcessStart(string argument)
@@ -219,6 +219,7 @@ namespace VMS.TabItems.VMSConfig
                     startInfo.Verb = "runas";
                     process.StartInfo = startInfo;
                     process.Start();
+                    process.WaitForExit();
                 }
             }
             catch (Exception)
