@@ -465,6 +465,8 @@ namespace VMS
             }
             catch (Exception exp)
             {
+                // The file could not be opened or written, so no backup was made.
+                this.Dispatcher.Invoke(() => UIFunctions.WarningWindow(exp.Message));
             }
         }
 
