@@ -1447,26 +1447,14 @@ namespace VMS.TabItems.LiveView
         /// </summary>
         public void ChangeIconPosition(MTree Start, double Xportion, double Yportion)
         {
-            if (0 == Start.TreeChildren.Count)
+            foreach (var icon in Start.IconElements)
             {
-                foreach (var icon in Start.IconElements)
-                {
-                    icon.X = icon.X * Xportion;
-                    icon.Y = icon.Y * Yportion;
-                }
-                return;
+                icon.X = icon.X * Xportion;
+                icon.Y = icon.Y * Yportion;
             }
-            else
+            foreach (var treeChild in Start.TreeChildren.ToList())
             {
-                foreach (var icon in Start.IconElements)
-                {
-                    icon.X = icon.X * Xportion;
-                    icon.Y = icon.Y * Yportion;
-                }
-                foreach (var treeChild in Start.TreeChildren.ToList())
-                {
-                    ChangeIconPosition(treeChild, Xportion, Yportion);
-                }
+                ChangeIconPosition(treeChild, Xportion, Yportion);
             }
         }
 
