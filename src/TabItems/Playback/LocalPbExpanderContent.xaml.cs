@@ -752,6 +752,8 @@ namespace VMS.TabItems.Playback
             // One slot per day of the month, at index day - 1. A null slot means no recording that
             // day. A count above 31 would throw here.
             string[] highlightDate = new string[31];
+            // Called on an SDK thread, so the resource is looked up once on the UI thread.
+            string dataAvailable = Instance.Dispatcher.Invoke(() => Instance.FindResource("DataAvailableStr") as string);
 
             for (int i = 0; i < count; i++)
             {
@@ -761,7 +763,7 @@ namespace VMS.TabItems.Playback
                 dailyInfo += 4;
 
                 if (hasPbForThatDay == 1)
-                    highlightDate[i] = Instance.Dispatcher.Invoke(() => Instance.FindResource("DataAvailableStr") as string);
+                    highlightDate[i] = dataAvailable;
             }
 
             LocalPbExpanderContent LocalPb = LocalPbExpanderContent.Instance;
