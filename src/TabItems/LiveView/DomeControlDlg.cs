@@ -102,7 +102,7 @@ namespace VMS.TabItems.LiveView
             m_dictPresetName.Clear();
             PresetNoCombobox.SelectedIndex = 0;
 
-            if (SelectedCamera == null || SelectedCamera.CamType == CMSSDK.CAMERA_TYPE.NoConnectCamera)
+            if (SelectedCamera == null || SelectedCamera.CamType == CMSSDK.CAMERA_TYPE.NoConnectCamera || SiteManager.GetSitefromUID(SelectedCamera.nSiteUID) == null)
             {
                 SetDomeUI(CMSSDK.DomeType.P_T_cam, CMSSDK.DeviceType.IPcam);
             }
