@@ -840,8 +840,10 @@ namespace VMS.TabItems.Playback
 
 				CMSSDK.stFileInfo FileInfo = new CMSSDK.stFileInfo();
 				// Parses the two characters after the first "Site" in the path as the UID, so
-				// "…Site03…" gives 3. Int32.Parse throws if they are not digits.
-				FileInfo.UID = Int32.Parse(item.FullPath.Substring(item.FullPath.IndexOf("Site") + 4, 2));
+				// "…Site03…" gives 3. Without them the UID is 0, as for a local file played here.
+				int uid;
+				Int32.TryParse(item.FullPath.Substring(item.FullPath.IndexOf("Site") + 4, 2), out uid);
+				FileInfo.UID = uid;
 				FileInfo.Filename = Marshal.StringToHGlobalAnsi(item.FullPath);
 				FileInfo.lStartTime = item.GetStartTime();
 				FileInfo.lEndTime = item.GetEndTime();
