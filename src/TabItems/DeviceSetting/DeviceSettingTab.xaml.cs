@@ -1002,9 +1002,9 @@ namespace VMS.TabItems.DeviceSetting
             {
                 SelectInfo.IsInBothList = true;
 
-                // clamp index if it is greater than count of default account list
+                // clamp index if it is greater than count of default account list, or is UNKNOWN (0)
                 var idx = (int)SelectInfo.Type;
-                if (idx > DefaultDeviceAccountList.Count)
+                if (idx > DefaultDeviceAccountList.Count || idx < 1)
                     idx = 4;
                 if (SelectInfo.Username == "" || SelectInfo.Username == null)
                 {
@@ -1649,7 +1649,7 @@ namespace VMS.TabItems.DeviceSetting
 
             string sAccount;
             int idx = (int)SelectedInfo.Type;
-            if (idx > DefaultDeviceAccountList.Count)
+            if (idx > DefaultDeviceAccountList.Count || idx < 1)
                 idx = 4;
             if (SelectedInfo.Username == "" || SelectedInfo.Username == null)
             {
