@@ -1308,14 +1308,13 @@ namespace VMS.TabItems.LiveView
         }
 
         /// <summary>
-        /// Finds the node whose TreeViewName matches and removes it from the parent held in otemp.
-        /// The match is by name only, so the first node with an equal name in depth-first order is
-        /// the one removed. MTreeFlag stops the walk once something is removed, and callers must
-        /// reset it to false before the next search.
+        /// Finds the node itself and removes it from the parent held in otemp, so another map with
+        /// the same name stays. MTreeFlag stops the walk once something is removed, and callers
+        /// must reset it to false before the next search.
         /// </summary>
         private void DeleteNode(MTree Start, MTree delete)
         {
-            if (Start.TreeViewName == delete.TreeViewName)
+            if (Start == delete)
             {
                 (otemp as MTree).TreeChildren.Remove(Start);
                 otemp = null;
