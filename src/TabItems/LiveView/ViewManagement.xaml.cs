@@ -1715,6 +1715,7 @@ namespace VMS.TabItems.LiveView
             temp.Height = this.ThumbNailHeight;
             BitmapImage img = new BitmapImage();
             img.BeginInit();
+            img.CacheOption = BitmapCacheOption.OnLoad;
             img.UriSource = new Uri(path, UriKind.RelativeOrAbsolute);
             img.DecodePixelWidth = this.ThumbNailWidth;
             img.DecodePixelHeight = this.ThumbNailHeight;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
+using VMS.CustomizeUtility;
 
 namespace VMS.TabItems.LiveView.Emap
 {
@@ -41,8 +42,13 @@ namespace VMS.TabItems.LiveView.Emap
                     return;
 
                 Image img = new Image();
-                // Without OnLoad caching the file can remain open while shown.
-                img.Source = new BitmapImage(new Uri(treeitem.PicPath, UriKind.RelativeOrAbsolute));
+                // OnLoad reads the whole file at EndInit, so a later apply can replace it.
+                BitmapImage bitmap = new BitmapImage();
+                bitmap.BeginInit();
+                bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                bitmap.UriSource = new Uri(treeitem.PicPath, UriKind.RelativeOrAbsolute);
+                bitmap.EndInit();
+                img.Source = bitmap;
                 this.EditViewbox.Child = img;
                 this.Mtemp = treeview.SelectedItem as MTree;
                 MapNameTextBox.Text = Mtemp.TreeViewName;
@@ -142,25 +148,29 @@ namespace VMS.TabItems.LiveView.Emap
 
                 try
                 {
-                    // The old file is looked up by the old name and the new extension; if the old
-                    // picture had another extension it is not deleted.
-                    string oldfile = MainWindow.sEmapSettingFolder + "\\" + Mtemp.TreeViewName + ext;
-                    File.Delete(oldfile);
-                }
-                catch (Exception err)
-                {
-                    Console.WriteLine(err);
-                }
-
-                try
-                {
-                    // Overwrites an existing file with the same name; failures are only logged and
-                    // the tree still points at NewPath.
+                    // Overwrites an existing file with the same name. On failure the tree keeps
+                    // the old picture, which is not deleted yet.
                     File.Copy(MapFilePath, NewPath, true);
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex);
+                    UIFunctions.WarningWindow(Application.Current.FindResource("UploadPictureFailStr") as string);
+                    return;
+                }
+
+                try
+                {
+                    // The old file is looked up by the old name and the new extension; if the old
+                    // picture had another extension it is not deleted. When that is the new path,
+                    // the copy above has already replaced it.
+                    string oldfile = MainWindow.sEmapSettingFolder + "\\" + Mtemp.TreeViewName + ext;
+                    if (string.Compare(oldfile, NewPath, true) != 0)
+                        File.Delete(oldfile);
+                }
+                catch (Exception err)
+                {
+                    Console.WriteLine(err);
                 }
                 SetNewMtree(ViewConfig.Instance.GetViewManagement().StartNode[0], Mtemp, NewPath, ChangedName);   //更新mTree
             }
