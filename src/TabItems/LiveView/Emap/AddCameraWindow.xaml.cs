@@ -46,9 +46,10 @@ namespace VMS.TabItems.LiveView.Emap
                 CameraData oldcam = ViewConfig.Instance.GetViewManagement().CurrentSelectedTreeElement as CameraData;
                 // OK_Click stores the name as "<name> - <IP>", so the name ends at the last " - ".
                 EmapCamNameTB.Text = oldcam.EmapShowingName.Substring(0, oldcam.EmapShowingName.LastIndexOf(" - "));
-                // If no listed camera has the same model name, FirstOrDefault yields null, IndexOf
-                // returns -1 and nothing stays selected.
-                this.CameraSelectionCB.SelectedIndex = camList.IndexOf(camList.Where(c => c.CameraModelName == oldcam.CameraModelName).FirstOrDefault());
+                // The camera is found by its site and channel, since model names can repeat. If no
+                // listed camera matches, FirstOrDefault yields null, IndexOf returns -1 and nothing
+                // stays selected.
+                this.CameraSelectionCB.SelectedIndex = camList.IndexOf(camList.Where(c => c.nSiteUID == oldcam.nSiteUID && c.nChannelIdxInSite == oldcam.nChannelIdxInSite).FirstOrDefault());
             }
         }
 
@@ -129,9 +130,9 @@ namespace VMS.TabItems.LiveView.Emap
                 // at once, so it is cleared right after the lookup.
                 ViewConfig.Instance.GetViewManagement().MTreeFlag = false;
                 MTree selectedTree = ViewConfig.Instance.GetViewManagement().CurrentSelectedTreeElement as MTree;
-                // The old icon is matched by model name, so only the first camera icon with that
-                // model is replaced; a sub-map's marker icon has no camera.
-                MapIcon mic = selectedTree.IconElements.Where(i => i.cam != null && i.cam.CameraModelName == oldcam.CameraModelName).FirstOrDefault();
+                // The old icon is matched by site and channel, as the camera above; a sub-map's
+                // marker icon has no camera.
+                MapIcon mic = selectedTree.IconElements.Where(i => i.cam != null && i.cam.nSiteUID == oldcam.nSiteUID && i.cam.nChannelIdxInSite == oldcam.nChannelIdxInSite).FirstOrDefault();
                 selectedTree.IconElements.Remove(mic);
                 selectedTree.DisplayCamList.Remove(oldcam);
 
