@@ -73,6 +73,7 @@ namespace VMS.TabItems.UserSetting
                     IsLiveView = window.LivePermitCheckBox.IsChecked.Value;
                     IsViewManagement_Live = window.ViewManagement_Live.IsChecked.Value;
                     IsCameraInfo_Live = window.CameraInfo_Live.IsChecked.Value;
+                    IsDomeControl_Live = window.DomeControl_Live.IsChecked.Value;
                     IsSnapshot_Live = window.Snapshot_Live.IsChecked.Value;
                     IsAudio_Live = window.Audio_Live.IsChecked.Value;
                     IsZoom_Live = window.ImageZoom_Live.IsChecked.Value;
