@@ -1209,7 +1209,8 @@ namespace VMS.CustomizeUtility.DisplayGrid
             SV.RemoveCamStartInterval(ViewConfig.Instance.ShowedView.ModeComboIdx, indexRemoved);
 
             this.AddSpans_Remove(indexRemoved);
-            if (idx >= AddSplitSpansPanel.Children.Count)
+            // The stored span moves down one when it was last or lay after the removed one.
+            if (idx >= AddSplitSpansPanel.Children.Count || indexRemoved < idx)
                 SV.SpanPreviousIndex[SV.CurrentLayout]--;
             if (target.IsChecked ?? ((int)target.Tag == 0))
             {
