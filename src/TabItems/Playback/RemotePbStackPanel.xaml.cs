@@ -1182,11 +1182,11 @@ namespace VMS.TabItems.Playback
             {
                 if(iPlaySpeed > 0)
                 {
-                    DoPbControl(PB_CONTROL.PB_FASTBACKFORWARD);
+                    DoPbControl(PB_CONTROL.PB_FASTFORWARD);
                 }
                 else
                 {
-                    DoPbControl(PB_CONTROL.PB_FASTFORWARD);
+                    DoPbControl(PB_CONTROL.PB_FASTBACKFORWARD);
                 }
             }
         }      
@@ -2898,7 +2898,8 @@ namespace VMS.TabItems.Playback
                 return;
             }
             // retInfo holds the device's signed speed. The log maps 1, 2, 4 to 1, 2, 3 and -1, -2,
-            // -4 to -1, -2, -3.
+            // -4 to -1, -2, -3; its sign keeps the speed buttons in the playing direction. A pause
+            // sets it back to 1.
             int speed = Marshal.ReadInt32(retInfo);
             if (speed >= 0)
             {
@@ -2911,7 +2912,7 @@ namespace VMS.TabItems.Playback
             switch (controlType)
             {
                 case PB_CONTROL.PB_PAUSE:
-                    speed = 1;
+                    iPlaySpeed = 1;
                     foreach (DisplayContent dc in tabItemPlayback.PlaybackDisplayGrid.splitToolbar.GetDisplayContentList())
                     {
                         dc.Stop(true);
@@ -2937,22 +2938,18 @@ namespace VMS.TabItems.Playback
                     }
                     break;
                 case PB_CONTROL.PB_RESUME:
-                    speed = 1;
                     break;
                 case PB_CONTROL.PB_FASTBACKFORWARD:
-                    speed = 1;
                     bBackPlay = true;
                     bForwardPlay = false;
                     tabItemPlayback.PrintOperatorLog(OperatorLog.VIDEO_BACKWARD, PbMode.RemotePbMode, GetCurrentPbType());
                     break;
                 case PB_CONTROL.PB_FASTFORWARD:
-                    speed = 1;
                     bBackPlay = false;
                     bForwardPlay = true;
                     tabItemPlayback.PrintOperatorLog(OperatorLog.VIDEO_FORWARD, PbMode.RemotePbMode, GetCurrentPbType());
                     break;
             }
-            iPlaySpeed = speed;
             Marshal.FreeHGlobal(pParam);
             if (controlType != PB_CONTROL.PB_PAUSE)
             {
