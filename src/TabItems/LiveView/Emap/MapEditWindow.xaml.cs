@@ -42,17 +42,25 @@ namespace VMS.TabItems.LiveView.Emap
                     return;
 
                 Image img = new Image();
-                // OnLoad reads the whole file at EndInit, so a later apply can replace it.
-                BitmapImage bitmap = new BitmapImage();
-                bitmap.BeginInit();
-                bitmap.CacheOption = BitmapCacheOption.OnLoad;
-                bitmap.UriSource = new Uri(treeitem.PicPath, UriKind.RelativeOrAbsolute);
-                bitmap.EndInit();
-                img.Source = bitmap;
+                img.Source = LoadPicture(treeitem.PicPath);
                 this.EditViewbox.Child = img;
                 this.Mtemp = treeview.SelectedItem as MTree;
                 MapNameTextBox.Text = Mtemp.TreeViewName;
             }
+        }
+
+        /// <summary>
+        /// OnLoad reads the whole file at EndInit, so the file is not kept open while shown and a
+        /// later apply can replace it.
+        /// </summary>
+        private static BitmapImage LoadPicture(string path)
+        {
+            BitmapImage bitmap = new BitmapImage();
+            bitmap.BeginInit();
+            bitmap.CacheOption = BitmapCacheOption.OnLoad;
+            bitmap.UriSource = new Uri(path, UriKind.RelativeOrAbsolute);
+            bitmap.EndInit();
+            return bitmap;
         }
 
         #region event
@@ -93,15 +101,8 @@ namespace VMS.TabItems.LiveView.Emap
             // picture.
             if (this.bSelectNewPic)
             {
-                BitmapImage bitmap = new BitmapImage();
-                bitmap.BeginInit();
-                // OnLoad reads the whole file at EndInit, so the source file is not kept locked.
-                bitmap.CacheOption = BitmapCacheOption.OnLoad;
-                bitmap.UriSource = new Uri(MapFilePath, UriKind.RelativeOrAbsolute);
-                bitmap.EndInit();
-
                 Image img = new Image();
-                img.Source = bitmap;
+                img.Source = LoadPicture(MapFilePath);
                 this.EditViewbox.Child = img;
             }
         }
@@ -135,14 +136,8 @@ namespace VMS.TabItems.LiveView.Emap
                 // "Floor1" + ".png" gives "...\Floor1.png".
                 string NewPath = MainWindow.sEmapSettingFolder + "\\" + MapNameTextBox.Text + ext;
 
-                BitmapImage bitmap = new BitmapImage();
-                bitmap.BeginInit();
-                bitmap.CacheOption = BitmapCacheOption.OnLoad;
-                bitmap.UriSource = new Uri(MapFilePath, UriKind.RelativeOrAbsolute);
-                bitmap.EndInit();
-
                 Image img = new Image();
-                img.Source = bitmap;
+                img.Source = LoadPicture(MapFilePath);
                 (((ViewConfig.Instance.EmapPicView.Child as Grid).Children[0] as Viewbox).Child as Image).Source = null;
                 ((ViewConfig.Instance.EmapPicView.Child as Grid).Children[0] as Viewbox).Child = img;
 
