@@ -2937,8 +2937,6 @@ namespace VMS.TabItems.Playback
                         ForwardPlayBtn_Click(null, null);
                     }
                     break;
-                case PB_CONTROL.PB_RESUME:
-                    break;
                 case PB_CONTROL.PB_FASTBACKFORWARD:
                     bBackPlay = true;
                     bForwardPlay = false;
